@@ -1,0 +1,72 @@
+#region Namespaces
+
+using Calsatra.Windows.Common;
+
+using System.Diagnostics;
+using System.Windows;
+using System.Windows.Input;
+
+#endregion Namespaces
+
+namespace Calsatra.SeaConfig.StndApp
+{
+    #region Class: AboutWindow
+
+    /// <summary>
+    /// Interaction logic for AboutWindow.xaml
+    /// </summary>
+    public partial class AboutWindow : Window
+    {
+        #region Instance Properties
+
+        public bool IsStandAloneInstallation => Properties.Settings.Default.IsStandAloneInstallation;
+
+        public static string Version =>
+            $"{(Properties.Settings.Default.IsStandAloneInstallation ? @"Stand Alone" : @"Microsoft Store" )} v{AssemblyInfo.Version.Major}.{AssemblyInfo.Version.Minor}.{AssemblyInfo.Version.Build}";
+
+        #endregion Instance Properties
+
+        #region Constructors
+
+        public AboutWindow()
+        {
+            InitializeComponent();
+
+            DataContext = this;
+        }
+
+        #endregion Constructors
+
+        private void CommandBinding_CanExecute(object sender, CanExecuteRoutedEventArgs e)
+        {
+            e.CanExecute = true;
+        }
+
+        private void CommandBinding_Executed_Close(object sender, ExecutedRoutedEventArgs e)
+        {
+            SystemCommands.CloseWindow(this);
+        }
+
+        private void TextBlock_SDonStore_OnMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            Process.Start(@"ms-windows-store://pdp/?ProductId=YOUR_STORE_PRODUCT_ID");
+        }
+
+        private void TextBlock_CalsatraWeb_OnMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            Process.Start(@"https://www.vendor.example");
+        }
+
+        private void TextBlock_CalsatraEmail_OnMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            Process.Start("mailto:support@vendor.example");
+        }
+
+        private void TextBlock_SupportFile_OnMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            Process.Start(App.CoreContext.AppLogFolderPath);
+        }
+    }
+
+    #endregion Class: AboutWindow
+}

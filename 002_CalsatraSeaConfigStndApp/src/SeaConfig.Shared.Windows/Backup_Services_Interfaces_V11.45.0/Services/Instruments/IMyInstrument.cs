@@ -1,0 +1,9 @@
+namespace Calsatra.SeaConfig.StndApp
+{
+    public enum MyInstrumentState
+    {
+        None,
+        Disconnected,
+        Connected,
+    }
+}

@@ -1,0 +1,8 @@
+namespace Calsatra.SeaConfig.Core.Misc
+{
+    public class SignatureFileName
+    {
+        public string DataName;
+        public string CFGName;
+    }
+}

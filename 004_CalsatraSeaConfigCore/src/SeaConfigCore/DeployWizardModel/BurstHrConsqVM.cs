@@ -1,0 +1,196 @@
+using Calsatra.AD2CP.Shared;
+using Calsatra.Driver.AD2CP.Instrument;
+using Calsatra.Driver.AD2CP.Parser;
+using Calsatra.SeaConfig.Core.DeployWizard;
+using Calsatra.SeaConfig.Core.DeployWizardModel;
+using Calsatra.SeaConfig.Core.LinkQualityMonitor;
+using Calsatra.Telemetry;
+using Calsatra.Utilities;
+using Calsatra.Windows.PerformanceEstimator;
+using Calsatra.Windows.PerformanceProgressBar;
+using System;
+using System.ComponentModel;
+using System.Linq.Expressions;
+using System.Media;
+using System.Runtime.CompilerServices;
+using System.Windows;
+using AD2CPDataModel = Calsatra.Driver.AD2CP.DataModel;
+using Application = Calsatra.SeaConfig.Core.DeployWizard.Application;
+using CollectionChangedEventArgs = System.Collections.Specialized.NotifyCollectionChangedEventArgs;
+
+namespace Calsatra.SeaConfig.Core.DeployWizardModel
+{
+    public class BurstHrConsqVM : ModeConseqVM
+    {
+        AD2CPConfiguration ad2cpConfiguration;
+        AppBasedDeployConfig appdeploymentConfig;
+        int idx;
+        public BurstHrConsqVM(AD2CPConfiguration ad2cpConfiguration, AppBasedDeployConfig appdeploymentConfig, int idx)
+        {
+            this.ad2cpConfiguration = ad2cpConfiguration;
+            this.appdeploymentConfig = appdeploymentConfig;
+            this.idx = idx;
+        }
+        [DisplayName("Power level (dB)")]
+        public float PowerLevel
+        {
+            get
+            {
+                return appdeploymentConfig.DeploymentConfig.BurstConfig[idx].PowerLevel;
+            }
+        }
+        [DisplayName("Long range mode")]
+        public AD2CPDataModel.Bandwidth Bandwidth
+        {
+            get
+            {
+                return AD2CPDataModel.Bandwidth.Narrow;
+            }
+        }
+        [DisplayName("Number of pings")]
+        public int NPings
+        {
+            get { return appdeploymentConfig.DeploymentConfig.BurstConfig[idx].NPings; }
+        }
+        [DisplayName("Horizontal prec. (cm/s)")]
+        public double HorVelPrecision
+        {
+            get
+            {
+                return PerformanceEstimator.With(ad2cpConfiguration.BBPInfo, appdeploymentConfig.DeploymentConfig, appdeploymentConfig.BatteryCombo.Voltage, appdeploymentConfig.AhrsInstalled, true).GetHorizontalVelocityPrecisionBurst(idx);
+            }
+        }
+        [DisplayName("Horizontal vel. range (cm/s)")]
+        public double HorVelRange
+        {
+            get
+            {
+                return appdeploymentConfig.DeploymentConfig.BurstConfig[idx].VelocityRange / Math.Sin(Math.PI / 180 * ad2cpConfiguration.BBPInfo.BeamConfigurations[0].Theta);
+            }
+        }
+        [DisplayName("Velocity range (cm/s)")]
+        public double BeamVelRange
+        {
+            get
+            {
+                return appdeploymentConfig.DeploymentConfig.BurstConfig[idx].VelocityRange;
+            }
+        }
+        [DisplayName("Configured range (m)")]
+        [Description("Configured vertical measurement range.")]
+        public double MeasurementRange
+        {
+            get
+            {
+                return PerformanceEstimator.With(ad2cpConfiguration.BBPInfo, appdeploymentConfig.DeploymentConfig, appdeploymentConfig.BatteryCombo.Voltage, appdeploymentConfig.AhrsInstalled, true).GetMeasurementRangeBurstHr(idx);
+            }
+        }
+        [DisplayName("Estimated range (m)")]
+        [Description("Estimated theoretical profile range.\r\nThe actual maximum range depends on\r\nenvironmental conditions such as temperature,\r\nsalinity and suspended materials.")]
+        public double NominalRange
+        {
+            get
+            {
+                float snrAdjustment = appdeploymentConfig.InstrumentId.InstrumentType.SnrAdjustment(appdeploymentConfig.ApplicationConfig[idx].Geography);
+                return PerformanceEstimator.With(ad2cpConfiguration.BBPInfo, appdeploymentConfig.DeploymentConfig, appdeploymentConfig.BatteryCombo.Voltage, appdeploymentConfig.AhrsInstalled, true).GetNominalRangeBurstHR(idx, snrAdjustment);
+            }
+        }
+        [DisplayName("Blanking distance (m)")]
+        public double BlankingDistance
+        {
+            get { return appdeploymentConfig.DeploymentConfig.BurstConfig[idx].BlankingDistance; }
+        }
+        [DisplayName("Number of cells")]
+        public int NCell
+        {
+            get { return appdeploymentConfig.DeploymentConfig.BurstConfig[idx].NCells; }
+        }
+        [DisplayName("Cell size")]
+        public float CellSize
+        {
+            get { return appdeploymentConfig.DeploymentConfig.BurstConfig[idx].CellSize; }
+        }
+
+        [DisplayName("Number of beams")]
+        public int NBeam
+        {
+            get { return appdeploymentConfig.DeploymentConfig.BurstConfig[idx].NBeams; }
+        }
+        [DisplayName("Altimeter")]
+        public bool Altimeter
+        {
+            get { return appdeploymentConfig.DeploymentConfig.BurstConfig[idx].Altimeter; }
+        }
+        [DisplayName("Vertical vel. prec.")]
+        public double VertBeamVelPrecision
+        {
+            get
+            {
+                return PerformanceEstimator.With(ad2cpConfiguration.BBPInfo, appdeploymentConfig.DeploymentConfig, appdeploymentConfig.BatteryCombo.Voltage, appdeploymentConfig.AhrsInstalled, true).GetVelocityPrecisionBeam5(idx);
+            }
+        }
+        [DisplayName("Vertical vel. rang")]
+        public float VertBeamVelRange
+        {
+            get { return appdeploymentConfig.DeploymentConfig.BurstConfig[idx].VelocityRange5; }
+        }
+
+        [DisplayName("Power")]
+        [Description("Estimated power.")]
+        public override double Power
+        {
+            get
+            {
+                return PerformanceEstimator.With(ad2cpConfiguration.BBPInfo, appdeploymentConfig.DeploymentConfig, appdeploymentConfig.BatteryCombo.Voltage, appdeploymentConfig.AhrsInstalled, true).GetPowerUsageBurst(idx, 1, false);
+            }
+        }
+        [DisplayName("MemoryUsagePerHour")]
+        [Description("Estimated memory usage per hour.")]
+        public double MemoryUsagePerHour
+        {
+            get { return PerformanceEstimator.With(ad2cpConfiguration.BBPInfo, appdeploymentConfig.DeploymentConfig, appdeploymentConfig.BatteryCombo.Voltage, appdeploymentConfig.AhrsInstalled, true).GetMemoryUsageBurst(idx, 1); }
+        }
+
+        [DisplayName("Power usage (Wh)")]
+        [Description("Estimated power consumption for given days.")]
+        public override double EnergyConsumption
+        {
+            get
+            {
+                int hours = appdeploymentConfig.DeploymentDays * 24;
+                return this.Power * hours;
+            }
+        }
+
+        [DisplayName("Memory usage (MB)")]
+        [Description("Estimated memory usage for given days.")]
+        public override double MemoryUsage
+        {
+            get
+            {
+                return PerformanceEstimator.With(ad2cpConfiguration.BBPInfo, appdeploymentConfig.DeploymentConfig, appdeploymentConfig.BatteryCombo.Voltage, appdeploymentConfig.AhrsInstalled, true).GetMemoryUsageBurst(idx, appdeploymentConfig.DeploymentDays * 24f);
+            }
+        }
+
+        public override void MessageNotification(string message, object source, object args)
+        {
+            OnPropertyChanged(nameof(PowerLevel));
+            OnPropertyChanged(nameof(Bandwidth));
+            OnPropertyChanged(nameof(NPings));
+            OnPropertyChanged(nameof(HorVelPrecision));
+            OnPropertyChanged(nameof(HorVelRange));
+            OnPropertyChanged(nameof(BeamVelRange));
+            OnPropertyChanged(nameof(MeasurementRange));
+            OnPropertyChanged(nameof(NominalRange));
+            OnPropertyChanged(nameof(BlankingDistance));
+            OnPropertyChanged(nameof(NCell));
+            OnPropertyChanged(nameof(CellSize));
+            OnPropertyChanged(nameof(NBeam));
+            OnPropertyChanged(nameof(Altimeter));
+            OnPropertyChanged(nameof(VertBeamVelPrecision));
+            OnPropertyChanged(nameof(VertBeamVelRange));
+            OnPropertyChanged(nameof(EnergyConsumption));
+            OnPropertyChanged(nameof(MemoryUsage));
+        }
+    }
+}

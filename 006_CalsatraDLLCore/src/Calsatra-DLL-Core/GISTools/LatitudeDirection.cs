@@ -1,0 +1,8 @@
+namespace Calsatra.Core.GISTools
+{
+    public enum LatitudeDirection
+    {
+        N,
+        S
+    }
+}

@@ -1,0 +1,8 @@
+namespace Calsatra.Core.GISTools
+{
+    public enum LongitudeDirection
+    {
+        E,
+        W
+    }
+}

@@ -1,0 +1,227 @@
+using System;
+using System.Linq;
+using System.Text;
+using System.IO;
+using Calsatra.Core.Data.Models;
+using Calsatra.Core.Data.AD2CP.Models;
+using Calsatra.Core.Common;
+using System.Runtime.InteropServices;
+
+namespace Calsatra.Core.Data.AD2CP.Serializer
+{
+    public static class Average
+    {
+       
+        public static AvgData DeSerializeV3(this AvgData burst, DataBlock block)
+        {
+            if (burst == null)
+                burst = new AvgData();
+            burst.RawData = block;
+            burst.SensorData = Sensor.DeSerializeV3(new SensorData(), block);
+            burst.ProfileData = Profile.DeSerializeV3(new ProfileData(), block);
+            return burst;
+        }
+
+        private static byte[] CreateProfileStructV3Struct(this AvgData burstdata, int velocityScaling = -3)
+        {
+            float scale = (float)Math.Pow(10, velocityScaling);             // b2s
+            
+            SensorData sensorData = burstdata.SensorData;
+            ProfileData profileData = burstdata.ProfileData;
+
+            if (profileData.NCells == 0)
+            {
+                throw new DataFormatException("NCells is 0");
+            }
+
+
+            ushort beams_cy_cells = 0;
+            bool echoSounderPrf = profileData.Echo != null;
+            if (echoSounderPrf)
+            {
+                beams_cy_cells = (ushort)profileData.NCells;
+            }
+            else
+            {
+                if (profileData.SpectrumFrequencyStart.HasValue) //spectrum
+                {
+                    beams_cy_cells = Helper.SetBitRange(beams_cy_cells, 0, 12, profileData.NCells);
+                    beams_cy_cells = Helper.SetBitRange(beams_cy_cells, 13, 15, profileData.NBeams);
+                }
+                else //velocity profile
+                {
+                    beams_cy_cells = Helper.SetBitRange(beams_cy_cells, 0, 9, profileData.NCells);
+                    beams_cy_cells = Helper.SetBitRange(beams_cy_cells, 10, 11, profileData.OriginalCoordinateSystem);
+                    beams_cy_cells = Helper.SetBitRange(beams_cy_cells, 12, 15, profileData.NBeams);
+                }
+            }
+
+            int _dataSetDefinition = 0;
+            for (int i = 0; i < burstdata.ProfileData.BeamToChannelMapping.Length; i++)
+            {
+                _dataSetDefinition |= (burstdata.ProfileData.BeamToChannelMapping[i] + 1) << 4 * (i);
+            }
+
+            var averageStruct = new ProfileStructV3()
+            {
+                version = 3,
+                offsetOfData = (byte)Marshal.SizeOf<ProfileStructV3>(),
+                serialNumber = 666,
+                status = sensorData.Status.UnderlyingStatus,
+                transmitEnergy = (ushort)(sensorData.TransmitEnergy ?? 0),
+                powerLevel = (sbyte)(sensorData.PowerLevel ?? 0),
+                ensembleCounter = profileData.EnsembleCounter,
+                nominalCorrelation = profileData.NominalCorrelation,
+                battery = (ushort)((sensorData.Battery.HasValue) ? sensorData.Battery : 0),
+                blanking = (ushort)(echoSounderPrf ? profileData.BlankingDistance * 1000 : profileData.BlankingDistance * 100),
+                cellSize = (ushort)(profileData.CellSize * 1000),
+                enabledData = (ushort)(
+                    (profileData.AltimeterDistanceLE.HasValue ? (ushort)256 : (ushort)0) |
+                    (sensorData.Heading.HasValue ? (ushort)4 : (ushort)0) |
+                    ((profileData.Amplitude != null) ? (ushort)64 : (ushort)0) |
+                    ((profileData.Velocity != null) ? (ushort)32 : (ushort)0) |
+                    ((profileData.Correlation != null) ? (ushort)128 : (ushort)0) |
+                    ((profileData.Echo != null) ? (ushort)2048 : (ushort)0) |
+                    ((sensorData.Acceleration != null) ? (ushort)8 : (ushort)0) |
+                    (sensorData.Pressure.HasValue ? (ushort)1 : (ushort)0) |
+                    (sensorData.Temperature.HasValue ? (ushort)2 : (ushort)0) |
+                    (profileData.AltimeterDistanceAST.HasValue ? (ushort)1024 : (ushort)0) |
+                    (sensorData.AhrsRotMatrix != null ? (ushort)4096 : (ushort)0) |
+                    ((profileData.SpectrumFrequencyStart.HasValue) ? (ushort)32768 : (ushort)0)
+                    ),
+                soundSpeed = (ushort)((sensorData.SoundSpeed * 10) ?? 0),
+                beams_cy_cells = (ushort)beams_cy_cells,
+                dataSetDefinition = (ushort)_dataSetDefinition,
+                pitch = (short)((sensorData.Pitch * 100) ?? 0),
+                roll = (short)((sensorData.Roll * 100) ?? 0),
+                heading = (ushort)((sensorData.Heading * 100) ?? 0),
+                magnHxHyHz = (sensorData.MagneticFlux == null) ? new short[3] : new short[] { (short)sensorData.MagneticFlux[0], (short)sensorData.MagneticFlux[1], (short)sensorData.MagneticFlux[2] },
+                accl3D = (sensorData.Acceleration == null) ? new short[3] : new short[] { (short)(sensorData.Acceleration[0] * 16384), (short)(sensorData.Acceleration[1] * 16384), (short)(sensorData.Acceleration[2] * 16384) },
+                temperature = (short)((sensorData.Temperature * 100) ?? 0),
+                pressure = (uint)((sensorData.Pressure * 1000) ?? 0),
+                error = (uint)sensorData.Error.Error,
+                //year, month...
+                year = (byte)(profileData.Timestamp.Year - 1900),
+                month = (byte)(profileData.Timestamp.Month - 1),
+                day = (byte)profileData.Timestamp.Day,
+                hour = (byte)profileData.Timestamp.Hour,
+                minute = (byte)profileData.Timestamp.Minute,
+                seconds = (byte)profileData.Timestamp.Second,
+                microSeconds100 = (ushort)(profileData.Timestamp.Ticks % TimeSpan.TicksPerSecond / 1000),
+                velocityScaling = (sbyte)velocityScaling,
+                ambVelocity_echoSounder = (ushort)(echoSounderPrf ? profileData.EchoSounderFrequency * 10 : profileData.AmbiguityVelocity / scale)
+            };
+
+            return averageStruct.StructureToByteArray();
+        }
+
+        
+        private static byte[] CreateAltimeterStruc(this AvgData burstdata)
+        {
+           var ststruct = new AltimeterStruct()
+            {
+                distanceLE = burstdata.ProfileData.AltimeterDistanceLE ?? default(float),
+                qualityLE = burstdata.ProfileData.AltimeterQualityLE ?? default(float),
+                status = burstdata.ProfileData.AltimeterStatus ?? default(uint)
+            };
+            return ststruct.StructureToByteArray();
+        }
+
+        private static byte[] CreateAltimeterASTStruc(this AvgData burstdata)
+        {
+            var ststruct = new AltimeterASTStruct()
+            {
+                distanceAST = burstdata.ProfileData.AltimeterDistanceAST ?? default(float),
+                qualityAST = burstdata.ProfileData.AltimeterQualityAST ?? default(ushort),
+                offsetAST_100us = (short)((burstdata.ProfileData.AltimeterTimeOffsetAST * (float)10000) ?? default(short)),
+                altiPressure = (burstdata.ProfileData.AltimeterPressure * 1000) ?? default(float),
+            };
+            return ststruct.StructureToByteArray();
+        }
+        private static byte[] CreateSpectrumStruct(this AvgData burstdata)
+        {
+            var ststruct = new SpectrumStructV3
+            {
+                startFrequency = burstdata.ProfileData.SpectrumFrequencyStart ?? default(float),
+                stepFrequency = burstdata.ProfileData.SpectrumFrequencyStep ?? default(float),
+            };
+            return ststruct.StructureToByteArray();
+        }
+
+        public static DataBlock SerializeV3(this AvgData burstdata, int velocityScaling = -3, InstrumentFamily family = InstrumentFamily.AD2CP)
+        {
+            float scale = (float)Math.Pow(10, velocityScaling);             // b2s
+            MemoryStream ms = new MemoryStream();
+            using (BinaryWriter br = new BinaryWriter(ms))
+            {
+
+                br.Write(burstdata.CreateProfileStructV3Struct(velocityScaling));
+                var velocity = burstdata.ProfileData.Velocity;
+                if (velocity != null)
+                    foreach (var x in velocity)
+                        br.Write(BitConverter.GetBytes(Convert.ToInt16(x / scale)));
+                if (burstdata.ProfileData.Amplitude != null)
+                    br.Write(burstdata.ProfileData.Amplitude);
+                if (burstdata.ProfileData.Correlation != null)
+                    br.Write(burstdata.ProfileData.Correlation);
+                if (burstdata.ProfileData.Echo != null)
+                    foreach (var x in burstdata.ProfileData.Echo)
+                        br.Write(BitConverter.GetBytes(Convert.ToInt16(x * 1000)));
+                if (burstdata.ProfileData.AltimeterDistanceLE != null)
+                    br.Write(burstdata.CreateAltimeterStruc());
+                if (burstdata.ProfileData.AltimeterDistanceAST != null)
+                    br.Write(burstdata.CreateAltimeterASTStruc());
+                if (burstdata.SensorData.AhrsRotMatrix != null)
+                {
+                    var ststruct = new ImuStruct
+                    {
+                        rotMatrix = new float[] { burstdata.SensorData.AhrsRotMatrix[0], burstdata.SensorData.AhrsRotMatrix[1], burstdata.SensorData.AhrsRotMatrix[2],
+                                                  burstdata.SensorData.AhrsRotMatrix[3], burstdata.SensorData.AhrsRotMatrix[4], burstdata.SensorData.AhrsRotMatrix[5],
+                                                  burstdata.SensorData.AhrsRotMatrix[6], burstdata.SensorData.AhrsRotMatrix[7], burstdata.SensorData.AhrsRotMatrix[8]},
+                        quaternionW = burstdata.SensorData.AhrsQuaternionW ?? default(float),
+                        quaternionX = burstdata.SensorData.AhrsQuaternionX ?? default(float),
+                        quaternionY = burstdata.SensorData.AhrsQuaternionY ?? default(float),
+                        quaternionZ = burstdata.SensorData.AhrsQuaternionZ ?? default(float),
+                        gyroX = burstdata.SensorData.AhrsGyroX ?? default(float),
+                        gyroY = burstdata.SensorData.AhrsGyroY ?? default(float),
+                        gyroZ = burstdata.SensorData.AhrsGyroZ ?? default(float)
+                    };
+                    br.Write(ststruct.StructureToByteArray());
+                }
+                if (burstdata.ProfileData.SpectrumFrequencyStart != null)
+                {
+                    br.Write(burstdata.CreateSpectrumStruct());
+                    foreach (var x in burstdata.ProfileData.SpectrumRawSamples)
+                        br.Write(BitConverter.GetBytes(Convert.ToInt16(x * 100)));
+                }
+                if (burstdata.ProfileData.Echo != null)
+                    return AD2CPDataPacket.ToDataBlock(DataBlockTypes.Ad2cpEchoSounderV3, ms.ToArray(), family);
+                if (burstdata.ProfileData.SpectrumFrequencyStart != null)
+                    return AD2CPDataPacket.ToDataBlock(DataBlockTypes.Ad2cpSpectrum, ms.ToArray(), family);
+                return AD2CPDataPacket.ToDataBlock(DataBlockTypes.Ad2cpAverageV3, ms.ToArray(), family);
+            }
+        }
+        public static AvgData DeSerializeV5(this AvgData burst, DataBlock block)
+        {
+            if (burst == null)
+                burst = new AvgData();
+            burst.RawData = block;
+            burst.SensorData = Sensor.DeSerializeV5(new SensorData(), block);
+            burst.ProfileData = Profile.DeSerializeV5(new ProfileData(), block);
+            return burst;
+        }
+
+        public static AvgData DeSerializeV7(this AvgData burst, DataBlock block)
+        {
+            if (burst == null)
+                burst = new AvgData();
+            burst.RawData = block;
+            burst.SensorData = Sensor.DeSerializeV7(new SensorData(), block);
+            burst.ProfileData = Profile.DeSerializeV7(new ProfileData(), block);
+
+            return burst;
+        }
+
+    }
+
+}

@@ -1,0 +1,54 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using Calsatra.Core.GISTools;
+
+namespace Calsatra.Core.Nmea.GP
+{
+    public class GprmcData : NMEAData
+    {
+        public static string IdStr = "GPRMC";
+
+        public TimeSpan UtcTime { get; set; }
+
+        public Validity Validity { get; set; }
+
+        public Latitude Latitude { get; set; }
+
+        public Longitude Longitude { get; set; }
+
+        public double GroundSpeedInKnots { get; set; }
+
+        public double Course { get; set; }
+
+        public GprmcData() : base(IdStr)
+        {
+            Longitude = new Longitude();
+            Latitude = new Latitude();
+        }
+    }
+
+    public class GprmcDataParser : NMEASentenceParser<GprmcData>
+    {
+        public GprmcDataParser() : base(GprmcData.IdStr)
+        {
+        }
+
+        protected override GprmcData ParseTokens(IList<string> tokens)
+        {
+            var retval = new GprmcData();
+            var ci = CultureInfo.InvariantCulture;
+
+            if (tokens.Count < 12)
+                throw new FormatException();
+
+            retval.UtcTime = TokenTools.ParseTime(tokens[1]);
+            retval.Validity = (Validity) Enum.ToObject(typeof(Validity), tokens[2].ToCharArray(0, 1)[0]);
+            retval.Latitude = TokenTools.ParseLatitude(tokens[3], tokens[4]);
+            retval.Longitude = TokenTools.ParseLongitude(tokens[5], tokens[6]);
+            retval.GroundSpeedInKnots = double.Parse(tokens[7], ci);
+            retval.Course = double.Parse(tokens[8], ci);
+            return retval;
+        }
+    }
+}

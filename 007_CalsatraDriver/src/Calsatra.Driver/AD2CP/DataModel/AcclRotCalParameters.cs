@@ -1,0 +1,12 @@
+using System;
+using Calsatra.Core.Common;
+
+namespace Calsatra.Driver.AD2CP.DataModel
+{
+    public class AcclRotCalParameters
+    {
+        #region Variables
+        public DataMatrix<Double> M = new DataMatrix<Double>(3, 3);
+        #endregion
+    }
+}

@@ -1,0 +1,12 @@
+namespace Calsatra.Driver.AD2CP.SEC
+{
+    using System;
+
+    public class SECDriverException :Exception
+    {
+        public SECDriverException(string message)
+            : base(message)
+        {
+        }
+    }
+}

@@ -1,0 +1,41 @@
+using System;
+using Calsatra.Core.Data.Parser;
+
+namespace Calsatra.Driver.AD2CP.DataModel
+{
+    public enum BBPWakeupReason
+    {
+        RESET_BUTTON = 0x00,
+        APPLY_CONFIG = 0x01,
+        RECOVERY = 0x02,
+        WDT = 0x03,
+        RC_PRESSED = 0x04,
+        DEPLOYMENT_PLAN = 0x05,
+        CANCEL_APPLY = 0x11,
+        CANCEL_NEW_PAR = 0x12,
+        CANCEL_GLITCH = 0x13
+    }
+
+    public enum BBPMode
+    {
+        SLEEP = 0,
+        STANDBY = 2,
+        COMMAND = 3,
+        COLLECTION = 4
+    }
+
+    [CommandDefinition("GETSTATE", CommandSyntaxType.GetOnly)]
+    public class BBPStateEx
+    {
+        [CommandParameter("MODE")]
+        public BBPMode Mode { get; set; }
+        [CommandParameter("DEPTIME")]
+        public int DeploymentTime { get; set; }
+        [CommandParameter("MEASTIME")]
+        public int MeasurementTime { get; set; }
+        [CommandParameter("CURRTIME")]
+        public DateTime CurrentTime { get; set; }
+        [CommandParameter("WAKEUP")]
+        public BBPWakeupReason Wakeup { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Calsatra.Driver.AD2CP.Validator
+{
+    public interface IValidationFactory
+    {
+        IValidator CreateValidator(Key key);
+    }
+}

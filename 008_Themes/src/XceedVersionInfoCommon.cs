@@ -1,0 +1,4 @@
+internal static class _XceedVersionInfoCommon
+{
+  public const string Build = ".*";
+}

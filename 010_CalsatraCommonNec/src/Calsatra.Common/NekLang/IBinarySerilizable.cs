@@ -1,0 +1,9 @@
+namespace Calsatra.Common
+{
+    public interface IBinarySerilizable
+    {
+        void Deserialize(byte[] data);
+
+        byte[] Serialize();
+    }
+}

@@ -1,0 +1,7 @@
+namespace Calsatra.Processing
+{
+    public interface IDataValueFilter<T>
+    {
+        void Execute(DataValue<T> currentValue);
+    }
+}

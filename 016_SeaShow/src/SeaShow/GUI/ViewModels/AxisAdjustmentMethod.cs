@@ -1,0 +1,26 @@
+namespace Calsatra.SeaShow.GUI
+{
+    public enum AxisAdjustmentMethod
+    {
+        Normal,
+        FromZero,
+        Symetric,
+        Angular
+    }
+
+
+    enum AxisSetupSelectorType
+    {
+        FromZero,
+        Symetric,
+        Normal,
+        Angle
+    }
+
+    enum BoundryAdjustmentMethod
+    {
+        Exact,
+        Ticks,
+        Close
+    }
+}
