@@ -1,4 +1,5 @@
 using Calsatra.Common;
+using Calsatra.Core.Common;
 using Calsatra.DataModels.Online;
 using Calsatra.DataModels.Pd;
 using System;

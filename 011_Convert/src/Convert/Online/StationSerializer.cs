@@ -3,6 +3,7 @@ using System.Linq;
 using System.Text;
 using Calsatra.DataModels.Online;
 using Calsatra.Common;
+using Calsatra.Core.Common;
 using System.IO;
 
 namespace Calsatra.Convert.Online
@@ -38,8 +39,8 @@ namespace Calsatra.Convert.Online
                 bw.Write(s.StationId);
                 bw.Write((UInt16)0); // Spares
                 bw.Write(s.SequenceNo);
-                bw.Write(s.PacketNo);
                 bw.Write(s.SampleNo);
+                bw.Write(s.PacketNo);
                 byte[] sn = new byte[Station.StationNameSize];
                 BinaryStructHelper.StringToFixedByteArray(s.StationName, ref sn);
                 bw.Write(sn);

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Calsatra.DataModels.Pd;
 using Calsatra.Common;
+using Calsatra.Core.Common;
 
 namespace Calsatra.Convert.Pd
 {

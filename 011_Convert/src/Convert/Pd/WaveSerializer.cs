@@ -2,6 +2,7 @@ using System;
 using System.Text;
 using Calsatra.DataModels.Pd;
 using Calsatra.Common;
+using Calsatra.Core.Common;
 
 namespace Calsatra.Convert.Pd
 {

@@ -4,6 +4,7 @@ using System.Text;
 using System.IO;
 using Calsatra.DataModels.Online;
 using Calsatra.Common;
+using Calsatra.Core.Common;
 
 namespace Calsatra.Convert.Online
 {

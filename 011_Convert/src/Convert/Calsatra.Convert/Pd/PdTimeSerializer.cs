@@ -1,6 +1,7 @@
 using System;
 using Calsatra.DataModels.Pd;
 using Calsatra.Common;
+using Calsatra.Core.Common;
 
 namespace Calsatra.Convert.Pd
 {
@@ -12,38 +13,39 @@ namespace Calsatra.Convert.Pd
 
             switch ((PdDataTypes)chunkId)
             {
-                case PdDataTypes.VectrinoProfileSeconds:
-                case PdDataTypes.VectrinoProfileDual:
-                case PdDataTypes.VectrinoProfileSingle:
-                    timeoff = -1;
-                    break;
+                // the commented-out ids are not known in this tree (PdDataTypes has no value for them)
+//                case PdDataTypes.VectrinoProfileSeconds:
+//                case PdDataTypes.VectrinoProfileDual:
+//                case PdDataTypes.VectrinoProfileSingle:
+//                    timeoff = -1;
+//                    break;
 
                 case PdDataTypes.EnhancedProfileHR:
                 case PdDataTypes.EnhancedProfileStandard:
-                case PdDataTypes.EnhancedReverseFlowStandard:
-                case PdDataTypes.EnhancedReverseFlowHR:
-                case PdDataTypes.EnhancedBeamVelocityStandard:
-                case PdDataTypes.EnhancedBeamVelocityHR:
-                case PdDataTypes.EnhancedProfileSeconds:
+//                case PdDataTypes.EnhancedReverseFlowStandard:
+//                case PdDataTypes.EnhancedReverseFlowHR:
+//                case PdDataTypes.EnhancedBeamVelocityStandard:
+//                case PdDataTypes.EnhancedBeamVelocityHR:
+//                case PdDataTypes.EnhancedProfileSeconds:
                     timeoff = 4;
                     break;
 
-                case PdDataTypes.EnhancedWaterTemperature:
-                    timeoff = -1;
-                    break;
+//                case PdDataTypes.EnhancedWaterTemperature:
+//                    timeoff = -1;
+//                    break;
 
-                case PdDataTypes.EnhancedNoise:
-                    timeoff = 4;
-                    break;
+//                case PdDataTypes.EnhancedNoise:
+//                    timeoff = 4;
+//                    break;
 
-                case PdDataTypes.EnhancedSpectrum:
-                    timeoff = -1;
-                    break;
+//                case PdDataTypes.EnhancedSpectrum:
+//                    timeoff = -1;
+//                    break;
 
-                case PdDataTypes.AWACSlantFourBeamData:
-                case PdDataTypes.AWACSlantFourBeamDataGIU:
-                    timeoff = 4;
-                    break;
+//                case PdDataTypes.AWACSlantFourBeamData:
+//                case PdDataTypes.AWACSlantFourBeamDataGIU:
+//                    timeoff = 4;
+//                    break;
 
                 default:
                     timeoff = -1;

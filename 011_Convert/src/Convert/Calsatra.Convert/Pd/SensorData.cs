@@ -5,6 +5,7 @@ using System.Runtime.InteropServices;
 using Calsatra.DataModels.Pd;
 using Calsatra.Convert.Pd;
 using Calsatra.Common;
+using Calsatra.Core.Common;
 
 namespace Calsatra.Convert.Pd
 {

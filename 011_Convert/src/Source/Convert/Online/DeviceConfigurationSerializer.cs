@@ -44,7 +44,7 @@ namespace Calsatra.Convert.Online {
                 sw.Write(d.Id);
                 sw.Write(d.Type);
                 sw.Write((ushort)(d.Size / 2));
-                sw.Write(Calsatra.Common.PdTools.DateTimeToClock(d.StationTime));
+                sw.Write(Calsatra.Core.Common.PdTools.DateTimeToClock(d.StationTime));
                 sw.Write(d.StationId);
                 sw.Write(d.DeviceId);
                 sw.Write(d.Spare);
@@ -61,7 +61,7 @@ namespace Calsatra.Convert.Online {
                 sw.Write(d.Checksum);
 
                 b = ms.ToArray();
-                UInt16? checksum = Calsatra.Common.CalsatraChecksum.CalculateCalsatraChecksum(b, 0, b.Length - 2);
+                UInt16? checksum = Calsatra.Core.Common.CalsatraChecksum.CalculateCalsatraChecksum(b, 0, b.Length - 2);
                 if (checksum == null) {
                     throw new System.FormatException("Unable to calculate checksum for DeviceConfiguration.");
                 }
@@ -99,7 +99,7 @@ namespace Calsatra.Convert.Online {
                     throw new System.FormatException("Invalid size for DeviceConfiguration structure : " + data.Length + " (" + d.Size + ").");
                 }
 
-                d.StationTime = Calsatra.Common.PdTools.ClockToDateTime(br.ReadBytes(6), 0);
+                d.StationTime = Calsatra.Core.Common.PdTools.ClockToDateTime(br.ReadBytes(6), 0);
                 d.StationId = br.ReadUInt16();
                 d.DeviceId = br.ReadByte();
                 d.Spare = br.ReadByte();

@@ -21,7 +21,7 @@ namespace Calsatra.Convert.Online {
                 sw.Write(d.DeviceTypeId.Revision);
                 sw.Write(d.DeviceTypeId.Spare);
                 byte[] nameBytes = new byte[Calsatra.DataModels.Online.Device.NameSize];
-                Calsatra.Common.BinaryStructHelper.StringToFixedByteArray(d.Name, ref nameBytes);
+                Calsatra.Core.Common.BinaryStructHelper.StringToFixedByteArray(d.Name, ref nameBytes);
                 sw.Write(nameBytes);
                 sw.Write(d.ChannelIdx);
                 sw.Write((byte)d.ChannelType);

@@ -22,6 +22,31 @@ namespace Calsatra.DataModels.Pd {
         UInt16Ary = 0x81,
         UInt32Ary = 0x82,
         UInt64Ary = 0x83,
-        NODATA = 0xff
+        NODATA = 0xff,
+
+        // Short names used by Calsatra.Convert.Pd.DataTypeHelpers
+        C = Int8,
+        S = Int16,
+        I = Int32,
+        L = Int64,
+        F = Float32,
+        D = Float64,
+        Ch = Char,
+        B = UInt8,
+        U = UInt16,
+        V = UInt32,
+        W = UInt64,
+        VC = Int8Ary,
+        VS = Int16Ary,
+        VI = Int32Ary,
+        VL = Int64Ary,
+        VF = Float32Ary,
+        VD = Float64Ary,
+        AC = CharAry,
+        AB = UInt8Ary,
+        AU = UInt16Ary,
+        AV = UInt32Ary,
+        AW = UInt64Ary,
+        Null = NODATA
     }
 }

@@ -15,6 +15,18 @@ namespace Calsatra.DataModels.Pd {
         WaveBandEstimates = 0x61,
         WaveSpectrum = 0x62,
         WaveFourierCoef = 0x63,
-        CalsatraVariant = 0x67
+        CalsatraVariant = 0x67,
+
+        // Names the Calsatra.Convert serializers and SeaShow use for the ids above
+        ProfileNBeamsVelocity = AWACProfile,
+        EnhancedProfileStandard = AWACProfile,
+        Profile3Velocity = AQPProfiler_3Beams,
+        Profile2Velocity = AQPProfiler_2Beams,
+        Profile1Velocity = AQPProfiler_1Beams,
+        EnhancedProfileHR = 0x2A, // HR profile (HRProfileData in Calsatra.Core.Data.Pd.Models)
+        WaveData = WaveSample,
+        WaveDataSparse = WaveSampleSUV,
+        WaveStandard = WaveEstimates,
+        WaveBand = WaveBandEstimates
     }
 }

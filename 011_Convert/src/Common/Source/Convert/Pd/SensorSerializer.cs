@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Text;
 using Calsatra.Common;
+using Calsatra.Core.Common;
 
 namespace Calsatra.Convert.Pd {
     public static class SensorSerializer {
@@ -35,7 +36,7 @@ namespace Calsatra.Convert.Pd {
                 throw new System.FormatException("Invalid size for SensorData structure : " + data.Length + " (" + structSize + ").");
             }
 
-            DateTime? ts = Calsatra.Common.PdTools.ClockToDateTime(data, 4);
+            DateTime? ts = Calsatra.Core.Common.PdTools.ClockToDateTime(data, 4);
             if (ts == null) {
                 throw new System.FormatException("Invalid timestamp for SensorData structure.");
             }
@@ -59,7 +60,7 @@ namespace Calsatra.Convert.Pd {
 
             if ((analogs & Calsatra.DataModels.Pd.PdAnalogs.Analog2) != 0) {
                 s.Analog[1] = BitConverter.ToUInt16(data, 16);
-                s.SoundSpeed = PdTools.CalculateSoundspeed(salinity, s.Temperature ?? 0.0, s.Pressure ?? 0.0);
+                s.SoundSpeed = PdTools.CalculateSoundspeed((float)salinity, (float)(s.Temperature ?? 0.0), (float)(s.Pressure ?? 0.0));
             } else {
                 s.Analog[1] = null;
                 s.SoundSpeed = BitConverter.ToUInt16(data, 16) * 0.1; // sensor.iq.analog.ad[1]

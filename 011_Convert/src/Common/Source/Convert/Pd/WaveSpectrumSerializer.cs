@@ -35,7 +35,7 @@ namespace Calsatra.Convert.Pd {
                 throw new System.FormatException("Invalid size for WaveSpectrumData structure : " + data.Length + " (" + structSize + ").");
             }
 
-            DateTime? ts = Calsatra.Common.PdTools.ClockToDateTime(data, 4);
+            DateTime? ts = Calsatra.Core.Common.PdTools.ClockToDateTime(data, 4);
             if (ts == null) {
                 throw new System.FormatException("Invalid timestamp for WaveSpectrumData structure.");
             }
