@@ -16,6 +16,27 @@ namespace Calsatra.AD2CP.Shared
 		private bool m_bIceFirmware;
 		private bool m_dirty;
 
+		public unsafe BBPShared()
+		{
+			m_pPlanCfg = (t_planSettings*)NewCleared(sizeof(t_planSettings) * 2);
+			m_pAvgCfg = (t_avgSettings*)NewCleared(sizeof(t_avgSettings) * 2);
+			m_pBurstCfg = (t_burstSettings*)NewCleared(sizeof(t_burstSettings) * 2);
+			m_pBurstHrCfg = (t_burstHRSettings*)NewCleared(sizeof(t_burstHRSettings) * 2);
+			m_pEchoCfg = (_EchoSettings*)NewCleared(sizeof(_EchoSettings) * 2);
+			m_pBTrackCfg = (t_bottonTrackSettings*)NewCleared(sizeof(t_bottonTrackSettings) * 2);
+			m_pAlternateCfg = (t_alternateSettings*)NewCleared(sizeof(t_alternateSettings));
+			m_pMemResult = (t_resultMemory*)NewCleared(sizeof(t_resultMemory));
+			m_pPowerResult = (t_resultPower*)NewCleared(sizeof(t_resultPower));
+			m_dirty = true;
+		}
+
+		private static unsafe void* NewCleared(int size)
+		{
+			void* block = Module1.@new((uint)size);
+			new System.Span<byte>(block, size).Clear();
+			return block;
+		}
+
 		private unsafe void Disposenative()
 		{
 			Module1.delete((void*)m_pPlanCfg);
@@ -294,9 +315,65 @@ namespace Calsatra.AD2CP.Shared
 			return Module1.calcActualAI(freq, desiredAI, nPings, cellSize, nCells, blankingDistance, mux, nBeams, bAlti, bIce, burst, nEchograms, bPulseCompEnb, MIBURST);
 		}
 
-		public static float GetMaxProfRange(int freq, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool hr)
+		public static float GetMaxProfRange(int freq, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool hr = false)
 		{
 			return Module1.fGetMaxProfRange(freq, hr);
+		}
+
+		public static unsafe float GetVelRangeAverage(float velocityRange)
+		{
+			float average, burst4, burstVertical;
+			Module1.calculateVR(velocityRange, &average, &burst4, &burstVertical);
+			return average;
+		}
+
+		public static unsafe float GetVelRangeBurst4(float velocityRange)
+		{
+			float average, burst4, burstVertical;
+			Module1.calculateVR(velocityRange, &average, &burst4, &burstVertical);
+			return burst4;
+		}
+
+		public static unsafe float GetVelRangeBurstVertical(float velocityRange)
+		{
+			float average, burst4, burstVertical;
+			Module1.calculateVR(velocityRange, &average, &burst4, &burstVertical);
+			return burstVertical;
+		}
+
+		public static unsafe int CalcNpings(float cellSize, float velocityRange, float velocityPrecision, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool broadBand, float snr, float freq, float soundSpeed, int nBeams)
+		{
+			double bandwidthFactor = broadBand ? 0.25 : 0.0625;
+			float singlePingStd;
+			return (int)Module1.calcNpings(cellSize, velocityRange, velocityPrecision, (float)bandwidthFactor, snr, freq * 1000f, soundSpeed, nBeams, &singlePingStd);
+		}
+
+		public static unsafe float CalcBeamVelocityPrecision(float cellSize, float velocityRange, int nPings, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool broadBand, float snr, float freq, float soundSpeed, int nBeams)
+		{
+			double bandwidthFactor = broadBand ? 0.25 : 0.0625;
+			float singlePingStd;
+			return Module1.calcBeamVelocityPrecision(cellSize, velocityRange, (uint)nPings, (float)bandwidthFactor, snr, freq * 1000f, soundSpeed, nBeams, &singlePingStd);
+		}
+
+		// Burst intervals the 100 kHz instrument accepts: its echograms share the ping cycle with the average, so the
+		// interval is a whole number of that cycle (avgInterval, the minimum average interval, 0 without average;
+		// nEchograms seconds alone; at least 6 s with pulse compression, as calcMinAI), up to one hour.
+		// Other frequencies have no such rule: the list is empty, which the callers read as "any interval".
+		public static System.Collections.Generic.List<ushort> GetValidMiBurst(int freq, int avgInterval, int nEchograms, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool bPulseCompEnb)
+		{
+			var valid = new System.Collections.Generic.List<ushort>();
+			if (freq != 100)
+				return valid;
+
+			int step = avgInterval > 0 ? avgInterval : nEchograms;
+			if (bPulseCompEnb && step < 6)
+				step = 6;
+			if (step < 1)
+				step = 1;
+
+			for (int interval = step; interval <= 3600; interval += step)
+				valid.Add((ushort)interval);
+			return valid;
 		}
 
 		public static int GetBeamAngle(int freq)

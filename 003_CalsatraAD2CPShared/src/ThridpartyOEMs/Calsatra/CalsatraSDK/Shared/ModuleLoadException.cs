@@ -5,17 +5,27 @@ using System.Runtime.ConstrainedExecution;
 using System.Runtime.InteropServices;
 using System.Security;
 using System.Threading;
+#if CRT_MODULE_INIT // namespace of the C runtime start-up helpers, not in the tree
 using b;
+#endif
 
 internal static partial class Module1
 {
+#if CRT_MODULE_INIT // non-generic Progress of the C runtime is not in the tree
     [FixedAddressValueType] internal static Progress initProgress1;
+#endif
     [FixedAddressValueType] internal static int uninitializeStarted;
+#if CRT_MODULE_INIT // non-generic Progress of the C runtime is not in the tree
     [FixedAddressValueType] internal static Progress initProgress2;
+#endif
     [FixedAddressValueType] internal static int domainInitialized;
+#if CRT_MODULE_INIT // non-generic Progress of the C runtime is not in the tree
     [FixedAddressValueType] internal static Progress initProgress3;
+#endif
     [FixedAddressValueType] internal static bool startupFlag;
+#if CRT_MODULE_INIT // non-generic Progress of the C runtime is not in the tree
     [FixedAddressValueType] internal static Progress initProgress4;
+#endif
     [FixedAddressValueType] internal static unsafe delegate*<void>* __onexitend_app_domain;
     [FixedAddressValueType] internal static unsafe void* lockHandle;
     [FixedAddressValueType] internal static int lockRefCount;
@@ -24,18 +34,20 @@ internal static partial class Module1
 
     [DllImport("KERNEL32.dll", EntryPoint = "DecodePointer")][SuppressUnmanagedCodeSecurity][SecurityCritical][ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)] public static extern unsafe void* DecodePointer(void* _Ptr);
     [DllImport("KERNEL32.dll", EntryPoint = "EncodePointer")][SuppressUnmanagedCodeSecurity][SecurityCritical][ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)] public static extern unsafe void* EncodePointer(void* _Ptr);
-    [MethodImpl(MethodImplOptions.Unmanaged)][DllImport("", EntryPoint = "fminf", SetLastError = true, CallingConvention = CallingConvention.Cdecl)][SuppressUnmanagedCodeSecurity] internal static extern float fminf(float p0, float p1);
-    [MethodImpl(MethodImplOptions.Unmanaged)][DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)][SuppressUnmanagedCodeSecurity] internal static extern double ldexp(double p0, int p1);
-    [MethodImpl(MethodImplOptions.Unmanaged)][DllImport("", EntryPoint = "fmax", SetLastError = true, CallingConvention = CallingConvention.Cdecl)][SuppressUnmanagedCodeSecurity] internal static extern double fmax(double p0, double p1);
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity] internal static extern unsafe void* newArray(uint p0);
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity] internal static extern unsafe void delete(void* p0);
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity] internal static extern unsafe void* @new(uint p0);
+    internal static float fminf(float p0, float p1) => MathF.Min(p0, p1);
+    internal static double ldexp(double p0, int p1) => Math.ScaleB(p0, p1);
+    internal static double fmax(double p0, double p1) => Math.Max(p0, p1);
+    internal static unsafe void* newArray(uint p0) => Marshal.AllocHGlobal((nint)p0).ToPointer();
+    internal static unsafe void delete(void* p0) => Marshal.FreeHGlobal((nint)p0);
+    internal static unsafe void* @new(uint p0) => Marshal.AllocHGlobal((nint)p0).ToPointer();
+#if CRT_MODULE_INIT // C runtime imports with no library or no body (the type would not load); the math uses none of them
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity] internal static extern unsafe void* _getFiberPtrId();
     [MethodImpl(MethodImplOptions.Unmanaged)][DllImport("", EntryPoint = "_cexit", SetLastError = true, CallingConvention = CallingConvention.Cdecl)][SuppressUnmanagedCodeSecurity] internal static extern void _cexit();
     [MethodImpl(MethodImplOptions.Unmanaged)][DllImport("", EntryPoint = "Sleep", SetLastError = true, CallingConvention = CallingConvention.StdCall)][SuppressUnmanagedCodeSecurity] internal static extern void Sleep(uint p0);
     [MethodImpl(MethodImplOptions.Unmanaged)][DllImport("", EntryPoint = "abort", SetLastError = true, CallingConvention = CallingConvention.Cdecl)][SuppressUnmanagedCodeSecurity] internal static extern void abort();
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity] internal static extern void __security_init_cookie();
     [MethodImpl(MethodImplOptions.Unmanaged)][DllImport("", EntryPoint = "" + "__" + ("__" + "__" + "__" + "__" + "__" + "__" + "__" + "__" + "__" + "__" + "__" + "__" + "__" + "__" + "__" + "__" + "__" + "__" + "__" + "F" + "ra" + "me" + "" + "Unwi" + "" + "n" + "" + "dFilt" + "er" + ""), SetLastError = true, CallingConvention = CallingConvention.Cdecl)][SuppressUnmanagedCodeSecurity] internal static extern unsafe int __FrameUnwindFilter(_EXCEPTION_POINTERS* p0);
+#endif
 
     internal static float ceilf(float _X) => (float)Math.Ceiling(_X);
 
@@ -2519,6 +2531,7 @@ internal static partial class Module1
         }
     }
 
+#if CRT_MODULE_INIT // C runtime load errors: use the undefined ModuleLoadException, ModuleUninitializer, _GUID
     internal static void ThrowNestedModuleLoadException(
         Exception innerException,
         Exception nestedException) =>
@@ -2545,6 +2558,7 @@ internal static partial class Module1
         var reason = __scrt_native_dllmain_reason;
         return reason != 0 && reason != 1;
     }
+#endif
 
     [SecuritySafeCritical]
     internal static unsafe int KeepAliveCallback(void* cookie)
@@ -2553,6 +2567,7 @@ internal static partial class Module1
         return 0;
     }
 
+#if CRT_MODULE_INIT // C runtime state: uses the undefined CRT members da, db, bg, bn, be
     [SecuritySafeCritical]
     [return: MarshalAs(UnmanagedType.I1)]
     internal static bool NeedsUnload() => da() && !bg || db() && !bn && __scrt_current_native_startup_state == default;
@@ -2562,6 +2577,7 @@ internal static partial class Module1
     {
         return be;
     }
+#endif
 
     internal static void ResetDomainInitialized()
     {
@@ -2578,6 +2594,7 @@ internal static partial class Module1
         startupFlag = false;
     }
 
+#if CRT_MODULE_INIT // C runtime module start-up: uses the undefined types Progress, LanguageSupport, w and the CRT members bh, bk, dt, dw
     internal static void ResetInitProgress4()
     {
         initProgress4 = default;
@@ -2768,6 +2785,7 @@ internal static partial class Module1
         *(int*)c = (int)h;
         return c;
     }
+#endif
 
     [DebuggerStepThrough]
     [SecurityCritical]
@@ -2782,6 +2800,7 @@ internal static partial class Module1
         return null;
     }
 
+#if CRT_MODULE_INIT // C runtime lock and atexit lists: use the undefined CRT members ei, ej, ek, bx, cc, bz and ThisModule
     [SecurityCritical]
     [DebuggerStepThrough]
     internal static unsafe void SetLockObject(object value)
@@ -2992,4 +3011,5 @@ internal static partial class Module1
         var functionPointer = methodHandle.GetFunctionPointer();
         return (delegate*<void*>)functionPointer.ToPointer();
     }
+#endif
 }
