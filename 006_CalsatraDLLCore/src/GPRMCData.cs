@@ -34,6 +34,24 @@ namespace Calsatra.Core.Nmea.GP
         {
         }
 
+        protected override TokenList ToTokenList(GprmcData data)
+        {
+            var retval = new TokenList();
+            retval.Add(Identifier);
+            retval.Add("{0:hhmmss\\.fff}", data.UtcTime);
+            retval.Add("{0}", (char)data.Validity);
+            retval.Add("{0:00}{1:00.0000000}", Math.Abs((int)data.Latitude.Degrees), Math.Abs(data.Latitude.Minutes));
+            retval.Add("{0}", data.Latitude.Direction);
+            retval.Add("{0:000}{1:00.0000000}", Math.Abs((int)data.Longitude.Degrees), Math.Abs(data.Longitude.Minutes));
+            retval.Add("{0}", data.Longitude.Direction);
+            retval.Add("{0:0.0##}", data.GroundSpeedInKnots);
+            retval.Add("{0:0.0##}", data.Course);
+            // date, magnetic variation and its direction are not held
+            while (retval.Count < 12)
+                retval.Add(string.Empty);
+            return retval;
+        }
+
         protected override GprmcData ParseTokens(IList<string> tokens)
         {
             var retval = new GprmcData();

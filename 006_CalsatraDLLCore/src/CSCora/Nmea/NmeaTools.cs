@@ -12,7 +12,7 @@ namespace Calsatra.Core.Nmea
             return string.Format("{0:X2}", ret);
         }
 
-        public static bool IsValidChecksumOnNmea(string s)
+        public static bool IsValidChecksumOnNmea(this string s)
         {
             if (s.Length > 4)
             {
@@ -36,7 +36,7 @@ namespace Calsatra.Core.Nmea
             return false;
         }
 
-        public static string GetInnerNmeaContent(string s, string nmeaId)
+        public static string GetInnerNmeaContent(this string s, string nmeaId)
         {
             if (s.Length < nmeaId.Length)
             {
@@ -55,7 +55,7 @@ namespace Calsatra.Core.Nmea
             return s.Substring(0, ast);
         }
 
-        public static string ToNmeaWoEol(string innerNmeaContentWithoutChecksumAndDollar, bool withChecksum)
+        public static string ToNmeaWoEol(this string innerNmeaContentWithoutChecksumAndDollar, bool withChecksum)
         {
             return "$" + innerNmeaContentWithoutChecksumAndDollar +
                 (withChecksum ? "*" + CalNmeaChecksum(innerNmeaContentWithoutChecksumAndDollar) : "");

@@ -5,13 +5,13 @@ using System.Xml;
 using System.Xml.Schema;
 using System.Xml.Serialization;
 
-namespace Calsatra.Core.Data
+namespace Calsatra.Core.Common
 {
     /// <summary>
     /// Provides a <see cref="System.TimeSpan"/> representation of a Calsatra Timespan structure.
     /// </summary>
     [TypeConverter(typeof(TimeSpanTypeConverter))]
-    public struct TimeSpan : IXmlSerializable
+    public struct XmlTimeSpan : IXmlSerializable
     {
         #region Fields
         private System.TimeSpan _value;
@@ -19,23 +19,23 @@ namespace Calsatra.Core.Data
 
         #region Conversion methods
         /// <summary>
-        /// Converts a <see cref="System.TimeSpan"/> structure into an instance of <see cref="Calsatra.Core.Data.TimeSpan"/>.
+        /// Converts a <see cref="System.TimeSpan"/> structure into an instance of <see cref="XmlTimeSpan"/>.
         /// </summary>
         /// <param name="value">The standard time span to be converted.</param>
-        /// <returns>An instance of <see cref="Calsatra.Core.Data.TimeSpan"/>.</returns>
-        public static implicit operator TimeSpan(System.TimeSpan value)
+        /// <returns>An instance of <see cref="XmlTimeSpan"/>.</returns>
+        public static implicit operator XmlTimeSpan(System.TimeSpan value)
         {
-            return new TimeSpan()
+            return new XmlTimeSpan()
             {
                 _value = value
             };
         }
         /// <summary>
-        /// Converts a <see cref="Calsatra.Core.Data.TimeSpan"/> structure into an instance of <see cref="System.TimeSpan"/>.
+        /// Converts a <see cref="XmlTimeSpan"/> structure into an instance of <see cref="System.TimeSpan"/>.
         /// </summary>
         /// <param name="value">The Calsatra time span to be converted.</param>
         /// <returns>An instance of <see cref="System.TimeSpan"/>.</returns>
-        public static implicit operator System.TimeSpan(TimeSpan value)
+        public static implicit operator System.TimeSpan(XmlTimeSpan value)
         {
             return value._value;
         }
@@ -47,9 +47,9 @@ namespace Calsatra.Core.Data
         /// </summary>
         /// <param name="input">A string that contains a TimeSpan value.</param>
         /// <returns>Calsatra TimeSpan structure</returns>
-        public static TimeSpan Parse(string input)
+        public static XmlTimeSpan Parse(string input)
         {
-            return (TimeSpan)System.TimeSpan.Parse(input);
+            return (XmlTimeSpan)System.TimeSpan.Parse(input);
         }
 
         /// <summary>
@@ -58,9 +58,9 @@ namespace Calsatra.Core.Data
         /// <param name="input">A string that contains a TimeSpan value.</param>
         /// <param name="formatProvider">The format provider.</param>
         /// <returns>Calsatra TimeSpan structure</returns>
-        public static TimeSpan Parse(string input, IFormatProvider formatProvider)
+        public static XmlTimeSpan Parse(string input, IFormatProvider formatProvider)
         {
-            return (TimeSpan)System.TimeSpan.Parse(input, formatProvider);
+            return (XmlTimeSpan)System.TimeSpan.Parse(input, formatProvider);
         }
 
         /// <summary>
@@ -80,9 +80,9 @@ namespace Calsatra.Core.Data
         /// </summary>
         /// <param name="ts">A Calsatra time.</param>
         /// <returns> A Calsatra time whose value is the sum of the values of this instance and ts</returns>
-        public TimeSpan Add(TimeSpan ts)
+        public XmlTimeSpan Add(XmlTimeSpan ts)
         {
-            return (TimeSpan)_value.Add(ts);
+            return (XmlTimeSpan)_value.Add(ts);
         }
 
         /// <summary>
@@ -92,9 +92,9 @@ namespace Calsatra.Core.Data
         /// <param name="ts">A Calsatra time.</param>
         /// <returns>A Calsatra time whose value is the result of the value of this instance minus 
         /// the value of ts</returns>
-        public TimeSpan Subtract(TimeSpan ts)
+        public XmlTimeSpan Subtract(XmlTimeSpan ts)
         {
-            return (TimeSpan)_value.Subtract(ts);
+            return (XmlTimeSpan)_value.Subtract(ts);
         }
 
         /// <summary>
@@ -103,9 +103,9 @@ namespace Calsatra.Core.Data
         /// </summary>
         /// <returns>A Calsatra time whose value is the absolute value of the current
         /// Calsatra time.</returns>
-        public TimeSpan Duration()
+        public XmlTimeSpan Duration()
         {
-            return (TimeSpan)_value.Duration();
+            return (XmlTimeSpan)_value.Duration();
         }
 
         /// <summary>
@@ -114,9 +114,9 @@ namespace Calsatra.Core.Data
         /// </summary>
         /// <returns>A Calsatra time whose value is the negated value of the current
         /// Calsatra time.</returns>
-        public TimeSpan Negate()
+        public XmlTimeSpan Negate()
         {
-            return (TimeSpan)_value.Negate();
+            return (XmlTimeSpan)_value.Negate();
         }
         #endregion
 
@@ -231,9 +231,9 @@ namespace Calsatra.Core.Data
         public override object ConvertTo(ITypeDescriptorContext context, CultureInfo culture, 
             object value, Type destinationType)
         {
-            if (destinationType == typeof(string) && value is TimeSpan)
+            if (destinationType == typeof(string) && value is XmlTimeSpan)
             {
-                System.TimeSpan innerSpan = ((TimeSpan)value).AsSysTimespan();
+                System.TimeSpan innerSpan = ((XmlTimeSpan)value).AsSysTimespan();
                 return base.ConvertTo(context, culture, innerSpan, destinationType);
             }
 

@@ -8,6 +8,11 @@ namespace Calsatra.Core.Data.Models
         Ad2cpType = 0x03,
         EcoType = 0x04,
         AwacType = 0x05,
-        LcadcpType = 0x06
+        LcadcpType = 0x06,
+
+        // Paradopp blocks: the Pd block reader tags its blocks PcdTel, its readers test them as BaseData
+        PcdTel = PdType,
+        BaseData = PdType,
+        Instrument = PdType
     }
 }

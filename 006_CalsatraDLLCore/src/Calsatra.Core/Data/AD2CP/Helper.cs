@@ -13,7 +13,7 @@ namespace Calsatra.Core.Data.AD2CP
             return CalsatraChecksum.CalculateCalsatraChecksum(data, index, size).Value;
         }
 
-        internal static ushort SetBitRange<T>(ushort valueToMod, int startIndex, int endIndex, T rangeValueToAssign)
+        internal static ushort SetBitRange<T>(this ushort valueToMod, int startIndex, int endIndex, T rangeValueToAssign)
         {
             var maxValue = (ushort)((1 << ((endIndex - startIndex) + 1)) - 1);
             if (Convert.ToUInt16(rangeValueToAssign) > maxValue) throw new Exception("Value To Large For Range");

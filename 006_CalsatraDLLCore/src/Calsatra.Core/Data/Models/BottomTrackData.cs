@@ -44,7 +44,7 @@ namespace Calsatra.Core.Data.Models
         /// <param name="amp">if set to <c>true</c> [amp].</param>
         /// <param name="corr">if set to <c>true</c> [corr].</param>
         /// <param name="aux">if set to <c>true</c> [aux].</param>
-        public void InitBeams(bool vel, bool dist, bool fom, bool dvl, bool map, bool window, bool amp, bool corr, bool aux)
+        public void InitBeams(bool vel, bool dist, bool fom, bool dvl = false, bool map = false, bool window = false, bool amp = false, bool corr = false, bool aux = false)
         {
             Blanking = new float?[NBeams];
             if (vel)

@@ -4,7 +4,6 @@ using Common.Logging;
 using Calsatra.Core.Data.AD2CP.Serializer;
 using Calsatra.Core.Data.BlockDecoder;
 using Calsatra.Core.Data.Models;
-using Calsatra.Core.Utilities;
 
 namespace Calsatra.Core.Data.AD2CP.BlockDecoder
 {

@@ -121,8 +121,8 @@ namespace Calsatra.Core.Data.AD2CP.Serializer
            var ststruct = new AltimeterStruct()
             {
                 distanceLE = burstdata.ProfileData.AltimeterDistanceLE ?? default(float),
-                qualityLE = burstdata.ProfileData.AltimeterQualityLE ?? default(float),
-                status = burstdata.ProfileData.AltimeterStatus ?? default(uint)
+                qualityLE = (ushort)(burstdata.ProfileData.AltimeterQualityLE ?? default(float)),
+                status = (ushort)(burstdata.ProfileData.AltimeterStatus ?? default(uint))
             };
             return ststruct.StructureToByteArray();
         }

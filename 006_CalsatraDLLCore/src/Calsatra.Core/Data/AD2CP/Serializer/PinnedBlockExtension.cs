@@ -11,7 +11,7 @@ namespace Calsatra.Core.Data.AD2CP.Serializer
             return new PinnedObjectWrapper(data.Data);
         }
 
-        public static PinnedObjectWrapper PinBlock(byte[] data)
+        public static PinnedObjectWrapper PinBlock(this byte[] data)
         {
             return new PinnedObjectWrapper(data);
         }

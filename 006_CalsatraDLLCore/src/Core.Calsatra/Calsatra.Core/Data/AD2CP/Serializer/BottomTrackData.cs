@@ -1,9 +1,7 @@
 using System;
 using Calsatra.Core.Common;
 using Calsatra.Core.Data.AD2CP.Models;
-using Calsatra.Core.Data.AD2CP.Serializer.Extended;
 using Calsatra.Core.Data.Models;
-using Calsatra.Core.Extentions;
 
 namespace Calsatra.Core.Data.AD2CP.Serializer
 {

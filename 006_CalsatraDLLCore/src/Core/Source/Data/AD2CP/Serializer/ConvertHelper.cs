@@ -18,7 +18,7 @@ namespace Calsatra.Core.Data.AD2CP.Serializer
                 data[offset + 4], data[offset + 5], BitConverter.ToUInt16(data, offset + 6) * 10, dateTimeKind);
         }
 
-        public static DateTime GetDateTime(this AD2CP.Models.ProfileStructV3 data, DateTimeKind dateTimeKind)
+        public static DateTime GetDateTime(this AD2CP.Models.ProfileStructV3 data, DateTimeKind dateTimeKind = DateTimeKind.Unspecified)
         {
             return new DateTime(data.year + 1900, data.month + 1, data.day, data.hour, data.minute, data.seconds,
                 data.microSeconds100 / 10, dateTimeKind).AddMicroseconds((data.microSeconds100 % 10) * 100);
@@ -30,13 +30,13 @@ namespace Calsatra.Core.Data.AD2CP.Serializer
                 data.microSeconds100 / 10, dateTimeKind).AddMicroseconds((data.microSeconds100 % 10) * 100);
         }
 
-        public static DateTime GetDateTime(this AD2CP.Models.ProfileStructV5 data, DateTimeKind dateTimeKind)
+        public static DateTime GetDateTime(this AD2CP.Models.ProfileStructV5 data, DateTimeKind dateTimeKind = DateTimeKind.Unspecified)
         {
             return new DateTime(data.year + 1900, data.month + 1, data.day, data.hour, data.minute, data.seconds,
                 data.microSeconds100 / 10, dateTimeKind).AddMicroseconds((data.microSeconds100 % 10) * 100);
         }
 
-        public static DateTime GetDateTime(this AD2CP.Models.ProfileStructV7 data, DateTimeKind dateTimeKind)
+        public static DateTime GetDateTime(this AD2CP.Models.ProfileStructV7 data, DateTimeKind dateTimeKind = DateTimeKind.Unspecified)
         {
             return new DateTime(data.year + 1900, data.month + 1, data.day, data.hour, data.minute, data.seconds,
                 data.microSeconds100 / 10, dateTimeKind).AddMicroseconds((data.microSeconds100 % 10) * 100);
@@ -395,7 +395,7 @@ namespace Calsatra.Core.Data.AD2CP.Serializer
             return new InstrumentError
             {
                 Error = (InstrumentErrorTypes)(data.error & 0xFFFF),
-                UnderlyingError = (data.error & 0xFFFF)
+                UnderlyingError = (uint)(data.error & 0xFFFF)
             };
         }
 
@@ -466,7 +466,7 @@ namespace Calsatra.Core.Data.AD2CP.Serializer
                 data.microSeconds100 / 10, dateTimeKind).AddMicroseconds((data.microSeconds100 % 10) * 100);
         }
 
-        public static DateTime GetDateTime(this AD2CP.Models.RawEchoSounderStructV1 data, DateTimeKind dateTimeKind)
+        public static DateTime GetDateTime(this AD2CP.Models.RawEchoSounderStructV1 data, DateTimeKind dateTimeKind = DateTimeKind.Unspecified)
         {
             return new DateTime(data.year + 1900, data.month + 1, data.day, data.hour, data.minute, data.seconds, data.microSeconds100 / 10, dateTimeKind).AddMicroseconds((data.microSeconds100 % 10) * 100);
         }

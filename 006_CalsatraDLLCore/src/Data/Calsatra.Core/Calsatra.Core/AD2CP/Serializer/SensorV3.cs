@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.InteropServices;
-using Core.Data.Library.Serializer;
 using Calsatra.Core.Common;
 using Calsatra.Core.Data;
 using Calsatra.Core.Data.AD2CP.Models;

@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.InteropServices;
-using Calsatra.Core.Common.Extensions;
 using Calsatra.Core.Data.AD2CP.Models;
 using Calsatra.Core.Data.Models;
 

@@ -1,5 +1,4 @@
 using System;
-using Calsatra.Core.Common.Extensions;
 using Calsatra.Core.Data.AD2CP.Models;
 using Calsatra.Core.Data.Models;
 
