@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using Common.Logging;
-using Calsatra.Driver.Exceptions;
 using Calsatra.Driver.Link;
 using System.Threading.Tasks;
 using System.Threading;

@@ -1,7 +1,6 @@
 // Calsatra.Driver.AD2CP.SEC/ISECDriver.cs
 
 using Calsatra.Driver.AD2CP.Common;
-using Calsatra.Driver.Exceptions;
 using Calsatra.Driver.Link;
 using System;
 using System.IO;

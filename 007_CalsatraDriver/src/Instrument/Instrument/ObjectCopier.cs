@@ -12,7 +12,7 @@ namespace Calsatra.Driver.AD2CP.Instrument
         /// <summary>
         /// Performs a deep Copy of the object via serialization.
         /// </summary>
-        public static T Clone<T>(T source)
+        public static T Clone<T>(this T source)
         {
             if (!typeof(T).IsSerializable)
             {

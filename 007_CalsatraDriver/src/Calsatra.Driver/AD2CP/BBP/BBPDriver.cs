@@ -9,7 +9,6 @@ using Calsatra.Driver.AD2CP.Parser.Command;
 using Calsatra.Driver.Link;
 using System.Linq;
 using Calsatra.Driver.AD2CP.Instrument;
-using Calsatra.Driver.AD2CP.Parser.ADP;
 using System.Collections.Generic;
 
 namespace Calsatra.Driver.AD2CP.BBP
@@ -46,7 +45,7 @@ namespace Calsatra.Driver.AD2CP.BBP
         
         public BBPDriver(ILink link, BBPProtocol bbpProtocol, int timeoutInSeconds = 10)
         {
-            protocol.ReadTimeout = TimeSpan.FromSeconds(timeoutInSeconds);
+            protocol.ReadTimeout = bbpProtocol.ReadTimeout = TimeSpan.FromSeconds(timeoutInSeconds);
             Cmd = new BBPCommandDriver(link, bbpProtocol);
             this.link = link;
             link.OnConnected += link_OnConnected;

@@ -251,7 +251,7 @@ namespace Calsatra.Driver.AD2CP.DataModel
         public TmBottomTrackConfig()
         {
             Enable = false;
-            CoordSystem = CoordinateSystem.Enu;
+            CoordSystem = CoordinateSystem.ENU;
             FileOutputEnabled = true;
             SerialOutputEnabled = false;
             DataFormat = 100;

@@ -22,7 +22,7 @@ namespace Calsatra.Driver.AD2CP.DataModel
             StoreVelocity = true;
             StoreAmplitude = true;
             StoreCorrelation = true;
-            CoordSystem = CoordinateSystem.Enu;
+            CoordSystem = CoordinateSystem.ENU;
             FileOutputEnabled = true;
             SerialOutputEnabled = false;
             DataFormat = 100;

@@ -3,6 +3,7 @@ using System;
 
 namespace Calsatra.Driver.Link
 {
+#if false // stale copy, not compiled; the kept copy is Calsatra.Driver/Link/RawDataEventArgs.cs
     public class RawDataEventArgs : EventArgs
     {
         public RawDataEventArgs(Byte[] data)
@@ -43,6 +44,8 @@ namespace Calsatra.Driver.Link
         }
         public int Length { get { return Data.Length; } }
     }
+#endif
+
 
     /// <summary>
     /// Interface IEventedStream

@@ -11,6 +11,7 @@ namespace Calsatra.Driver.Link
         Disconnected
     }
 
+#if false // stale copy, not compiled; the kept copy is Calsatra.Driver/Link/LinkStateChangeEventArgs.cs
     public class LinkStateChangeEventArgs : EventArgs
     {
         public LinkStateChangeEventArgs(LinkStateChangeType changeType, ILink link, string message)
@@ -24,6 +25,8 @@ namespace Calsatra.Driver.Link
         public ILink BaseLink { get; set; }
         public string Message { get; set; }
     }
+#endif
+
     public interface ILink : IEventedStream, IDisposable
     {
         event EventHandler<LinkStateChangeEventArgs> OnConnecting;

@@ -15,6 +15,7 @@ namespace Calsatra.Driver.Link
         Disconnected
     }
 
+#if false // stale copy, not compiled; the kept copy is Calsatra.Driver/Link/LinkServerNotificationArgs.cs
     public class LinkServerNotificationArgs : EventArgs
     {
         public LinkServerNotificationArgs(LinkServerNotficationType nt, string msg)
@@ -33,6 +34,8 @@ namespace Calsatra.Driver.Link
             set;
         }
     }
+#endif
+
     /// <summary>
     /// Interface ILinkServer
     /// </summary>

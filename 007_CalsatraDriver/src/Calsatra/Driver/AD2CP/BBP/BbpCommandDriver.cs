@@ -10,7 +10,6 @@ using System.Text;
 using System.Globalization;
 using System.Net;
 using Calsatra.Core.Common;
-using Calsatra.Driver.AD2CP.Parser.Tokenizer;
 
 namespace Calsatra.Driver.AD2CP.BBP
 {
@@ -1862,7 +1861,7 @@ namespace Calsatra.Driver.AD2CP.BBP
                 var command = (this.Link is SerialPortLink)
                             ? CommandBuilder.SerialPortBreak()
                             : CommandBuilder.Break();
-                var bCommand = protocol.TryBreak(connection, command, retries: 1, delayMs: 100);
+                var bCommand = protocol.TryBreak(connection, command, retries: 1, sleep: 100);
                 return ((bCommand == CommandResult.Ok) || (bCommand == CommandResult.Confirm) || (bCommand == CommandResult.Error));
             }
         }
@@ -1874,7 +1873,7 @@ namespace Calsatra.Driver.AD2CP.BBP
                 var command = (this.Link is SerialPortLink)
                             ? CommandBuilder.SerialPortBreak()
                             : CommandBuilder.Break();
-                res = protocol.TryBreak(connection, command, retries: 1, delayMs: 100);
+                res = protocol.TryBreak(connection, command, retries: 1, sleep: 100);
                 return ((res == CommandResult.Ok) || (res == CommandResult.Confirm) || (res == CommandResult.Error));
             }
         }

@@ -2,12 +2,16 @@ using System;
 using System.ComponentModel.DataAnnotations;
 using System.Reflection;
 using Calsatra.Driver.AD2CP.DataModel;
-using Calsatra.Driver.Message;
 
 namespace Calsatra.Driver.AD2CP.Parser.Command
 {
     public class CommandBuilder
     {
+        /// <summary>
+        /// Line end of a command sent to the instrument.
+        /// </summary>
+        public const string NEW_LINE = "\r\n";
+
         /// <summary>
         /// Build a set command from a string
         /// </summary>

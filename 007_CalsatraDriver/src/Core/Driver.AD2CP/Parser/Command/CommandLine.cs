@@ -90,6 +90,14 @@ namespace Calsatra.Driver.AD2CP.Parser.Command
         }
 
         /// <summary>
+        /// Parse a named KEY=VALUE command line.
+        /// </summary>
+        public static CommandLine Parse(string line)
+        {
+            return Parse(line, ParamSyntaxType.KeyValue);
+        }
+
+        /// <summary>
         /// Parse command line. This is done in stages.
         /// 
         /// If we have string value tokens, we have to do this in two stages.

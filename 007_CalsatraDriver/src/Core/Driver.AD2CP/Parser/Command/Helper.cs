@@ -2,7 +2,6 @@ using System;
 using System.Reflection;
 using Calsatra.Core.Common;
 using Calsatra.Driver.AD2CP.DataModel;
-using Calsatra.Driver.AD2CP.ErrorStatus;
 
 namespace Calsatra.Driver.AD2CP.Parser.Command
 {

@@ -4,8 +4,8 @@ namespace Calsatra.Driver.AD2CP.Validator
 {
     public enum BorderType
     {
-        Low,
-        Up
+        Lower,
+        Upper
     }
 
     public enum GenericRangeType

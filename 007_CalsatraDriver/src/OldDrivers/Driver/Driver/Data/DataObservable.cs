@@ -15,7 +15,7 @@ namespace Calsatra.Driver.Data
     public class DataObservable: Observable<BaseData>
     {
         private readonly ILog log = LogManager.GetLogger(typeof(DataObservable));
-        private static readonly DataBlockType Unknown = new DataBlockType(MainType.Ascii, 0, 0);
+        private static readonly DataBlockType Unknown = new DataBlockType(MainType.Unknown, 0, 0);
         private ILink link;
         private IBlockReader blockReader;
         private IDataBlockDecoder decoder;

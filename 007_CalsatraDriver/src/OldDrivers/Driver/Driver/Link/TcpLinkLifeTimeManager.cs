@@ -134,7 +134,10 @@ namespace Calsatra.Driver.Link
             BitConverter.GetBytes((uint)keepAliveTime).CopyTo(inOptionValues, Marshal.SizeOf(dummy));
             BitConverter.GetBytes((uint)keepAliveInterval).CopyTo(inOptionValues, Marshal.SizeOf(dummy) * 2);
 
-            client.Client.IOControl(IOControlCode.KeepAliveValues, inOptionValues, null);
+            // IOControl(KeepAliveValues) is Windows-only; the socket options below set the same on every platform (in seconds)
+            client.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.KeepAlive, OnOff);
+            client.Client.SetSocketOption(SocketOptionLevel.Tcp, SocketOptionName.TcpKeepAliveTime, Math.Max(1, keepAliveTime / 1000));
+            client.Client.SetSocketOption(SocketOptionLevel.Tcp, SocketOptionName.TcpKeepAliveInterval, Math.Max(1, keepAliveInterval / 1000));
         }
     }
 }

@@ -219,7 +219,7 @@ namespace Calsatra.Driver.AD2CP.SECLocator
                                         responses.Add(new ProtocolResponse {Result = Result.OK, data = returnData, FromId = messageHeader.FromIdent});
                                     }
                                 }
-                                else if (messageHeader.Command == (ushort)MessageCommand.ERROR)
+                                else if (messageHeader.Command == (ushort)MessageCommand.Error)
                                 {
                                     log.WarnFormat("Instrument is found but it reply Error:{0}",Encoding.ASCII.GetString(returnData));
                                     responses.Add(new ProtocolResponse { data = returnData, ErrorMessage = Encoding.ASCII.GetString(returnData), FromId = messageHeader.FromIdent, Result = Result.Error });

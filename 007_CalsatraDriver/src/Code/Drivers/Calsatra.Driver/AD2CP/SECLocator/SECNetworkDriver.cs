@@ -1,6 +1,5 @@
 using System;
 using Calsatra.Core;
-using Calsatra.Core.Exceptions;
 
 namespace Calsatra.Driver.AD2CP.SECLocator
 {
@@ -10,7 +9,7 @@ namespace Calsatra.Driver.AD2CP.SECLocator
         {
             using (var protocol = new Protocol())
             {
-                var responses = protocol.Write(MessageCommand.GET_NETWORK_CONFIG_REQ, macAddress);
+                var responses = protocol.Write(MessageCommand.GetIPConfig, macAddress);
                 foreach (var result in responses)
                 {
                     if (result.Result == Result.OK)
@@ -31,7 +30,7 @@ namespace Calsatra.Driver.AD2CP.SECLocator
         {
             using (var protocol = new Protocol())
             {
-                var responses = protocol.Write(MessageCommand.SET_NETWORK_CONFIG_REQ, macAddress,
+                var responses = protocol.Write(MessageCommand.SetIPConfig, macAddress,
                     ntConfig.Serialize());
                 foreach (var result in responses)
                 {

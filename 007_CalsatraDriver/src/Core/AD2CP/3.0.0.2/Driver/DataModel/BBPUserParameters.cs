@@ -1,5 +1,4 @@
 using System.Xml.Serialization;
-using Calsatra.Core.Data.Parser;
 
 namespace Calsatra.Driver.AD2CP.DataModel
 {

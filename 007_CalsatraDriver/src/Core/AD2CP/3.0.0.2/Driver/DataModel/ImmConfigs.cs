@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using System.Xml.Serialization;
-using Calsatra.Core.Data.Parser;
 
 namespace Calsatra.Driver.AD2CP.DataModel
 {        

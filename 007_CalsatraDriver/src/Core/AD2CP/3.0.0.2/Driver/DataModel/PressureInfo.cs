@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel;
-using Calsatra.Core.Data.Parser;
 using Calsatra.Core.Data.Tools;
 
 namespace Calsatra.Driver.AD2CP.DataModel

@@ -15,14 +15,12 @@ using Common.Logging;
 using Calsatra.Core.Common;
 using Calsatra.Core.Nmea;
 using Calsatra.Driver.AD2CP.BBP;
-using Calsatra.Driver.AD2CP.BBP.Impl;
 using Calsatra.Driver.AD2CP.Common;
 using Calsatra.Driver.AD2CP.DataModel;
 using Calsatra.Driver.AD2CP.FTP;
 using Calsatra.Driver.AD2CP.FTP.impl;
 using Calsatra.Driver.AD2CP.Parser.Command;
 using Calsatra.Driver.AD2CP.SEC;
-using Calsatra.Driver.AD2CP.SEC.impl;
 using Calsatra.Driver.Data;
 using Calsatra.Driver.Driver.Instrument;
 using Calsatra.Driver.Link;
@@ -466,7 +464,7 @@ namespace Calsatra.Driver.AD2CP.Instrument.impl
                     SetSocketKeepAliveValues(this.bbpDataLink.Client, 5000, 1000); 
 
                     this.secLink = new TcpLink(new IPEndPoint(this.ipaddress, 9003), SessionManagementType.CrossThreadNested);
-                    this.secDriver = new SECDriver(this.secLink, commandTimeoutInSeconds: 10);
+                    this.secDriver = new SECDriver(this.secLink, timeOut: 10);
                     this.secSession = this.secLink.Connect();
 
                     StatusChannel.Publish(new StatusEventArgs(this, AddState(InstrumentStatus.SECConnected)));
@@ -569,7 +567,7 @@ namespace Calsatra.Driver.AD2CP.Instrument.impl
                     StatusChannel.Publish(new StatusEventArgs(this, AddState(InstrumentStatus.BBPConnected)));
 
                     this.secLink = new TcpLink(new IPEndPoint(this.ipaddress, 9003), SessionManagementType.CrossThreadNested);
-                    this.secDriver = new SECDriver(this.secLink, commandTimeoutInSeconds: 10);
+                    this.secDriver = new SECDriver(this.secLink, timeOut: 10);
 
                     this.ftpDriver = new FTPDriver(this.ipaddress, 21, Username, Password);
                 }
@@ -1703,8 +1701,10 @@ namespace Calsatra.Driver.AD2CP.Instrument.impl
 			BitConverter.GetBytes( (uint)( 1 ) ).CopyTo( inOptionValues, 0 );
 			BitConverter.GetBytes( (uint)keepAliveTime ).CopyTo( inOptionValues, Marshal.SizeOf( dummy ) );
 			BitConverter.GetBytes( (uint)keepAliveInterval ).CopyTo( inOptionValues, Marshal.SizeOf( dummy ) * 2 );
-			// call WSAIoctl via IOControl
-			client.Client.IOControl( IOControlCode.KeepAliveValues, inOptionValues, null );
+			// IOControl(KeepAliveValues) is Windows-only; the socket options below set the same on every platform (in seconds)
+			client.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.KeepAlive, true);
+			client.Client.SetSocketOption(SocketOptionLevel.Tcp, SocketOptionName.TcpKeepAliveTime, Math.Max(1, keepAliveTime / 1000));
+			client.Client.SetSocketOption(SocketOptionLevel.Tcp, SocketOptionName.TcpKeepAliveInterval, Math.Max(1, keepAliveInterval / 1000));
 		}
 
         //============================================================

@@ -1,5 +1,4 @@
 using System;
-using Calsatra.Core.Data.Parser;
 
 namespace Calsatra.Driver.AD2CP.DataModel
 {

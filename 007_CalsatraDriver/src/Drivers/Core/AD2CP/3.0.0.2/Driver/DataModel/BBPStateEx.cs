@@ -1,8 +1,8 @@
 using System;
-using Calsatra.Core.Data.Parser;
 
 namespace Calsatra.Driver.AD2CP.DataModel
 {
+#if false // stale copy, not compiled; the kept copy is Calsatra.Driver/AD2CP/DataModel/BBP/BBPMode.cs
     public enum BBPWakeupReason
     {
         RESET_BUTTON = 0x00,
@@ -23,6 +23,8 @@ namespace Calsatra.Driver.AD2CP.DataModel
         COMMAND = 3,
         COLLECTION = 4
     }
+#endif
+
 
     [CommandDefinition("GETSTATE", CommandSyntaxType.GetOnly)]
     public class BBPStateEx

@@ -1,4 +1,3 @@
-using Calsatra.Core.Data.Parser;
 
 namespace Calsatra.Driver.AD2CP.DataModel
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Xml.Serialization;
-using Calsatra.Core.Data.Parser;
 
 namespace Calsatra.Driver.AD2CP.DataModel
 {

@@ -7,7 +7,7 @@ namespace Calsatra.Driver.AD2CP.SEC
     using System.Threading;
     using System.Threading.Tasks;
 
-    using Common.Logging;
+    using global::Common.Logging;
 
     using Calsatra.Core.Common;
     using Calsatra.Core.Common.Chunk;
