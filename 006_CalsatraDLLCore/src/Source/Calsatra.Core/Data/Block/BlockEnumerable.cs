@@ -25,22 +25,27 @@ namespace Calsatra.Core.Data.Block
             while (true)
             {
                 var bytes = this.ReadData();
-                if (bytes == null)
+                var atEndOfFile = bytes == null;
+                if (!atEndOfFile)
                 {
-                    break;
+                    this.reader.Append(bytes);
                 }
-
-                this.reader.Append(bytes);
 
                 while (true)
                 {
-                    var block = this.reader.Next(false);
+                    // at the end of file the reader looks past a corrupt block for the blocks after it
+                    var block = this.reader.Next(atEndOfFile);
                     if (block.Type.Equals(BlockEnumerable.Unknown))
                     {
                         break;
                     }
 
                     yield return block;
+                }
+
+                if (atEndOfFile)
+                {
+                    break;
                 }
             }
 
