@@ -51,6 +51,14 @@ namespace Calsatra.Core.Common
         }
 
         /// <summary>
+        /// The 6 byte BCD clock of the time; 6 zero bytes (no valid time) for null.
+        /// </summary>
+        public static byte[] DateTimeToClock(this DateTime? time)
+        {
+            return time.HasValue ? DateTimeToClock(time.Value) : new byte[ClockSize];
+        }
+
+        /// <summary>
         /// Speed of sound in sea water (m/s) from salinity (PSU), temperature (degrees C) and pressure (dBar),
         /// after Medwin's formula with the pressure taken as depth.
         /// </summary>
