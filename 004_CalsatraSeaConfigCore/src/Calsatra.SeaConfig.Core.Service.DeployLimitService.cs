@@ -56,11 +56,11 @@ namespace Calsatra.SeaConfig.Core.Service
         {
             if(InstrumentId.GetType(instrument.Configuration.BBPInfo.Id.InstrumentName)==InstrumentType.AD2CP)
             {
-                if(!LicenseChecker.HasLicense(instrument,License.DLFMIN))
+                if(!LicenseChecker.HasLicense(instrument,License.DualLowFreq))
                 {
                     throw new InstrumentArgumentException("Dual low frequency license is missing.");
                 }
-                if (!LicenseChecker.HasLicense(instrument, License.DHFMIN))
+                if (!LicenseChecker.HasLicense(instrument, License.DualHighFreq))
                 {
                     throw new InstrumentArgumentException("Dual high frequency license is missing.");
                 }

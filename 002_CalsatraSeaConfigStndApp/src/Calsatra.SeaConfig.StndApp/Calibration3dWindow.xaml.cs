@@ -93,7 +93,7 @@ namespace Calsatra.SeaConfig.StndApp
 			{
 				// Avoid that we are writing syntax files
 				this.syntaxType = instrument.SyntaxType;
-				instrument.SyntaxType = SyntaxType.NONE;
+				instrument.SyntaxType = SyntaxType.Normal;
 			}
 		}
 
@@ -314,7 +314,7 @@ namespace Calsatra.SeaConfig.StndApp
 			}
 			else // start it
 			{
-				this.instrument.SyntaxType = SyntaxType.NONE;
+				this.instrument.SyntaxType = SyntaxType.Normal;
 
 				this.Offset = new double[3];
 				if (this.Calibrate)
@@ -1040,7 +1040,7 @@ namespace Calsatra.SeaConfig.StndApp
             // Always make sure the instrument is asleep to avoid unwanted data deliverance(s)!
             try
             {
-                if (this.instrument.GetBaseDriver<IBBPDriver>().InquireState() == BBPState.MEASUREMENT)
+                if (this.instrument.GetBaseDriver<IBBPDriver>().InquireState() == BBPState.MeasurementMode)
                 {
                     Mouse.OverrideCursor = Cursors.Wait;
                     this.instrument.GetBaseDriver<IBBPDriver>().Cmd.PowerDown();

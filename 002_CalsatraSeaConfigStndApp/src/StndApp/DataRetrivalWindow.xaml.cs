@@ -361,9 +361,9 @@ namespace Calsatra.SeaConfig.StndApp
         this.Dispatcher.BeginInvoke(new MethodInvoker(() => pr.SetMarqueeStyle("Downloading deployment log file. Please wait...")), new object[0]);
         GetLogFile(LogType.Deployment);
         this.Dispatcher.BeginInvoke(new MethodInvoker(() => pr.SetMarqueeStyle("Downloading instrument log file. Please wait...")), new object[0]);
-        GetLogFile(LogType.Recorder);
+        GetLogFile(LogType.Instrument);
         this.Dispatcher.BeginInvoke(new MethodInvoker(() => pr.SetMarqueeStyle("Downloading SEC log file. Please wait...")), new object[0]);
-        GetLogFile(LogType.System_Event_Controller);
+        GetLogFile(LogType.Sec);
         this.Dispatcher.BeginInvoke(new MethodInvoker(() => pr.SetMarqueeStyle("Downloading support file. Please wait (this may take up to 30 seconds)...")), new object[0]);
         GetSupportFile();
         Thread.Sleep(1000);
@@ -718,9 +718,9 @@ namespace Calsatra.SeaConfig.StndApp
         this.Dispatcher.BeginInvoke(new MethodInvoker(() => pr.SetMarqueeStyle("Downloading deployment log file. Please wait...")), new object[0]);
         GetLogFile(LogType.Deployment);
         this.Dispatcher.BeginInvoke(new MethodInvoker(() => pr.SetMarqueeStyle("Downloading instrument log file. Please wait...")), new object[0]);
-        GetLogFile(LogType.Recorder);
+        GetLogFile(LogType.Instrument);
         this.Dispatcher.BeginInvoke(new MethodInvoker(() => pr.SetMarqueeStyle("Downloading SEC log file. Please wait...")), new object[0]);
-        GetLogFile(LogType.System_Event_Controller);
+        GetLogFile(LogType.Sec);
         this.Dispatcher.BeginInvoke(new MethodInvoker(() => pr.SetMarqueeStyle("Downloading support file. Please wait (this may take up to 30 seconds)...")), new object[0]);
         GetSupportFile();
         Thread.Sleep(1000);

@@ -494,12 +494,12 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
         {
             get
             {
-                return G.LicenseChecker.Include(ad2CPConfiguration.Licenses, License.DualHighFrequency);
+                return G.LicenseChecker.Include(ad2CPConfiguration.Licenses, License.DualHighFreq);
             }
             set
             {
 
-                var licenseItem = G.LicenseChecker.Get(licenses, License.DualHighFrequency);
+                var licenseItem = G.LicenseChecker.Get(licenses, License.DualHighFreq);
                 if (licenseItem == null) return;
 
                 if (value)
@@ -521,11 +521,11 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
         {
             get
             {
-                return G.LicenseChecker.Include(ad2CPConfiguration.Licenses, License.DualLowFrequency);
+                return G.LicenseChecker.Include(ad2CPConfiguration.Licenses, License.DualLowFreq);
             }
             set
             {
-                var licenseItem = G.LicenseChecker.Get(licenses, License.DualLowFrequency);
+                var licenseItem = G.LicenseChecker.Get(licenses, License.DualLowFreq);
                 if (licenseItem == null) return;
 
                 if (value)

@@ -112,7 +112,7 @@ namespace Calsatra.SeaConfig.ViewControls
         public void Init(IPAddress address, int port, string username = "calsatra", string password = "")
         {
             Title += " [" + address + ":" + port + "]";
-            linkServer = new LinkServer(new TcpLink(new IPEndPoint(address, port), SessionManagementType.AutoReconnect));
+            linkServer = new LinkServer(new TcpLink(new IPEndPoint(address, port), SessionManagementType.NoNesting));
             subscriptionInDataChannel = linkServer.InDataChannel.Subscribe(fiber, rawDataEventArgs =>
             {
                 if (authentcationStage)
@@ -166,7 +166,7 @@ namespace Calsatra.SeaConfig.ViewControls
         public void Init(string serialPort, int baudRate, string username = "calsatra", string password = "")
         {
             Title += " [" + serialPort + ":" + baudRate + "]";
-            linkServer = new LinkServer(new SerialPortLink(serialPort, baudRate, SessionManagementType.AlwaysOn));
+            linkServer = new LinkServer(new SerialPortLink(serialPort, baudRate, SessionManagementType.NoNesting));
             subscriptionInDataChannel = linkServer.InDataChannel.Subscribe(fiber, rawDataEventArgs =>
             {
                 DoDataRecording(rawDataEventArgs.Data);

@@ -459,7 +459,7 @@ namespace Calsatra.SeaConfig.ViewControls
             stateInfo += "\n\rCurrent time:\t" + state.CurrentTime.ToString();
             stateInfo += "\n\rClock drift:\t" + Convert.ToInt32(driftEp.TotalSeconds).ToString() + " sec";
 
-            if (state.Mode == BBPMode.DEPLOYMENT_WAKEUP || state.Mode == BBPMode.DEPLOYMENT || state.Mode == BBPMode.DPLG_WAKEUP || state.Mode == BBPMode.DPLG_START_WAIT) {
+            if (state.Mode == BBPMode.ConfirmationDeploymentMode || state.Mode == BBPMode.DeploymentMode || state.Mode == BBPMode.ConfirmationPreDeploymentMode || state.Mode == BBPMode.PreDeploymentMode) {
                 Int32 plannedDeploymentStartTimeEp = Math.Abs(state.DeploymentTime);
                 if (state.DeploymentTime > 0) {
                     stateInfo += "\n\rTime since start:\t" + TimeSpan.FromSeconds(plannedDeploymentStartTimeEp).ToString();
@@ -468,7 +468,7 @@ namespace Calsatra.SeaConfig.ViewControls
                     stateInfo += "\n\rTime to start:\t" + TimeSpan.FromSeconds(plannedDeploymentStartTimeEp).ToString();
                 }
             }
-            else if (state.Mode == BBPMode.BURST_WAKEUP || state.Mode == BBPMode.BURST) {
+            else if (state.Mode == BBPMode.ConfirmationMeasurementMode || state.Mode == BBPMode.MeasurementMode) {
                 if (state.MeasurementTime > 0) {
                     stateInfo += "\n\rTime since start:\t" + TimeSpan.FromSeconds(state.MeasurementTime).ToString();
                 }                
@@ -815,7 +815,7 @@ namespace Calsatra.SeaConfig.ViewControls
                         return;
                     }
                 }
-                else if (instrument.BbpStateEx.Mode == BBPMode.FTP) {
+                else if (instrument.BbpStateEx.Mode == BBPMode.NetworkFtpMode) {
                     if (MessageBox.Show("The instrument is in FTP mode.\r\n" + stateInfo + "\r\nDo you want to stop the FTP session?", "Signature Deployment", MessageBoxButton.YesNo, MessageBoxImage.Exclamation) == MessageBoxResult.Yes) {
                         instrument.StopFtpSession();
                     } else {
@@ -955,8 +955,8 @@ namespace Calsatra.SeaConfig.ViewControls
 
             if (IsOldLicenseSchemeFirmwareVersion(instrument.GetToken())) {
                 if (instrument.Configuration.BBPInfo.Sensors.Frequency == 500 || instrument.Configuration.BBPInfo.Sensors.Frequency == 1000) {
-                    if (LicenseChecker.HasLicense(instrument, Driver.AD2CP.Instrument.License.BURST_5BEAMS)) {
-                        if (!LicenseChecker.HasLicense(instrument, Driver.AD2CP.Instrument.License.VERTICALVEL)) {
+                    if (LicenseChecker.HasLicense(instrument, Driver.AD2CP.Instrument.License.Burst5Beams)) {
+                        if (!LicenseChecker.HasLicense(instrument, Driver.AD2CP.Instrument.License.VerticalVelocity)) {
                             String text = "Burst mode using 5 beams requires Vertical velocity license.\r\n\r\nPlease contact Calsatra for support.";
                             log.Warn(text);
                             MessageBox.Show(text, "License check", MessageBoxButton.OK, MessageBoxImage.Exclamation);
@@ -964,8 +964,8 @@ namespace Calsatra.SeaConfig.ViewControls
                     }
                 }
                 if (instrument.Configuration.BBPInfo.Sensors.Frequency == 100 || instrument.Configuration.BBPInfo.Sensors.Frequency == 250 || instrument.Configuration.BBPInfo.Sensors.Frequency == 500) {
-                    if (LicenseChecker.HasLicense(instrument, Driver.AD2CP.Instrument.License.ICEMODE)) {
-                        if (!LicenseChecker.HasLicense(instrument, Driver.AD2CP.Instrument.License.ALTIMETER)) {
+                    if (LicenseChecker.HasLicense(instrument, Driver.AD2CP.Instrument.License.IceMeasurement)) {
+                        if (!LicenseChecker.HasLicense(instrument, Driver.AD2CP.Instrument.License.Altimeter)) {
                             String text = "Ice measurements mode requires Altimeter license.\r\n\r\nPlease contact Calsatra for support.";
                             log.Warn(text);
                             MessageBox.Show(text, "License check", MessageBoxButton.OK, MessageBoxImage.Exclamation);
@@ -1300,19 +1300,19 @@ namespace Calsatra.SeaConfig.ViewControls
                             pr.SetMarqueeStyle("Downloading system log file. Please wait...");
                         }));
 
-                        instrument.DownloadLog(LogType.SYSTEM, FileNameHelper.GenerateLogFilePath(coreContext.DownloadDataPath, LogType.SYSTEM.ToString(), instrument.GetNickName()));
+                        instrument.DownloadLog(LogType.System, FileNameHelper.GenerateLogFilePath(coreContext.DownloadDataPath, LogType.System.ToString(), instrument.GetNickName()));
 
                         this.Dispatcher.BeginInvoke(new System.Windows.Forms.MethodInvoker(() => {
                             pr.SetMarqueeStyle("Downloading deployment log file. Please wait...");
                         }));
 
-                        instrument.DownloadLog(LogType.DEPLOYMENT, FileNameHelper.GenerateLogFilePath(coreContext.DownloadDataPath, LogType.DEPLOYMENT.ToString(), instrument.GetNickName()));
+                        instrument.DownloadLog(LogType.Deployment, FileNameHelper.GenerateLogFilePath(coreContext.DownloadDataPath, LogType.Deployment.ToString(), instrument.GetNickName()));
 
                         this.Dispatcher.BeginInvoke(new System.Windows.Forms.MethodInvoker(() => {
                             pr.SetMarqueeStyle("Downloading instrument log file. Please wait...");
                         }));
 
-                        instrument.DownloadLog(LogType.BBP, FileNameHelper.GenerateLogFilePath(coreContext.DownloadDataPath, LogType.BBP.ToString(), instrument.GetNickName()));
+                        instrument.DownloadLog(LogType.Instrument, FileNameHelper.GenerateLogFilePath(coreContext.DownloadDataPath, LogType.Instrument.ToString(), instrument.GetNickName()));
 
                     } catch (Exception e)
                     {
@@ -1384,7 +1384,7 @@ namespace Calsatra.SeaConfig.ViewControls
         {
             try
             {
-                using (SECDriver secDriver = new SECDriver(new TcpLink(new IPEndPoint(IPAddress.Parse(SelectedIP), 9003), SessionManagementType.SINGLE_CONNECTION), 10))
+                using (SECDriver secDriver = new SECDriver(new TcpLink(new IPEndPoint(IPAddress.Parse(SelectedIP), 9003), SessionManagementType.NoNesting), 10))
                 {
                     SECConfiguration secConfiguration = secDriver.GetNetworkConfig();
                     secConfiguration.EnableTelnet = 1;
@@ -1403,7 +1403,7 @@ namespace Calsatra.SeaConfig.ViewControls
         {
             try
             {
-                using (SECDriver secDriver = new SECDriver(new TcpLink(new IPEndPoint(IPAddress.Parse(SelectedIP), 9003), SessionManagementType.SINGLE_CONNECTION), 10))
+                using (SECDriver secDriver = new SECDriver(new TcpLink(new IPEndPoint(IPAddress.Parse(SelectedIP), 9003), SessionManagementType.NoNesting), 10))
                 {
                     SECConfiguration secConfiguration = secDriver.GetNetworkConfig();
                     secConfiguration.EnableTelnet = 0;
@@ -1422,7 +1422,7 @@ namespace Calsatra.SeaConfig.ViewControls
         {
             try
             {
-                using (SECDriver secDriver = new SECDriver(new TcpLink(new IPEndPoint(IPAddress.Parse(SelectedIP), 9003), SessionManagementType.SINGLE_CONNECTION), 10)) {
+                using (SECDriver secDriver = new SECDriver(new TcpLink(new IPEndPoint(IPAddress.Parse(SelectedIP), 9003), SessionManagementType.NoNesting), 10)) {
 
                     if (MessageBox.Show(this, "Are you sure you want to reboot the instrument?\r\n\r\nReboot takes about 30 seconds. After that,\r\nclick Discover to re-locate the instrument.\r\n\r\nIP address may have changed during reboot.", 
                                        "Reboot instrument", MessageBoxButton.YesNo, MessageBoxImage.Exclamation) == MessageBoxResult.Yes) {

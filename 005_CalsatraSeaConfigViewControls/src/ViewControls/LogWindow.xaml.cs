@@ -151,7 +151,7 @@ namespace Calsatra.SeaConfig.ViewControls
                 //Since it is a binary file we need create a random Name.
 
                 string tempFile = System.IO.Path.Combine(System.IO.Path.GetTempPath(), System.IO.Path.GetRandomFileName());
-                instrument.DownloadLog(LogType.Security, tempFile);
+                instrument.DownloadLog(LogType.Sec, tempFile);
 
                 using (System.IO.StreamReader sr = new StreamReader(tempFile, System.Text.Encoding.ASCII))
                 {

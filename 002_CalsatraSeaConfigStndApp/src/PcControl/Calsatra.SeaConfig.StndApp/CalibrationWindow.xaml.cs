@@ -252,7 +252,7 @@ namespace Calsatra.SeaConfig.StndApp
 			if (instrument != null)
 			{
 				this.syntaxType = instrument.SyntaxType;
-				instrument.SyntaxType = SyntaxType.BBP;
+				instrument.SyntaxType = SyntaxType.Normal;
 			}
 		}
 
@@ -441,7 +441,7 @@ namespace Calsatra.SeaConfig.StndApp
 			int minSamples = Mode3D ? minSamplesPerRegion3D : minSamplesPerRegion2D;
 			using (new WaitCursor())
 			{
-				instrument.SyntaxType = SyntaxType.BBP;
+				instrument.SyntaxType = SyntaxType.Normal;
 				Offset = new double[3];
 				if (Calibrate)
 					SetCompassOffset();
@@ -1211,8 +1211,8 @@ namespace Calsatra.SeaConfig.StndApp
 				{
 					if (MessageBox.Show(msg + Environment.NewLine + ex.Message + Environment.NewLine + "Do you want set default configuration and try again?" + Environment.NewLine, "Compass calibration", MessageBoxButton.YesNo, MessageBoxImage.Warning) == MessageBoxResult.Yes)
 					{
-						instrument.GetBaseDriver<IBBPDriver>().Cmd.SetDefault(SettingType.AllSettings);
-						instrument.GetBaseDriver<IBBPDriver>().Cmd.Save(SettingType.AllSettings);
+						instrument.GetBaseDriver<IBBPDriver>().Cmd.SetDefault(SettingType.ALL);
+						instrument.GetBaseDriver<IBBPDriver>().Cmd.Save(SettingType.ALL);
 					}
 				}
 				else
@@ -1379,7 +1379,7 @@ namespace Calsatra.SeaConfig.StndApp
 				if (instrument == null)
 					return;
 
-				if (instrument.GetBaseDriver<IBBPDriver>().InquireState() != BBPState.Running)
+				if (instrument.GetBaseDriver<IBBPDriver>().InquireState() != BBPState.MeasurementMode)
 					return;
 
 				Mouse.OverrideCursor = Cursors.Wait;

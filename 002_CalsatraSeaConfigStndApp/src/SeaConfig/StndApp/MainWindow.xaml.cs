@@ -694,8 +694,8 @@ namespace Calsatra.SeaConfig.StndApp
                                                                                                                             MessageBoxImage.Exclamation);
                                 if(result == MessageBoxResult.Yes) {
                                     if(this.instrument != null) {
-                                        this.instrument.GetBaseDriver<IBBPDriver>().Cmd.SetDefault(SettingType.ACTIVE);
-                                        this.instrument.GetBaseDriver<IBBPDriver>().Cmd.Save(SettingType.ACTIVE);
+                                        this.instrument.GetBaseDriver<IBBPDriver>().Cmd.SetDefault(SettingType.CONFIG);
+                                        this.instrument.GetBaseDriver<IBBPDriver>().Cmd.Save(SettingType.CONFIG);
                                     }
                                 }
                             } else {
@@ -798,7 +798,7 @@ namespace Calsatra.SeaConfig.StndApp
                 {
                     if (statusArgs.Sender == instrument)
                     {
-                        if (statusArgs.Status.HasFlag(InstrumentStatus.NOT_CONNECTED))
+                        if (statusArgs.Status.HasFlag(InstrumentStatus.Disconnected))
                         {
                             instrumentInfoViewModel.Connected = false;
                             instrumentInfoViewModel.State = "Disconnected";
@@ -810,14 +810,14 @@ namespace Calsatra.SeaConfig.StndApp
                                 MessageBoxButton.OK,
                                 MessageBoxImage.Exclamation);
                         }
-                        else if (statusArgs.Status.HasFlag(InstrumentStatus.MEASURING))
+                        else if (statusArgs.Status.HasFlag(InstrumentStatus.Measuring))
                         {
                             // Online mode is on
                             instrumentInfoViewModel.State = "Online measuring";
                             instrumentInfoViewModel.Connected = true;
                         }
-                        else if (statusArgs.Status.HasFlag(InstrumentStatus.IDLE) ||
-                            statusArgs.Status == InstrumentStatus.UNKNOWN)
+                        else if (statusArgs.Status.HasFlag(InstrumentStatus.DisconnectedByServer) ||
+                            statusArgs.Status == InstrumentStatus.Reset)
                         {
                             // Offline mode or connection is down.
                             instrumentInfoViewModel.State = "Disconnected";
@@ -1087,7 +1087,7 @@ namespace Calsatra.SeaConfig.StndApp
                 {
                     instrument.Connect(false, true);
 
-                    if (instrument.BbpStateEx.Mode == BBPMode.COMMAND_MODE)
+                    if (instrument.BbpStateEx.Mode == BBPMode.CommandMode)
                     {
                         InitWithInstrument(instrument);
                     }
@@ -1612,7 +1612,7 @@ namespace Calsatra.SeaConfig.StndApp
 
         private void MenuItem_EchoSounderCalibrationData_CanExecute(object sender, System.Windows.Input.CanExecuteRoutedEventArgs e)
         {
-            bool instrumentSupportsEchoSounderData = instrument != null ? LicenseChecker.Include(instrument.Licenses, License.ECHOSOUNDER) : false;
+            bool instrumentSupportsEchoSounderData = instrument != null ? LicenseChecker.Include(instrument.Licenses, License.EchoSounder) : false;
             if (!instrumentSupportsEchoSounderData)
             {
                 EchoSounderCalibrationData = false; //disable if not supported
@@ -1971,8 +1971,8 @@ namespace Calsatra.SeaConfig.StndApp
                     {
                         if (this.instrument != null)
                         {
-                            this.instrument.GetBaseDriver<IBBPDriver>().Cmd.SetDefault(SettingType.ACTIVE);
-                            this.instrument.GetBaseDriver<IBBPDriver>().Cmd.Save(SettingType.ACTIVE);
+                            this.instrument.GetBaseDriver<IBBPDriver>().Cmd.SetDefault(SettingType.CONFIG);
+                            this.instrument.GetBaseDriver<IBBPDriver>().Cmd.Save(SettingType.CONFIG);
                         }
                     }
                 }
@@ -2066,22 +2066,22 @@ namespace Calsatra.SeaConfig.StndApp
                     {
                         pr.SetMarqueeStyle("Downloading system log file. Please wait...");
                     }));
-                    instrument.DownloadLog(LogType.DVL_LOG,
-                        FileNameHelper.GenerateLogFilePath(App.CoreContext.DownloadDataPath, LogType.DVL_LOG.ToString(), instrument.GetNickName()));
+                    instrument.DownloadLog(LogType.System,
+                        FileNameHelper.GenerateLogFilePath(App.CoreContext.DownloadDataPath, LogType.System.ToString(), instrument.GetNickName()));
 
                     Dispatcher.BeginInvoke(new System.Windows.Forms.MethodInvoker(() =>
                     {
                         pr.SetMarqueeStyle("Downloading deployment log file. Please wait...");
                     }));
-                    instrument.DownloadLog(LogType.DEPL_LOG,
-                        FileNameHelper.GenerateLogFilePath(App.CoreContext.DownloadDataPath, LogType.DEPL_LOG.ToString(), instrument.GetNickName()));
+                    instrument.DownloadLog(LogType.Deployment,
+                        FileNameHelper.GenerateLogFilePath(App.CoreContext.DownloadDataPath, LogType.Deployment.ToString(), instrument.GetNickName()));
 
                     Dispatcher.BeginInvoke(new System.Windows.Forms.MethodInvoker(() =>
                     {
                         pr.SetMarqueeStyle("Downloading instrument log file. Please wait...");
                     }));
-                    instrument.DownloadLog(LogType.BBP_LOG,
-                        FileNameHelper.GenerateLogFilePath(App.CoreContext.DownloadDataPath, LogType.BBP_LOG.ToString(), instrument.GetNickName()));
+                    instrument.DownloadLog(LogType.Instrument,
+                        FileNameHelper.GenerateLogFilePath(App.CoreContext.DownloadDataPath, LogType.Instrument.ToString(), instrument.GetNickName()));
 
                     MessageBox.Show("Log files saved in" + "\r\n" + App.CoreContext.DownloadDataPath, "Get Support file", MessageBoxButton.OK, MessageBoxImage.Information);
                 }

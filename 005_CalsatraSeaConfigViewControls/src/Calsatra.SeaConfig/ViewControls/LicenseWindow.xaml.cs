@@ -95,7 +95,7 @@ namespace Calsatra.SeaConfig.ViewControls
                 }
                 catch (BBPException ex)
                 {
-                    if (ex.Response == CommandResult.INVALID)
+                    if (ex.Response == CommandResult.Error)
                     {
                         tbKey.Background = coreContext.AppStyles.ErrorBackgroundBrush;
                         tbKey.BorderBrush =  coreContext.AppStyles.ErrorBorderBrush;

@@ -49,7 +49,11 @@ namespace Calsatra.Driver.AD2CP.Instrument
 		/// <summary>
 		/// Instrument is measuring.
 		/// </summary>
-		Measuring = 1 << 6
+		Measuring = 1 << 6,
+		/// <summary>
+		/// Firmware is being upgraded (SeaConfig's virtual instrument reports it).
+		/// </summary>
+		UpgradingFirmware = 1 << 7
 	}
 
 	/// <summary>
@@ -79,6 +83,10 @@ namespace Calsatra.Driver.AD2CP.Instrument
 		SpecialA,
 		SpecialB,
 		SpecialC,
+		/// <summary>
+		/// Multi-frequency echo sounder (SeaConfig asks for it; its feature number is not in the tree, taken as the next one).
+		/// </summary>
+		MultiFrequency,
 
 	}
 

@@ -808,14 +808,14 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
         {
             get
             {
-                return LicenseChecker.Include(ad2CPConfiguration.Licenses, Calsatra.Driver.AD2CP.Instrument.License.EchoSounderMode);
+                return LicenseChecker.Include(ad2CPConfiguration.Licenses, Calsatra.Driver.AD2CP.Instrument.License.EchoSounder);
             }
         }
         public bool HasMultiFrequencyLicense
         {
             get
             {
-                return LicenseChecker.Include(ad2CPConfiguration.Licenses, Calsatra.Driver.AD2CP.Instrument.License.MultiFrequencyEchoSounderMode);
+                return LicenseChecker.Include(ad2CPConfiguration.Licenses, Calsatra.Driver.AD2CP.Instrument.License.MultiFrequency);
             }
         }
 
@@ -823,21 +823,21 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
         {
             get
             {
-                return LicenseChecker.Include(ad2CPConfiguration.Licenses, Calsatra.Driver.AD2CP.Instrument.License.BurstMode5Beams);
+                return LicenseChecker.Include(ad2CPConfiguration.Licenses, Calsatra.Driver.AD2CP.Instrument.License.Burst5Beams);
             }
         }
         public bool HasHighResolutionLicense
         {
             get
             {
-                return LicenseChecker.Include(ad2CPConfiguration.Licenses, Calsatra.Driver.AD2CP.Instrument.License.Hr5BeamMode);
+                return LicenseChecker.Include(ad2CPConfiguration.Licenses, Calsatra.Driver.AD2CP.Instrument.License.HighResolution);
             }
         }
         public bool HasWaveModeLicense
         {
             get
             {
-                return LicenseChecker.Include(ad2CPConfiguration.Licenses, Calsatra.Driver.AD2CP.Instrument.License.BurstMode5BeamsWaves);
+                return LicenseChecker.Include(ad2CPConfiguration.Licenses, Calsatra.Driver.AD2CP.Instrument.License.WaveMode);
             }
         }
 
@@ -845,7 +845,7 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
         {
             get
             {
-                return LicenseChecker.Include(ad2CPConfiguration.Licenses, Calsatra.Driver.AD2CP.Instrument.License.WavesHeightDirectionPlots);
+                return LicenseChecker.Include(ad2CPConfiguration.Licenses, Calsatra.Driver.AD2CP.Instrument.License.WaveProcessing);
             }
         }
 

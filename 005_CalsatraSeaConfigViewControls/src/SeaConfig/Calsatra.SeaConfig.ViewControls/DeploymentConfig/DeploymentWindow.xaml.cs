@@ -539,8 +539,8 @@ namespace Calsatra.SeaConfig.ViewControls
                     {
                         if (this.instrument != null)
                         {
-                            this.instrument.GetBaseDriver<IBBPDriver>().Cmd.SetDefault(SettingType.Default);
-                            this.instrument.GetBaseDriver<IBBPDriver>().Cmd.Save(SettingType.Default);
+                            this.instrument.GetBaseDriver<IBBPDriver>().Cmd.SetDefault(SettingType.CONFIG);
+                            this.instrument.GetBaseDriver<IBBPDriver>().Cmd.Save(SettingType.CONFIG);
                         }
                     }
                 }

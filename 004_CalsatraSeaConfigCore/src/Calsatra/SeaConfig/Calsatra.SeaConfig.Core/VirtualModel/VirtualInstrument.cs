@@ -47,8 +47,8 @@ namespace Calsatra.SeaConfig.Core.VirtualModel
             try
             {
                 this.config = config;
-                logs.Add(LogType.TestedDeployment, new List<string> { "Tested deployment" });
-                logs.Add(LogType.TestedInitialization, new List<string> { "Tested initialization" });
+                logs.Add(LogType.Deployment, new List<string> { "Tested deployment" });
+                logs.Add(LogType.Instrument, new List<string> { "Tested initialization" });
             }
             catch (Exception)
             {
@@ -209,7 +209,7 @@ namespace Calsatra.SeaConfig.Core.VirtualModel
         public void Disconnect()
         {
             connected = false;
-            status = InstrumentStatus.OFFLINE;
+            status = InstrumentStatus.Disconnected;
             StatusChannel.Publish(new StatusEventArgs(this, status));
         }
 
@@ -488,7 +488,7 @@ namespace Calsatra.SeaConfig.Core.VirtualModel
             throw new NotImplementedException();
         }
 
-        public InstrumentStatus Status { get { return InstrumentStatus.UPGRADING_FIRMWARE; } }
+        public InstrumentStatus Status { get { return InstrumentStatus.UpgradingFirmware; } }
 
         private DeploymentConfig deploymentConfig;
 
