@@ -166,8 +166,8 @@ namespace Calsatra.SeaConfig.Core
             var key = new Key();
             var ruleDefinitions = new List<Rule>
             {
-                new Rule(key, "ValueRange", ValidationLevel.Low, null, "PLAN", 0, "FN", countCondition),
-                new Rule(key, "ValueRange", ValidationLevel.Low, null, "PLAN", 1, "FN", countCondition),
+                new Rule(key, "ValueRange", ValidationLevel.Error, null, "PLAN", 0, "FN", countCondition),
+                new Rule(key, "ValueRange", ValidationLevel.Error, null, "PLAN", 1, "FN", countCondition),
             };
             var validationFactory = new ValidationFactory();
             validationFactory.MergeRuleDefinitions(ruleDefinitions);
@@ -281,7 +281,7 @@ namespace Calsatra.SeaConfig.Core
 
             ushort minAI = (ushort)AD2CP.Shared.BBPShared.CalcMinAI(plan.Frequency,
                 profileConfig.CellSize, (int)profileConfig.NCells, profileConfig.BlankingDistance,
-                                            (profileConfig.MultiplexorSelection == MultiplexorSelection.Enable ? 1 : 0), nbeams,
+                                            (profileConfig.MultiplexorSelection ? 1 : 0), nbeams,
                                             profileConfig.Altimeter, profileConfig.IceTrack,
                                             (plan.BurstEnabled),
                                             neg, negPulseCompEnabled);
@@ -290,14 +290,14 @@ namespace Calsatra.SeaConfig.Core
             var key = new Key();
             var rules = new List<Rule>
             {
-                new Rule(key, "ValueRange", ValidationLevel.Low, null, "AVG", 0,
+                new Rule(key, "ValueRange", ValidationLevel.Error, null, "AVG", 0,
                 "AI", new List<ICondition> { new BorderCondition<ushort>(BorderType.Lower, minAI, true) }),
             };
 
             //Interval Check
             if (sc != null && sc.Enable1)
             {
-                rules.Add(new Rule(key, "ValueRange", ValidationLevel.Low, null,
+                rules.Add(new Rule(key, "ValueRange", ValidationLevel.Error, null,
                     "PLAN", 0, "MIAVG",
                     new List<ICondition>
                     {
@@ -306,7 +306,7 @@ namespace Calsatra.SeaConfig.Core
             }
             else
             {
-                rules.Add(new Rule(key, "ValueRange", ValidationLevel.Low, null,
+                rules.Add(new Rule(key, "ValueRange", ValidationLevel.Error, null,
                     "PLAN", 0, "MIAVG",
                     new List<ICondition>
                     {
@@ -317,17 +317,17 @@ namespace Calsatra.SeaConfig.Core
 
             ushort maxAllowPings = (ushort)AD2CP.Shared.BBPShared.CalcMaxPingsAI(plan.Frequency, (int)profileConfig.AverageInterval,
                 profileConfig.CellSize, (int)profileConfig.NCells, profileConfig.BlankingDistance,
-                (profileConfig.MultiplexorSelection == MultiplexorSelection.Enable ? 1 : 0), nbeams,
+                (profileConfig.MultiplexorSelection ? 1 : 0), nbeams,
                 profileConfig.Altimeter, profileConfig.IceTrack,
                 (plan.BurstEnabled), neg,
                 negPulseCompEnabled, isAdvancedMode);
 
-            rules.Add(new Rule(key, "ValueRange", ValidationLevel.Low, null, "AVG", 0,
+            rules.Add(new Rule(key, "ValueRange", ValidationLevel.Error, null, "AVG", 0,
                 "NPING", new List<ICondition>
                 {
                         new RangeCondition<ushort>(new List<GenericRange<ushort>>
                         {
-                            new GenericRange<ushort>(1, maxAllowPings,GenericRangeType.TwoSidedClosed),
+                            new GenericRange<ushort>(1, maxAllowPings,GenericRangeType.Inclusive),
                         }),
                 }));
 
