@@ -30,7 +30,7 @@ namespace Calsatra.SeaShow.GUI.ViewModels {
                         o => {
                             Hyperlink link = (Hyperlink)o;
                             String uri = link.NavigateUri.ToString();
-                            Process.Start(new ProcessStartInfo(uri));
+                            Process.Start(new ProcessStartInfo(uri) { UseShellExecute = true });
                         }
                     );
                 }

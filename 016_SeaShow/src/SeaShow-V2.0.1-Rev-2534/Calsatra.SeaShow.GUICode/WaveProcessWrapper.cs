@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using Calsatra.Common;
 using Calsatra.DataModels.Pd;
-using Calsatra.Paradopp;
+using PdConfig = Calsatra.Core.Data.Pd.Models.PdConfig;
 using log4net;
 
 namespace Calsatra.SeaShow.GUI {

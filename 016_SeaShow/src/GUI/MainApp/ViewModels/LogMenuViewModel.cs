@@ -1,4 +1,3 @@
-using Calsatra.WPFTools.Commands.Parameterless;
 
 using Microsoft.Win32;
 

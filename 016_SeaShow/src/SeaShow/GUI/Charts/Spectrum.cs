@@ -1,5 +1,3 @@
-using Calsatra.SeaShow.BusinessLogic;
-using Calsatra.WPFTools.Utilities;
 
 namespace Calsatra.Spectrum
 {

@@ -21,6 +21,7 @@ namespace Calsatra.SeaShow.GUI
     {
         Exact,
         Ticks,
-        Close
+        Close,
+        NotAdjust = Exact // the name AxisHelper uses
     }
 }

@@ -6,6 +6,7 @@ using System.Windows.Media;
 using Calsatra.DataModels.Pd;
 
 using MatrixLibrary;
+using Matrix = MatrixLibrary.Matrix;
 using Visifire.Charts;
 using log4net;
 using System.Windows;
@@ -487,7 +488,7 @@ namespace Calsatra.SeaShow.GUI.Charts {
                     }
                 case PdCoordinateSystem.XYZ:
                     throw new NotSupportedException("Invalid for XYZ system");
-                case PdCoordinateSystem.Beam:
+                case PdCoordinateSystem.BEAM:
                     throw new NotSupportedException("Invalid for beam system");
             }
             throw new Exception();

@@ -1,6 +1,5 @@
 using System;
 using System.Windows;
-using Calsatra.SeaShow.DataModels;
 using System.Collections.ObjectModel;
 using System.Collections.Generic;
 using System.Threading;
