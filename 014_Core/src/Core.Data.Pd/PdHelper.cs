@@ -3,6 +3,7 @@ using Calsatra.Core.Data.Models;
 using Calsatra.Core.Data.Pd.Models;
 using Calsatra.Core.Data.Tools;
 using System;
+using SensorData = Calsatra.Core.Data.Pd.Models.SensorData;
 
 namespace Calsatra.Core.Data.Pd
 {
@@ -35,28 +36,28 @@ namespace Calsatra.Core.Data.Pd
         public static ProfileData ToBeam(this CoordinateTransformation ct, ProfileData data)
         {
             ct.ToBeam(data.OriginalCoordinateSystem, data.Velocity, data.NBeams);
-            data.OriginalCoordinateSystem = CoordinateSystem.Beam;
+            data.OriginalCoordinateSystem = CoordinateSystem.BEAM;
             return data;
         }
 
         public static ProfileData ToXyz(this CoordinateTransformation ct, ProfileData data)
         {
             ct.ToXyz(data.OriginalCoordinateSystem, data.Velocity, data.NBeams);
-            data.OriginalCoordinateSystem = CoordinateSystem.Xyz;
+            data.OriginalCoordinateSystem = CoordinateSystem.XYZ;
             return data;
         }
 
         public static ProfileData ToEnu(this CoordinateTransformation ct, ProfileData data)
         {
             ct.ToEnu(data.OriginalCoordinateSystem, data.Velocity, data.NBeams);
-            data.OriginalCoordinateSystem = CoordinateSystem.Enu;
+            data.OriginalCoordinateSystem = CoordinateSystem.ENU;
             return data;
         }
 
         public static ProfileData ToSdu(this CoordinateTransformation ct, ProfileData data)
         {
             ct.ToSdu(data.OriginalCoordinateSystem, data.Velocity, data.NBeams);
-            data.OriginalCoordinateSystem = CoordinateSystem.Sdu;
+            data.OriginalCoordinateSystem = CoordinateSystem.SDU;
             return data;
         }
 
@@ -74,13 +75,22 @@ namespace Calsatra.Core.Data.Pd
             return data;
         }
 
+        // The same transforms called on the profile (ProfileTransform's form).
+        public static ProfileData ToBeam(this ProfileData data, CoordinateTransformation ct) { return ToBeam(ct, data); }
+
+        public static ProfileData ToEnu(this ProfileData data, CoordinateTransformation ct) { return ToEnu(ct, data); }
+
+        public static ProfileData ToSdu(this ProfileData data, CoordinateTransformation ct) { return ToSdu(ct, data); }
+
+        public static ProfileData Transform(this ProfileData data, CoordinateTransformation ct, CoordinateSystem cs) { return Transform(ct, cs, data); }
+
         public static ProfileData Enu2Sdu(this CoordinateTransformation ct, ProfileData data)
         {
-            if (data.OriginalCoordinateSystem == CoordinateSystem.Enu)
+            if (data.OriginalCoordinateSystem == CoordinateSystem.ENU)
                 for (int i = 0; i < data.NCells; i++)
                     CoordinateTransformation.Enu2Sdu(data.Velocity, data.NBeams, data.NCells, i);
 
-            data.OriginalCoordinateSystem = CoordinateSystem.Sdu;
+            data.OriginalCoordinateSystem = CoordinateSystem.SDU;
             return data;
         }
 
@@ -102,7 +112,7 @@ namespace Calsatra.Core.Data.Pd
                 data.Velocity[i + 1 * data.NCells] = v;
             }
 
-            data.OriginalCoordinateSystem = CoordinateSystem.Enu;
+            data.OriginalCoordinateSystem = CoordinateSystem.ENU;
             return data;
         }
 

@@ -684,6 +684,20 @@ namespace Calsatra.Core.Common
             return newArr;
         }
 
-        
+        /// <summary>
+        /// Index of the largest value (the first one when several are equal), -1 for an empty array.
+        /// </summary>
+        public static int MaxIndex(this byte[] data)
+        {
+            var index = -1;
+            for (var i = 0; i < data.Length; i++)
+            {
+                if (index < 0 || data[i] > data[index])
+                {
+                    index = i;
+                }
+            }
+            return index;
+        }
     }
 }

@@ -7,8 +7,6 @@ using Calsatra.Core.Common;
 using Calsatra.Core.Data.Models;
 using Calsatra.Core.Data.Pd.Models;
 
-using Calsatra.Core.IO;
-using Calsatra.Core.Shared;
 using Calsatra.Core.Data.Tools;
 
 namespace Calsatra.Core.Data.Pd.Serializer
@@ -46,11 +44,11 @@ namespace Calsatra.Core.Data.Pd.Serializer
 
         public static Analogs ToAnalogs(PdAnalogs analogs)
         {
-            var result = Analogs.None;
+            var result = (Analogs)0;
             if (analogs.HasFlag(PdAnalogs.Analog1))
-                result |= Analogs.ADC1;
+                result |= Analogs.Analog1;
             if (analogs.HasFlag(PdAnalogs.Analog2))
-                result |= Analogs.ADC2;
+                result |= Analogs.Analog2;
             return result;
         }
 
@@ -105,8 +103,8 @@ namespace Calsatra.Core.Data.Pd.Serializer
 
         public static bool FromInstrumentConfiguration(this PdConfig config, InstrumentConfiguration<PdConfig> instrumentConfiguration)
         {
-            config.SetMeasurementInterval(Convert.ToInt32(instrumentConfiguration.MeasurementInterval.TotalSeconds));
-            config.SetAverageInterval(Convert.ToInt32(instrumentConfiguration.AverageInterval.TotalSeconds));
+            config.SetMeasurementInterval(System.Convert.ToInt32(instrumentConfiguration.MeasurementInterval.TotalSeconds));
+            config.SetAverageInterval(System.Convert.ToInt32(instrumentConfiguration.AverageInterval.TotalSeconds));
             config.SetBlankingDistance(instrumentConfiguration.BlankingDistance);
             config.SetCellSize(instrumentConfiguration.CellSize);
             config.SetCoordinateSystem((int)instrumentConfiguration.CoordinateSystem);

@@ -4,11 +4,8 @@ using Calsatra.Core.Common;
 using Calsatra.Core.Data.Models;
 using Calsatra.Core.Data.Pd.Models;
 
-using Calsatra.Core.IO;
 
-using Calsatra.Core.Shared;
 using Calsatra.Core.Data.Tools;
-using Calsatra.Core.Serialize;
 
 namespace Calsatra.Core.Data.Pd.Serializer
 {

@@ -4,6 +4,7 @@ using Calsatra.Core.Data.Models;
 using Calsatra.Core.Data.Tools;
 using Calsatra.Core.Data.Pd;
 using System;
+using ProfileData = Calsatra.Core.Data.Pd.Models.ProfileData;
 
 namespace Calsatra.Core.QC
 {
@@ -13,10 +14,10 @@ namespace Calsatra.Core.QC
         {
             if (data.NBeams != 3)
                 throw new ArgumentException("Two beam solution can only be run with data with 3 beams data.");
-            if (data.OriginalCoordinateSystem == CoordinateSystem.Beam)
+            if (data.OriginalCoordinateSystem == CoordinateSystem.BEAM)
                 throw new ArgumentException("Two beam solution can not be run with data in beam coordinates.");
 
-            Matrix<double> jMat = transform.CoordinateMatrix(CoordinateSystem.Beam,
+            Matrix<double> jMat = transform.CoordinateMatrix(CoordinateSystem.BEAM,
                 data.OriginalCoordinateSystem);
 
             ProfileData newData = data.Clone().ToBeam(transform);
@@ -51,7 +52,7 @@ namespace Calsatra.Core.QC
             #region Transform back to original data form
             CoordinateSystem originalCoordinateSystem = data.OriginalCoordinateSystem;
 
-            data.OriginalCoordinateSystem = CoordinateSystem.Beam;
+            data.OriginalCoordinateSystem = CoordinateSystem.BEAM;
             newData.Transform(transform, originalCoordinateSystem);
             #endregion
 
@@ -63,7 +64,7 @@ namespace Calsatra.Core.QC
         {
             if (data.NBeams != 3)
                 throw new ArgumentException("Two beam solution can only be run with data with 3 beams data.");
-            if (data.OriginalCoordinateSystem == CoordinateSystem.Beam)
+            if (data.OriginalCoordinateSystem == CoordinateSystem.BEAM)
                 throw new ArgumentException("Two beam solution can not be run with data in beam coordinates.");
 
             CoordinateSystem originalCoordinateSystem = data.OriginalCoordinateSystem;
@@ -88,8 +89,8 @@ namespace Calsatra.Core.QC
         public ProfileData MapToVertical(ProfileData data, CoordinateTransformation transform,
             double cellSize, double blanking, uint[] cellQC)
         {
-            if (data.OriginalCoordinateSystem != CoordinateSystem.Enu &&
-                data.OriginalCoordinateSystem != CoordinateSystem.Sdu)
+            if (data.OriginalCoordinateSystem != CoordinateSystem.ENU &&
+                data.OriginalCoordinateSystem != CoordinateSystem.SDU)
                 throw new ArgumentException("Map to vertical solution can only be run on enu or sdu coordinate data.");
 
             CoordinateSystem originalCoordinateSystem = data.OriginalCoordinateSystem;
@@ -112,10 +113,10 @@ namespace Calsatra.Core.QC
                 nonRollTransform.Xyzz2Enuu = true;
             }
 
-            Matrix<double> jMat = nonRollTransform.CoordinateMatrix(CoordinateSystem.Enu,
-                CoordinateSystem.Beam);
-            Matrix<double> jMatRoll = transform.CoordinateMatrix(CoordinateSystem.Enu,
-                CoordinateSystem.Beam);
+            Matrix<double> jMat = nonRollTransform.CoordinateMatrix(CoordinateSystem.ENU,
+                CoordinateSystem.BEAM);
+            Matrix<double> jMatRoll = transform.CoordinateMatrix(CoordinateSystem.ENU,
+                CoordinateSystem.BEAM);
 
             for (int i = 1; i < newData.NCells; i++)
             {
@@ -264,7 +265,7 @@ namespace Calsatra.Core.QC
                     double tmpLevelDistance = levelDistance[lvl];
                     int selBin = 0;
                     // Check where the cells are
-                    CellArea cellsPosition = CellArea.Unknown;
+                    CellArea cellsPosition = CellArea.Invalid;
                     if (data.ZeroCell)
                     {
                         cellsPosition = DataHelper.GetCellAreaFroZCellData(blanking,
@@ -277,15 +278,15 @@ namespace Calsatra.Core.QC
                     }
                     switch (cellsPosition)
                     {
-                        case CellArea.Before:
+                        case CellArea.FirstCellLowPartOrZCellStart:
                             selBin = 0;
                             CopyBinDataToLevelData(data, newData, lvl, selBin, levelQC, cellQC);
                             break;
-                        case CellArea.After:
+                        case CellArea.LastCellUpperPart:
                             selBin = data.ToBin(data.NCells);
                             CopyBinDataToLevelData(data, newData, lvl, selBin, levelQC, cellQC);
                             break;
-                        case CellArea.Profile:
+                        case CellArea.CompoundArea:
                             // Calculate the cells.
                             int cellStart = DataHelper.CellByPositionFloor(blanking, cellSize,
                 tmpLevelDistance);
@@ -329,7 +330,7 @@ namespace Calsatra.Core.QC
                                 }
                             }
                             break;
-                        case CellArea.Unknown:
+                        case CellArea.Invalid:
                             levelQC[lvl] |= 128u;
                             for (int b2 = 0; b2 < data.NBeams; b2++)
                             {

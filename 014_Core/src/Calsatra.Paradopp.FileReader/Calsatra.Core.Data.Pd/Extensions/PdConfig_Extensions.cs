@@ -7,6 +7,8 @@ using Calsatra.Core.Data.Models;
 using Calsatra.Core.Data.Pd.Models;
 using Calsatra.Core.Data.Pd.Serializer;
 using Calsatra.Driver;
+using IInstrumentConfiguration = Calsatra.Core.Data.Pd.Models.IInstrumentConfiguration;
+using InstrumentConfiguration = Calsatra.Core.Data.Pd.Models.InstrumentConfiguration;
 
 namespace Calsatra.Core.Data.Pd.Extensions
 {

@@ -10,36 +10,23 @@ namespace Calsatra.Core.Data.Pd.Models
 	{
 		public static PdOrientation GetPdOrientation(Orientation orientation)
 		{
+			// The driver's orientation setting: fixed "down" settings (and AHRS, as before) give DOWN, the rest UP.
 			switch (orientation)
 			{
-				case Orientation.HorizontalBeamUp:
-					return PdOrientation.UP;
-				case Orientation.HorizontalBeamDown:
+				case Orientation.ZDOWN:
 					return PdOrientation.DOWN;
-				case Orientation.HorizontalBeamLeft:
-					return PdOrientation.UP;
-				case Orientation.HorizontalBeamRight:
-					return PdOrientation.UP;
-				case Orientation.AHRS:
+				case Orientation.XDOWN:
 					return PdOrientation.DOWN;
-				case Orientation.AHRSUp:
-					return PdOrientation.UP;
-				case Orientation.AHRSDown:
+				case Orientation.YDOWN:
 					return PdOrientation.DOWN;
-				case Orientation.AHRSRight:
-					return PdOrientation.UP;
-				case Orientation.AHRSLeft:
-					return PdOrientation.UP;
-				case Orientation.Gimballed:
-					return PdOrientation.UP;
-				case Orientation.GimballedRight:
-					return PdOrientation.UP;
+				case Orientation.AHRS3D:
+					return PdOrientation.DOWN;
 				default:
 					return PdOrientation.UP;
 			}
 		}
 
-		public static PdErrors GetPdErrors(InstrumentError error)
+		public static PdErrors GetPdErrors(this InstrumentError error)
 		{
 			var e = PdErrors.None;
 
@@ -68,11 +55,11 @@ namespace Calsatra.Core.Data.Pd.Models
 			return e;
 		}
 
-		public static PdStatusBits GetPdStatusBits(InstrumentStatus status)
+		public static PdStatusBits GetPdStatusBits(this InstrumentStatus status)
 		{
 			var b = PdStatusBits.None;
 
-			if (status.Orientation == Calsatra.Core.Data.Models.Orientation.InverLegDown)
+			if (status.Orientation == Calsatra.Core.Data.Models.Orientation.Down)
 			{
 				b |= PdStatusBits.OrientationDown;
 			}

@@ -3,6 +3,7 @@ using System.Text;
 using Calsatra.Core.Common;
 using Calsatra.Core.Data.Models;
 using Calsatra.Core.Data.Pd.Models;
+using SensorData = Calsatra.Core.Data.Models.SensorData;
 
 namespace Calsatra.Core.Data.Pd.Serializer
 {

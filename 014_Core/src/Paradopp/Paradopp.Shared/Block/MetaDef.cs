@@ -19,6 +19,12 @@ namespace Calsatra.Core.Data.Pd.Block
         public readonly bool HasTimeStamp;
 
         /// <summary>
+        /// True when the header of the type varies in size (profiles), false for a fixed header (wave samples);
+        /// both read their size from the size field.
+        /// </summary>
+        public readonly bool VariableHeaderSize;
+
+        /// <summary>
         /// Default constructor
         /// </summary>
         /// <param name="fixSize">Sets a fix size with no size field, SizeWidth is set to 0.</param>
@@ -26,7 +32,8 @@ namespace Calsatra.Core.Data.Pd.Block
         /// <param name="handler">A custom calculation handler (if needed).</param>
         /// <param name="sizeLength">The number of bytes used for the size field.</param>
         /// <param name="hasTimeStamp">True when this type has a PdClock time stamp.</param>
-        public BlockDataMetaDefinition(UInt16? fixSize = null, UInt16? maxSize = null, Func<byte[], UInt16> handler = null, UInt16 sizeLength = 2, bool hasTimeStamp=false)
+        /// <param name="variableheadersize">True when the header of this type varies in size.</param>
+        public BlockDataMetaDefinition(UInt16? fixSize = null, UInt16? maxSize = null, Func<byte[], UInt16> handler = null, UInt16 sizeLength = 2, bool hasTimeStamp=false, bool variableheadersize = true)
         {
             this.FixSize = fixSize;
             this.MaxSize = maxSize;
@@ -35,6 +42,7 @@ namespace Calsatra.Core.Data.Pd.Block
             this.SizeDataLength = sizeLength;
 
             this.HasTimeStamp = hasTimeStamp;
+            this.VariableHeaderSize = variableheadersize;
         }
 
         public BlockDataMetaDefinition Clone()

@@ -8,6 +8,7 @@ using Calsatra.Core.Data.Pd.Serializer;
 
 using SensorData = Calsatra.Core.Data.Models.SensorData;
 using ProfileData = Calsatra.Core.Data.Models.ProfileData;
+using InstrumentConfiguration = Calsatra.Core.Data.Models.InstrumentConfiguration;
 
 namespace Calsatra.Core.Data.Pd.BlockDecoder
 {

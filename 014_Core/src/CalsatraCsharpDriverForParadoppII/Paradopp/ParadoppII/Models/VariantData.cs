@@ -92,7 +92,7 @@ namespace Calsatra.Core.Data.Pd.Models
                 var tmp = DataElements[dataIdentifier].Data;
 
                 if (tmp is double || tmp is float)
-                    return Convert.ToDouble(tmp);
+                    return System.Convert.ToDouble(tmp);
             }
 
             return null;
@@ -111,7 +111,7 @@ namespace Calsatra.Core.Data.Pd.Models
                     tmp is byte ||
                     tmp is ushort ||
                     tmp is uint)
-                    return Convert.ToInt64(tmp);
+                    return System.Convert.ToInt64(tmp);
             }
 
             return null;
@@ -124,7 +124,7 @@ namespace Calsatra.Core.Data.Pd.Models
                 var tmp = DataElements[dataIdentifier].Data;
 
                 if (tmp is char)
-                    return Convert.ToString(tmp as char?);
+                    return System.Convert.ToString(tmp as char?);
 
                 if (tmp is char[])
                     return new string(tmp as char[]);
@@ -132,7 +132,7 @@ namespace Calsatra.Core.Data.Pd.Models
                 if (tmp is byte[])
                     return (tmp as byte[]).ToHexString(int.MaxValue);
 
-                return Convert.ToString(tmp);
+                return System.Convert.ToString(tmp);
             }
 
             return null;

@@ -26,6 +26,30 @@ namespace Calsatra.Core.Data.Pd.Models
         UInt16Ary = 0x81,
         UInt32Ary = 0x82,
         UInt64Ary = 0x83,
-        NODATA = 0xFF
+        NODATA = 0xFF,
+
+        // Names used by Calsatra.Core.Data.Pd.Convert.DataTypeHelpers
+        INT8 = Int8,
+        INT16 = Int16,
+        INT32 = Int32,
+        INT64 = Int64,
+        SINGLE = Float32,
+        DOUBLE = Float64,
+        CHAR = Char,
+        UINT8 = UInt8,
+        UINT16 = UInt16,
+        UINT32 = UInt32,
+        UINT64 = UInt64,
+        INT8ARRAY = Int8Ary,
+        INT16ARRAY = Int16Ary,
+        INT32ARRAY = Int32Ary,
+        INT64ARRAY = Int64Ary,
+        SINGLEARRAY = Float32Ary,
+        DOUBLEARRAY = Float64Ary,
+        STRING = CharAry,
+        UINT8ARRAY = UInt8Ary,
+        UINT16ARRAY = UInt16Ary,
+        UINT32ARRAY = UInt32Ary,
+        UINT64ARRAY = UInt64Ary
     }
 }
