@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -84,11 +85,11 @@ namespace Calsatra.SeaShow.GUI
             ShowImage(leftLogo, PathManager.Paths.LeftLogoImagePath);
             ShowImage(topImage, PathManager.Paths.TopImagePath);
 
-            Loaded += (s, e) =>
+            Loaded += (s, e) => Task.Run(() =>
             {
                 loader.Start(TimeSpan.FromSeconds(5));
-                ReloadPages();
-            };
+                Dispatcher.BeginInvoke(new Action(ReloadPages));
+            });
             Closed += (s, e) => loader.Dispose();
         }
 

@@ -92,15 +92,24 @@ namespace Calsatra.SeaShow.GUI.ViewModels
                 Status = "No instrument configuration read yet.";
                 return;
             }
-            if (surface == null)
+            try
             {
-                surface = new CurrentSurface(loader);
-                Coupled.Surface = surface;
-            }
+                if (surface == null)
+                {
+                    surface = new CurrentSurface(loader);
+                    Coupled.Surface = surface;
+                }
 
-            DateTime from, to;
-            TimeSpanSelector.GetPeriod(timeSpan, DateTime.UtcNow, out from, out to);
-            surface.LoadProfileData(from, to, true);
+                DateTime from, to;
+                TimeSpanSelector.GetPeriod(timeSpan, DateTime.UtcNow, out from, out to);
+                surface.LoadProfileData(from, to, true);
+            }
+            catch (Exception ex)
+            {
+                log.Error("Unable to show the currents", ex);
+                Status = ex.Message;
+                return;
+            }
             Compose();
         }
 
