@@ -136,8 +136,8 @@ namespace Calsatra.NetCDF.CF
         public FlagVariable<TEnum> AddFlagVariable<TArray, TEnum>(string name, params string[] dims) where TEnum : struct, Enum
         {
             var variable = Add<TArray>(name, dims);
-            var flags = Enum.GetValues(typeof(TEnum)).Cast<object>()
-                .Select(f => new { Name = f.ToString(), Bits = System.Convert.ToInt64(System.Convert.ChangeType(f, Enum.GetUnderlyingType(typeof(TEnum)))) })
+            var flags = Enum.GetValues(typeof(TEnum)).Cast<object>().Zip(Enum.GetNames(typeof(TEnum)),
+                    (f, n) => new { Name = n, Bits = System.Convert.ToInt64(System.Convert.ChangeType(f, Enum.GetUnderlyingType(typeof(TEnum)))) })
                 .Where(f => f.Bits != 0).ToArray();
             var masks = Array.CreateInstance(variable.TypeOfData, flags.Length);
             for (int i = 0; i < flags.Length; i++)

@@ -6,7 +6,6 @@ using Calsatra.NetCDF.CF;
 using Calsatra.NetCDF.SDS.Compliance;
 using Calsatra.Core.Data.Models;
 using Calsatra.Core.Data.AD2CP;
-using Calsatra.NetCDF.Common;
 using Calsatra.Core.Common;
 using Calsatra.Core.Data.Tools;
 using Calsatra.NetCDF.SDS;
@@ -14,6 +13,8 @@ using Calsatra.Driver.AD2CP.Parser.Command;
 using Calsatra.Driver.AD2CP.Parser;
 using Calsatra.Driver.AD2CP.DataModel;
 using Calsatra.Core.Data.Pd.Models;
+using InstrumentConfiguration = Calsatra.Core.Data.Pd.Models.InstrumentConfiguration;
+using Helper = Calsatra.Driver.AD2CP.Parser.Command.Helper;
 
 namespace Calsatra.NetCDF
 {
@@ -63,18 +64,18 @@ namespace Calsatra.NetCDF
             Variable velVar = null;
             switch (configV.CoordinateSystem)
             {
-                case CoordinateSystem.Beam:
+                case CoordinateSystem.BEAM:
                     velDim = new[] { "time", "beam", "cell" };
                     velVar = cdf.Add<double[, ,]>("velocity_beams", velDim);
                     break;
 
-                case CoordinateSystem.Xyz:
+                case CoordinateSystem.XYZ:
                     cdf.AddCoordinateVariable("xyz", beamAxisValues);
                     velDim = new[] { "time", "xyz", "cell" };
                     velVar = cdf.Add<double[, ,]>("velocity_xyz", velDim);
                     break;
 
-                case CoordinateSystem.Enu:
+                case CoordinateSystem.ENU:
                     cdf.AddCoordinateVariable("enu", beamAxisValues);
                     velDim = new[] { "time", "enu", "cell" };
                     velVar = cdf.Add<double[, ,]>("velocity_enu", velDim);

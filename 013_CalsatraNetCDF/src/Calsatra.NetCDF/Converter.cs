@@ -4,6 +4,7 @@ using Calsatra.Core.Data.Tools;
 using Calsatra.NetCDF.SDS;
 using Calsatra.NetCDF.SDS.Compliance;
 using System;
+using IInstrumentConfiguration = Calsatra.Core.Data.Pd.Models.IInstrumentConfiguration;
 
 namespace Calsatra.NetCDF
 {
@@ -56,7 +57,7 @@ namespace Calsatra.NetCDF
                     cdf.AddCoordinateVariable("xyz", xi );
                     vel = cdf.Add<double[,,]>("velocity_xyz", "time", "xyz", "cell" );
                     break;
-                case Core.Data.Models.CoordinateSystem.Beam:
+                case Core.Data.Models.CoordinateSystem.BEAM:
                     vel = cdf.Add<double[,,]>( "velocity_beams", "time", "beam", "cell" );
                     break;
             }
@@ -124,7 +125,7 @@ namespace Calsatra.NetCDF
                     case Core.Data.Models.CoordinateSystem.XYZ:
                         velL2 = cdf.Add<double[,]>("velocity_lag2_xyz", "time", "xyz");
                         break;
-                    case Core.Data.Models.CoordinateSystem.Beam:
+                    case Core.Data.Models.CoordinateSystem.BEAM:
                         velL2 = cdf.Add<double[,]>("velocity_lag2_beams", "time", "beam");
                         break;
                 }

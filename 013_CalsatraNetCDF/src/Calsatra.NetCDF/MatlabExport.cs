@@ -72,7 +72,7 @@ namespace Calsatra.NetCDF
         {
             var handler = OnProgress;
             if (handler != null)
-                handler.BeginInvoke(this, new System.ComponentModel.ProgressChangedEventArgs(percent, null), null, null);
+                ThreadPool.QueueUserWorkItem(s => handler(this, new System.ComponentModel.ProgressChangedEventArgs(percent, null)));
         }
 
         public event EventHandler<EventArgs> OnCompleeted;

@@ -10,7 +10,6 @@ namespace Calsatra.NetCDF
     using Calsatra.Core.Data.Pd;
     using Calsatra.Core.Data.Pd.Models;
     using Calsatra.Core.QC;
-    using Calsatra.NetCDF.Common;
     using Calsatra.NetCDF.SDS.Compliance;
 
     using SV = Calsatra.NetCDF.SDS.Compliance;
@@ -27,31 +26,31 @@ namespace Calsatra.NetCDF
 
             //10. Append attributes
             configQC.Metadata["checks"] = Enum.Format(typeof(QCChecks), qcp.Checks, "g");
-            if (qcp.Checks.HasFlag(QCChecks.BelowPressureTreshold))
+            if (qcp.Checks.HasFlag(QCChecks.PressureCheck))
             {
                 configQC.Metadata["low_pressure_threshold"] = qcp.LowPressureTreshold;
             }
-            if (qcp.Checks.HasFlag(QCChecks.HighTiltTreshold))
+            if (qcp.Checks.HasFlag(QCChecks.TiltCheck))
             {
                 configQC.Metadata["high_title_threshold"] = qcp.HighTitlTreshold;
             }
-            if (qcp.Checks.HasFlag(QCChecks.OrientationOutsideTreshold))
+            if (qcp.Checks.HasFlag(QCChecks.OrientationCheck))
             {
                 configQC.Metadata["expected_orientation"] = qcp.ExpectedOrientation.ToString();
             }
-            if (qcp.Checks.HasFlag(QCChecks.AmplitudeSpikes))
+            if (qcp.Checks.HasFlag(QCChecks.AmplitudeSpikeCheck))
             {
                 configQC.Metadata["amplitude_spike_threshold"] = qcp.AmplitudeSpikeTreshold;
             }
-            if (qcp.Checks.HasFlag(QCChecks.VelocitySpikes))
+            if (qcp.Checks.HasFlag(QCChecks.VelocitySpikeCheck))
             {
                 configQC.Metadata["velocity_spike_threshold"] = qcp.VelocitySpikeTreshold;
             }
-            if (qcp.Checks.HasFlag(QCChecks.SNRTreshold))
+            if (qcp.Checks.HasFlag(QCChecks.LowSNRCheck))
             {
                 configQC.Metadata["snr_threshold"] = qcp.SnrTreshold;
             }
-            if (qcp.Checks.HasFlag(QCChecks.CorrelationTreshold))
+            if (qcp.Checks.HasFlag(QCChecks.LowCorrelationCheck))
             {
                 configQC.Metadata["correlation_threshold"] = qcp.CorrelationTreshold;
             }
@@ -135,7 +134,7 @@ namespace Calsatra.NetCDF
                 sensor.Profile = profile;
 
                 //configure transformation matrix
-                coordTransform.OrientationDown = sensor.Status?.HasFlag(PdStatusBits.OrientationUpDown) == true;
+                coordTransform.OrientationDown = sensor.Status?.HasFlag(PdStatusBits.OrientationDown) == true;
                 coordTransform.Heading = sensor.Heading.Value;
                 coordTransform.Pitch = sensor.Pitch.Value;
                 coordTransform.Roll = sensor.Roll.Value;

@@ -3,6 +3,7 @@ using Calsatra.Core.Data.Pd.Models;
 using Calsatra.NetCDF.CF;
 using System;
 using Calsatra.Core.Data.Models;
+using IInstrumentConfiguration = Calsatra.Core.Data.Pd.Models.IInstrumentConfiguration;
 
 namespace Calsatra.NetCDF.SDS.Compliance
 {
@@ -77,6 +78,8 @@ namespace Calsatra.NetCDF.SDS.Compliance
         public const string PressureOffsetKey = "pressure_offset";
         /// <summary>The compass offset key</summary>
         public const string CompassOffsetKey = "compass_offset";
+        /// <summary>The AD2CP instrument key</summary>
+        public const string IsAD2CPKey = "isAD2CP";
 
         /// <summary> Underlying attribute reference</summary>
         private Variable varObj;
@@ -365,6 +368,12 @@ namespace Calsatra.NetCDF.SDS.Compliance
         {
             get { return (bool)this.varObj.Metadata[IsZCellKey]; }
             set { this.varObj.Metadata[IsZCellKey] = value; }
+        }
+
+        public bool IsAD2CP
+        {
+            get { return (bool)this.varObj.Metadata[IsAD2CPKey]; }
+            set { this.varObj.Metadata[IsAD2CPKey] = value; }
         }
     }
 }

@@ -5,6 +5,7 @@ using Calsatra.NetCDF.CF;
 using System;
 using System.Collections.Generic;
 using Calsatra.Core.Data.Models;
+using ProfileData = Calsatra.Core.Data.Pd.Models.ProfileData;
 
 namespace Calsatra.NetCDF.SDS.Compliance
 {
@@ -100,19 +101,19 @@ namespace Calsatra.NetCDF.SDS.Compliance
 
             switch (dataSet.GetConfig().CoordinateSystem)
             {
-                case Core.Data.Models.CoordinateSystem.Beam:
+                case Core.Data.Models.CoordinateSystem.BEAM:
                     velCount = dataSet.Variables["velocity_beams"].GetShape();
                     velEnum = new EnumerableVariable<double[,]>(dataSet.Variables["velocity_beams"], new int[3], new int[] { 1, velCount[1], velCount[2] }, 0);
                     break;
-                case Core.Data.Models.CoordinateSystem.Xyz:
+                case Core.Data.Models.CoordinateSystem.XYZ:
                     velCount = dataSet.Variables["velocity_xyz"].GetShape();
                     velEnum = new EnumerableVariable<double[,]>(dataSet.Variables["velocity_xyz"], new int[3], new int[] { 1, velCount[1], velCount[2] }, 0);
                     break;
-                case Core.Data.Models.CoordinateSystem.Enu:
+                case Core.Data.Models.CoordinateSystem.ENU:
                     velCount = dataSet.Variables["velocity_enu"].GetShape();
                     velEnum = new EnumerableVariable<double[,]>(dataSet.Variables["velocity_enu"], new int[3], new int[] { 1, velCount[1], velCount[2] }, 0);
                     break;
-                case Core.Data.Models.CoordinateSystem.Ship:
+                case Core.Data.Models.CoordinateSystem.SDU:
                     throw new NotImplementedException();
             }
 
@@ -195,16 +196,16 @@ namespace Calsatra.NetCDF.SDS.Compliance
             res.Velocity = velIter.Current.Flatten<double>();
             switch (dataSet.GetConfig().CoordinateSystem)
             {
-                case Core.Data.Models.CoordinateSystem.Beam:
-                    res.OriginalCoordinateSystem = Core.Data.Models.CoordinateSystem.Beam;
+                case Core.Data.Models.CoordinateSystem.BEAM:
+                    res.OriginalCoordinateSystem = Core.Data.Models.CoordinateSystem.BEAM;
                     break;
-                case Core.Data.Models.CoordinateSystem.Xyz:
-                    res.OriginalCoordinateSystem =Core.Data.Models.CoordinateSystem.Xyz;
+                case Core.Data.Models.CoordinateSystem.XYZ:
+                    res.OriginalCoordinateSystem =Core.Data.Models.CoordinateSystem.XYZ;
                     break;
-                case Core.Data.Models.CoordinateSystem.Enu:
-                    res.OriginalCoordinateSystem = Core.Data.Models.CoordinateSystem.Enu;
+                case Core.Data.Models.CoordinateSystem.ENU:
+                    res.OriginalCoordinateSystem = Core.Data.Models.CoordinateSystem.ENU;
                     break;
-                case Core.Data.Models.CoordinateSystem.Ship:
+                case Core.Data.Models.CoordinateSystem.SDU:
                     throw new NotImplementedException();
             }
 

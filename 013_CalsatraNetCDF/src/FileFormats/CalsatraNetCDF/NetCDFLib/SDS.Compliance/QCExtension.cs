@@ -1,6 +1,5 @@
 using System;
 using Calsatra.NetCDF.CF;
-using Calsatra.NetCDF.Types;
 
 namespace Calsatra.NetCDF.SDS.Compliance
 {
