@@ -14,7 +14,7 @@ namespace Calsatra.SeaConfig.Core.Service
         /// <returns></returns>
         public static string ToLangRangeMode(this Bandwidth bandwidth)
         {
-            return bandwidth == Bandwidth.Standard ? "ON" : "OFF";
+            return bandwidth == Bandwidth.NARROW ? "ON" : "OFF";
         }
 
         /// <summary>

@@ -9,13 +9,10 @@ using Calsatra.Driver.AD2CP.DataModel;
 
 using Calsatra.Driver.AD2CP.Instrument;
 
-using Calsatra.Core.Configuration;
 
-using Calsatra.Utilities;
 
 using Calsatra.Windows.PerformanceEstimator;
 
-using Calsatra.Driver.AD2CP.PDATDefinition;
 
 using Calsatra.SeaConfig.Core;
 
@@ -37,7 +34,6 @@ using System.Xml;
 
 using System.Xml.Xsl;
 
-using Calsatra.Core.Deploy;
 
 
 

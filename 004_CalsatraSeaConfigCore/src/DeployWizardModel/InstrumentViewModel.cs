@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Windows;
 using Calsatra.Driver.AD2CP.Instrument;
-using Calsatra.Driver.AD2CP.Instrument.Configuration.Item;
 using Calsatra.SeaConfig.Core.Model;
 using G = Calsatra.Driver.AD2CP.Instrument;
 using Calsatra.Driver.AD2CP.DataModel;

@@ -5,7 +5,6 @@ namespace Calsatra.SeaConfig.Core.ViewModel
     using System.Windows;
     using System.Xml.Serialization;
 
-    using Calsatra.SeaConfig.Core.Mediator;
     using Calsatra.SeaConfig.Core.Misc;
 
     /// <summary>

@@ -270,7 +270,7 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
         {
             get
             {
-                if (Orientation != Orientation.UpwardLooking || IsDeepWater)
+                if (Orientation != Orientation.UpLooking || IsDeepWater)
                     return Calsatra.SeaConfig.Core.Misc.LocalizationHelper.GetValue("EnvironmentViewModel.ProfileRange");
 
                 return Calsatra.SeaConfig.Core.Misc.LocalizationHelper.GetValue("EnvironmentViewModel.InstrumentDepth");

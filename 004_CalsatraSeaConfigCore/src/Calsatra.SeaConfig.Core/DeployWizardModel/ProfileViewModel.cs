@@ -3,10 +3,6 @@ using Calsatra.Core.Data.Models;
 using Calsatra.Driver.AD2CP.DataModel;
 using Calsatra.Driver.AD2CP.Instrument;
 using Calsatra.Driver.AD2CP.Parser.Command;
-using Calsatra.SeaConfig.Core.Configurations;
-using Calsatra.SeaConfig.Core.DeployWizardComponent;
-using Calsatra.SeaConfig.Core.Factories;
-using Calsatra.SeaConfig.Core.Services.Configuration;
 using System;
 using System.ComponentModel;
 using System.Linq;
@@ -243,7 +239,7 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
 
         public bool HasEchoSounderLicense
         {
-            get { return LicenseChecker.Include(ad2CPConfiguration.Licenses, License.EchoSounder); }
+            get { return LicenseChecker.Include(ad2CPConfiguration.Licenses, Calsatra.Driver.AD2CP.Instrument.License.EchoSounder); }
         }
 
         public Application AverageApp

@@ -2,6 +2,7 @@ using Calsatra.Driver.AD2CP.DataModel;
 using Calsatra.Driver.AD2CP.Instrument;
 using Calsatra.Windows;
 using Calsatra.Windows.PerformanceEstimator;
+using Calsatra.SeaConfig.Core.Model;
 using System;
 using System.ComponentModel;
 
@@ -27,7 +28,7 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
         public float PowerLevel => appdeploymentConfig.DeploymentConfig.BurstConfig[idx].PowerLevel;
 
         [DisplayName("Long range mode")]
-        public Bandwidth Bandwidth => Bandwidth.Low;
+        public Bandwidth Bandwidth => Bandwidth.NARROW;
 
         [DisplayName("Number of pings")]
         public int NPings => appdeploymentConfig.DeploymentConfig.BurstConfig[idx].NPings;
@@ -72,7 +73,7 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
             get
             {
                 InstrumentType instrumentType = appdeploymentConfig.InstrumentId.InstrumentType;
-                GeographicalRegion geography = appdeploymentConfig.ApplicationConfig[idx].Geography;
+                Geography geography = appdeploymentConfig.ApplicationConfig[idx].Geography;
                 float acoustincAttenuation = ApplicationConfigHelper.SnrAdjustment(instrumentType, geography);
                 BBPInfo bBPInfo = ad2cpConfiguration.BBPInfo;
                 DeploymentConfig deploymentConfig = appdeploymentConfig.DeploymentConfig;

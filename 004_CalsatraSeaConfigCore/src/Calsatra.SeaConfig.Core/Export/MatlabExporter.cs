@@ -89,7 +89,7 @@ namespace Calsatra.SeaConfig.Core.Export
                         }
 
                         break;
-                    case CoordinateSystem.ROW:
+                    case CoordinateSystem.SDU:
                         for (var i = 0; i < nBeams; i++)
                         {
                             AddData(prefix + (nBeams > 3 ? velSDU : velSDU3)[i],

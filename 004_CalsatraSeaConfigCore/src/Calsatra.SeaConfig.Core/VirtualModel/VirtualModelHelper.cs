@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 using Calsatra.AD2CP.Shared;
-using Calsatra.AD2CP.Shared.BIT.Instrument;
 using Calsatra.Driver.AD2CP.DataModel;
 using Calsatra.Driver.AD2CP.Instrument;
 using System;

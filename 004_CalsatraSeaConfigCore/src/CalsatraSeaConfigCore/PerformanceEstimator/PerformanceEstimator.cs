@@ -102,9 +102,9 @@ namespace Calsatra.Windows.PerformanceEstimator
         }
 
 
-        public static PerformanceEstimator With(BBPInfo bbpInfo, DeploymentConfig deploymentConfig, float batteryVoltage, bool ahrsInstalled, bool includeRawAltimeter = true)
+        public static PerformanceEstimator With(BBPInfo bbpInfo, DeploymentConfig deploymentConfig, float batteryVoltage, bool ahrsInstalled, bool flat = true)
         {
-            return new PerformanceEstimator(bbpInfo, deploymentConfig, batteryVoltage, ahrsInstalled, false, includeRawAltimeter);
+            return new PerformanceEstimator(bbpInfo, deploymentConfig, batteryVoltage, ahrsInstalled, false, flat);
         }
 
         public double GetVelocityRangeHR(int idx)
@@ -120,13 +120,13 @@ namespace Calsatra.Windows.PerformanceEstimator
         }
 
 
-        public double GetNominalRange(int idx, float snrAdjustment)
+        public double GetNominalRange(int idx, float snrAdjustment = 0)
         {
             return BBPShared.CalcNominalRange(deploymentConfig.PlanConfig[idx].Frequency, deploymentConfig.ProfileConfig[idx].CellSize,
-                deploymentConfig.ProfileConfig[idx].PowerLevel + snrAdjustment, deploymentConfig.ProfileConfig[idx].BandwidthSelection == Bandwidth.High);
+                deploymentConfig.ProfileConfig[idx].PowerLevel + snrAdjustment, deploymentConfig.ProfileConfig[idx].BandwidthSelection == Bandwidth.BROAD);
         }
 
-        public double GetNominalRangeBurst(int idx, float snrAdjustment)
+        public double GetNominalRangeBurst(int idx, float snrAdjustment = 0)
         {
             double nr = BBPShared.CalcNominalRange(deploymentConfig.PlanConfig[idx].Frequency, deploymentConfig.BurstConfig[idx].CellSize,
                 deploymentConfig.BurstConfig[idx].PowerLevel + snrAdjustment, true);
@@ -295,7 +295,7 @@ namespace Calsatra.Windows.PerformanceEstimator
             float cellSize = (float)deploymentConfig.ProfileConfig[index].CellSize;
             float velocityRange = (float)deploymentConfig.ProfileConfig[index].VelocityRange;
             float velocityPrecision = (float)deploymentConfig.ProfileConfig[index].VelocityPrecision;
-            bool fb = deploymentConfig.ProfileConfig[index].BandwidthSelection == Bandwidth.High;
+            bool fb = deploymentConfig.ProfileConfig[index].BandwidthSelection == Bandwidth.BROAD;
             float powerLevel = 20.0f;
             float fq = deploymentConfig.PlanConfig[index].Frequency;
             float c = 1500.0f;
@@ -309,7 +309,7 @@ namespace Calsatra.Windows.PerformanceEstimator
             float cellSize = (float)deploymentConfig.ProfileConfig[index].CellSize;
             float velocityRange = (float)deploymentConfig.ProfileConfig[index].VelocityRange;
             int nPings = deploymentConfig.ProfileConfig[index].NPings;
-            bool fb = deploymentConfig.ProfileConfig[index].BandwidthSelection == Bandwidth.High;
+            bool fb = deploymentConfig.ProfileConfig[index].BandwidthSelection == Bandwidth.BROAD;
             float powerLevel = 20.0f;
             float fq = deploymentConfig.PlanConfig[index].Frequency;
             float c = 1500.0f;

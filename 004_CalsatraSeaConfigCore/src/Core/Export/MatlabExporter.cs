@@ -6,8 +6,6 @@ using Calsatra.Core.Data.Models;
 using csmatio.common;
 using csmatio.io;
 using csmatio.types;
-using Calsatra.Core.Export;
-using Calsatra.Core.Util;
 using Calsatra.Driver.AD2CP.DataModel;
 
 namespace Calsatra.SeaConfig.Core.Export
@@ -77,7 +75,7 @@ namespace Calsatra.SeaConfig.Core.Export
 				{
 					switch (cs)
 					{
-						case CoordinateSystem.Beam:
+						case CoordinateSystem.BEAM:
 							AddData(prefix + "Velocity_Beam", dl.Select(x => x.Velocity).ToList(), dims);
 							break;
 						case CoordinateSystem.XYZ:
@@ -107,7 +105,7 @@ namespace Calsatra.SeaConfig.Core.Export
 
                     switch (cs)
                     {
-                        case CoordinateSystem.Beam:
+                        case CoordinateSystem.BEAM:
                             for (int b = 0; b < nBeams; b++)
                                 AddData(prefix + tempVelBeam[b], dl.Select(x => x.GetVelocity(b)));
                             break;

@@ -108,7 +108,7 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
             var powerLevelMax = conditionResolver.GetRange(() => burstConfig.PowerLevel, true).Max;
             if (planConfig.Frequency < 500) // Only for lower frequency instruments
             {
-                if (appdeploymentConfig.Application.HasFlag(Driver.AD2CP.DataModel.Application.BurstIceThickness) ||
+                if (appdeploymentConfig.Application.HasFlag(Application.BurstIceThickness) ||
                     appdeploymentConfig.Mounting == Mounting.SurfaceBuoy)
                 {
                     powerLevelMax = Math.Min(powerLevelMax, -6);
@@ -306,7 +306,7 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
         {
             get
             {
-                if (appdeploymentConfig.Application.HasFlag(Driver.AD2CP.DataModel.Application.BurstEchoSounder) || appdeploymentConfig.Application.HasFlag(Driver.AD2CP.DataModel.Application.ExtBurstEchoSounder))
+                if (appdeploymentConfig.Application.HasFlag(Application.BurstEchoSounder) || appdeploymentConfig.Application.HasFlag(Application.ExtBurstEchoSounder))
                 {
                     if (this.InstrumentType == InstrumentType.Signature100 || (this.InstrumentType == InstrumentType.Signature250 && this.HasRawEchoSounderFirmware) || (this.InstrumentType == InstrumentType.Signature500 && this.HasRawEchoSounderFirmware) || (this.InstrumentType == InstrumentType.Signature1000 && this.HasRawEchoSounderFirmware))
                         return true;
@@ -320,9 +320,9 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
             get
             {
                 // Signature100 cannot have waves enabled.
-                if ((appdeploymentConfig.Application.HasFlag(Driver.AD2CP.DataModel.Application.BurstWaves) ||
-                    appdeploymentConfig.Application.HasFlag(Driver.AD2CP.DataModel.Application.BurstWaves5Beams) ||
-                    appdeploymentConfig.Application.HasFlag(Driver.AD2CP.DataModel.Application.BurstWaveHeight)) &&
+                if ((appdeploymentConfig.Application.HasFlag(Application.BurstWaves) ||
+                    appdeploymentConfig.Application.HasFlag(Application.BurstWaves5Beams) ||
+                    appdeploymentConfig.Application.HasFlag(Application.BurstWaveHeight)) &&
                     (this.InstrumentType == InstrumentType.Signature250 || this.InstrumentType == InstrumentType.Signature500 || this.InstrumentType == InstrumentType.Signature1000) &&
                     appdeploymentConfig.WaveProcessing &&
                     this.HasWaveProcessingLicense)
@@ -337,11 +337,11 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
         {
             get
             {
-                if ((appdeploymentConfig.Application.HasFlag(Driver.AD2CP.DataModel.Application.Burst4Beams) && appdeploymentConfig.BurstHR)
-                    || (appdeploymentConfig.Application.HasFlag(Driver.AD2CP.DataModel.Application.Burst5Beams) && appdeploymentConfig.BurstHR && appdeploymentConfig.BurstHR5)
-                    || (appdeploymentConfig.Application.HasFlag(Driver.AD2CP.DataModel.Application.BurstVerticalBeam) && appdeploymentConfig.BurstHR5)
-                    || (appdeploymentConfig.Application.HasFlag(Driver.AD2CP.DataModel.Application.BurstEchoSounder) && this.InstrumentType != InstrumentType.Signature100)
-                    || ((appdeploymentConfig.Application.HasFlag(Driver.AD2CP.DataModel.Application.BurstAltimeter))))
+                if ((appdeploymentConfig.Application.HasFlag(Application.Burst4Beams) && appdeploymentConfig.BurstHR)
+                    || (appdeploymentConfig.Application.HasFlag(Application.Burst5Beams) && appdeploymentConfig.BurstHR && appdeploymentConfig.BurstHR5)
+                    || (appdeploymentConfig.Application.HasFlag(Application.BurstVerticalBeam) && appdeploymentConfig.BurstHR5)
+                    || (appdeploymentConfig.Application.HasFlag(Application.BurstEchoSounder) && this.InstrumentType != InstrumentType.Signature100)
+                    || ((appdeploymentConfig.Application.HasFlag(Application.BurstAltimeter))))
                     return true;
                 else if (this.InstrumentType == InstrumentType.Signature100)
                     return true;
@@ -875,7 +875,7 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
         {
             get
             {
-                return waveProcessingConfig != null ? waveProcessingConfig.Mode : WaveProcessingMode.SmoothedTrackingSpectral;
+                return waveProcessingConfig != null ? waveProcessingConfig.Mode : WaveProcessingMode.MLMST;
             }
             set
             {
@@ -892,7 +892,7 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
         {
             if (waveProcessingConfig == null || !appdeploymentConfig.WaveProcessing)
                 return;
-            burstConfig.CoordSystem = waveProcessingConfig.Mode == WaveProcessingMode.Native ? Calsatra.Core.Data.Models.CoordinateSystem.BEAM : Calsatra.Core.Data.Models.CoordinateSystem.XYZ;
+            burstConfig.CoordSystem = waveProcessingConfig.Mode == WaveProcessingMode.MLMST ? Calsatra.Core.Data.Models.CoordinateSystem.BEAM : Calsatra.Core.Data.Models.CoordinateSystem.XYZ;
             OnPropertyChanged("CoordinateSystem");
         }
 
@@ -1022,7 +1022,7 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
         {
             get
             {
-                return (tmWaveConfig != null) ? (TelemetryFormatWaveType)tmWaveConfig.DataFormat : TelemetryFormatWaveType.Original;
+                return (tmWaveConfig != null) ? (TelemetryFormatWaveType)tmWaveConfig.DataFormat : TelemetryFormatWaveType.DF500_AD2CP;
             }
             set
             {

@@ -5,11 +5,8 @@ using Calsatra.Core.Common;
 using Calsatra.SeaConfig.Core.Model;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
-using static Calsatra.SeaConfig.Core.Model.ExceptionDeployREPValidator;
 using System.Collections.Generic;
-using Calsatra.SeaConfig.Core.DeployModel;
 using Xceed.Wpf.Toolkit;
-using Calsatra.Core.Helpers;
 
 namespace Calsatra.SeaConfig.Core.DeployWizardModel
 {
@@ -144,14 +141,14 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
 
     }
 
-    public class ApplicationConfigHelper
+    public static class ApplicationConfigHelper
     {
         public const ulong AvgFlagMask = 0xFFFF;
         public const ulong BurstFlagMask = 0xFFFF0000;
         public const ulong ExtensionFlagMask = 0xFF00000000;
 
         // Default SNR adjustment values based on instrument type and geography
-        public static float SnrAdjustment(InstrumentType instrumentType, Geography geography)
+        public static float SnrAdjustment(this InstrumentType instrumentType, Geography geography)
         {
             if (instrumentType == InstrumentType.P67)
             {
@@ -175,7 +172,7 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
             return (GetApplicationList(application.RemoveFlag(Application.ExtBurstHR).RemoveFlag(Application.ExtBurstEchoSounder)).Count() == 1);
         }
 
-        public static bool IsConcurrent(Application application)
+        public static bool IsConcurrent(this Application application)
         {
             //check if only multiple kind
             return (GetApplicationList(application.RemoveFlag(Application.ExtBurstHR).RemoveFlag(Application.ExtBurstEchoSounder)).Count() > 1);
@@ -186,7 +183,7 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
             return appBasedDeployConfig.ApplicationConfig.Count(t => t.Enabled) == 2; // only alternating have 2 enabled apps.
         }
 
-        public static bool IsBurstApp(Application singleApp)
+        public static bool IsBurstApp(this Application singleApp)
         {
             return ((singleApp & (Application)BurstFlagMask) != 0);
         }
@@ -202,7 +199,7 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
         }
 
 
-        public static Application[] GetApplicationList(Application application, bool forWizard = true, bool avgLast = false)
+        public static Application[] GetApplicationList(this Application application, bool forWizard = true, bool avgLast = false)
         {
             List<Application> list = Enum.GetValues(typeof(Application)).Cast<Application>().Where(app => application.HasFlag(app)).ToList();
             list.Remove(Application.None);
@@ -316,7 +313,7 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
             return Enum.GetValues(typeof(Application)).Cast<Application>().FirstOrDefault(app => application.HasFlag(app) && IsAvgApp(app));
         }
 
-        public static Application GetBurstApplication(Application application)
+        public static Application GetBurstApplication(this Application application)
         {
             return Enum.GetValues(typeof(Application)).Cast<Application>().FirstOrDefault(app => application.HasFlag(app) && IsBurstApp(app));
         }

@@ -1,13 +1,8 @@
 using Calsatra.AD2CP.Shared;
 using Calsatra.Driver.AD2CP.Instrument;
 using Calsatra.Driver.AD2CP.Parser;
-using Calsatra.SeaConfig.Core.DeployWizard;
 using Calsatra.SeaConfig.Core.DeployWizardModel;
-using Calsatra.SeaConfig.Core.LinkQualityMonitor;
-using Calsatra.Telemetry;
-using Calsatra.Utilities;
 using Calsatra.Windows.PerformanceEstimator;
-using Calsatra.Windows.PerformanceProgressBar;
 using System;
 using System.ComponentModel;
 using System.Linq.Expressions;
@@ -15,7 +10,6 @@ using System.Media;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using AD2CPDataModel = Calsatra.Driver.AD2CP.DataModel;
-using Application = Calsatra.SeaConfig.Core.DeployWizard.Application;
 using CollectionChangedEventArgs = System.Collections.Specialized.NotifyCollectionChangedEventArgs;
 
 namespace Calsatra.SeaConfig.Core.DeployWizardModel
@@ -44,7 +38,7 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
         {
             get
             {
-                return AD2CPDataModel.Bandwidth.Narrow;
+                return AD2CPDataModel.Bandwidth.NARROW;
             }
         }
         [DisplayName("Number of pings")]

@@ -1,12 +1,7 @@
 using Calsatra.AD2CP.Shared;
 using Calsatra.Driver.AD2CP.Instrument;
-using Calsatra.SeaConfig.Core.DeployWizard;
 using Calsatra.SeaConfig.Core.DeployWizardModel;
-using Calsatra.SeaConfig.Core.LinkQualityMonitor;
-using Calsatra.Telemetry;
-using Calsatra.Utilities;
 using Calsatra.Windows.PerformanceEstimator;
-using Calsatra.Windows.PerformanceProgressBar;
 using System;
 using System.ComponentModel;
 using System.Linq;
@@ -15,7 +10,6 @@ using System.Media;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using AD2CPDataModel = Calsatra.Driver.AD2CP.DataModel;
-using Application = Calsatra.SeaConfig.Core.DeployWizard.Application;
 using CollectionChangedEventArgs = System.Collections.Specialized.NotifyCollectionChangedEventArgs;
 
 namespace Calsatra.SeaConfig.Core.DeployWizardModel

@@ -2,7 +2,6 @@ using Calsatra.AD2CP.Shared;
 using Calsatra.Core;
 using Calsatra.Driver.AD2CP.DataModel;
 using Calsatra.Driver.AD2CP.Instrument;
-using Calsatra.SeaConfig.Core.SeaConfigControls;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -267,7 +266,7 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
         /// <summary>
         /// Gets the type of burst application.
         /// </summary>
-        public Application BurstApp => Calsatra.SeaConfig.Core.SeaConfigControls.ApplicationConfigHelper.GetBurstApplication(this.appdeploymentConfig.Application);
+        public Application BurstApp => ApplicationConfigHelper.GetBurstApplication(this.appdeploymentConfig.Application);
 
         /// <summary>
         /// Gets a value indicating whether to show the
@@ -650,7 +649,7 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
             set { this.frequency3Options = value; }
         }
 
-        public bool HasMultiFrequencyLicense => LicenseChecker.Include(this.ad2cpConfiguration.Licenses, License.MultiFrequency);
+        public bool HasMultiFrequencyLicense => LicenseChecker.Include(this.ad2cpConfiguration.Licenses, Calsatra.Driver.AD2CP.Instrument.License.MultiFrequency);
 
         private List<string> LimitToSingleFrequency(List<string> stringList)
         {

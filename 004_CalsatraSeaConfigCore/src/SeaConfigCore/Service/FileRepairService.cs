@@ -4,6 +4,7 @@ using Calsatra.Core.Data.AD2CP;
 using Calsatra.Core.Data.AD2CP.BlockDecoder;
 using Calsatra.Core.Data.Models;
 using Calsatra.Core.Data.Tools;
+using Serializer = Calsatra.Core.Data.AD2CP.Serializer;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -469,7 +470,7 @@ namespace Calsatra.SeaConfig.Core.Service
             offsetOfData = 0;
             nBeams = 0;
             nCells = 0;
-            coordinateSystem = CoordinateSystem.Beam;
+            coordinateSystem = CoordinateSystem.BEAM;
 
             byte[] data = block.RawBytes;
             int dataStart = block.HeaderSize;
@@ -503,10 +504,10 @@ namespace Calsatra.SeaConfig.Core.Service
         {
             switch (raw)
             {
-                case 0: return CoordinateSystem.Enu;
-                case 1: return CoordinateSystem.Xyz;
-                case 2: return CoordinateSystem.Beam;
-                default: return CoordinateSystem.Beam;
+                case 0: return CoordinateSystem.ENU;
+                case 1: return CoordinateSystem.XYZ;
+                case 2: return CoordinateSystem.BEAM;
+                default: return CoordinateSystem.BEAM;
             }
         }
 
@@ -519,7 +520,7 @@ namespace Calsatra.SeaConfig.Core.Service
             if (!TryReadVelocityHeader(block, out int offsetOfData, out int nBeams, out int nCells, out var coordinateSystem))
                 return null;
 
-            if (coordinateSystem != CoordinateSystem.Enu && coordinateSystem != CoordinateSystem.Xyz)
+            if (coordinateSystem != CoordinateSystem.ENU && coordinateSystem != CoordinateSystem.XYZ)
                 return null;
 
             var newRaw = (byte[])block.RawBytes.Clone();
@@ -534,7 +535,7 @@ namespace Calsatra.SeaConfig.Core.Service
             short val2 = BitConverter.ToInt16(newRaw, vel2);
 
             short new0, new2;
-            if (coordinateSystem == CoordinateSystem.Enu)
+            if (coordinateSystem == CoordinateSystem.ENU)
             {
                 new0 = val2;
                 new2 = (short)(-val0);
@@ -614,7 +615,7 @@ namespace Calsatra.SeaConfig.Core.Service
             // ENU cells are converted to XYZ with the original heading so they can be
             // rotated back with the corrected one.
             double[][] preCorrectedCellsXyz = null;
-            if (originalCoordinateSystem == CoordinateSystem.Enu)
+            if (originalCoordinateSystem == CoordinateSystem.ENU)
             {
                 preCorrectedCellsXyz = ConvertCellsEnuXyz(newRaw, dataStart, isV3, offsetOfData, nBeams, nCells,
                                                           originalCoordinateSystem, heading, pitch, roll, orientation,
@@ -626,7 +627,7 @@ namespace Calsatra.SeaConfig.Core.Service
 
             // Final velocity cells: via XYZ, then back to ENU with the corrected heading.
             double[][] correctedCells = null;
-            if (originalCoordinateSystem == CoordinateSystem.Enu && preCorrectedCellsXyz != null)
+            if (originalCoordinateSystem == CoordinateSystem.ENU && preCorrectedCellsXyz != null)
             {
                 correctedCells = ConvertCellsXyzEnu(preCorrectedCellsXyz, nBeams, nCells, newHeading, pitch, roll, orientation);
             }
@@ -839,8 +840,8 @@ namespace Calsatra.SeaConfig.Core.Service
             {
                 double[] cellValue = ReadCellVelocity(data, dataStart, isV3, offsetOfData, nBeams, nCells, cell);
                 var command = enuToXyz
-                    ? transform.ToXyz(CoordinateSystem.Enu, (double[])cellValue.Clone(), nBeams)
-                    : transform.ToEnu(CoordinateSystem.Xyz, (double[])cellValue.Clone(), nBeams);
+                    ? transform.ToXyz(CoordinateSystem.ENU, (double[])cellValue.Clone(), nBeams)
+                    : transform.ToEnu(CoordinateSystem.XYZ, (double[])cellValue.Clone(), nBeams);
                 result[cell] = (double[])command.Clone();
             }
             return result;
@@ -864,7 +865,7 @@ namespace Calsatra.SeaConfig.Core.Service
             for (int cell = 0; cell < nCells; cell++)
             {
                 var clone = (double[])xyzCells[cell].Clone();
-                double[] converted = transform.ToEnu(CoordinateSystem.Xyz, (double[])clone.Clone(), nBeams);
+                double[] converted = transform.ToEnu(CoordinateSystem.XYZ, (double[])clone.Clone(), nBeams);
                 result[cell] = (double[])converted.Clone();
             }
             return result;

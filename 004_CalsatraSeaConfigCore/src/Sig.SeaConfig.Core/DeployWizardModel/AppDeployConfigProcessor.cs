@@ -553,7 +553,7 @@ upLooking);
 
 if (appBasedDeployConfig.ApplicationConfig[0].Mounting == Mounting.SurfaceBuoy)
 {
-var npingsNoShareAI = (ushort)BBPShared.CalcNpings(profilecfg.CellSize, profilecfg.VelocityRange, 0.015f, profilecfg.BandwidthSelection == Bandwidth.WideBand, 20.0f, planCfg.Frequency, 1500, profilecfg.NBeams);
+var npingsNoShareAI = (ushort)BBPShared.CalcNpings(profilecfg.CellSize, profilecfg.VelocityRange, 0.015f, profilecfg.BandwidthSelection == Bandwidth.BROAD, 20.0f, planCfg.Frequency, 1500, profilecfg.NBeams);
 var npingsMinNoShareAI = Math.Min(npingsPossible, profilecfg.AverageInterval);
 
 while (npingsMinNoShareAI + profilecfg.AverageInterval <= Math.Min(npingsNoShareAI, npingsPossible))
@@ -666,7 +666,7 @@ planConfig.ProfileInterval = planConfig.ProfileInterval < 450 ? (ushort)300 : (u
 conditionResolver.PutDynamicRange(() => planConfig.ProfileInterval, new GenericRange<ushort>((ushort)300, (ushort)600));
 plan1Config.ProfileInterval = planConfig.ProfileInterval;
 
-int min = Math.Max(planConfig.ProfileInterval, 30 * 60);
+int min = Math.Max((int)planConfig.ProfileInterval, 30 * 60);
 int max = (int)Math.Floor((float)conditionResolver1.GetRange(() => plan1Config.BurstInterval).Max / (float)alternatingRatio[0]);
 conditionResolver.PutDynamicRange(() => planConfig.BurstInterval, new GenericRange<ushort>((ushort)min, (ushort)max));
 planConfig.BurstInterval = AdjustByMinMax(planConfig.BurstInterval, conditionResolver.GetRange(() => planConfig.BurstInterval));
@@ -816,7 +816,7 @@ break;
 
 if (planConfig.Frequency == 100 || planConfig.Frequency == 250 || planConfig.Frequency == 500 || planConfig.Frequency == 1000)
 {
-profileConfig.BandwidthSelection = Bandwidth.WideBand;
+profileConfig.BandwidthSelection = Bandwidth.BROAD;
 
 var rj = BBPShared.CalcNominalRange(planConfig.Frequency,
 profileConfig.CellSize,
@@ -826,15 +826,15 @@ if (deploymentConfigExtension.AvgEndProfile > rj)
 {
 if (planConfig.Frequency != 100 && planConfig.Frequency != 250)
 {
-profileConfig.BandwidthSelection = Bandwidth.NarrowBand;
+profileConfig.BandwidthSelection = Bandwidth.NARROW;
 }
 else if (planConfig.BurstEnabled && (application.HasFlag(Application.BurstWaves) || application.HasFlag(Application.BurstWaveHeight)))
 {
-profileConfig.BandwidthSelection = Bandwidth.WideBand;
+profileConfig.BandwidthSelection = Bandwidth.BROAD;
 }
 else
 {
-profileConfig.BandwidthSelection = Bandwidth.NarrowBand;
+profileConfig.BandwidthSelection = Bandwidth.NARROW;
 }
 }
 
@@ -843,7 +843,7 @@ if (planConfig.Frequency == 100)
 {
 if (profileConfig.PowerLevel > -6)
 {
-profileConfig.BandwidthSelection = Bandwidth.NarrowBand;
+profileConfig.BandwidthSelection = Bandwidth.NARROW;
 }
 }
 }
@@ -945,7 +945,7 @@ maxPings = (ushort)Math.Max(maxPings - 1, 1);
 }
 
 conditionResolver.PutDynamicRange(() => profileConfig.NPings, new GenericRange<ushort>(minPings, maxPings));
-var npingsNoShareAI = (ushort)BBPShared.CalcNpings(profileConfig.CellSize, profileConfig.VelocityRange, 0.015f, profileConfig.BandwidthSelection == Bandwidth.WideBand, 20.0f, planConfig.Frequency, 1500, profileConfig.NBeams);
+var npingsNoShareAI = (ushort)BBPShared.CalcNpings(profileConfig.CellSize, profileConfig.VelocityRange, 0.015f, profileConfig.BandwidthSelection == Bandwidth.BROAD, 20.0f, planConfig.Frequency, 1500, profileConfig.NBeams);
 
 if (appBasedDeployConfig.ApplicationConfig[0].Mounting == Mounting.SurfaceBuoy)
 {
@@ -999,7 +999,7 @@ tmavgConfig.PercentGoodEnabled = false;
 if (tmavgConfig.Enable && appBasedDeployConfig.AhrsInstalled)
 {
 // Force favor bin-mapping when possible
-profileConfig.CoordSystem = CoordinateSystem.Beam;
+profileConfig.CoordSystem = CoordinateSystem.BEAM;
 tmavgConfig.BinMappingEnabled = tmavgConfig.CoordSystem == CoordinateSystem.ENU;
 }
 else

@@ -4,16 +4,9 @@ using System.Linq;
 using Calsatra.Core.Data;
 using Calsatra.Core.Data.AD2CP;
 using Calsatra.Core.Data.AD2CP.Serializer;
-using Calsatra.Core.Data.Management;
 using Calsatra.Core.Data.Models;
 using Calsatra.Core.Data.Tools;
-using Calsatra.Core.Data.Variables;
-using Calsatra.Diagnostics;
-using Calsatra.SeaConfig.Core.AD2CP;
-using Calsatra.SeaConfig.Core.Directions;
 using System.Windows;
-using Calsatra.SeaConfig.Core.AD2CP.Events;
-using Calsatra.SeaConfig.Core.AD2CP.SegmentForm;
 
 namespace Calsatra.SeaConfig.Core.Export
 {
@@ -368,7 +361,7 @@ namespace Calsatra.SeaConfig.Core.Export
                 {
                     switch (co)
                     {
-                        case CoordinateSystem.Earth:
+                        case CoordinateSystem.ENU:
 
                             for (int j = 0; j < profileDatas.Count(); j++)
                             {
@@ -404,7 +397,7 @@ namespace Calsatra.SeaConfig.Core.Export
                             }
 
                             break;
-                        case CoordinateSystem.Instrument:
+                        case CoordinateSystem.XYZ:
 
                             for (int j = 0; j < profileDatas.Count(); j++)
                             {
@@ -441,7 +434,7 @@ namespace Calsatra.SeaConfig.Core.Export
 
                             break;
 
-                        case CoordinateSystem.Beam:
+                        case CoordinateSystem.BEAM:
 
                             for (int j = 0; j < profileDatas.Count(); j++)
                             {
@@ -477,7 +470,7 @@ namespace Calsatra.SeaConfig.Core.Export
                             }
                             break;
 
-                        case CoordinateSystem.Ship:
+                        case CoordinateSystem.SDU:
 
                             throw new NotSupportedException("Ship coordinates are not supported");
                     }

@@ -1,7 +1,6 @@
 using Calsatra.Core.Data.Models;
 using Calsatra.Driver.AD2CP.DataModel;
 using Calsatra.Driver.AD2CP.Validator;
-using Calsatra.SeaConfig.Core.Application;
 using System;
 using System.Linq;
 
@@ -29,7 +28,7 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
                 FWVersion = instrumentId.FWVersion,
                 HeadFrequency = instrumentId.HeadFrequency,
                 Frequency = 100,
-                BandWidth = Bandwidth.Wide,
+                BandWidth = Bandwidth.BROAD,
                 Multiplexor = false
             };
         }
@@ -48,7 +47,7 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
             this.profileConfig = new ProfileConfig();
             ruleManager.SetDefaults<ProfileConfig>(ref this.profileConfig, RuleKey, configIdx);
 
-            this.ProfileConfig.BandwidthSelection = Bandwidth.Wide;
+            this.ProfileConfig.BandwidthSelection = Bandwidth.BROAD;
             this.ProfileConfig.PowerLevel = -3;
             this.ProfileConfig.MultiplexorSelection = false;
             this.ProfileConfig.BlankingDistance = 0.5f;
@@ -61,7 +60,7 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
                 this.ProfileConfig.VelocityRange = 5.0f;
                 this.ProfileConfig.AverageInterval = 180;
             }
-            else if (applicationConfig.Mounting == Mounting.SubsurfaceBuoy || applicationConfig.Orientation == Orientation.Upward)
+            else if (applicationConfig.Mounting == Mounting.SubsurfaceBuoy || applicationConfig.Orientation == Orientation.UpLooking)
             {
                 this.ProfileConfig.AverageInterval = 300;
 

@@ -1,7 +1,6 @@
 using Calsatra.Core.Data.Models;
 using Calsatra.Driver.AD2CP.DataModel;
 using Calsatra.Driver.AD2CP.Validator;
-using Calsatra.SeaConfig.Core.Application;
 using System;
 
 namespace Calsatra.SeaConfig.Core.DeployWizardModel
@@ -23,7 +22,7 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
                 FWVersion = instrumentId.FWVersion,
                 HeadFrequency = instrumentId.HeadFrequency,
                 Frequency = 55,
-                BandWidth = Bandwidth.Normal,
+                BandWidth = Bandwidth.NARROW,
                 Multiplexor = true
             };
         }
@@ -38,7 +37,7 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
                     FWVersion = instrumentId.FWVersion,
                     HeadFrequency = instrumentId.HeadFrequency,
                     Frequency = 55,
-                    BandWidth = Bandwidth.Normal,
+                    BandWidth = Bandwidth.NARROW,
                     Multiplexor = true
                 };
             }
@@ -51,7 +50,7 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
                     FWVersion = instrumentId.FWVersion,
                     HeadFrequency = instrumentId.HeadFrequency,
                     Frequency = 75,
-                    BandWidth = Bandwidth.Wide,
+                    BandWidth = Bandwidth.BROAD,
                     Multiplexor = false
                 };
             }
@@ -72,7 +71,7 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
             this.profileConfig = new ProfileConfig();
             ruleManager.SetDefaults<ProfileConfig>(ref this.profileConfig, key, configIdx);
 
-            this.ProfileConfig.BandwidthSelection = Bandwidth.Normal;
+            this.ProfileConfig.BandwidthSelection = Bandwidth.NARROW;
             this.ProfileConfig.PowerLevel = -3;
             this.ProfileConfig.MultiplexorSelection = true;
             this.ProfileConfig.BlankingDistance = 2.0f;
@@ -86,7 +85,7 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
                 this.ProfileConfig.VelocityRange = 5.0f;
                 this.ProfileConfig.AverageInterval = 300;
             }
-            else if (applicationConfig.Mounting == Mounting.SubsurfaceBuoy || applicationConfig.Orientation == Orientation.Upward)
+            else if (applicationConfig.Mounting == Mounting.SubsurfaceBuoy || applicationConfig.Orientation == Orientation.UpLooking)
             {
                 this.ProfileConfig.AverageInterval = 180;
             }
@@ -125,7 +124,7 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
             this.profileConfig = new ProfileConfig();
             ruleManager.SetDefaults<ProfileConfig>(ref this.profileConfig, key, configIdx);
 
-            this.profileConfig.BandwidthSelection = Bandwidth.Wide;
+            this.profileConfig.BandwidthSelection = Bandwidth.BROAD;
             this.profileConfig.PowerLevel = -6;
             this.profileConfig.MultiplexorSelection = false;
             this.profileConfig.BlankingDistance = 2.0f;
@@ -138,7 +137,7 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
                 this.profileConfig.VelocityRange = 5.0f;
                 this.profileConfig.AverageInterval = 300;
             }
-            else if (applicationConfig.Mounting == Mounting.SubsurfaceBuoy || applicationConfig.Orientation == Orientation.Upward)
+            else if (applicationConfig.Mounting == Mounting.SubsurfaceBuoy || applicationConfig.Orientation == Orientation.UpLooking)
             {
                 this.profileConfig.AverageInterval = 180;
             }

@@ -1,6 +1,5 @@
 using Calsatra.Driver.AD2CP.DataModel;
 using Calsatra.Driver.AD2CP.Instrument;
-using Calsatra.SeaConfig.Core.DevicePerformance;
 using Calsatra.Windows.PerformanceEstimator;
 using System;
 using System.ComponentModel;
@@ -17,7 +16,7 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel {
 		}
 
 		[DisplayName("Power level (dB)")] public float PowerLevel { get { return appdeploymentConfig.DeploymentConfig.BurstConfig[idx].PowerLevel; } }
-		[DisplayName("Long range mode")] public Bandwidth Bandwidth { get { return Bandwidth.Low; } }
+		[DisplayName("Long range mode")] public Bandwidth Bandwidth { get { return Bandwidth.NARROW; } }
 		[DisplayName("Number of pings")] public int NPings { get { return appdeploymentConfig.DeploymentConfig.BurstConfig[idx].NPings; } }
 		[DisplayName("Horizontal prec. (cm/s)")] public double HorVelPrecision { get { return PerformanceEstimator.With(ad2cpConfiguration.BBPInfo, appdeploymentConfig.DeploymentConfig, appdeploymentConfig.BatteryCombo.Voltage, appdeploymentConfig.AhrsInstalled, true).GetHorizontalVelocityPrecisionBurst(idx); } }
 		[DisplayName("Horizontal vel. range (cm/s)")] public double HorVelRange { get { return appdeploymentConfig.DeploymentConfig.BurstConfig[idx].VelocityRange / Math.Sin(Math.PI / 180 * ad2cpConfiguration.BBPInfo.BeamConfigurations[0].Theta); } }

@@ -2,25 +2,14 @@ using System;
 using System.ComponentModel;
 using System.Data;
 using System.Linq;
-using Calsatra.Core.Exceptions;
 using Newtonsoft.Json.Linq;
 
 using Calsatra.Core.Common;
-using Calsatra.Core.Communication;
-using Calsatra.Core.Driver;
 using Calsatra.Driver.AD2CP.Instrument;
-using Calsatra.Core.Mediator;
-using Calsatra.Utilities;
 using Calsatra.SeaConfig.Core.DeployWizardModel;
 using Calsatra.SeaConfig.Core.ViewModel;
-using Calsatra.SeaConfig.Core.PlaybackModel;
 using Common.Logging;
-using Calsatra.SeaConfig.Core.Configuration;
-using Calsatra.SeaConfig.Core.Command;
 using Calsatra.AD2CP.Shared;
-using Calsatra.Core.Config;
-using Calsatra.SeaConfig.Core.SeaViewFlow;
-using Calsatra.SeaConfig.Core.Data;
 using Calsatra.SeaConfig.Core.Misc;
 
 namespace Calsatra.SeaConfig.Core.DeployWizardModel
@@ -134,11 +123,11 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
 
         public bool IsSingle
         {
-            get { return Calsatra.SeaConfig.Core.ViewModel.ApplicationConfigHelper.IsSingle(Application); }
+            get { return ApplicationConfigHelper.IsSingle(Application); }
         }
         public bool IsConcurrent
         {
-            get { return Calsatra.SeaConfig.Core.ViewModel.ApplicationConfigHelper.IsConcurrent(Application) && !IsAlternating; }
+            get { return ApplicationConfigHelper.IsConcurrent(Application) && !IsAlternating; }
         }
 
         public bool IsAlternating

@@ -711,6 +711,6 @@ namespace Calsatra.SeaConfig.Core.Service
         private int maxFileSizeScaleFactor = 100;
 
         private string separator = ";";
-        private CoordinateSystem csvCoordinateSystem = CoordinateSystem.Inst;
+        private CoordinateSystem csvCoordinateSystem = CoordinateSystem.XYZ;
     }
 }

@@ -1,8 +1,6 @@
 using Calsatra.Driver.AD2CP.DataModel;
-using Calsatra.Windows.WPF;
 using System;
 using Calsatra.Windows.PerformanceEstimator;
-using Xceed.Wpf.Toolkit.PropertyGrid.Editors;
 using System.ComponentModel;
 using System.Windows.Controls;
 using Xceed.Wpf.Toolkit.PropertyGrid.Attributes;

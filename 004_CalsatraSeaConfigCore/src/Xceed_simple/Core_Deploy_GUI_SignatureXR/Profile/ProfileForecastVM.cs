@@ -1,14 +1,11 @@
 using Calsatra.Driver.AD2CP.DataModel;
 using Calsatra.SeaConfig.Core;
-using Calsatra.Windows.Utilities;
-using Calsatra.Windows.WPF;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using Calsatra.Windows.PerformanceEstimator;
 using System.ComponentModel;
 using System.Windows.Controls;
-using Xceed.Wpf.Toolkit.PropertyGrid.Editors;
 using Xceed.Wpf.Toolkit.PropertyGrid.Attributes;
 using System.Windows;
 using Calsatra.Driver.AD2CP.Instrument;

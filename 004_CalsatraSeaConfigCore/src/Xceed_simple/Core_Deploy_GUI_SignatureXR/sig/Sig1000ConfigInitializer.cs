@@ -1,17 +1,13 @@
 using Xceed.Wpf.Toolkit;
 using Calsatra.Driver.AD2CP.DataModel;
-using Calsatra.Driver.AD2CP.Shared;
 using Calsatra.Driver.AD2CP.Validator;
 using Calsatra.Core.Data.Models;
 using System;
 using Calsatra.AD2CP.Shared;
 using System.Windows.Controls;
 using Xceed.Wpf.Toolkit.PropertyGrid.Attributes;
-using Xceed.Wpf.Toolkit.PropertyGrid.Editors;
 using Calsatra.Windows.PerformanceEstimator;
-using Calsatra.Windows.WPF;
 using Calsatra.Driver.AD2CP.Instrument;
-using Calsatra.Driver.AD2CP.Serializer;
 using Calsatra.Driver.AD2CP.Parser;
 
 
@@ -39,7 +35,7 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
             key.FWVersion = instrumentId.FWVersion;
             key.HeadFrequency = instrumentId.HeadFrequency;
             key.Frequency = 1000;
-            key.BandWidth = Bandwidth.On;
+            key.BandWidth = Bandwidth.NARROW;
             key.Multiplexor = false;
             return key;
         }
@@ -61,7 +57,7 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
             //Profile ---------------------------------------------------------------------------
             profileConfig = new ProfileConfig();
             ruleManager.SetDefaults<ProfileConfig>(ref profileConfig, RuleKey, configIdx);
-            this.ProfileConfig.BandwidthSelection = Bandwidth.On;
+            this.ProfileConfig.BandwidthSelection = Bandwidth.NARROW;
             this.ProfileConfig.PowerLevel = 0;
             this.ProfileConfig.BlankingDistance = 0.2f;
             this.ProfileConfig.CellSize = 1f;
@@ -90,7 +86,7 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
                     this.ProfileConfig.VelocityRange = BBPShared.GetVelRangeAverage(this.ProfileConfig.VelocityRange);
             }
 
-            this.ProfileConfig.CoordSystem = CoordinateSystem.Earth;
+            this.ProfileConfig.CoordSystem = CoordinateSystem.ENU;
 
             //TimMgmt
             tmavgConfig = new TmAvgConfig();
@@ -124,6 +120,16 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
             this.BTConfig.VelocityRange = 1.0f; //cm/s
             this.BTConfig.DataFormat = 20;
             this.BTConfig.PowerLevel = -20; //dB
+        }
+
+        protected override void InitAvgFine()
+        {
+            throw new NotSupportedException();
+        }
+
+        protected override void InitAvgBottomTrack(int configIdx = 0)
+        {
+            throw new NotSupportedException();
         }
 
         protected override void InitTurbulence(int configIdx, int beams, bool verticalBeam, bool wave, bool altimeter, bool tide, bool hr = false, bool hr5 = false, bool echo = false, bool waveProc = false, bool vel=true)
@@ -300,7 +306,7 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
             
             this.BurstConfig.PowerLevel = 0; //dB
 
-            this.BurstConfig.CoordSystem = CoordinateSystem.Beam;
+            this.BurstConfig.CoordSystem = CoordinateSystem.BEAM;
             this.BurstConfig.HighResolution = false;
             this.BurstConfig.HighResolution5 = false;
             if (hr || hr5)
@@ -354,7 +360,7 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
                 ruleManager.SetDefaults<WaveProcessingConfig>(ref waveProcessingConfig, RuleKey, configIdx);
                 float maxFrequency = 0.5f * this.BurstConfig.SamplingRate;
                 this.WaveProcessingConfig.Enable = true;
-                this.WaveProcessingConfig.Mode = WaveProcessingMode.TimeAndFrequencyDomain;
+                this.WaveProcessingConfig.Mode = WaveProcessingMode.SUV;
                 this.WaveProcessingConfig.MountingHeight = 0.5f;
                 this.WaveProcessingConfig.BandSeparationFrequency = 0.2f;
                 this.WaveProcessingConfig.FrequencyStart = 0.02f;

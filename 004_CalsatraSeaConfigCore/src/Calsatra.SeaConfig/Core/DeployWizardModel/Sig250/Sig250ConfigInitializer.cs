@@ -115,6 +115,16 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
       btConfig.PowerLevel = -20f;
     }
 
+    protected override void InitAvgFine()
+    {
+      throw new NotSupportedException();
+    }
+
+    protected override void InitAvgBottomTrack(int configIdx = 0)
+    {
+      throw new NotSupportedException();
+    }
+
     protected override void InitTurbulence(int configIdx, int beams, bool verticalBeam, bool wave,
         bool altimeter, bool tide, bool hr = false, bool hr5 = false, bool echo = false, bool waveProc = false, bool vel = true)
     {
@@ -133,11 +143,11 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
       {
         planConfig.BurstInterval = 3600;
         burstConfig.SamplingRate = 1;
-        burstConfig.NSamples = 1024 * burstConfig.SamplingRate;
+        burstConfig.NSamples = (uint)(1024 * burstConfig.SamplingRate);
         if (beams == 4 && !verticalBeam && !wave && !altimeter)
         {
           burstConfig.SamplingRate = 2;
-          burstConfig.NSamples = 1024 * burstConfig.SamplingRate;
+          burstConfig.NSamples = (uint)(1024 * burstConfig.SamplingRate);
         }
         if (beams == 4 && !verticalBeam && !wave)
         {
@@ -153,7 +163,7 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
           if (verticalBeam && !wave && !altimeter)
           {
             burstConfig.SamplingRate = 1;
-            burstConfig.NSamples = 1024 * burstConfig.SamplingRate;
+            burstConfig.NSamples = (uint)(1024 * burstConfig.SamplingRate);
           }
         }
         if (beams == 5)
@@ -333,7 +343,7 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
 
         float fNyq = 0.5f * burstConfig.SamplingRate;
         WaveProcessingConfig.Enable = true;
-        WaveProcessingConfig.Mode = Driver.AD2CP.DataModel.WaveProcessingMode.Triplet;
+        WaveProcessingConfig.Mode = Driver.AD2CP.DataModel.WaveProcessingMode.SUV;
         WaveProcessingConfig.MountingHeight = 0.5f;
         WaveProcessingConfig.BandSeparationFrequency = 0.2f;
         WaveProcessingConfig.FrequencyStart = 0.02f;

@@ -18,6 +18,7 @@ using System.Text;
 using System.IO;
 using Calsatra.Driver.AD2CP.Common;
 using Timer = System.Threading.Timer;
+using InstrumentStatus = Calsatra.Driver.AD2CP.Instrument.InstrumentStatus;
 
 namespace Calsatra.SeaConfig.Core.VirtualModel
 {

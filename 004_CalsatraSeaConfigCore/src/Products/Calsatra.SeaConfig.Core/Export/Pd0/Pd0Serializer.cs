@@ -5,7 +5,6 @@ using System.Linq;
 using Calsatra.Driver.AD2CP.DataModel;
 using System.Runtime.InteropServices;
 using Calsatra.Core.Data.Models;
-using Calsatra.Core.ExtensionMethods;
 using Calsatra.AD2CP.Shared;
 
 namespace Calsatra.SeaConfig.Core.Export.Pd0
@@ -358,10 +357,10 @@ namespace Calsatra.SeaConfig.Core.Export.Pd0
             {
                 // Old firmware (conventional 4 beam or internal 3 beam interpreted as 4 beam)
                 ushort[] bt_beam_range = new ushort[4] {
-                (ushort)(bottomtrack.DvlStatus.Valid.HasFlag(DvlValidTypes.DistBeam1) ? Math.Round(100 * bottomtrack.DistBeam[0].Value) : 0),
-                (ushort)(bottomtrack.DvlStatus.Valid.HasFlag(DvlValidTypes.DistBeam2) ? Math.Round(100 * bottomtrack.DistBeam[1].Value) : 0),
-                (ushort)(bottomtrack.DvlStatus.Valid.HasFlag(DvlValidTypes.DistBeam3) ? Math.Round(100 * bottomtrack.DistBeam[2].Value) : 0),
-                (ushort)(bottomtrack.DvlStatus.Valid.HasFlag(DvlValidTypes.DistBeam4) ? Math.Round(100 * bottomtrack.DistBeam[3].Value) : 0) 
+                (ushort)(bottomtrack.DvlStatus.Valid.HasFlag(DvlValidTypes.Beam1DistValid) ? Math.Round(100 * bottomtrack.DistBeam[0].Value) : 0),
+                (ushort)(bottomtrack.DvlStatus.Valid.HasFlag(DvlValidTypes.Beam2DistValid) ? Math.Round(100 * bottomtrack.DistBeam[1].Value) : 0),
+                (ushort)(bottomtrack.DvlStatus.Valid.HasFlag(DvlValidTypes.Beam3DistValid) ? Math.Round(100 * bottomtrack.DistBeam[2].Value) : 0),
+                (ushort)(bottomtrack.DvlStatus.Valid.HasFlag(DvlValidTypes.Beam4DistValid) ? Math.Round(100 * bottomtrack.DistBeam[3].Value) : 0) 
             };
 
                 // Pack range values into LSB and MSB part
@@ -375,10 +374,10 @@ namespace Calsatra.SeaConfig.Core.Export.Pd0
                 btMsg.RangeMsb[2] = (byte)(bt_beam_range[2] >> 16);
                 btMsg.RangeMsb[3] = (byte)(bt_beam_range[3] >> 16);
 
-                btMsg.Velocity[0] = (Int16)(bottomtrack.DvlStatus.Valid.HasFlag(DvlValidTypes.Beam1) ? -Math.Round(1000 * bottomtrack.Velocity[0].Value) : -32768);
-                btMsg.Velocity[1] = (Int16)(bottomtrack.DvlStatus.Valid.HasFlag(DvlValidTypes.Beam2) ? -Math.Round(1000 * bottomtrack.Velocity[1].Value) : -32768);
-                btMsg.Velocity[2] = (Int16)(bottomtrack.DvlStatus.Valid.HasFlag(DvlValidTypes.Beam3) ? -Math.Round(1000 * bottomtrack.Velocity[2].Value) : -32768);
-                btMsg.Velocity[3] = (Int16)(bottomtrack.DvlStatus.Valid.HasFlag(DvlValidTypes.Beam4) ? -Math.Round(1000 * bottomtrack.Velocity[3].Value) : -32768);
+                btMsg.Velocity[0] = (Int16)(bottomtrack.DvlStatus.Valid.HasFlag(DvlValidTypes.Beam1VelValid) ? -Math.Round(1000 * bottomtrack.Velocity[0].Value) : -32768);
+                btMsg.Velocity[1] = (Int16)(bottomtrack.DvlStatus.Valid.HasFlag(DvlValidTypes.Beam2VelValid) ? -Math.Round(1000 * bottomtrack.Velocity[1].Value) : -32768);
+                btMsg.Velocity[2] = (Int16)(bottomtrack.DvlStatus.Valid.HasFlag(DvlValidTypes.Beam3VelValid) ? -Math.Round(1000 * bottomtrack.Velocity[2].Value) : -32768);
+                btMsg.Velocity[3] = (Int16)(bottomtrack.DvlStatus.Valid.HasFlag(DvlValidTypes.Beam4VelValid) ? -Math.Round(1000 * bottomtrack.Velocity[3].Value) : -32768);
                 
                 btMsg.Correlation[0] = (byte)Math.Round((bottomtrack.Correlation[0] * 255.0) / 100);
                 btMsg.Correlation[1] = (byte)Math.Round((bottomtrack.Correlation[1] * 255.0) / 100);
@@ -390,10 +389,10 @@ namespace Calsatra.SeaConfig.Core.Export.Pd0
                 btMsg.EvalAmp[2] = bottomtrack.Amplitude[2];
                 btMsg.EvalAmp[3] = bottomtrack.Amplitude[3];
 
-                btMsg.PercentGood[0] = (byte)(bottomtrack.DvlStatus.Valid.HasFlag(DvlValidTypes.Beam1) ? 100 : 0);
-                btMsg.PercentGood[1] = (byte)(bottomtrack.DvlStatus.Valid.HasFlag(DvlValidTypes.Beam2) ? 100 : 0);
-                btMsg.PercentGood[2] = (byte)(bottomtrack.DvlStatus.Valid.HasFlag(DvlValidTypes.Beam3) ? 100 : 0);
-                btMsg.PercentGood[3] = (byte)(bottomtrack.DvlStatus.Valid.HasFlag(DvlValidTypes.Beam4) ? 100 : 0);
+                btMsg.PercentGood[0] = (byte)(bottomtrack.DvlStatus.Valid.HasFlag(DvlValidTypes.Beam1VelValid) ? 100 : 0);
+                btMsg.PercentGood[1] = (byte)(bottomtrack.DvlStatus.Valid.HasFlag(DvlValidTypes.Beam2VelValid) ? 100 : 0);
+                btMsg.PercentGood[2] = (byte)(bottomtrack.DvlStatus.Valid.HasFlag(DvlValidTypes.Beam3VelValid) ? 100 : 0);
+                btMsg.PercentGood[3] = (byte)(bottomtrack.DvlStatus.Valid.HasFlag(DvlValidTypes.Beam4VelValid) ? 100 : 0);
             }
 
             if (bottomtrack.WaterTrackVelocity == null)
@@ -523,10 +522,10 @@ namespace Calsatra.SeaConfig.Core.Export.Pd0
                     case CoordinateSystem.BEAM:
                         msg.CoordinateTransform = 0x0000;
                         break;
-                    case CoordinateSystem.INST:
+                    case CoordinateSystem.XYZ:
                         msg.CoordinateTransform = 0x000D;
                         break;
-                    case CoordinateSystem.EARTH:
+                    case CoordinateSystem.ENU:
                         msg.CoordinateTransform = 0x001D;
                         break;
                     default: break;
@@ -547,10 +546,10 @@ namespace Calsatra.SeaConfig.Core.Export.Pd0
                     case CoordinateSystem.BEAM:
                         msg.CoordinateTransform = 0x0000;
                         break;
-                    case CoordinateSystem.INST:
+                    case CoordinateSystem.XYZ:
                         msg.CoordinateTransform = 0x000D;
                         break;
-                    case CoordinateSystem.EARTH:
+                    case CoordinateSystem.ENU:
                         msg.CoordinateTransform = 0x001D;
                         break;
                 }

@@ -1,16 +1,14 @@
 using csmatio.io;
 using csmatio.types;
 using Calsatra.Core.Data.Models;
-using Calsatra.Core.Data.Models.Profiles;
 using Calsatra.Core.Data.Tools;
-using Calsatra.Core.Utils;
 using Calsatra.Driver.AD2CP.DataModel;
 using Calsatra.SeaConfig.Core;
-using Calsatra.SeaConfig.Core.Option;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
+using Orientation = Calsatra.Core.Data.Models.Orientation;
 
 namespace Calsatra.SeaConfig.Core.Export
 {
@@ -70,7 +68,7 @@ namespace Calsatra.SeaConfig.Core.Export
                 {
                     switch (coordinateSystemOfMatrix)
                     {
-                        case CoordinateSystem.Beam:
+                        case CoordinateSystem.BEAM:
                             // Convert to XYZ & ENU & SDU
                             for (var transIndex = 0; transIndex < bottomTrackData.Count(); transIndex++)
                             {
@@ -178,7 +176,7 @@ namespace Calsatra.SeaConfig.Core.Export
                                 }
                             }
                             break;
-                        case CoordinateSystem.Earth:
+                        case CoordinateSystem.SDU:
                             //Reconversion currenly does not supported!
                             //can not reconvert direct ENU to BEAM due to the heading offset
                             throw new NotSupportedException();
@@ -215,7 +213,7 @@ namespace Calsatra.SeaConfig.Core.Export
             CoordinateSystem coordinateSystemOfMatrix = profileDatas.FirstOrDefault().OriginalCoordinateSystem;
 
             // Already in Beam coordinates, sideways does not supported
-            if (coordinateSystemOfMatrix == CoordinateSystem.Beam || nBeams < 4)
+            if (coordinateSystemOfMatrix == CoordinateSystem.BEAM || nBeams < 4)
             {
                 return;
             }
@@ -247,10 +245,10 @@ namespace Calsatra.SeaConfig.Core.Export
                             var converted = transformation.ToBeam(coordinateSystemOfMatrix, ((double[])currentProfile.Clone()), nBeams).Select(v => (float)v).ToArray();
 
                             profileDatas[prfIndex].Velocity = Array.ConvertAll(converted, x => (float)x);
-                            profileDatas[prfIndex].OriginalCoordinateSystem = CoordinateSystem.Beam;
+                            profileDatas[prfIndex].OriginalCoordinateSystem = CoordinateSystem.BEAM;
                         }
                         break;
-                    case CoordinateSystem.Beam:
+                    case CoordinateSystem.BEAM:
                         return;
                     case CoordinateSystem.XYZ:
                         for (var prfIndex = 0; prfIndex < profileDatas.Count(); prfIndex++)
@@ -265,10 +263,10 @@ namespace Calsatra.SeaConfig.Core.Export
                             var converted = transformation.ToBeam(coordinateSystemOfMatrix, ((double[])currentProfile.Clone()), nBeams).Select(v => (float)v).ToArray();
 
                             profileDatas[prfIndex].Velocity = Array.ConvertAll(converted, x => (float)x);
-                            profileDatas[prfIndex].OriginalCoordinateSystem = CoordinateSystem.Beam;
+                            profileDatas[prfIndex].OriginalCoordinateSystem = CoordinateSystem.BEAM;
                         }
                         break;
-                    case CoordinateSystem.Earth:
+                    case CoordinateSystem.SDU:
                         break;
                     default:
                         break;

@@ -316,7 +316,7 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
                     FWVersion = instrumentId.FWVersion,
                     HeadFrequency = instrumentId.HeadFrequency,
                     Frequency = plan.Frequency,
-                    BandWidth = Bandwidth.Low,
+                    BandWidth = Bandwidth.NARROW,
                     Multiplexor = false
                 };
                 if (!ruleManager.HasRules(key))

@@ -135,7 +135,7 @@ namespace Calsatra.SeaConfig.Core
                 ushort NPingsMeasRange = (ushort)BBPShared.CalcNpings(profileConfig.CellSize,               //Profiling cell size(in m)
                                                             profileConfig.VelocityRange,                       //Required velocity range(in m / s)
                                                             0.015f,                                            //Horizontal velocity standard deviation(in m/s)
-                                                            profileConfig.BandwidthSelection == Bandwidth.Wide,           //Bandwidth wide = true
+                                                            profileConfig.BandwidthSelection == Bandwidth.BROAD,           //Bandwidth wide = true
                                                             20,                                           //Minimum resolvale velocity(in cm/s)
                                                             planConfig.Frequency,          //Frequency(in kHz)
                                                             1500,

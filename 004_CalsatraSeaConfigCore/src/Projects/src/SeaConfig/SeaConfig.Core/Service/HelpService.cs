@@ -102,7 +102,7 @@ namespace Calsatra.SeaConfig.Core.Service
                 ConfigurationXMLHelp.MakeItem("Geography",
                         appDeployConfig.ApplicationConfig[0].Geography.GetDescription()),
                 ConfigurationXMLHelp.MakeItem("Sound velocity",
-                        appDeployConfig.ApplicationConfig[0].SoundVelocity == UserSoundVelocity.Measured
+                        appDeployConfig.ApplicationConfig[0].SoundVelocity == SoundVelocity.Measured
                                 ? "Measured"
                                 : appDeployConfig.ApplicationConfig[0].SoundVelocityValue.ToString()),
                 ConfigurationXMLHelp.MakeItem("Mounting",

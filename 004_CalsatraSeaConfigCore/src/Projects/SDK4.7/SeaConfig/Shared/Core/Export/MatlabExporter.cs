@@ -6,7 +6,6 @@ using Calsatra.Core.Data.AD2CP;
 using Calsatra.Core.Data.AD2CP.Serializer;
 using Calsatra.Core.Data.Models;
 using Calsatra.Driver.AD2CP.DataModel;
-using Calsatra.SeaConfig.Core.Common;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -309,7 +308,7 @@ namespace Calsatra.SeaConfig.Core.Export
                     if (config.AvgTransMatrices[u] != null)
                     {
                         string p = (u == 1) ? "Alt_Average_" : "Average_";
-                        AddConf(p + "Beam2xyz", config.AvgTransMatrices[u].Matrix.Flatten().ToJagged());
+                        AddConf(p + "Beam2xyz", config.AvgTransMatrices[u].Matrix.Flatten<double>().ToJagged());
                     }
                 }
 
@@ -322,7 +321,7 @@ namespace Calsatra.SeaConfig.Core.Export
                     if (config.BurstTransMatrices[u] != null)
                     {
                         string p = (u == 1) ? "Alt_Burst_" : "Burst_";
-                        AddConf(p + "Beam2xyz", config.BurstTransMatrices[u].Matrix.Flatten().ToJagged());
+                        AddConf(p + "Beam2xyz", config.BurstTransMatrices[u].Matrix.Flatten<double>().ToJagged());
                     }
                 }
 
@@ -335,7 +334,7 @@ namespace Calsatra.SeaConfig.Core.Export
                     if (config.BottomTrackTransMatrices[u] != null)
                     {
                         string p = (u == 1) ? "Alt_BottomTrack_" : "BottomTrack_";
-                        AddConf(p + "Beam2xyz", config.BottomTrackTransMatrices[u].Matrix.Flatten().ToJagged());
+                        AddConf(p + "Beam2xyz", config.BottomTrackTransMatrices[u].Matrix.Flatten<double>().ToJagged());
                     }
                 }
 
@@ -348,7 +347,7 @@ namespace Calsatra.SeaConfig.Core.Export
                     if (config.CurProfTransMatrices[u] != null)
                     {
                         string p = (u == 1) ? "Alt_Current_" : "Current_";
-                        AddConf(p + "Beam2xyz", config.CurProfTransMatrices[u].Matrix.Flatten().ToJagged());
+                        AddConf(p + "Beam2xyz", config.CurProfTransMatrices[u].Matrix.Flatten<double>().ToJagged());
                     }
                 }
 

@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Windows;
+using Orientation = Calsatra.Core.Data.Models.Orientation;
 
 namespace Calsatra.SeaConfig.Core.Export.Csv
 {
@@ -14,17 +15,17 @@ namespace Calsatra.SeaConfig.Core.Export.Csv
     {
         private static readonly Dictionary<CoordinateSystem, string[]> dicLabels3 = new Dictionary<CoordinateSystem, string[]>()
         {
-            { CoordinateSystem.ECS, new string[] { "Vel1", "Vel2", "Vel3", "Vel4" } },
-            { CoordinateSystem.BEAM, new string[] { "X", "Y", "Z", "Z2" } },
+            { CoordinateSystem.BEAM, new string[] { "Vel1", "Vel2", "Vel3", "Vel4" } },
+            { CoordinateSystem.XYZ, new string[] { "X", "Y", "Z", "Z2" } },
             { CoordinateSystem.ENU, new string[] { "East", "North", "Up", "Up2" } },
-            { CoordinateSystem.ENUPolar, new string[] { "Speed", "Dir", "Up", "Up2" } },
+            { CoordinateSystem.SDU, new string[] { "Speed", "Dir", "Up", "Up2" } },
         };
         private static readonly Dictionary<CoordinateSystem, string[]> dicLabels = new Dictionary<CoordinateSystem, string[]>()
         {
-            { CoordinateSystem.ECS, new string[] { "Vel1", "Vel2", "Vel3", "Vel4" } },
-            { CoordinateSystem.BEAM, new string[] { "X", "Y", "Z1", "Z2" } },
+            { CoordinateSystem.BEAM, new string[] { "Vel1", "Vel2", "Vel3", "Vel4" } },
+            { CoordinateSystem.XYZ, new string[] { "X", "Y", "Z1", "Z2" } },
             { CoordinateSystem.ENU, new string[] { "East", "North", "Up1", "Up2" } },
-            { CoordinateSystem.ENUPolar, new string[] { "Speed", "Dir", "Up1", "Up2" } },
+            { CoordinateSystem.SDU, new string[] { "Speed", "Dir", "Up1", "Up2" } },
         };
         public static string Serialize(BBPConfiguration config, SensorData sensor, ProfileData profile, CoordinateSystem coordinateSystem, double[,] customMatrix, int ensembleCounter = 0)
         {
@@ -107,7 +108,7 @@ namespace Calsatra.SeaConfig.Core.Export.Csv
                         {
                             if (adjustedVelocityArray[j * ncells + i] < -30.0)
                             {
-                                if (toCoordinateSystem.Equals(CoordinateSystem.ENUPolar))
+                                if (toCoordinateSystem.Equals(CoordinateSystem.SDU))
                                     velocities += ";" + minimumBinBlankingValue[j].ToString("0.####");
                                 else
                                     velocities += ";" + adjustedVelocityArray[j * ncells + i].ToString("0.####");

@@ -1,0 +1,18 @@
+namespace Calsatra.SeaConfig.Core.DeployWizardModel
+{
+    /// <summary>
+    /// Instrument families of the wizard. InstrumentId.GetType takes the first value whose name the instrument name
+    /// contains, so SignatureNone (nothing found) is 0 and Signature1000 stands before Signature100.
+    /// </summary>
+    public enum InstrumentType
+    {
+        SignatureNone = 0,
+        Signature55,
+        Signature1000,
+        Signature100,
+        Signature250,
+        Signature500,
+        AD2CP,
+        P67
+    }
+}
