@@ -34,15 +34,18 @@ namespace Calsatra.NetCDF.CF
 
         public static DataSet Open(string path, ResourceOpenMode mode)
         {
-            int ncid;
-            if (mode == ResourceOpenMode.Create)
-                Check(nc_create(path, NC_NETCDF4 | NC_CLOBBER, out ncid));
-            else
-                Check(nc_open(path, NC_WRITE, out ncid));
+            lock (Sync)
+            {
+                int ncid;
+                if (mode == ResourceOpenMode.Create)
+                    Check(nc_create(path, NC_NETCDF4 | NC_CLOBBER, out ncid));
+                else
+                    Check(nc_open(path, NC_WRITE, out ncid));
 
-            var ds = new DataSet(ncid);
-            ds.Load();
-            return ds;
+                var ds = new DataSet(ncid);
+                ds.Load();
+                return ds;
+            }
         }
 
         private void Load()
@@ -90,7 +93,8 @@ namespace Calsatra.NetCDF.CF
         /// <summary>Flushes all changes to the file.</summary>
         public void Commit()
         {
-            Check(nc_sync(NcId));
+            lock (Sync)
+                Check(nc_sync(NcId));
         }
 
         public void Dispose()
@@ -98,7 +102,8 @@ namespace Calsatra.NetCDF.CF
             if (disposed)
                 return;
             disposed = true;
-            Check(nc_close(NcId));
+            lock (Sync)
+                Check(nc_close(NcId));
         }
 
         /// <summary>Adds a variable; <typeparamref name="T"/> is the data's type: an element type for a scalar, else an array type of rank dims.Length.</summary>
@@ -215,7 +220,8 @@ namespace Calsatra.NetCDF.CF
         internal int DimLength(int dimId)
         {
             nuint len;
-            Check(nc_inq_dimlen(NcId, dimId, out len));
+            lock (Sync)
+                Check(nc_inq_dimlen(NcId, dimId, out len));
             return (int)len;
         }
 
@@ -227,7 +233,8 @@ namespace Calsatra.NetCDF.CF
         private int DefineDim(string name, int length)
         {
             int id;
-            Check(nc_def_dim(NcId, name, (nuint)length, out id));
+            lock (Sync)
+                Check(nc_def_dim(NcId, name, (nuint)length, out id));
             dimIds[name] = id;
             dimNames[id] = name;
             if (length == NC_UNLIMITED)
@@ -241,7 +248,8 @@ namespace Calsatra.NetCDF.CF
             bool time = type == typeof(DateTime);
             Type storage = time ? typeof(double) : type.IsEnum ? Enum.GetUnderlyingType(type) : type;
             int varid;
-            Check(nc_def_var(NcId, name, ToNcType(storage), ids.Length, ids, out varid));
+            lock (Sync)
+                Check(nc_def_var(NcId, name, ToNcType(storage), ids.Length, ids, out varid));
             var variable = new Variable(this, varid, name, storage, ids, 0, true);
             if (time)
                 variable.Metadata[Variable.UnitsKey] = Variable.TimeUnits;

@@ -27,9 +27,11 @@ namespace Calsatra.NetCDF.CF
             var name = new byte[NC_MAX_NAME + 1];
             for (int i = 0; i < count; i++)
             {
-                Check(nc_inq_attname(dataSet.NcId, varId, i, name));
+                lock (Sync)
+                    Check(nc_inq_attname(dataSet.NcId, varId, i, name));
                 string key = ToName(name);
-                values[key] = Read(key);
+                lock (Sync)
+                    values[key] = Read(key);
             }
         }
 
@@ -39,7 +41,8 @@ namespace Calsatra.NetCDF.CF
             set
             {
                 value = value ?? string.Empty;
-                Write(key, value);
+                lock (Sync)
+                    Write(key, value);
                 values[key] = value;
                 dataSet.Changed();
             }

@@ -12,6 +12,9 @@ namespace Calsatra.NetCDF.CF
     {
         private const string Lib = "libnetcdf.so.19";
 
+        /// <summary>The netCDF library is not thread-safe: every call into it holds this lock.</summary>
+        internal static readonly object Sync = new object();
+
         internal const int NC_NOWRITE = 0x0000;
         internal const int NC_WRITE = 0x0001;
         internal const int NC_CLOBBER = 0x0000;
@@ -84,7 +87,8 @@ namespace Calsatra.NetCDF.CF
             var handle = GCHandle.Alloc(data, GCHandleType.Pinned);
             try
             {
-                Check(Vara(true, Type.GetTypeCode(data.GetType().GetElementType()), ncid, varid, ToSize(start), ToSize(count), handle.AddrOfPinnedObject()));
+                lock (Sync)
+                    Check(Vara(true, Type.GetTypeCode(data.GetType().GetElementType()), ncid, varid, ToSize(start), ToSize(count), handle.AddrOfPinnedObject()));
             }
             finally
             {
@@ -98,7 +102,8 @@ namespace Calsatra.NetCDF.CF
             var handle = GCHandle.Alloc(data, GCHandleType.Pinned);
             try
             {
-                Check(Vara(false, Type.GetTypeCode(data.GetType().GetElementType()), ncid, varid, ToSize(start), ToSize(count), handle.AddrOfPinnedObject()));
+                lock (Sync)
+                    Check(Vara(false, Type.GetTypeCode(data.GetType().GetElementType()), ncid, varid, ToSize(start), ToSize(count), handle.AddrOfPinnedObject()));
             }
             finally
             {
