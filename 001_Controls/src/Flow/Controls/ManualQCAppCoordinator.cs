@@ -55,12 +55,12 @@ namespace Calsatra.SeaReport.Flow.Controls
             {
                 for (int j = 0; j < len; j++)
                 {
-                    if (data[j, i].HasFlag(CurrentQCFlags.Manual))
+                    if (data[j, i].HasFlag(CurrentQCFlags.ManualQC))
                     {
                         throw new Exception("Overlapping ManualQC Area");
                     }
 
-                    data[j, i] |= CurrentQCFlags.Manual;
+                    data[j, i] |= CurrentQCFlags.ManualQC;
                 }
             }
 
@@ -92,7 +92,7 @@ namespace Calsatra.SeaReport.Flow.Controls
             {
                 for (int j = 0; j < len; j++)
                 {
-                    data[j, i] &= ~CurrentQCFlags.Manual;
+                    data[j, i] &= ~CurrentQCFlags.ManualQC;
                 }
             }
 
