@@ -49,22 +49,22 @@ namespace Calsatra.SeaConfig.StndApp
 
         private void TextBlock_SDonStore_OnMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            Process.Start(@"ms-windows-store://pdp/?ProductId=YOUR_STORE_PRODUCT_ID");
+            Process.Start(new ProcessStartInfo(@"ms-windows-store://pdp/?ProductId=YOUR_STORE_PRODUCT_ID") { UseShellExecute = true });
         }
 
         private void TextBlock_CalsatraWeb_OnMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            Process.Start(@"https://www.vendor.example");
+            Process.Start(new ProcessStartInfo(@"https://www.vendor.example") { UseShellExecute = true });
         }
 
         private void TextBlock_CalsatraEmail_OnMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            Process.Start("mailto:support@vendor.example");
+            Process.Start(new ProcessStartInfo("mailto:support@vendor.example") { UseShellExecute = true });
         }
 
         private void TextBlock_SupportFile_OnMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            Process.Start(App.CoreContext.AppLogFolderPath);
+            Process.Start(new ProcessStartInfo(App.CoreContext.AppLogFolderPath) { UseShellExecute = true });
         }
     }
 

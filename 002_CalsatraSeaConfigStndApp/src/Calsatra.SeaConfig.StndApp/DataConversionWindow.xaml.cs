@@ -367,7 +367,7 @@ namespace Calsatra.SeaConfig.StndApp
                 {
                     if (!t.IsFaulted && success)
                     {
-                        System.Diagnostics.Process.Start(saveFolder);
+                        System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(saveFolder) { UseShellExecute = true });
                     }
                 }
             });
@@ -537,7 +537,7 @@ namespace Calsatra.SeaConfig.StndApp
 
         private void button_ShowDataFolder_OnClick(object sender, MouseButtonEventArgs e)
         {
-            System.Diagnostics.Process.Start(saveFolder);
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(saveFolder) { UseShellExecute = true });
         }
 
         public event PropertyChangedEventHandler PropertyChanged;

@@ -168,7 +168,7 @@ namespace Calsatra.SeaConfig.StndApp
                 else
                 {
                     MessageBox.Show("Download completed!", progressTitle);
-                    System.Diagnostics.Process.Start(System.IO.Path.GetDirectoryName(pathName));
+                    System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(System.IO.Path.GetDirectoryName(pathName)) { UseShellExecute = true });
                 }
                 progressWindow.Close();
             };

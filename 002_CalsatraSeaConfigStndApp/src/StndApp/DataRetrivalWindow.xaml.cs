@@ -382,7 +382,7 @@ namespace Calsatra.SeaConfig.StndApp
         else if (notifyCompletion && System.Windows.MessageBox.Show("Support file download completed." + Environment.NewLine + Environment.NewLine + "Do you want to open the output folder?",
                         "Data retrieval", MessageBoxButton.YesNo, MessageBoxImage.Information, MessageBoxResult.Yes, MessageBoxOptions.DefaultDesktopOnly) == MessageBoxResult.Yes)
         {
-          Process.Start(this.saveFileFolder);
+          Process.Start(new ProcessStartInfo(this.saveFileFolder) { UseShellExecute = true });
         }
         this.Dispatcher.BeginInvoke(new MethodInvoker(pr.Close), new object[0]);
       });
@@ -410,7 +410,7 @@ namespace Calsatra.SeaConfig.StndApp
         if (System.Windows.MessageBox.Show("File download completed." + Environment.NewLine + Environment.NewLine + "Do you want to open the output folder?",
                         "Data retrieval", MessageBoxButton.YesNo, MessageBoxImage.Information, MessageBoxResult.Yes, MessageBoxOptions.DefaultDesktopOnly) == MessageBoxResult.Yes)
         {
-          Process.Start(this.saveFileFolder);
+          Process.Start(new ProcessStartInfo(this.saveFileFolder) { UseShellExecute = true });
         }
       }
     }
@@ -435,7 +435,7 @@ namespace Calsatra.SeaConfig.StndApp
         if (System.Windows.MessageBox.Show("File download completed." + Environment.NewLine + Environment.NewLine + "Do you want to open the output folder?",
                         "Data retrieval", MessageBoxButton.YesNo, MessageBoxImage.Information, MessageBoxResult.Yes, MessageBoxOptions.DefaultDesktopOnly) == MessageBoxResult.Yes)
         {
-          Process.Start(this.saveFileFolder);
+          Process.Start(new ProcessStartInfo(this.saveFileFolder) { UseShellExecute = true });
         }
       }
     }
@@ -664,7 +664,7 @@ namespace Calsatra.SeaConfig.StndApp
         else if (notifyCompletion && System.Windows.MessageBox.Show("File download completed." + Environment.NewLine + Environment.NewLine + "Do you want to open the output folder?",
                         "Data retrieval", MessageBoxButton.YesNo, MessageBoxImage.Information, MessageBoxResult.Yes, MessageBoxOptions.DefaultDesktopOnly) == MessageBoxResult.Yes)
         {
-          Process.Start(this.saveFileFolder);
+          Process.Start(new ProcessStartInfo(this.saveFileFolder) { UseShellExecute = true });
         }
         this.Dispatcher.BeginInvoke(new Action(pr.Close), new object[0]);
       });
@@ -673,7 +673,7 @@ namespace Calsatra.SeaConfig.StndApp
 
     private void button_ShowDataFolder_OnClick(object sender, RoutedEventArgs e)
     {
-      Process.Start(this.saveFolder);
+      Process.Start(new ProcessStartInfo(this.saveFolder) { UseShellExecute = true });
     }
 
     private void button_DownloadAll_OnClick(object sender, RoutedEventArgs e)
@@ -744,7 +744,7 @@ namespace Calsatra.SeaConfig.StndApp
         else if (System.Windows.MessageBox.Show("File download completed." + Environment.NewLine + Environment.NewLine + "Do you want to open the output folder?",
                         "Data retrieval", MessageBoxButton.YesNo, MessageBoxImage.Information, MessageBoxResult.Yes, MessageBoxOptions.DefaultDesktopOnly) == MessageBoxResult.Yes)
         {
-          Process.Start(this.saveFileFolder);
+          Process.Start(new ProcessStartInfo(this.saveFileFolder) { UseShellExecute = true });
         }
         this.Dispatcher.BeginInvoke(new MethodInvoker(pr.Close), new object[0]);
       });

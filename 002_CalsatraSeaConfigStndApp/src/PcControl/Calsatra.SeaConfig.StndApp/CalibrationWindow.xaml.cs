@@ -374,7 +374,7 @@ namespace Calsatra.SeaConfig.StndApp
 
 		public double[] PitchRollTransform(double[] xyz, double pitch, double roll, double heading = 90.0)
 		{
-			return new Calsatra.Core.Data.Tools.CoordinateTransformation { Heading = heading, Pitch = pitch, Roll = roll }.ToEnu(Calsatra.Core.Data.Models.CoordinateSystem.Xyz, xyz, 3);
+			return new Calsatra.Core.Data.Tools.CoordinateTransformation { Heading = heading, Pitch = pitch, Roll = roll }.ToEnu(Calsatra.Core.Data.Models.CoordinateSystem.XYZ, xyz, 3);
 		}
 
 		#endregion

@@ -480,7 +480,7 @@ namespace Calsatra.SeaConfig.StndApp
                     {
                         if (url.Contains("mailto:"))
                         {
-                            Process.Start(url);
+                            Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
                         }
                         else
                         {
@@ -523,7 +523,7 @@ namespace Calsatra.SeaConfig.StndApp
                 else
                 {
                     System.Windows.MessageBox.Show("Download completed!", progressTitle);
-                    System.Diagnostics.Process.Start(System.IO.Path.GetDirectoryName(pathName));
+                    System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(System.IO.Path.GetDirectoryName(pathName)) { UseShellExecute = true });
                 }
                 progressWnd.Close();
             });
@@ -915,7 +915,7 @@ namespace Calsatra.SeaConfig.StndApp
             fiber.Dispose();
             Settings.Default.CultureInfo = WPFLocalizeExtension.Engine.LocalizeDictionary.Instance.Culture.Name;
             Settings.Default.Save();
-            Calsatra.SeaConfig.Core.Misc.SerializedSettings.GetFromWpfSettings(App.CoreContext.WpfSettingsFilePath);
+            SerializedSettings.GetFromWpfSettings(App.CoreContext.WpfSettingsFilePath);
         }
 
         #endregion
@@ -925,17 +925,17 @@ namespace Calsatra.SeaConfig.StndApp
         #region Open document folder
         private void MenuItem_OpenDocumentFolder_OnClick(object sender, RoutedEventArgs e)
         {
-            Process.Start(App.CoreContext.UserDataFolderPath);
+            Process.Start(new ProcessStartInfo(App.CoreContext.UserDataFolderPath) { UseShellExecute = true });
         }
 
         private void MenuItem_OpenDeploymentDataFolder_OnClick(object sender, RoutedEventArgs e)
         {
-            Process.Start(App.CoreContext.DownloadDataPath);
+            Process.Start(new ProcessStartInfo(App.CoreContext.DownloadDataPath) { UseShellExecute = true });
         }
 
         private void MenuItem_OpenOnlineDataFolder_OnClick(object sender, RoutedEventArgs e)
         {
-            Process.Start(App.CoreContext.OnlineDataPath);
+            Process.Start(new ProcessStartInfo(App.CoreContext.OnlineDataPath) { UseShellExecute = true });
         }
 
         private void MenuItem_OpenDocumentFolder_CanExecute(object sender, System.Windows.Input.CanExecuteRoutedEventArgs e)
@@ -1112,7 +1112,7 @@ namespace Calsatra.SeaConfig.StndApp
         #region Web browser
         private void MenuItem_WebBrowser_OnClick(object sender, RoutedEventArgs e)
         {
-            Process.Start("http://" + instrument.IP?.ToString());
+            Process.Start(new ProcessStartInfo("http://" + instrument.IP?.ToString()) { UseShellExecute = true });
         }
 
         private void MenuItem_WebBrowser_CanExecute(object sender, System.Windows.Input.CanExecuteRoutedEventArgs e)
@@ -1416,7 +1416,7 @@ namespace Calsatra.SeaConfig.StndApp
                     url += Uri.EscapeDataString("\r\n" + hwStr);
                     if (url.Contains("mailto:"))
                     {
-                        Process.Start(url);
+                        Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
                     }
                 }
 
@@ -1779,7 +1779,7 @@ namespace Calsatra.SeaConfig.StndApp
                                 "This firmware must be upgraded using the web interface.\r\n\r\nClick Yes to open the web interface now\r\nor select 'Open in web browser' in the 'Communication' menu.", "Firmware upgrade", MessageBoxButton.YesNo, MessageBoxImage.Error)
                             == MessageBoxResult.Yes)
                         {
-                            Process.Start("http://" + instrument.IP?.ToString());
+                            Process.Start(new ProcessStartInfo("http://" + instrument.IP?.ToString()) { UseShellExecute = true });
                         }
 
                         return;
@@ -2130,7 +2130,7 @@ namespace Calsatra.SeaConfig.StndApp
             {
                 string pdf_file = App.CoreContext.HelpFolderPath + "\\Help\\SignatureOperations55100_0922.pdf";
                 var uri = new Uri(pdf_file, UriKind.Absolute);
-                Process.Start(uri.LocalPath);
+                Process.Start(new ProcessStartInfo(uri.LocalPath) { UseShellExecute = true });
             }
             catch
             {
@@ -2144,7 +2144,7 @@ namespace Calsatra.SeaConfig.StndApp
             {
                 string pdf_file = App.CoreContext.HelpFolderPath + "\\Help\\SignatureOperations2505001000_0922.pdf";
                 var uri = new Uri(pdf_file, UriKind.Absolute);
-                Process.Start(uri.LocalPath);
+                Process.Start(new ProcessStartInfo(uri.LocalPath) { UseShellExecute = true });
             }
             catch
             {
@@ -2165,7 +2165,7 @@ namespace Calsatra.SeaConfig.StndApp
             {
                 string txt_file = App.CoreContext.HelpFolderPath + "\\Help\\ReleaseNotes.txt";
                 var uri = new Uri(txt_file, UriKind.Absolute);
-                Process.Start(uri.LocalPath);
+                Process.Start(new ProcessStartInfo(uri.LocalPath) { UseShellExecute = true });
             }
             catch
             {
@@ -2184,7 +2184,7 @@ namespace Calsatra.SeaConfig.StndApp
         {
             try
             {
-                Process.Start("http://www.vendor.example/lib/firmware/signature/release-notes");
+                Process.Start(new ProcessStartInfo("http://www.vendor.example/lib/firmware/signature/release-notes") { UseShellExecute = true });
             }
             catch
             {
@@ -2204,7 +2204,7 @@ namespace Calsatra.SeaConfig.StndApp
             try
             {
                 if (!IsDownloading)
-                    Process.Start("ms-windows-store://pdp/?productid=STORE_PRODUCT_ID");
+                    Process.Start(new ProcessStartInfo("ms-windows-store://pdp/?productid=STORE_PRODUCT_ID") { UseShellExecute = true });
                 else
                     MessageBox.Show("New Signature Deployment is available!\r\nDownload proceeding in the background.", " ", MessageBoxButton.OK, MessageBoxImage.Information);
             }
@@ -2225,7 +2225,7 @@ namespace Calsatra.SeaConfig.StndApp
         {
             try
             {
-                Process.Start("http://www.vendor.example");
+                Process.Start(new ProcessStartInfo("http://www.vendor.example") { UseShellExecute = true });
             }
             catch
             {
@@ -2309,7 +2309,7 @@ namespace Calsatra.SeaConfig.StndApp
         #region Support files
         private void MenuItem_SupportFiles_OnClick(object sender, RoutedEventArgs e)
         {
-            Process.Start(App.CoreContext.AppLogFolderPath);
+            Process.Start(new ProcessStartInfo(App.CoreContext.AppLogFolderPath) { UseShellExecute = true });
         }
 
         private void MenuItem_SupportFiles_CanExecute(object sender, System.Windows.Input.CanExecuteRoutedEventArgs e)
