@@ -1,0 +1,11 @@
+// Stand-in for SciChart (not served by any registry): which series a rollover modifier reads.
+namespace SciChart.Charting.ChartModifiers
+{
+    public enum SourceMode
+    {
+        AllSeries,
+        AllVisibleSeries,
+        SelectedSeries,
+        UnselectedSeries
+    }
+}
