@@ -157,11 +157,19 @@ namespace Calsatra.SeaConfig.Core
 
         public string BaudRate { get; set; } = "9600";
 
-        public AppStyles AppStyles { get; set; }
+        private AppStyles appStyles;
+
+        /// <summary>
+        /// Brushes and fonts of the windows; made when first asked for (WPF and GDI+ types, which only the windows use).
+        /// </summary>
+        public AppStyles AppStyles
+        {
+            get { return appStyles ?? (appStyles = new AppStyles()); }
+            set { appStyles = value; }
+        }
 
         public CoreContext()
         {
-            AppStyles = new AppStyles();
         }
 
         /// <summary>

@@ -163,7 +163,7 @@ namespace Calsatra.SeaConfig.Core
                 new LengthRangeCondition(1, 30)
             };
 
-            var key = new Key();
+            var key = new Key { FWVersion = new Version() };   // rules for any instrument; Key compares firmware versions
             var ruleDefinitions = new List<Rule>
             {
                 new Rule(key, "ValueRange", ValidationLevel.Error, null, "PLAN", 0, "FN", countCondition),
@@ -287,7 +287,7 @@ namespace Calsatra.SeaConfig.Core
                                             neg, negPulseCompEnabled);
 
 
-            var key = new Key();
+            var key = new Key { FWVersion = new Version() };   // rules for any instrument; Key compares firmware versions
             var rules = new List<Rule>
             {
                 new Rule(key, "ValueRange", ValidationLevel.Error, null, "AVG", 0,
