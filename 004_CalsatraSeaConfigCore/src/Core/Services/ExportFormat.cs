@@ -8,6 +8,10 @@ namespace Calsatra.SeaConfig.Core.Service
     {
         Matlab = 1,
         Pd0 = 2,
-        Csv = 4
+        Csv = 4,
+
+        /// <summary>The conversion window's names for Matlab and Pd0.</summary>
+        MatLab = Matlab,
+        Teledyne = Pd0
     }
 }

@@ -467,7 +467,9 @@ namespace Calsatra.SeaConfig.Core.Service
             data.ProfileData.AmbiguityVelocity = toAverageData.Average(d => d.ProfileData.AmbiguityVelocity);
             for (int i = 0; i < toAverageData.Count; i++)
             {
-                data.ProfileData.Error.Error.AddFlag(toAverageData[i].ProfileData.Error.Error);
+                var error = data.ProfileData.Error;
+                error.Error = error.Error.AddFlag(toAverageData[i].ProfileData.Error.Error);
+                data.ProfileData.Error = error;
             };
 
             if (data.SensorData.Acceleration != null)

@@ -132,6 +132,15 @@ namespace Calsatra.SeaConfig.Core.Export.Csv
             }
             catch (Exception ex)
             {
+                AskToContinue(ex);
+            }
+
+            return velocities;
+        }
+
+        // The prompt stands alone so that GetVelocities runs where WPF cannot load.
+        private static void AskToContinue(Exception ex)
+        {
                 if (MessageBox.Show("Data conversion failed." + Environment.NewLine +
                                     Environment.NewLine + ex.Message +
                                     Environment.NewLine + Environment.NewLine +
@@ -139,9 +148,6 @@ namespace Calsatra.SeaConfig.Core.Export.Csv
                 {
                     throw ex;
                 }
-            }
-
-            return velocities;
         }
 
         private static string BuildHeader(BBPConfiguration config, SensorData sensor, ProfileData profile, CoordinateSystem toCoordinateSystem)
