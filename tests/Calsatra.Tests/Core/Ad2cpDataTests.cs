@@ -51,6 +51,7 @@ namespace Calsatra.Tests.Core
             Assert.Equal(sensor.Pitch.Value, s.Pitch.Value, 2);
             Assert.Equal(sensor.Pressure.Value, s.Pressure.Value, 3);
             Assert.Equal(sensor.Temperature.Value, s.Temperature.Value, 2);
+            Assert.Equal(sensor.Battery.Value, s.Battery.Value, 2);
         }
 
         [Fact]

@@ -72,7 +72,7 @@ namespace Calsatra.Core.Data.AD2CP.Serializer
                 powerLevel = (sbyte)(sensorData.PowerLevel ?? 0),
                 ensembleCounter = profileData.EnsembleCounter,
                 nominalCorrelation = profileData.NominalCorrelation,
-                battery = (ushort)((sensorData.Battery.HasValue) ? sensorData.Battery : 0),
+                battery = (ushort)((sensorData.Battery.HasValue) ? sensorData.Battery * 10 : 0),
                 blanking = (ushort)(echoSounderPrf ? profileData.BlankingDistance * 1000 : profileData.BlankingDistance * 100),
                 cellSize = (ushort)(profileData.CellSize * 1000),
                 enabledData = (ushort)(

@@ -49,7 +49,7 @@ namespace Calsatra.Core.Data.AD2CP.Serializer
 				powerLevel = (sbyte)(sd.PowerLevel ?? 0),
 				ensembleCounter = pd.EnsembleCounter,
 				nominalCorrelation = pd.NominalCorrelation,
-				battery = (ushort)(sd.Battery ?? 0),
+				battery = (ushort)((sd.Battery * 10) ?? 0),
 				blanking = (ushort)(pd.Echo != null ? pd.BlankingDistance * 1000.0f : pd.BlankingDistance * 100.0f),
 				cellSize = (ushort)(pd.CellSize * 1000.0f),
 				enabledData = (ushort)((pd.AltimeterDistanceLE.HasValue ? 256 : 0)
