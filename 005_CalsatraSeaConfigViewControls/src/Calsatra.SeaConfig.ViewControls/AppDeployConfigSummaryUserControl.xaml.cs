@@ -218,7 +218,7 @@ namespace Calsatra.SeaConfig.ViewControls
         foreach (var application in ApplicationConfigHelper.GetApplicationList(appBasedDeployConfig.ApplicationConfig[0].Application, false, false))
         {
           var key = application.GetKey();
-          if (application == Application.Currents)
+          if (application == Application.AvgBottomTrack)
           {
             key += "Slow";
           }
@@ -227,7 +227,7 @@ namespace Calsatra.SeaConfig.ViewControls
         foreach (var application in ApplicationConfigHelper.GetApplicationList(appBasedDeployConfig.ApplicationConfig[1].Application, false, false))
         {
           var key = application.GetKey();
-          if (application == Application.Currents)
+          if (application == Application.AvgBottomTrack)
           {
             key += "Fast";
           }
@@ -266,7 +266,7 @@ namespace Calsatra.SeaConfig.ViewControls
       if (appBasedDeployConfig.InstrumentId.IsDeepWater)
       {
         SetRow(group, LocalizationHelper.GetValue("SummaryControl.ProfileRange"), $"{appBasedDeployConfig.ApplicationConfig[0].ProfileRange:0.#}");
-        if (appBasedDeployConfig.InstrumentId.InstrumentType == InstrumentType.EchoSounder)
+        if (appBasedDeployConfig.InstrumentId.InstrumentType == InstrumentType.SignatureNone)
         {
           SetRow(group, LocalizationHelper.GetValue("SummaryControl.InstrumentDepth"), $"{appBasedDeployConfig.ApplicationConfig[0].InstrumentDepth:0.#}");
         }
@@ -276,7 +276,7 @@ namespace Calsatra.SeaConfig.ViewControls
         SetRow(group, LocalizationHelper.GetValue("SummaryControl.InstrumentDepth"), $"{appBasedDeployConfig.ApplicationConfig[0].ProfileRange:0.#}");
       }
       SetRow(group, LocalizationHelper.GetValue("SummaryControl.Salinity"), $"{appBasedDeployConfig.ApplicationConfig[0].Salinity}");
-      if (appBasedDeployConfig.InstrumentId.InstrumentType != InstrumentType.EchoSounder && appBasedDeployConfig.InstrumentId.InstrumentType != InstrumentType.Forecaster)
+      if (appBasedDeployConfig.InstrumentId.InstrumentType != InstrumentType.SignatureNone && appBasedDeployConfig.InstrumentId.InstrumentType != InstrumentType.SignatureNone)
       {
         SetRow(group, LocalizationHelper.GetValue("SummaryControl.WaveClimate"), appBasedDeployConfig.ApplicationConfig[0].StrongWaves ? LocalizationHelper.GetValue("WaveClimate.Strong") : LocalizationHelper.GetValue("WaveClimate.Normal"));
       }
@@ -292,7 +292,7 @@ namespace Calsatra.SeaConfig.ViewControls
         {
           if (ApplicationConfigHelper.IsExtensionApp(application))
           {
-            if (application.HasFlag(Application.BurstHR))
+            if (application.HasFlag(Application.ExtBurstHR))
             {
               var burstConfig = appBasedDeployConfig.DeploymentConfig.BurstConfig[index];
               var burstHRConfig = appBasedDeployConfig.DeploymentConfig.BurstHrConfig[index];
@@ -308,12 +308,12 @@ namespace Calsatra.SeaConfig.ViewControls
               SetRow(group2, LocalizationHelper.GetValue("SummaryControl.SideCorrelators"), $"{burstHRConfig.SideCorrelators}");
             }
 
-            if (application.HasFlag(Application.Echosounder))
+            if (application.HasFlag(Application.ExtBurstEchoSounder))
             {
               var echoSounderConfig = appBasedDeployConfig.DeploymentConfig.EchoSounderConfig[index];
 
               var group2 = "SummaryControl.EchoSounder";
-              if (appBasedDeployConfig.InstrumentId.InstrumentType == InstrumentType.EchoSounder)
+              if (appBasedDeployConfig.InstrumentId.InstrumentType == InstrumentType.SignatureNone)
               {
                 SetRow(group2, LocalizationHelper.GetValue("SummaryControl.SamplingInterval"), $"{TimeSpan.FromSeconds(appBasedDeployConfig.DeploymentConfig.PlanConfig[index].BurstInterval):hh\\:mm\\:ss}");
               }
@@ -325,21 +325,21 @@ namespace Calsatra.SeaConfig.ViewControls
               SetRow(group2, LocalizationHelper.GetValue("SummaryControl.1TransmitLength"), $"{echoSounderConfig.XmitFreq1:0.###}");
               SetRow(group2, LocalizationHelper.GetValue("SummaryControl.1TransmitPower"), $"{echoSounderConfig.PowerLevelFreq1:0.##}");
               SetRow(group2, LocalizationHelper.GetValue("SummaryControl.1PulseCompression"), $"{(echoSounderConfig.PulseCompFreq1 ? LocalizationHelper.GetValue("ON") : LocalizationHelper.GetValue("OFF"))}");
-              if (appBasedDeployConfig.InstrumentId.InstrumentType == InstrumentType.EchoSounder)
+              if (appBasedDeployConfig.InstrumentId.InstrumentType == InstrumentType.SignatureNone)
               {
                 SetRow(group2, LocalizationHelper.GetValue("SummaryControl.1StoreRawData"), $"{echoSounderConfig.RawRecordingFreq1}");
               }
               SetRow(group2, LocalizationHelper.GetValue("SummaryControl.2Frequency"), $"{(echoSounderConfig.Frequency2 == 0 ? "Disabled" : $"{echoSounderConfig.Frequency2}")}");
               SetRow(group2, LocalizationHelper.GetValue("SummaryControl.2TransmitLength"), $"{echoSounderConfig.XmitFreq2:0.###}");
               SetRow(group2, LocalizationHelper.GetValue("SummaryControl.2TransmitPower"), $"{echoSounderConfig.PowerLevelFreq2:0.##}");
-              if (appBasedDeployConfig.InstrumentId.InstrumentType == InstrumentType.EchoSounder)
+              if (appBasedDeployConfig.InstrumentId.InstrumentType == InstrumentType.SignatureNone)
               {
                 SetRow(group2, LocalizationHelper.GetValue("SummaryControl.2StoreRawData"), $"{echoSounderConfig.RawRecordingFreq2}");
               }
               SetRow(group2, LocalizationHelper.GetValue("SummaryControl.3Frequency"), $"{(echoSounderConfig.Frequency3 == 0 ? "Disabled" : $"{echoSounderConfig.Frequency3}")}");
               SetRow(group2, LocalizationHelper.GetValue("SummaryControl.3TransmitLength"), $"{echoSounderConfig.XmitFreq3:0.###}");
               SetRow(group2, LocalizationHelper.GetValue("SummaryControl.3TransmitPower"), $"{echoSounderConfig.PowerLevelFreq3:0.##}");
-              if (appBasedDeployConfig.InstrumentId.InstrumentType == InstrumentType.EchoSounder)
+              if (appBasedDeployConfig.InstrumentId.InstrumentType == InstrumentType.SignatureNone)
               {
                 SetRow(group2, LocalizationHelper.GetValue("SummaryControl.3StoreRawData"), $"{echoSounderConfig.RawRecordingFreq3}");
               }
@@ -373,12 +373,12 @@ namespace Calsatra.SeaConfig.ViewControls
             SetRow(group, LocalizationHelper.GetValue("SummaryControl.PowerLevel"), $"{profileConfig.PowerLevel}");
             SetRow(group, LocalizationHelper.GetValue("SummaryControl.MeasurementLoad"), $"{ appBasedDeployConfig.DeploymentConfigExtensions[index].AvgMeasurementLoad:0.##}");
 
-            if (!application.HasFlag(Application.AverageHR) && !application.HasFlag(Application.AverageHR5) && btConfig != null)
+            if (!application.HasFlag(Application.ExtBurstHR) && !application.HasFlag(Application.ExtBurstHR) && btConfig != null)
             {
               SetRow(group, LocalizationHelper.GetValue("SummaryControl.BottomTrackRange"), $"{btConfig.Range:0.#}");
               SetRow(group, LocalizationHelper.GetValue("SummaryControl.PowerLevelBT"), $"{btConfig.PowerLevel}");
             }
-            if (btConfig != null && application == Application.Currents)
+            if (btConfig != null && application == Application.AvgBottomTrack)
             {
               if (index == 0)
               {
@@ -426,7 +426,7 @@ namespace Calsatra.SeaConfig.ViewControls
             }
 
             group = "SummaryControl." + application.GetShortDescription();
-            if (appBasedDeployConfig.InstrumentId.InstrumentType != InstrumentType.EchoSounder)
+            if (appBasedDeployConfig.InstrumentId.InstrumentType != InstrumentType.SignatureNone)
             {
               if (!fullHR)
               {
@@ -435,7 +435,7 @@ namespace Calsatra.SeaConfig.ViewControls
                 SetRow(group, LocalizationHelper.GetValue("SummaryControl.CellSize"), $"{burstConfig.CellSize:0.##}");
                 SetRow(group, LocalizationHelper.GetValue("SummaryControl.PowerLevel"), $"{burstConfig.PowerLevel}");
               }
-              SetRow(group, LocalizationHelper.GetValue("SummaryControl.MeasurementLoad"), application.HasFlag(Application.BurstHR5) ? "n/a" : $"{appBasedDeployConfig.DeploymentConfigExtensions[index].BurstMeasurementLoad:0.##}");
+              SetRow(group, LocalizationHelper.GetValue("SummaryControl.MeasurementLoad"), application.HasFlag(Application.BurstAltimeter) ? "n/a" : $"{appBasedDeployConfig.DeploymentConfigExtensions[index].BurstMeasurementLoad:0.##}");
               SetRow(group, LocalizationHelper.GetValue("SummaryControl.MeasurementInterval"), $"{TimeSpan.FromSeconds(planConfig.BurstInterval):hh\\:mm\\:ss}");
               SetRow(group, LocalizationHelper.GetValue("SummaryControl.SamplingRateHz"), $"{burstConfig.SamplingRate}");
               if (appBasedDeployConfig.DeploymentConfigExtensions[index].BurstMeasurementContinuous)
@@ -586,11 +586,11 @@ namespace Calsatra.SeaConfig.ViewControls
       // data sampling    
       group = "SummaryControl.DataSampling";
       SetRow(group, LocalizationHelper.GetValue("SummaryControl.PowerLevel"), $"{(profileConfig.PowerLevel)}");
-      SetRow(group, LocalizationHelper.GetValue("SummaryControl.LongRangeMode"), profileConfig.BandwidthSelection == Bandwidth.Auto
+      SetRow(group, LocalizationHelper.GetValue("SummaryControl.LongRangeMode"), profileConfig.BandwidthSelection == Bandwidth.NARROW
         ? LocalizationHelper.GetValue("ON") : LocalizationHelper.GetValue("OFF"));
       SetRow(group, LocalizationHelper.GetValue("SummaryControl.Multiplexing"), profileConfig.MultiplexorSelection ? LocalizationHelper.GetValue("ON") : LocalizationHelper.GetValue("OFF"));
       SetRow(group, LocalizationHelper.GetValue("SummaryControl.NumberOfPings"), $"{profileConfig.NPings}");
-      if (!applicationConfig.Application.HasFlag(Application.AverageHR) && !applicationConfig.Application.HasFlag(Application.AverageHR5) && btConfig != null)
+      if (!applicationConfig.Application.HasFlag(Application.ExtBurstHR) && !applicationConfig.Application.HasFlag(Application.ExtBurstHR) && btConfig != null)
       {
         SetRow(group, LocalizationHelper.GetValue("SummaryControl.PowerLevelBT"), $"{btConfig.PowerLevel}");
       }
@@ -604,7 +604,7 @@ namespace Calsatra.SeaConfig.ViewControls
 
       //  vertical beam
       group = "SummaryControl.VerticalBeams";
-      if (appBasedDeployConfig.InstrumentId.InstrumentType != InstrumentType.EchoSounder)
+      if (appBasedDeployConfig.InstrumentId.InstrumentType != InstrumentType.SignatureNone)
       {
         SetRow(group, LocalizationHelper.GetValue("SummaryControl.VerticalPrecision"), "n/a");
         SetRow(group, LocalizationHelper.GetValue("SummaryControl.VelocityRange"), "n/a");
@@ -614,12 +614,12 @@ namespace Calsatra.SeaConfig.ViewControls
       var desiredRange = appBasedDeployConfig.DeploymentConfigExtensions[planIndex].AvgDesiredRange;
       var measurementRange = PerformanceEstimator.With(bbpInfo, deploymentConfig, voltage, ahrsInstalled, true).GetMeasurementRange(planIndex);
       var nominalRange = PerformanceEstimator.With(bbpInfo, deploymentConfig, voltage, ahrsInstalled, true).GetNominalRange(planIndex, appBasedDeployConfig.InstrumentId.InstrumentType.SnrAdjustment(applicationConfig.Geography));
-      if (appBasedDeployConfig.InstrumentId.InstrumentType == InstrumentType.EchoSounder && appBasedDeployConfig.InstrumentId.IsDeepWater)
+      if (appBasedDeployConfig.InstrumentId.InstrumentType == InstrumentType.SignatureNone && appBasedDeployConfig.InstrumentId.IsDeepWater)
       {
         nominalRange = EstimatedRange(nominalRange, appBasedDeployConfig.ApplicationConfig[0].InstrumentDepth);
       }
       group = "SummaryControl.MeasurementRange";
-      if (singleApp.HasFlag(Application.CurrentsVectrino) && appBasedDeployConfig.ApplicationConfig[planIndex].Application.HasFlag(Application.BurstHR))
+      if (singleApp.HasFlag(Application.BurstVerticalBeam) && appBasedDeployConfig.ApplicationConfig[planIndex].Application.HasFlag(Application.ExtBurstHR))
       {
         SetRow(group, LocalizationHelper.GetValue("SummaryControl.DesiredRange"), "⇒");
         SetRow(group, LocalizationHelper.GetValue("SummaryControl.ConfigureRange"), "⇒");
@@ -628,7 +628,7 @@ namespace Calsatra.SeaConfig.ViewControls
         SetRow(group, LocalizationHelper.GetValue("SummaryControl.CellSize"), "⇒");
         SetRow(group, LocalizationHelper.GetValue("SummaryControl.NumberOfCells"), "⇒");
       }
-      else if (singleApp.HasFlag(Application.Dynamics))
+      else if (singleApp.HasFlag(Application.BurstWaveHeight))
       {
         SetRow(group, LocalizationHelper.GetValue("SummaryControl.DesiredRange"), $"{desiredRange:0.#}");
         SetRow(group, LocalizationHelper.GetValue("SummaryControl.ConfigureRange"), $"{measurementRange:0.#}", desiredRange > measurementRange ? "The desired profile range exeeds\r\nthe maximum profiling range!" : "");
@@ -660,7 +660,7 @@ namespace Calsatra.SeaConfig.ViewControls
         SetRow(group, LocalizationHelper.GetValue("SummaryControl.AltimeterStart"), "n/a");
         SetRow(group, LocalizationHelper.GetValue("SummaryControl.AltimeterEnd"), "n/a");
       }
-      if (!applicationConfig.Application.HasFlag(Application.AverageHR) && !applicationConfig.Application.HasFlag(Application.AverageHR5) && btConfig != null)
+      if (!applicationConfig.Application.HasFlag(Application.ExtBurstHR) && !applicationConfig.Application.HasFlag(Application.ExtBurstHR) && btConfig != null)
       {
         SetRow(group, LocalizationHelper.GetValue("SummaryControl.BottomTrackRange"), $"{btConfig.Range:0.#}");
       }
@@ -687,7 +687,7 @@ namespace Calsatra.SeaConfig.ViewControls
 
       if (FactoryMode && appBasedDeployConfig.DeploymentConfig.AlternateConfig != null)
       {
-        var isAvgSampling = applicationConfig.Application.HasFlag(Application.AverageCurrents) || applicationConfig.Application.HasFlag(Application.AverageDynamics);
+        var isAvgSampling = applicationConfig.Application.HasFlag(Application.Avg) || applicationConfig.Application.HasFlag(Application.AvgBottomTrack);
         var runTime = planIndex == 1 ? appBasedDeployConfig.DeploymentConfig.AlternateConfig.Plan1RunTime : appBasedDeployConfig.DeploymentConfig.AlternateConfig.PlanRunTime;
         var idleTime = planIndex == 1 ? appBasedDeployConfig.DeploymentConfig.AlternateConfig.Plan1IdleTime : appBasedDeployConfig.DeploymentConfig.AlternateConfig.PlanIdleTime;
         if (appBasedDeployConfig.ApplicationConfig[planIndex].Enabled & isAvgSampling)
@@ -723,7 +723,7 @@ namespace Calsatra.SeaConfig.ViewControls
 
       // group
       var group = "SummaryControl.Performance";
-      if (singleApp != Application.BurstHR || isFullHR)
+      if (singleApp != Application.ExtBurstHR || isFullHR)
       {
         if (!planConfig.ProfileEnabled)
         {
@@ -780,19 +780,19 @@ namespace Calsatra.SeaConfig.ViewControls
 
       // data sampling
       group = "SummaryControl.DataSampling";
-      if (singleApp == Application.BurstHR)
+      if (singleApp == Application.ExtBurstHR)
       {
         SetRow(group, LocalizationHelper.GetValue("SummaryControl.PowerLevel"), $"{burstHRConfig.PowerLevel}");
       }
       else
       {
-        SetRow(group, LocalizationHelper.GetValue("SummaryControl.PowerLevel"), application.HasFlag(Application.BurstHR5) ?  "n/a" : $"{burstConfig.PowerLevel}");
+        SetRow(group, LocalizationHelper.GetValue("SummaryControl.PowerLevel"), application.HasFlag(Application.BurstAltimeter) ?  "n/a" : $"{burstConfig.PowerLevel}");
       }
       SetRow(group, LocalizationHelper.GetValue("SummaryControl.LongRangeMode"), "n/a");
       SetRow(group, LocalizationHelper.GetValue("SummaryControl.Multiplexing"), "n/a");
-      if (singleApp != Application.BurstHR || isFullHR)
+      if (singleApp != Application.ExtBurstHR || isFullHR)
       {
-        SetRow(group, LocalizationHelper.GetValue("SummaryControl.NumberOfPings"), application.HasFlag(Application.BurstHR5) ? "n/a" : $"{burstConfig.NPings}");
+        SetRow(group, LocalizationHelper.GetValue("SummaryControl.NumberOfPings"), application.HasFlag(Application.BurstAltimeter) ? "n/a" : $"{burstConfig.NPings}");
       }
       else
       {
@@ -801,7 +801,7 @@ namespace Calsatra.SeaConfig.ViewControls
 
       // slanted beams
       group = "SummaryControl.SlantedBeams";
-      if (burstConfig.NBeams == 1 || burstConfig.DisableVelocity || (singleApp == Application.BurstHR && !isFullHR))
+      if (burstConfig.NBeams == 1 || burstConfig.DisableVelocity || (singleApp == Application.ExtBurstHR && !isFullHR))
       {
         SetRow(group, LocalizationHelper.GetValue("SummaryControl.HorizontalPrecision"), "n/a");
         SetRow(group, LocalizationHelper.GetValue("SummaryControl.VerticalPrecision"), "n/a");
@@ -825,7 +825,7 @@ namespace Calsatra.SeaConfig.ViewControls
 
       // vertical beam
       group = "SummaryControl.VerticalBeams";
-      if (!((burstConfig.NBeams == 1 || burstConfig.NBeams == 5) && !burstConfig.DisableVelocity) || (singleApp != Application.BurstHR && burstConfig.NBeams == 5 && applicationConfig.BurstHR != applicationConfig.BurstHR5))
+      if (!((burstConfig.NBeams == 1 || burstConfig.NBeams == 5) && !burstConfig.DisableVelocity) || (singleApp != Application.ExtBurstHR && burstConfig.NBeams == 5 && applicationConfig.BurstHR != applicationConfig.BurstHR5))
       {
         SetRow(group, LocalizationHelper.GetValue("SummaryControl.VerticalPrecision"), "n/a");
         SetRow(group, LocalizationHelper.GetValue("SummaryControl.VelocityRange"), "n/a");
@@ -843,7 +843,7 @@ namespace Calsatra.SeaConfig.ViewControls
 
       // measurement range
       group = "SummaryControl.MeasurementRange";
-      if (singleApp == Application.BurstHR5)
+      if (singleApp == Application.BurstAltimeter)
       {
         SetRow(group, LocalizationHelper.GetValue("SummaryControl.DesiredRange"), "n/a");
         SetRow(group, LocalizationHelper.GetValue("SummaryControl.ConfigureRange"), "n/a");
@@ -860,7 +860,7 @@ namespace Calsatra.SeaConfig.ViewControls
         double measurementRange;
         double nominalRange;
 
-        if (singleApp == Application.BurstHR)
+        if (singleApp == Application.ExtBurstHR)
         {
           numFormat = "0.##";
           desiredRange = appBasedDeployConfig.DeploymentConfigExtensions[planIndex].BurstHrDesiredRange;
@@ -874,7 +874,7 @@ namespace Calsatra.SeaConfig.ViewControls
           nominalRange = PerformanceEstimator.With(bbpInfo, deploymentConfig, voltage, ahrsInstalled, true).GetNominalRangeBurst(planIndex, appBasedDeployConfig.InstrumentId.InstrumentType.SnrAdjustment(applicationConfig.Geography));
         }
 
-        if (singleApp == Application.Dynamics)
+        if (singleApp == Application.BurstWaveHeight)
         {
           SetRow(group, LocalizationHelper.GetValue("SummaryControl.DesiredRange"), $"{desiredRange.ToString(numFormat)}");
           SetRow(group, LocalizationHelper.GetValue("SummaryControl.ConfigureRange"), $"{measurementRange.ToString(numFormat)}", desiredRange > measurementRange ? "The desired profile range exeeds\r\nthe maximum profiling range!" : "");
@@ -889,7 +889,7 @@ namespace Calsatra.SeaConfig.ViewControls
           SetRow(group, LocalizationHelper.GetValue("SummaryControl.ConfigureRange"), $"{measurementRange.ToString(numFormat)}", desiredRange > measurementRange ? "The desired profile range exeeds\r\nthe maximum profiling range!" : "");
           SetRow(group, LocalizationHelper.GetValue("SummaryControl.EstimatedRange"), $"{nominalRange.ToString(numFormat)}");
 
-          if (singleApp == Application.BurstHR)
+          if (singleApp == Application.ExtBurstHR)
           {
             SetRow(group, LocalizationHelper.GetValue("SummaryControl.BlankingDistance"), $"{burstHRConfig.BlankingDistance:0.###}");
             SetRow(group, LocalizationHelper.GetValue("SummaryControl.CellSize"), $"{burstHRConfig.CellSize:0.###}");
@@ -903,7 +903,7 @@ namespace Calsatra.SeaConfig.ViewControls
           }
         }
       }
-      if (singleApp == Application.BurstHR && applicationConfig.BurstHR5)
+      if (singleApp == Application.ExtBurstHR && applicationConfig.BurstHR5)
       {
         SetRow(group, LocalizationHelper.GetValue("SummaryControl.NumberOfBeams"), $"1");
         SetRow(group, LocalizationHelper.GetValue("SummaryControl.Altimeter"), "n/a");
@@ -912,7 +912,7 @@ namespace Calsatra.SeaConfig.ViewControls
       }
       else
       {
-        SetRow(group, LocalizationHelper.GetValue("SummaryControl.NumberOfBeams"), application.HasFlag(Application.BurstHR5) ? "n/a" : $"{burstConfig.NBeams}");
+        SetRow(group, LocalizationHelper.GetValue("SummaryControl.NumberOfBeams"), application.HasFlag(Application.BurstAltimeter) ? "n/a" : $"{burstConfig.NBeams}");
         SetRow(group, LocalizationHelper.GetValue("SummaryControl.Altimeter"), burstConfig.Altimeter ? LocalizationHelper.GetValue("ON") : LocalizationHelper.GetValue("OFF"));
         SetRow(group, LocalizationHelper.GetValue("SummaryControl.IceDrift"), "OFF");
         SetRow(group, LocalizationHelper.GetValue("SummaryControl.PulseDistance"), "n/a");
@@ -927,14 +927,14 @@ namespace Calsatra.SeaConfig.ViewControls
         SetRow(group, LocalizationHelper.GetValue("SummaryControl.AltimeterStart"), "n/a");
         SetRow(group, LocalizationHelper.GetValue("SummaryControl.AltimeterEnd"), "n/a");
       }
-      if (!applicationConfig.Application.HasFlag(Application.AverageHR) && !applicationConfig.Application.HasFlag(Application.AverageHR5) && btConfig != null)
+      if (!applicationConfig.Application.HasFlag(Application.ExtBurstHR) && !applicationConfig.Application.HasFlag(Application.ExtBurstHR) && btConfig != null)
       {
         SetRow(group, LocalizationHelper.GetValue("SummaryControl.BottomTrackRange"), $"{btConfig.Range:0.#}");
       }
 
       // sampling rate
       group = "SummaryControl.SamplingRate";
-      if (singleApp != Application.BurstHR || isFullHR)
+      if (singleApp != Application.ExtBurstHR || isFullHR)
       {
         var profileInterval = planConfig.BurstInterval;
         SetRow(group, LocalizationHelper.GetValue("SummaryControl.MeasurementInterval"), $"{TimeSpan.FromSeconds(profileInterval):hh\\:mm\\:ss}");
@@ -1022,7 +1022,7 @@ namespace Calsatra.SeaConfig.ViewControls
       SetRow(group, LocalizationHelper.GetValue("SummaryControl.PowerLevel"), $"{powerLevel}");
       SetRow(group, LocalizationHelper.GetValue("SummaryControl.LongRangeMode"), "n/a");
       SetRow(group, LocalizationHelper.GetValue("SummaryControl.Multiplexing"), "n/a");
-      if (application.HasFlag(Application.BurstHR5))
+      if (application.HasFlag(Application.BurstAltimeter))
       {
         SetRow(group, LocalizationHelper.GetValue("SummaryControl.NumberOfPings"), $"{fastSampleConfig.NPings}");
       }
@@ -1198,7 +1198,7 @@ namespace Calsatra.SeaConfig.ViewControls
 
     private bool IsHR(ApplicationConfig applicationConfig)
     {
-      return applicationConfig.Application.HasFlag(Application.BurstHR);
+      return applicationConfig.Application.HasFlag(Application.ExtBurstHR);
     }
 
     private bool IsBeam1to4HR(ApplicationConfig applicationConfig)
@@ -1208,7 +1208,7 @@ namespace Calsatra.SeaConfig.ViewControls
         return false;
       }
 
-      if (applicationConfig.Application.HasFlag(Application.BottomTrack) || applicationConfig.Application.HasFlag(Application.BurstCurrents))
+      if (applicationConfig.Application.HasFlag(Application.Burst4Beams) || applicationConfig.Application.HasFlag(Application.Burst5Beams))
       {
         if (applicationConfig.BurstHR)
         {
@@ -1225,7 +1225,7 @@ namespace Calsatra.SeaConfig.ViewControls
         return false;
       }
 
-      if (applicationConfig.Application.HasFlag(Application.BurstCurrents) && applicationConfig.BurstHR && applicationConfig.BurstHR5)
+      if (applicationConfig.Application.HasFlag(Application.Burst5Beams) && applicationConfig.BurstHR && applicationConfig.BurstHR5)
       {
         return true;
       }
@@ -1239,7 +1239,7 @@ namespace Calsatra.SeaConfig.ViewControls
         return false;
       }
 
-      if (applicationConfig.Application.HasFlag(Application.CurrentsVectrino) || applicationConfig.Application.HasFlag(Application.BurstCurrents) || applicationConfig.Application.HasFlag(Application.VelocityCore))
+      if (applicationConfig.Application.HasFlag(Application.BurstVerticalBeam) || applicationConfig.Application.HasFlag(Application.Burst5Beams) || applicationConfig.Application.HasFlag(Application.BurstWaves5Beams))
       {
         if (applicationConfig.BurstHR5)
         {
@@ -1260,15 +1260,15 @@ namespace Calsatra.SeaConfig.ViewControls
       var list = ApplicationConfigHelper.GetApplicationList(applicationConfig.Application);
       for (int i = 0; i < list.Count(); i++)
       {
-        if (list[i] == Application.BottomTrack && applicationConfig.BurstHR)
+        if (list[i] == Application.Burst4Beams && applicationConfig.BurstHR)
         {
           b = true;
         }
-        if (list[i] == Application.BurstCurrents && applicationConfig.BurstHR && applicationConfig.BurstHR5)
+        if (list[i] == Application.Burst5Beams && applicationConfig.BurstHR && applicationConfig.BurstHR5)
         {
           b = true;
         }
-        if (list[i] == Application.CurrentsVectrino && applicationConfig.BurstHR5)
+        if (list[i] == Application.BurstVerticalBeam && applicationConfig.BurstHR5)
         {
           b = true;
         }
@@ -1310,12 +1310,12 @@ namespace Calsatra.SeaConfig.ViewControls
             var singleApp = appList[k];
 
             // Don't show the first application on alternating configuration.
-            if (singleApp == Application.Average && j > 0)
+            if (singleApp == Application.Avg && j > 0)
             {
               continue;
             }
 
-            if (singleApp == Application.BurstHR5 && appBasedDeployConfig.InstrumentId.InstrumentType == InstrumentType.EchoSounder)
+            if (singleApp == Application.BurstAltimeter && appBasedDeployConfig.InstrumentId.InstrumentType == InstrumentType.SignatureNone)
             {
               continue;
             }
@@ -1327,7 +1327,7 @@ namespace Calsatra.SeaConfig.ViewControls
 
             // Display plan data in the column
             var descriptorKey = "SummaryControl." + singleApp.GetShortDescription();
-            if (singleApp == Application.Currents && appBasedDeployConfig.ApplicationConfig.Count() > 1)
+            if (singleApp == Application.AvgBottomTrack && appBasedDeployConfig.ApplicationConfig.Count() > 1)
             {
               descriptorKey += j == 0 ? "Slow" : "Fast";
             }
@@ -1337,24 +1337,24 @@ namespace Calsatra.SeaConfig.ViewControls
               name = LocalizationHelper.GetValue(descriptorKey);
               display = name;
 
-              if (singleApp.HasFlag(Application.BottomTrack))
+              if (singleApp.HasFlag(Application.Burst4Beams))
               {
                 name += applicationConfig.BurstHR ? " HR1-4" : " 1-4";
               }
-              else if (singleApp.HasFlag(Application.BurstCurrents) && (applicationConfig.BurstHR != applicationConfig.BurstHR5))
+              else if (singleApp.HasFlag(Application.Burst5Beams) && (applicationConfig.BurstHR != applicationConfig.BurstHR5))
               {
                 name += applicationConfig.BurstHR ? " HR1-4" : " 1-4";
                 display += applicationConfig.BurstHR5 ? " HR5" : " 5";
               }
-              else if (singleApp.HasFlag(Application.BurstCurrents))
+              else if (singleApp.HasFlag(Application.Burst5Beams))
               {
                 name += applicationConfig.BurstHR && applicationConfig.BurstHR5 ? " HR1-5" : " 1-5";
               }
-              else if (singleApp.HasFlag(Application.CurrentsVectrino))
+              else if (singleApp.HasFlag(Application.BurstVerticalBeam))
               {
                 name += applicationConfig.BurstHR5 ? " HR5" : " 5";
               }
-              else if (singleApp.HasFlag(Application.VelocityCore) && (applicationConfig.BurstHR != applicationConfig.BurstHR5))
+              else if (singleApp.HasFlag(Application.BurstWaves5Beams) && (applicationConfig.BurstHR != applicationConfig.BurstHR5))
               {
                 name += applicationConfig.BurstHR ? " HR1-4" : " 1-4";
                 display += applicationConfig.BurstHR5 ? " HR5" : " 5";
@@ -1371,15 +1371,15 @@ namespace Calsatra.SeaConfig.ViewControls
                 SetConsequenceBurst(ad2CPConfiguration, appBasedDeployConfig, j, k, singleApp, instrument);
               }
             }
-            else if (singleApp == Application.BurstHR) // Burst HR
+            else if (singleApp == Application.ExtBurstHR) // Burst HR
             {
               ConsequenceDataGridControlColumn.Title = display; // name = last BT or last HR - must therefore be in this order
               SetConsequenceBurst(ad2CPConfiguration, appBasedDeployConfig, j, k, singleApp, instrument);
             }
-            else if (singleApp == Application.Echosounder)
+            else if (singleApp == Application.ExtBurstEchoSounder)
             {
               ConsequenceDataGridControlColumn.Title = LocalizationHelper.GetValue(descriptorKey);
-              if (appBasedDeployConfig.InstrumentId.InstrumentType == InstrumentType.EchoSounder)
+              if (appBasedDeployConfig.InstrumentId.InstrumentType == InstrumentType.SignatureNone)
               {
                 SetConsequenceBurstEchoSounder(ad2CPConfiguration, appBasedDeployConfig, j, k, singleApp, instrument);
               }

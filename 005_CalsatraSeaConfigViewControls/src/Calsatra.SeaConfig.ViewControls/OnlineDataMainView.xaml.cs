@@ -5,7 +5,6 @@ using Calsatra.Driver.AD2CP.DataModel;
 using Calsatra.Driver.AD2CP.Instrument;
 using Calsatra.SeaConfig.Core;
 using Calsatra.SeaConfig.Core.Misc;
-using Calsatra.SeaConfig.ViewControls.Controls;
 using Retlang.Channels;
 using Retlang.Fibers;
 using System;
@@ -149,7 +148,7 @@ namespace Calsatra.SeaConfig.ViewControls
 
             switch (coreContext.Series) // Signature 250, Signature 500, Signature 1000
             {
-                case InstrumentFreqSeries.Series250kHz:
+                case InstrumentFreqSeries.S55:
                     idx = 0;
 
                     // Average Config, could be TLC in continuous
@@ -247,7 +246,7 @@ namespace Calsatra.SeaConfig.ViewControls
                         }
                     }
                     break;
-                case InstrumentFreqSeries.Series1000kHz: // Signature 500, 1000
+                case InstrumentFreqSeries.S500: // Signature 500, 1000
                     // Used if average config, there could be option for TLC
                     idx = 0;
                     if (true == deploymentConfig.PlanConfig[idx].ProfileEnabled)

@@ -417,6 +417,14 @@ namespace Calsatra.SeaConfig.ViewControls
                     if (HAS_INSTRUMENT_DISCOVERY_UNDERLYING_ERROR) {
                         MessageBox.Show("A possible problem with the underlying network adapters was detected.\r\nRestarting the program or the computer may fix this.", "Signature Deployment", MessageBoxButton.OK, MessageBoxImage.Exclamation);                        
                     }
+
+                    // The virtual instruments (the configurations in the virtual-instrument folder) close the list.
+                    List<IInstrumentToken> virtualTokens = new List<IInstrumentToken>();
+                    try {
+                        virtualTokens = vInstrumentDiscovery.Discover();
+                    } catch (Exception ex) {
+                        log.Warn(ex);
+                    }
                 
                     this.Dispatcher.Invoke((Action)(() => {
 
@@ -433,6 +441,10 @@ namespace Calsatra.SeaConfig.ViewControls
                         }
 
                         foreach (IInstrumentToken t in incompatibleInstrumentlist) {
+                            discoverdInstrumentTokens.Add(t);
+                        }
+
+                        foreach (IInstrumentToken t in virtualTokens) {
                             discoverdInstrumentTokens.Add(t);
                         }
 
@@ -508,7 +520,7 @@ namespace Calsatra.SeaConfig.ViewControls
                 MessageBoxResult dialogResult = MessageBox.Show(result, "Firmware download", MessageBoxButton.OKCancel, MessageBoxImage.Asterisk);
                 if (dialogResult == MessageBoxResult.OK) {
                     if (resultUrl != null) {
-                        Process.Start(resultUrl);
+                        Process.Start(new ProcessStartInfo(resultUrl) { UseShellExecute = true });
                     }
                 }
             }
@@ -1229,7 +1241,7 @@ namespace Calsatra.SeaConfig.ViewControls
         {
             try
             {
-                Process.Start(new ProcessStartInfo("http://" + SelectedIP));
+                Process.Start(new ProcessStartInfo("http://" + SelectedIP) { UseShellExecute = true });
             }
             catch (Exception e)
             {

@@ -73,15 +73,15 @@ namespace Calsatra.SeaConfig.ViewControls
         }
         private void TextBlock_CalsatraWeb_OnMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            Process.Start("https://www.vendor.example");
+            Process.Start(new ProcessStartInfo("https://www.vendor.example") { UseShellExecute = true });
         }
         private void TextBlock_CalsatraEmail_OnMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            Process.Start("mailto:support@vendor.example");
+            Process.Start(new ProcessStartInfo("mailto:support@vendor.example") { UseShellExecute = true });
         }
         private void TextBlock_SupportFile_OnMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            Process.Start(coreContext.AppLogFolderPath);
+            Process.Start(new ProcessStartInfo(coreContext.AppLogFolderPath) { UseShellExecute = true });
         }
 
         private void AddLicense(string key)

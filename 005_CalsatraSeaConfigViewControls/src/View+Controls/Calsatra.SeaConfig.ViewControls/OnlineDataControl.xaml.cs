@@ -285,21 +285,21 @@ namespace Calsatra.SeaConfig.ViewControls
             });
         }
 
-        private DataSeriesDefine[] GenerateDataSeriesDefinesFrom(CoordinateSystem coordinateSystem = CoordinateSystem.Beam)
+        private DataSeriesDefine[] GenerateDataSeriesDefinesFrom(CoordinateSystem coordinateSystem = CoordinateSystem.BEAM)
         {
             List<DataSeriesDefine> result = new List<DataSeriesDefine>();
             for (int i = 0; i < onlineDataSettings.NBeams; i++)
             {
                 switch (coordinateSystem)
                 {
-                    case CoordinateSystem.Beam:
+                    case CoordinateSystem.BEAM:
                         {
                             string seriesName = (onlineDataSettings.NBeams == 1) ? "Beam 5" : "Beam " + (i + 1);
                             Color seriesColor = (onlineDataSettings.NBeams == 1) ? ChartControl.Strokes[4] : ChartControl.Strokes[i];
                             result.Add(new DataSeriesDefine(seriesName, seriesColor));
                             break;
                         }
-                    case CoordinateSystem.Instrument:
+                    case CoordinateSystem.XYZ:
                         {
                             string dataSeriesName = "not set";
                             if (i == 0)
@@ -322,7 +322,7 @@ namespace Calsatra.SeaConfig.ViewControls
 
                             break;
                         }
-                    case CoordinateSystem.Earth:
+                    case CoordinateSystem.ENU:
                         {
                             string dataSeriesName = "not set";
                             if (i == 0)

@@ -3,7 +3,6 @@ using Calsatra.Driver.AD2CP.BBP;
 using Calsatra.Driver.AD2CP.Common;
 using Calsatra.Driver.AD2CP.DataModel;
 using Calsatra.Driver.AD2CP.Instrument;
-using Calsatra.Driver.AD2CP.Profile;
 using Calsatra.Driver.Driver;
 using Calsatra.SeaConfig.Core;
 using Calsatra.SeaConfig.Core.DeployWizardModel;
@@ -11,7 +10,6 @@ using Calsatra.SeaConfig.Core.Misc;
 using Calsatra.SeaConfig.Core.Model;
 using Calsatra.SeaConfig.Core.Service;
 using Calsatra.Windows.Common;
-using Calsatra.Windows.Control;
 using Retlang.Fibers;
 using System;
 using System.Collections.Generic;
@@ -156,7 +154,7 @@ namespace Calsatra.SeaConfig.ViewControls
             this.DeployTime = DateTime.Now;
 
             this.checkBoxSyncClock.IsChecked = true;
-            ledStatus = LEDStatus.ENDOFBURST;
+            ledStatus = LEDStatus.ON24H;
             this.spinnerLED.Tag = ledStatus;
             this.spinnerLED.Content = LocalizationHelper.GetValue(ledStatus.ToString());
 
@@ -224,7 +222,7 @@ namespace Calsatra.SeaConfig.ViewControls
 
             var s = instrument.ADState;
 
-            if (type == InstrumentType.HR || type == InstrumentType.Profiler)
+            if (type == InstrumentType.SignatureNone || type == InstrumentType.SignatureNone)
             {
                 if (instrument.Configuration.BBPInfo.Hardware.InterfaceBoardRev[0] < 'E')
                 {
@@ -289,10 +287,10 @@ namespace Calsatra.SeaConfig.ViewControls
 
                 foreach (var appConfig in this.appDeployConfig.ApplicationConfig)
                 {
-                    if (appConfig.Application.HasFlag(Application.TimeSeriesEchosounder)
-                        || appConfig.Application.HasFlag(Application.Ambiguity195)
-                        || appConfig.Application.HasFlag(Application.WaveHeightEchosounder)
-                        || appConfig.Application.HasFlag(Application.TimeSeriesEchosounderBT))
+                    if (appConfig.Application.HasFlag(Application.BurstTide)
+                        || appConfig.Application.HasFlag(Application.BurstWaves)
+                        || appConfig.Application.HasFlag(Application.BurstWaveHeight)
+                        || appConfig.Application.HasFlag(Application.BurstWaves5Beams))
                     {
                         windowType = MessageBoxImage.Hand;
                     }
@@ -357,7 +355,7 @@ namespace Calsatra.SeaConfig.ViewControls
                         iceNeeded = true;
                     }
                     if (this.appDeployConfig.DeploymentConfig.BurstConfig?[i] != null
-                        && this.appDeployConfig.ApplicationConfig[i].Application.HasFlag(Application.SurfaceTracking))
+                        && this.appDeployConfig.ApplicationConfig[i].Application.HasFlag(Application.BurstIceThickness))
                     {
                         iceNeeded = true;
                     }
@@ -383,7 +381,7 @@ namespace Calsatra.SeaConfig.ViewControls
 
                     if (url.Contains("mailto:"))
                     {
-                        Process.Start(url);
+                        Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
                     }
                 }
 
@@ -853,7 +851,7 @@ namespace Calsatra.SeaConfig.ViewControls
             {
                 statusValue = 1;
             }
-            if (ledStatus == LEDStatus.ENDOFBURST)
+            if (ledStatus == LEDStatus.ON24H)
             {
                 statusValue = 2;
             }
@@ -879,7 +877,7 @@ namespace Calsatra.SeaConfig.ViewControls
             }
             else
             {
-                ledStatus = LEDStatus.ENDOFBURST;
+                ledStatus = LEDStatus.ON24H;
             }
 
             buttonSpinner.Tag = ledStatus;

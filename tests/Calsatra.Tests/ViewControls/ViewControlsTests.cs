@@ -1,0 +1,103 @@
+namespace Calsatra.Tests.ViewControls
+{
+    using System;
+    using System.Net;
+    using System.Net.Sockets;
+    using System.Text;
+    using System.Threading.Tasks;
+    using Calsatra.Windows.Common;
+    using Xunit;
+
+    // The WPF-free pieces the SeaConfig windows call: the subnet check of the discovery list, the terminal's hex view and
+    // the update check (served here by a listener on 127.0.0.1).
+    public class ViewControlsTests
+    {
+        [Fact]
+        public void SameSubnetNeedsEachSideToHoldTheOtherUnderItsOwnMask()
+        {
+            IPAddress pc = IPAddress.Parse("192.168.1.10"), pcMask = IPAddress.Parse("255.255.255.0");
+
+            Assert.True(NetworkExtension.IsInSameSubnet(pc, pcMask, IPAddress.Parse("192.168.1.200"), pcMask));
+            Assert.False(NetworkExtension.IsInSameSubnet(pc, pcMask, IPAddress.Parse("192.168.2.200"), pcMask));
+            // an AutoIP instrument (169.254/16) next to a PC on a /24 network is out of reach
+            Assert.False(NetworkExtension.IsInSameSubnet(pc, pcMask, IPAddress.Parse("169.254.3.4"), IPAddress.Parse("255.255.0.0")));
+            // the instrument's narrower mask puts the PC outside its subnet
+            Assert.False(NetworkExtension.IsInSameSubnet(IPAddress.Parse("10.0.0.10"), IPAddress.Parse("255.0.0.0"),
+                IPAddress.Parse("10.0.1.20"), IPAddress.Parse("255.255.255.0")));
+        }
+
+        [Fact]
+        public void HexViewGroupsAndBreaksLinesAcrossPieces()
+        {
+            int position = 0;
+            string first = Encoding.ASCII.GetBytes("ABCDEF").ToHexStringUpperWithSpacing(8, 4, ref position);
+            string second = new byte[] { 0x0a, 0xff, 0x00 }.ToHexStringUpperWithSpacing(8, 4, ref position);
+
+            Assert.Equal("41 42 43 44  45 46 ", first);
+            Assert.Equal("0A FF " + Environment.NewLine + "00 ", second);
+            Assert.Equal(9, position);
+        }
+
+        [Fact]
+        public void UpdateCheckerReportsNewerSoftwareAndFirmwareAndNothingWhenUnreachable()
+        {
+            int port = FreePort();
+            string file = "# product;family;version;url\n"
+                + "Deployment;;4.8.0;http://127.0.0.1/SignatureDeployment-4.8.0.exe\n"
+                + "Signature500;2;2210.3;http://127.0.0.1/Signature500_2210_3.ad2\n"
+                + "Signature500;7;7016.0;mailto:support@vendor.example?subject=Ice%20firmware\n"
+                + "MIDAS;;1.0;http://127.0.0.1/midas.exe\n";
+            using (var listener = new HttpListener())
+            {
+                listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+                listener.Start();
+                Task.Run(() => Serve(listener, file));
+                var checker = new UpdateChecker("http://127.0.0.1:" + port + "/update-file");
+
+                Assert.Contains("4.8.0", checker.CheckForUpdates("4.7.45.1", "Deployment", "Signature Deployment"));
+                Assert.Equal("http://127.0.0.1/SignatureDeployment-4.8.0.exe", checker.GetUrl());
+
+                Assert.Contains("up to date", checker.CheckForUpdates("Signature500", "1.0.0", "2210", "3"));
+                Assert.Null(checker.GetUrl());
+
+                checker.CheckForUpdates("Signature500", "0.0.0", "7.0", "0");
+                Assert.StartsWith("mailto:", checker.GetUrl());
+
+                Assert.Equal("http://127.0.0.1/midas.exe", checker.GetUrl("MIDAS"));
+            }
+
+            var unreachable = new UpdateChecker("http://127.0.0.1:" + FreePort() + "/update-file");
+            Assert.Null(unreachable.CheckForUpdates("4.7.45.1", "Deployment", "Signature Deployment"));
+            Assert.Null(unreachable.GetUrl("MIDAS"));
+        }
+
+        private static void Serve(HttpListener listener, string text)
+        {
+            try
+            {
+                while (listener.IsListening)
+                {
+                    var context = listener.GetContext();
+                    byte[] body = Encoding.ASCII.GetBytes(text);
+                    context.Response.OutputStream.Write(body, 0, body.Length);
+                    context.Response.Close();
+                }
+            }
+            catch (HttpListenerException)
+            {
+            }
+            catch (ObjectDisposedException)
+            {
+            }
+        }
+
+        private static int FreePort()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
+    }
+}
