@@ -266,7 +266,7 @@ namespace Calsatra.SeaConfig.ViewControls
       if (appBasedDeployConfig.InstrumentId.IsDeepWater)
       {
         SetRow(group, LocalizationHelper.GetValue("SummaryControl.ProfileRange"), $"{appBasedDeployConfig.ApplicationConfig[0].ProfileRange:0.#}");
-        if (appBasedDeployConfig.InstrumentId.InstrumentType == InstrumentType.SignatureNone)
+        if (appBasedDeployConfig.InstrumentId.InstrumentType == InstrumentType.EchoSounder)
         {
           SetRow(group, LocalizationHelper.GetValue("SummaryControl.InstrumentDepth"), $"{appBasedDeployConfig.ApplicationConfig[0].InstrumentDepth:0.#}");
         }
@@ -276,7 +276,7 @@ namespace Calsatra.SeaConfig.ViewControls
         SetRow(group, LocalizationHelper.GetValue("SummaryControl.InstrumentDepth"), $"{appBasedDeployConfig.ApplicationConfig[0].ProfileRange:0.#}");
       }
       SetRow(group, LocalizationHelper.GetValue("SummaryControl.Salinity"), $"{appBasedDeployConfig.ApplicationConfig[0].Salinity}");
-      if (appBasedDeployConfig.InstrumentId.InstrumentType != InstrumentType.SignatureNone && appBasedDeployConfig.InstrumentId.InstrumentType != InstrumentType.SignatureNone)
+      if (appBasedDeployConfig.InstrumentId.InstrumentType != InstrumentType.EchoSounder && appBasedDeployConfig.InstrumentId.InstrumentType != InstrumentType.Forecaster)
       {
         SetRow(group, LocalizationHelper.GetValue("SummaryControl.WaveClimate"), appBasedDeployConfig.ApplicationConfig[0].StrongWaves ? LocalizationHelper.GetValue("WaveClimate.Strong") : LocalizationHelper.GetValue("WaveClimate.Normal"));
       }
@@ -313,7 +313,7 @@ namespace Calsatra.SeaConfig.ViewControls
               var echoSounderConfig = appBasedDeployConfig.DeploymentConfig.EchoSounderConfig[index];
 
               var group2 = "SummaryControl.EchoSounder";
-              if (appBasedDeployConfig.InstrumentId.InstrumentType == InstrumentType.SignatureNone)
+              if (appBasedDeployConfig.InstrumentId.InstrumentType == InstrumentType.EchoSounder)
               {
                 SetRow(group2, LocalizationHelper.GetValue("SummaryControl.SamplingInterval"), $"{TimeSpan.FromSeconds(appBasedDeployConfig.DeploymentConfig.PlanConfig[index].BurstInterval):hh\\:mm\\:ss}");
               }
@@ -325,21 +325,21 @@ namespace Calsatra.SeaConfig.ViewControls
               SetRow(group2, LocalizationHelper.GetValue("SummaryControl.1TransmitLength"), $"{echoSounderConfig.XmitFreq1:0.###}");
               SetRow(group2, LocalizationHelper.GetValue("SummaryControl.1TransmitPower"), $"{echoSounderConfig.PowerLevelFreq1:0.##}");
               SetRow(group2, LocalizationHelper.GetValue("SummaryControl.1PulseCompression"), $"{(echoSounderConfig.PulseCompFreq1 ? LocalizationHelper.GetValue("ON") : LocalizationHelper.GetValue("OFF"))}");
-              if (appBasedDeployConfig.InstrumentId.InstrumentType == InstrumentType.SignatureNone)
+              if (appBasedDeployConfig.InstrumentId.InstrumentType == InstrumentType.EchoSounder)
               {
                 SetRow(group2, LocalizationHelper.GetValue("SummaryControl.1StoreRawData"), $"{echoSounderConfig.RawRecordingFreq1}");
               }
               SetRow(group2, LocalizationHelper.GetValue("SummaryControl.2Frequency"), $"{(echoSounderConfig.Frequency2 == 0 ? "Disabled" : $"{echoSounderConfig.Frequency2}")}");
               SetRow(group2, LocalizationHelper.GetValue("SummaryControl.2TransmitLength"), $"{echoSounderConfig.XmitFreq2:0.###}");
               SetRow(group2, LocalizationHelper.GetValue("SummaryControl.2TransmitPower"), $"{echoSounderConfig.PowerLevelFreq2:0.##}");
-              if (appBasedDeployConfig.InstrumentId.InstrumentType == InstrumentType.SignatureNone)
+              if (appBasedDeployConfig.InstrumentId.InstrumentType == InstrumentType.EchoSounder)
               {
                 SetRow(group2, LocalizationHelper.GetValue("SummaryControl.2StoreRawData"), $"{echoSounderConfig.RawRecordingFreq2}");
               }
               SetRow(group2, LocalizationHelper.GetValue("SummaryControl.3Frequency"), $"{(echoSounderConfig.Frequency3 == 0 ? "Disabled" : $"{echoSounderConfig.Frequency3}")}");
               SetRow(group2, LocalizationHelper.GetValue("SummaryControl.3TransmitLength"), $"{echoSounderConfig.XmitFreq3:0.###}");
               SetRow(group2, LocalizationHelper.GetValue("SummaryControl.3TransmitPower"), $"{echoSounderConfig.PowerLevelFreq3:0.##}");
-              if (appBasedDeployConfig.InstrumentId.InstrumentType == InstrumentType.SignatureNone)
+              if (appBasedDeployConfig.InstrumentId.InstrumentType == InstrumentType.EchoSounder)
               {
                 SetRow(group2, LocalizationHelper.GetValue("SummaryControl.3StoreRawData"), $"{echoSounderConfig.RawRecordingFreq3}");
               }
@@ -426,7 +426,7 @@ namespace Calsatra.SeaConfig.ViewControls
             }
 
             group = "SummaryControl." + application.GetShortDescription();
-            if (appBasedDeployConfig.InstrumentId.InstrumentType != InstrumentType.SignatureNone)
+            if (appBasedDeployConfig.InstrumentId.InstrumentType != InstrumentType.EchoSounder)
             {
               if (!fullHR)
               {
@@ -604,7 +604,7 @@ namespace Calsatra.SeaConfig.ViewControls
 
       //  vertical beam
       group = "SummaryControl.VerticalBeams";
-      if (appBasedDeployConfig.InstrumentId.InstrumentType != InstrumentType.SignatureNone)
+      if (appBasedDeployConfig.InstrumentId.InstrumentType != InstrumentType.EchoSounder)
       {
         SetRow(group, LocalizationHelper.GetValue("SummaryControl.VerticalPrecision"), "n/a");
         SetRow(group, LocalizationHelper.GetValue("SummaryControl.VelocityRange"), "n/a");
@@ -614,7 +614,7 @@ namespace Calsatra.SeaConfig.ViewControls
       var desiredRange = appBasedDeployConfig.DeploymentConfigExtensions[planIndex].AvgDesiredRange;
       var measurementRange = PerformanceEstimator.With(bbpInfo, deploymentConfig, voltage, ahrsInstalled, true).GetMeasurementRange(planIndex);
       var nominalRange = PerformanceEstimator.With(bbpInfo, deploymentConfig, voltage, ahrsInstalled, true).GetNominalRange(planIndex, appBasedDeployConfig.InstrumentId.InstrumentType.SnrAdjustment(applicationConfig.Geography));
-      if (appBasedDeployConfig.InstrumentId.InstrumentType == InstrumentType.SignatureNone && appBasedDeployConfig.InstrumentId.IsDeepWater)
+      if (appBasedDeployConfig.InstrumentId.InstrumentType == InstrumentType.EchoSounder && appBasedDeployConfig.InstrumentId.IsDeepWater)
       {
         nominalRange = EstimatedRange(nominalRange, appBasedDeployConfig.ApplicationConfig[0].InstrumentDepth);
       }
@@ -1315,7 +1315,7 @@ namespace Calsatra.SeaConfig.ViewControls
               continue;
             }
 
-            if (singleApp == Application.BurstAltimeter && appBasedDeployConfig.InstrumentId.InstrumentType == InstrumentType.SignatureNone)
+            if (singleApp == Application.BurstAltimeter && appBasedDeployConfig.InstrumentId.InstrumentType == InstrumentType.EchoSounder)
             {
               continue;
             }
@@ -1379,7 +1379,7 @@ namespace Calsatra.SeaConfig.ViewControls
             else if (singleApp == Application.ExtBurstEchoSounder)
             {
               ConsequenceDataGridControlColumn.Title = LocalizationHelper.GetValue(descriptorKey);
-              if (appBasedDeployConfig.InstrumentId.InstrumentType == InstrumentType.SignatureNone)
+              if (appBasedDeployConfig.InstrumentId.InstrumentType == InstrumentType.EchoSounder)
               {
                 SetConsequenceBurstEchoSounder(ad2CPConfiguration, appBasedDeployConfig, j, k, singleApp, instrument);
               }

@@ -3,6 +3,8 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
     /// <summary>
     /// Instrument families of the wizard. InstrumentId.GetType takes the first value whose name the instrument name
     /// contains, so SignatureNone (nothing found) is 0 and Signature1000 stands before Signature100.
+    /// HR, Profiler, EchoSounder and Forecaster are the other families the summary and deploy windows test for;
+    /// they stand after the Signature names so that those are found first.
     /// </summary>
     public enum InstrumentType
     {
@@ -13,6 +15,10 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
         Signature250,
         Signature500,
         AD2CP,
-        P67
+        P67,
+        HR,
+        Profiler,
+        EchoSounder,
+        Forecaster
     }
 }

@@ -222,7 +222,7 @@ namespace Calsatra.SeaConfig.ViewControls
 
             var s = instrument.ADState;
 
-            if (type == InstrumentType.SignatureNone || type == InstrumentType.SignatureNone)
+            if (type == InstrumentType.HR || type == InstrumentType.Profiler)
             {
                 if (instrument.Configuration.BBPInfo.Hardware.InterfaceBoardRev[0] < 'E')
                 {
