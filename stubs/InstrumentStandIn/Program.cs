@@ -19,6 +19,7 @@ namespace Calsatra.InstrumentStandIn
 
             var stop = new ManualResetEventSlim();
             Console.CancelKeyPress += (s, e) => { e.Cancel = true; stop.Set(); };
+            AppDomain.CurrentDomain.ProcessExit += (s, e) => standIn.Stop();
             standIn.Start();
             Console.WriteLine("Instrument stand-in (Signature500) on {0}: commands {1}, data {2}, SEC {3}, FTP {4} over {5}. Ctrl+C stops it.",
                 IPAddress.Loopback, StandInInstrument.CommandPort, StandInInstrument.DataPort, StandInInstrument.SecPort, StandInInstrument.FtpPort, standIn.Recorder);

@@ -276,9 +276,15 @@ namespace Calsatra.InstrumentStandIn
 
         #region FTP (TCP 21)
 
-        // pyftpdlib with one user whose password may be empty (its command line asks for a non-empty one)
+        // pyftpdlib with one user whose password may be empty (its command line asks for a non-empty one);
+        // it ends when the stand-in's process is gone
         private const string FtpScript =
-            "import sys\n" +
+            "import os, sys, threading, time\n" +
+            "parent = os.getppid()\n" +
+            "def watch():\n" +
+            "    while os.getppid() == parent: time.sleep(1)\n" +
+            "    os._exit(0)\n" +
+            "threading.Thread(target=watch, daemon=True).start()\n" +
             "from pyftpdlib.authorizers import DummyAuthorizer\n" +
             "from pyftpdlib.handlers import FTPHandler\n" +
             "from pyftpdlib.servers import FTPServer\n" +
