@@ -7,6 +7,7 @@ using Calsatra.Core.Data.Models;
 using Calsatra.Driver.AD2CP.DataModel;
 using Calsatra.Driver.AD2CP.Parser;
 using Calsatra.Driver.AD2CP.Parser.Command;
+using Helper = Calsatra.Driver.AD2CP.Parser.Command.Helper;
 using Calsatra.Windows.Common;
 using Calsatra.SeaConfig.Core.Service;
 using System;

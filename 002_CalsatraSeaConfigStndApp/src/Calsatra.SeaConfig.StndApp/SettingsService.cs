@@ -4,11 +4,9 @@ using CommonServiceLocator;
 
 using Calsatra.Core.Common;
 using Calsatra.SeaConfig.Core.DeployWizardModel;
-using Calsatra.SeaConfig.Core.Drivers;
 using Calsatra.SeaConfig.Core.Misc;
 using Calsatra.SeaConfig.Core.Model;
 using Calsatra.SeaConfig.Core.Service;
-using Calsatra.SeaConfig.Core.ViewModels;
 using Calsatra.SeaConfig.ViewControls;
 
 using System;
@@ -84,7 +82,7 @@ namespace Calsatra.SeaConfig.StndApp
                     if (appConfig.Application.HasFlag(Application.BurstMonPrePostSampling))
                     {
                         appConfig.Application = appConfig.Application.RemoveFlag(Application.BurstMonPrePostSampling);
-                        appConfig.Application = appConfig.Application.AddFlag(Application.Burst);
+                        appConfig.Application = appConfig.Application.AddFlag(Application.Burst4Beams);
                         appConfig.Application = appConfig.Application.AddFlag(Application.AwacLikePrePostSample);
                     }
 

@@ -1,7 +1,6 @@
 using MathNet.Numerics.LinearAlgebra.Double;
 using Calsatra.Driver.AD2CP.Instrument;
 using Calsatra.Driver.AD2CP.DataModel;
-using Calsatra.SeaConfig.Core.Config;
 using Calsatra.SeaConfig.ViewControls;
 using Retlang.Channels;
 using Retlang.Fibers;
@@ -28,7 +27,6 @@ using Calsatra.Core.Common.Shapes;
 using Calsatra.Driver.AD2CP.BBP;
 using Calsatra.Driver.Driver.Instrument;
 using Calsatra.Windows.Calibrator;
-using Calsatra.Driver.AD2CP.Instrument.Configuration;
 using Color = System.Drawing.Color;
 using Point = Calsatra.Core.Common.Shapes.Point;
 

@@ -36,6 +36,7 @@ using System.Windows.Media;
 using Calsatra.SeaConfig.Core.DeployWizardModel;
 using Application = System.Windows.Application;
 using Point = System.Windows.Point;
+using Key = System.Windows.Input.Key;
 using Calsatra.SeaConfig.Core.VirtualModel;
 
 namespace Calsatra.SeaConfig.StndApp
@@ -1387,7 +1388,7 @@ namespace Calsatra.SeaConfig.StndApp
                         iceEnabled = true;
                     }
 
-                    if (appDeployConfig.DeploymentConfig.BurstConfig?[i] != null && appDeployConfig.ApplicationConfig[i].Application.HasFlag(Calsatra.SeaConfig.Core.DeployWizardModel.Application.ICE))
+                    if (appDeployConfig.DeploymentConfig.BurstConfig?[i] != null && appDeployConfig.ApplicationConfig[i].Application.HasFlag(Calsatra.SeaConfig.Core.DeployWizardModel.Application.BurstIceThickness))
                     {
                         iceEnabled = true;
                     }
@@ -1505,11 +1506,11 @@ namespace Calsatra.SeaConfig.StndApp
 
                             // 10 is commonly used for sea bottom surveys
                             int acquisitionRange = 5; // 5m for HR Profiler
-                            if (appDeployConfig.InstrumentId.InstrumentType == InstrumentType.SIGNATURE500)
+                            if (appDeployConfig.InstrumentId.InstrumentType == InstrumentType.Signature500)
                             {
                                 acquisitionRange = 10;
                             }
-                            else if (appDeployConfig.InstrumentId.InstrumentType == InstrumentType.RANGER)
+                            else if (appDeployConfig.InstrumentId.InstrumentType == InstrumentType.SignatureNone)
                             {
                                 planConfig.BurstInterval = 1;
                                 acquisitionRange = 50;
@@ -2355,7 +2356,7 @@ namespace Calsatra.SeaConfig.StndApp
             {
                 if (instrument == null)
                 {
-                    wnd = new DeploymentWizardWindow(App.CoreContext, ruleManager, InstrumentType.AQUADOPPHR, RecentFileListPlanning, fileName);
+                    wnd = new DeploymentWizardWindow(App.CoreContext, ruleManager, InstrumentType.SignatureNone, RecentFileListPlanning, fileName);
                 }
                 else
                 {

@@ -108,6 +108,22 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
         [Key("Application.ExtBurstEchoSounder")]
         [Description("Echo sounder")]
         [ShortDescription("EchoSounder")]
-        ExtBurstEchoSounder = 1UL << 33
+        ExtBurstEchoSounder = 1UL << 33,
+
+        // Plan names of older .deploy files, read only so that 002's SettingsService can move such a plan to today's
+        // names when it loads the file (BurstMonPrePostSampling -> Burst4Beams + AwacLikePrePostSample,
+        // ContMonPrePostSampling -> ContinuousMode + AwacLikePrePostSample). Bits 40-43: outside the average, burst and
+        // extension masks.
+        [Description("Burst with pre/post sampling (old name)")]
+        BurstMonPrePostSampling = 1UL << 40,
+
+        [Description("Continuous with pre/post sampling (old name)")]
+        ContMonPrePostSampling = 1UL << 41,
+
+        [Description("Continuous mode")]
+        ContinuousMode = 1UL << 42,
+
+        [Description("AWAC-like pre/post sample")]
+        AwacLikePrePostSample = 1UL << 43
     }
 }

@@ -1,4 +1,3 @@
-using Calsatra.SeaConfig.Models.Domain;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

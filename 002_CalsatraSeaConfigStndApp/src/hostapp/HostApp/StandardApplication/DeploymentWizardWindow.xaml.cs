@@ -1,7 +1,6 @@
 using Common.Logging;
 using Calsatra.Driver.AD2CP.DataModel;
 using Calsatra.SeaConfig.Core;
-using Calsatra.SeaConfig.Core.AppConfigModel;
 using Calsatra.SeaConfig.Core.DeployWizardModel;
 using Calsatra.SeaConfig.Core.Misc;
 using Calsatra.SeaConfig.Core.VirtualModel;
@@ -9,7 +8,6 @@ using Calsatra.SeaConfig.StndApp.WizardContentControl;
 using System;
 using Calsatra.Driver.AD2CP.Instrument;
 using Calsatra.Driver.AD2CP.Parser.Command;
-using Calsatra.Driver.AD2CP.Parser.Status;
 using Calsatra.Driver.AD2CP.Validator;
 using Calsatra.Windows.Common;
 using Calsatra.SeaConfig.Core.Service;
@@ -254,25 +252,25 @@ namespace Calsatra.SeaConfig.StndApp
         {
             switch (appBasedDeployConfig.InstrumentId.InstrumentType)
             {
-                case InstrumentType.SignatureAquadopp55:
+                case InstrumentType.Signature55:
                     BatteryInternalTypes = new ObservableCollection<BatteryItem>(new List<BatteryItem>() { BatteryItem.None, BatteryItem.Alkaline540, BatteryItem.Alkaline540_27, BatteryItem.Alkaline1080, BatteryItem.Lithum1800, BatteryItem.Lithum3600 });
                     BatteryExternalTypes = new ObservableCollection<BatteryItem>(new List<BatteryItem>() { BatteryItem.None, BatteryItem.Alkaline540, BatteryItem.Alkaline540_27, BatteryItem.Alkaline1080, BatteryItem.Alkaline1620, BatteryItem.Alkaline2160, BatteryItem.Lithum1800, BatteryItem.Lithum3600, BatteryItem.Lithum5400, BatteryItem.Lithum7200 });
                     break;
-                case InstrumentType.SignatureAquadopp100:
+                case InstrumentType.Signature100:
                     BatteryInternalTypes = new ObservableCollection<BatteryItem>(new List<BatteryItem>() { BatteryItem.None, BatteryItem.Alkaline540, BatteryItem.Alkaline540_27, BatteryItem.Alkaline1080, BatteryItem.Lithum1800, BatteryItem.Lithum3600 });
                     BatteryExternalTypes = new ObservableCollection<BatteryItem>(new List<BatteryItem>() { BatteryItem.None, BatteryItem.Alkaline540, BatteryItem.Alkaline540_27, BatteryItem.Alkaline1080, BatteryItem.Alkaline1620, BatteryItem.Alkaline2160, BatteryItem.Lithum1800, BatteryItem.Lithum3600, BatteryItem.Lithum5400, BatteryItem.Lithum7200 });
                     break;
-                case InstrumentType.SignatureAquadopp250:
+                case InstrumentType.Signature250:
                     BatteryInternalTypes = new ObservableCollection<BatteryItem>(new List<BatteryItem>() { BatteryItem.None, BatteryItem.Alkaline540, BatteryItem.Alkaline540_27, BatteryItem.Lithum1800 });
                     BatteryExternalTypes = new ObservableCollection<BatteryItem>(new List<BatteryItem>() { BatteryItem.None, BatteryItem.Alkaline540, BatteryItem.Alkaline540_27, BatteryItem.Alkaline1080, BatteryItem.Alkaline1620, BatteryItem.Alkaline2160, BatteryItem.Lithum1800, BatteryItem.Lithum3600, BatteryItem.Lithum5400, BatteryItem.Lithum7200 });
                     break;
-                case InstrumentType.SignatureAquadopp500:
+                case InstrumentType.Signature500:
                     BatteryInternalTypes = appBasedDeployConfig.InstrumentId.IsDeepWater
                         ? new ObservableCollection<BatteryItem>(new List<BatteryItem>() { BatteryItem.None, BatteryItem.Alkaline180 })
                         : new ObservableCollection<BatteryItem>(new List<BatteryItem>() { BatteryItem.None, BatteryItem.Alkaline180, BatteryItem.Alkaline540, BatteryItem.Alkaline540_27, BatteryItem.Lithum1800 });
                     BatteryExternalTypes = new ObservableCollection<BatteryItem>(new List<BatteryItem>() { BatteryItem.None, BatteryItem.Alkaline540, BatteryItem.Alkaline540_27, BatteryItem.Alkaline1080, BatteryItem.Alkaline1620, BatteryItem.Alkaline2160, BatteryItem.Lithum1800, BatteryItem.Lithum3600, BatteryItem.Lithum5400, BatteryItem.Lithum7200 });
                     break;
-                case InstrumentType.SignatureAquadopp1000:
+                case InstrumentType.Signature1000:
                     BatteryInternalTypes = new ObservableCollection<BatteryItem>(new List<BatteryItem>() { BatteryItem.None, BatteryItem.Alkaline90 });
                     BatteryExternalTypes = new ObservableCollection<BatteryItem>(new List<BatteryItem>() { BatteryItem.None, BatteryItem.Alkaline540, BatteryItem.Alkaline540_27, BatteryItem.Alkaline1080, BatteryItem.Alkaline1620, BatteryItem.Alkaline2160, BatteryItem.Lithum1800, BatteryItem.Lithum3600, BatteryItem.Lithum5400, BatteryItem.Lithum7200 });
                     break;
@@ -280,7 +278,7 @@ namespace Calsatra.SeaConfig.StndApp
 
             if (!BatteryInternalTypes.Contains(SelectedInternalBattery))
             {
-                SelectedInternalBattery = appBasedDeployConfig.InstrumentId.IsDeepWater && appBasedDeployConfig.InstrumentId.InstrumentType == InstrumentType.SignatureAquadopp500 ? BatteryItem.None : BatteryCombo.DefaultFrom(appBasedDeployConfig.InstrumentId.InstrumentType, null).InternalBattery;
+                SelectedInternalBattery = appBasedDeployConfig.InstrumentId.IsDeepWater && appBasedDeployConfig.InstrumentId.InstrumentType == InstrumentType.Signature500 ? BatteryItem.None : BatteryCombo.DefaultFrom(appBasedDeployConfig.InstrumentId.InstrumentType, null).InternalBattery;
                 if (CmbInternalBatteryType.Items.Count > 0) { CmbInternalBatteryType.SelectedIndex = 0; }
             }
             else
@@ -302,7 +300,7 @@ namespace Calsatra.SeaConfig.StndApp
 
             if (appBasedDeployConfig.InstrumentId.IsDeepWater)
             {
-                CmbInternalBatteryType.IsEnabled = appBasedDeployConfig.InstrumentId.InstrumentType == InstrumentType.SignatureAquadopp500;
+                CmbInternalBatteryType.IsEnabled = appBasedDeployConfig.InstrumentId.InstrumentType == InstrumentType.Signature500;
                 if (CmbInternalBatteryType.IsEnabled == false)
                 {
                     CmbInternalBatteryType.SelectedIndex = 0;
@@ -514,7 +512,7 @@ namespace Calsatra.SeaConfig.StndApp
             stepsMenuEnvironment.Checked += ToggleButton_Environment_OnChecked;
             StackPanelDynamicStepMenus.Children.Add(stepsMenuEnvironment);
 
-            bool isLadcp = appBasedDeployConfig.InstrumentId.InstrumentType == InstrumentType.SignatureAquadopp100 && contentViewModels.Count == 3;   //LADCP case
+            bool isLadcp = appBasedDeployConfig.InstrumentId.InstrumentType == InstrumentType.Signature100 && contentViewModels.Count == 3;   //LADCP case
 
             int numHr = 0;
             foreach (ApplicationConfig config in appBasedDeployConfig.ApplicationConfig)
@@ -524,7 +522,7 @@ namespace Calsatra.SeaConfig.StndApp
 
                     foreach (Application application in ApplicationConfigHelper.GetApplicationList(config.Application, true, isLadcp))
                     {
-                        if (application == Application.RegularProfileVBeam || application == Application.BottomTrackLADCP)
+                        if (application == Application.BurstVerticalBeam || application == Application.AvgBottomTrack)
                         {
                             if (numHr > 0)
                             {
@@ -709,7 +707,7 @@ namespace Calsatra.SeaConfig.StndApp
             if (config.PlanConfig.Count() == 2)
             {
                 config.AlternateConfig = new AlternateConfig() { Enable = true };
-                if (appBasedDeployConfig.ApplicationConfig[0].Application == Application.BottomTrackLADCP)
+                if (appBasedDeployConfig.ApplicationConfig[0].Application == Application.AvgBottomTrack)
                 {
                     config.LadcpConfig = new LadcpConfig() { Enable = true };
                 }
@@ -730,15 +728,15 @@ namespace Calsatra.SeaConfig.StndApp
                         var profileapplication = ApplicationConfigHelper.GetAvgApplication(config2.Application);
                         string modeHeaderName = UIHelper.GetModeHeaderName(profileapplication, appBasedDeployConfig.InstrumentId.InstrumentType);
                         ProfileMode profileMode = ProfileMode.RegularSingle;   //regular no vbeam
-                        if (profileapplication == Application.RegularProfileDual)
+                        if (profileapplication == Application.AvgCoarse)
                         {
                             profileMode = ProfileMode.RegularDual;
                         }
-                        else if (profileapplication == Application.RegularEchoSounder)
+                        else if (profileapplication == Application.BurstEchoSounder)
                         {
                             profileMode = ProfileMode.RegularEchoSounder;
                         }
-                        else if (profileapplication == Application.BottomTrackLADCP)
+                        else if (profileapplication == Application.AvgBottomTrack)
                         {
                             profileMode = ProfileMode.RegularLadcp;
                         }
@@ -754,7 +752,7 @@ namespace Calsatra.SeaConfig.StndApp
                     }
                     if (config.EchoSounderConfig?.Length > i)
                     {
-                        string modeHeaderName = UIHelper.GetModeHeaderName(Application.EchoSounder, appBasedDeployConfig.InstrumentId.InstrumentType);
+                        string modeHeaderName = UIHelper.GetModeHeaderName(Application.ExtBurstEchoSounder, appBasedDeployConfig.InstrumentId.InstrumentType);
                         contentViewModels.Add(new EchoSounderViewModel(ad2cpConfiguration, config.PlanConfig[i], config.EchoSounderConfig[i], appBasedDeployConfig.DeploymentConfigExtensions[i], appBasedDeployConfig.ApplicationConfig[i], modelFactory.Get(appBasedDeployConfig.ApplicationConfig[i].Application, i),  config.AlternateConfig != null, App.CoreContext) { Header = modeHeaderName });
 
                         EchoSounderConsqVM consequenceVM = new EchoSounderConsqVM(ad2cpConfiguration, appBasedDeployConfig, i) { Header = modeHeaderName };
@@ -788,7 +786,7 @@ namespace Calsatra.SeaConfig.StndApp
                     }
                     if (config.BurstHrConfig?.Length > i)
                     {
-                        string modeHeaderName = UIHelper.GetModeHeaderName(Application.BurstHr, appBasedDeployConfig.InstrumentId.InstrumentType);
+                        string modeHeaderName = UIHelper.GetModeHeaderName(Application.ExtBurstHR, appBasedDeployConfig.InstrumentId.InstrumentType);
                         contentViewModels.Add(new BurstHrViewModel(config.PlanConfig[i], config.BurstHrConfig[i], appBasedDeployConfig.DeploymentConfigExtensions[i], appBasedDeployConfig.ApplicationConfig[i], modelFactory.Get(appBasedDeployConfig.ApplicationConfig[i].Application, i), config.AlternateConfig != null, App.CoreContext) { Header = modeHeaderName });
                         
 
@@ -816,12 +814,12 @@ namespace Calsatra.SeaConfig.StndApp
                 IsDataDirty = true;
                 switch (appBasedDeployConfig.InstrumentId.InstrumentType)
                 {
-                    case InstrumentType.SignatureAquadopp55:
+                    case InstrumentType.Signature55:
                         ad2cpConfiguration = definedSig55Config;
                         deploySigLicense = definedSig55Licenses;
                         appBasedDeployConfig.InstrumentId = InstrumentId.BuildFrom(definedSig55Config);
                         break;
-                    case InstrumentType.SignatureAquadopp100:
+                    case InstrumentType.Signature100:
                         if (appBasedDeployConfig.InstrumentId.IsLADCP)
                         {
                             ad2cpConfiguration = definedSig100BTConfig;
@@ -837,18 +835,18 @@ namespace Calsatra.SeaConfig.StndApp
                             appBasedDeployConfig.InstrumentId = InstrumentId.BuildFrom(definedSig100Config);
                         }
                         break;
-                    case InstrumentType.SignatureAquadopp250:
+                    case InstrumentType.Signature250:
                         ad2cpConfiguration = definedSig250Config;
                         deploySigLicense = definedSig250Licenses;
                         appBasedDeployConfig.InstrumentId = InstrumentId.BuildFrom(definedSig250Config);
                         break;
-                    case InstrumentType.SignatureAquadopp500:
+                    case InstrumentType.Signature500:
                         ad2cpConfiguration = definedSig500Config;
                         deploySigLicense = definedSig500Licenses;
                         ad2cpConfiguration.BBPInfo.Id.InstrumentName = InstrumentId.GetName(appBasedDeployConfig.InstrumentId);
                         appBasedDeployConfig.InstrumentId = InstrumentId.BuildFrom(definedSig500Config);
                         break;
-                    case InstrumentType.SignatureAquadopp1000:
+                    case InstrumentType.Signature1000:
                         ad2cpConfiguration = definedSig1000Config;
                         deploySigLicense = definedSig1000Licenses;
                         ad2cpConfiguration.BBPInfo.Id.InstrumentName = InstrumentId.GetName(appBasedDeployConfig.InstrumentId);
@@ -968,10 +966,10 @@ namespace Calsatra.SeaConfig.StndApp
             {
                 switch (newAppConfig.InstrumentId.InstrumentType)  // Online case handled separately
                 {
-                    case InstrumentType.SignatureAquadopp55:
+                    case InstrumentType.Signature55:
                         ad2cpConfiguration = definedSig55Config;
                         break;
-                    case InstrumentType.SignatureAquadopp100:
+                    case InstrumentType.Signature100:
                         if (IsBottomtrackFirmwareVersion(newAppConfig.InstrumentId.FWVersion))
                         {
                             ad2cpConfiguration = definedSig100BTConfig;
@@ -981,13 +979,13 @@ namespace Calsatra.SeaConfig.StndApp
                             ad2cpConfiguration = definedSig100Config;  // Hardware version not set!
                         }
                         break;
-                    case InstrumentType.SignatureAquadopp250:
+                    case InstrumentType.Signature250:
                         ad2cpConfiguration = definedSig250Config;
                         break;
-                    case InstrumentType.SignatureAquadopp500:
+                    case InstrumentType.Signature500:
                         ad2cpConfiguration = definedSig500Config;
                         break;
-                    case InstrumentType.SignatureAquadopp1000:
+                    case InstrumentType.Signature1000:
                         ad2cpConfiguration = definedSig1000Config;
                         break;
                     default:
