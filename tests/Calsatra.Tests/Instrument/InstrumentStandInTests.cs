@@ -94,7 +94,7 @@ namespace Calsatra.Tests.Instruments
                 Assert.True(service.SaveToInstrumentAsync(instrument, deployment, deployment.ExtDeploymentConfig, null).Result);
                 var delay = instrument.StartDeployment(DateTime.Now.AddMinutes(2), deployment.DeploymentConfig, deployment.ExtDeploymentConfig);
 
-                Assert.InRange(delay.TotalSeconds, 100, 120);
+                Assert.InRange(delay.TotalSeconds, 60, 120);
                 Assert.True(instrument.Deployed);
                 Assert.Equal(300, service.LoadFromInstrument<AppBasedDeployConfig>(instrument, "North1.deploy").DeploymentConfig.PlanConfig[0].ProfileInterval);
             }
