@@ -1510,7 +1510,7 @@ namespace Calsatra.SeaConfig.StndApp
                             {
                                 acquisitionRange = 10;
                             }
-                            else if (appDeployConfig.InstrumentId.InstrumentType == InstrumentType.SignatureNone)
+                            else if (appDeployConfig.InstrumentId.InstrumentType == InstrumentType.RANGER)
                             {
                                 planConfig.BurstInterval = 1;
                                 acquisitionRange = 50;
@@ -2356,7 +2356,7 @@ namespace Calsatra.SeaConfig.StndApp
             {
                 if (instrument == null)
                 {
-                    wnd = new DeploymentWizardWindow(App.CoreContext, ruleManager, InstrumentType.SignatureNone, RecentFileListPlanning, fileName);
+                    wnd = new DeploymentWizardWindow(App.CoreContext, ruleManager, InstrumentType.AQUADOPPHR, RecentFileListPlanning, fileName);
                 }
                 else
                 {

@@ -3,8 +3,8 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
     /// <summary>
     /// Instrument families of the wizard. InstrumentId.GetType takes the first value whose name the instrument name
     /// contains, so SignatureNone (nothing found) is 0 and Signature1000 stands before Signature100.
-    /// HR, Profiler, EchoSounder and Forecaster are the other families the summary and deploy windows test for;
-    /// they stand after the Signature names so that those are found first.
+    /// RANGER, AQUADOPPHR, HR, Profiler, EchoSounder and Forecaster are the other families the program's windows name;
+    /// they stand after the Signature names so that those are found first, and AQUADOPPHR before HR.
     /// </summary>
     public enum InstrumentType
     {
@@ -16,6 +16,8 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
         Signature500,
         AD2CP,
         P67,
+        RANGER,
+        AQUADOPPHR,
         HR,
         Profiler,
         EchoSounder,
