@@ -417,8 +417,8 @@ namespace Calsatra.SeaConfig.StndApp
             {
                 DataConversionService converter = new DataConversionService();
                 ExportFormat format = 0;
-                if (matlabFormat) format = format.AddFlag(ExportFormat.MatLab);
-                if (pd0Format) format = format.AddFlag(ExportFormat.Teledyne);
+                if (matlabFormat) format = format.AddFlag(ExportFormat.Matlab);
+                if (pd0Format) format = format.AddFlag(ExportFormat.Pd0);
                 if (csvFormat) format = format.AddFlag(ExportFormat.Csv);
 
                 var task = converter.RunExport(format, dataPath, saveFolder,

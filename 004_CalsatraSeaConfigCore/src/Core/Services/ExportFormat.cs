@@ -8,10 +8,6 @@ namespace Calsatra.SeaConfig.Core.Service
     {
         Matlab = 1,
         Pd0 = 2,
-        Csv = 4,
-
-        /// <summary>The conversion window's names for Matlab and Pd0.</summary>
-        MatLab = Matlab,
-        Teledyne = Pd0
+        Csv = 4
     }
 }
