@@ -217,9 +217,9 @@ namespace Calsatra.SeaConfig.StndApp.WizardContentControl
             var currentApp = vm.Application;
             var otherApp = (Application)System.Enum.Parse(typeof(Application), ((RadioButton)sender).Tag.ToString());
 
-            if (vm.AlternatingApplication != Application.NONE)
+            if (vm.AlternatingApplication != Application.None)
             {
-                vm.AlternatingApplication = Application.NONE;
+                vm.AlternatingApplication = Application.None;
 
                 currentApp = otherApp;
             }
@@ -239,11 +239,11 @@ namespace Calsatra.SeaConfig.StndApp.WizardContentControl
                     currentApp = (currentApp.RemoveFlag((Application)1)) | otherApp;
                 }
             }
-            else if (vm.InstrumentType == InstrumentType.Ecolocator)
+            else if (vm.InstrumentType == InstrumentType.Signature100)
             {
                 currentApp = (Application)8657043456 | otherApp;
             }
-            else if (vm.InstrumentType == InstrumentType.Signature)
+            else if (vm.InstrumentType == InstrumentType.Signature250)
             {
                 if (vm.HasWaveModeLicense && vm.HasWaveFirmware)
                 {
@@ -262,7 +262,7 @@ namespace Calsatra.SeaConfig.StndApp.WizardContentControl
             
             if (currentApp != previousApp)
             {
-                vm.ApplicationPlan = vm.ToPlan(currentApp, Application.NONE, false);
+                vm.ApplicationPlan = vm.ToPlan(currentApp, Application.None, false);
                 vm.Application = currentApp;
             }
 
@@ -284,17 +284,17 @@ namespace Calsatra.SeaConfig.StndApp.WizardContentControl
             var currentApp = vm.Application;
             var otherApp = (Application)System.Enum.Parse(typeof(Application), ((RadioButton)sender).Tag.ToString());
             
-            vm.AlternatingApplication = Application.NONE;
+            vm.AlternatingApplication = Application.None;
 
             if (ApplicationConfigHelper.IsConcurrent(currentApp))
             {
-                if (currentApp.HasFlag(Application.Single_Aquadopp_Plan))
+                if (currentApp.HasFlag(Application.Burst4Beams))
                 {
-                    currentApp = (currentApp.RemoveFlag(Application.Single_Aquadopp_Plan)) | otherApp;
+                    currentApp = (currentApp.RemoveFlag(Application.Burst4Beams)) | otherApp;
                 }
-                else if (currentApp.HasFlag(Application.Single_Nucleus_Plan))
+                else if (currentApp.HasFlag(Application.Burst5Beams))
                 {
-                    currentApp = (currentApp.RemoveFlag(Application.Single_Nucleus_Plan)) | otherApp;
+                    currentApp = (currentApp.RemoveFlag(Application.Burst5Beams)) | otherApp;
                 }
                 else if (currentApp.HasFlag((Application)262144))
                 {
@@ -320,9 +320,9 @@ namespace Calsatra.SeaConfig.StndApp.WizardContentControl
                 {
                     currentApp = (currentApp.RemoveFlag((Application)4194304)) | otherApp;
                 }
-                else if (currentApp.HasFlag(Application.Single_HelianPAR_Plan))
+                else if (currentApp.HasFlag(Application.BurstEchoSounder))
                 {
-                    currentApp = (currentApp.RemoveFlag(Application.Single_HelianPAR_Plan)) | otherApp;
+                    currentApp = (currentApp.RemoveFlag(Application.BurstEchoSounder)) | otherApp;
                 }
 
                 if (currentApp != previousApp)
@@ -337,14 +337,14 @@ namespace Calsatra.SeaConfig.StndApp.WizardContentControl
                 currentApp = (Application)1 | otherApp;
             }
 
-            if (currentApp.HasFlag(Application.Single_HelianPAR_Plan))
+            if (currentApp.HasFlag(Application.BurstEchoSounder))
             {
                 currentApp = currentApp.AddFlag((Application)8589934592);
             }
 
             if (currentApp != previousApp)
             {
-                vm.ApplicationPlan = vm.ToPlan(currentApp, Application.NONE, false);
+                vm.ApplicationPlan = vm.ToPlan(currentApp, Application.None, false);
                 vm.Application = currentApp;
             }
 
