@@ -41,6 +41,7 @@ namespace Calsatra.NetCDF.CF
                     Check(nc_create(path, NC_NETCDF4 | NC_CLOBBER, out ncid));
                 else
                     Check(nc_open(path, NC_WRITE, out ncid));
+                KeepFromChildProcesses(path);
 
                 var ds = new DataSet(ncid);
                 ds.Load();

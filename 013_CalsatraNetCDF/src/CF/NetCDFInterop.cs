@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Text;
@@ -128,6 +129,41 @@ namespace Calsatra.NetCDF.CF
                 default: throw new NotSupportedException("Element type " + code + " cannot be stored in a netCDF file.");
             }
         }
+
+        /// <summary>
+        /// Marks the descriptors open on <paramref name="path"/> close-on-exec (Linux). HDF5 opens the file without
+        /// O_CLOEXEC and holds an flock on it: a child process started meanwhile by any thread inherits the descriptor
+        /// and keeps the lock after nc_close, so opening the file again fails with NetCDF: HDF error until the child ends.
+        /// </summary>
+        internal static void KeepFromChildProcesses(string path)
+        {
+            if (!Directory.Exists("/proc/self/fd"))
+                return;
+            string full = Path.GetFullPath(path);
+            foreach (string fd in Directory.GetFiles("/proc/self/fd"))
+            {
+                int number;
+                if (int.TryParse(Path.GetFileName(fd), out number) && LinkTarget(fd) == full)
+                    fcntl(number, F_SETFD, FD_CLOEXEC);
+            }
+        }
+
+        private static string LinkTarget(string fd)
+        {
+            try
+            {
+                return new FileInfo(fd).LinkTarget;
+            }
+            catch (IOException)
+            {
+                return null; // closed meanwhile by another thread: not the netCDF file, which is opened under Sync
+            }
+        }
+
+        private const int F_SETFD = 2;
+        private const int FD_CLOEXEC = 1;
+
+        [DllImport("libc")] private static extern int fcntl(int fd, int cmd, int arg);
 
         [DllImport(Lib)] internal static extern IntPtr nc_strerror(int ncerr);
         [DllImport(Lib)] internal static extern int nc_create(string path, int cmode, out int ncid);

@@ -2,6 +2,7 @@ namespace Calsatra.Tests.NetCDF
 {
     using System;
     using System.Collections.Generic;
+    using System.Diagnostics;
     using System.IO;
     using System.Linq;
     using Calsatra.NetCDF.CF;
@@ -77,6 +78,31 @@ namespace Calsatra.Tests.NetCDF
             }
             finally
             {
+                File.Delete(path);
+            }
+        }
+
+        // HDF5 locks the file while it is open: a child process started meanwhile (here by the same thread, in the
+        // suite by another test) must not inherit the descriptor and the lock, or the file cannot be opened again.
+        [Fact]
+        public void ReopensWhileAChildStartedDuringTheWriteRuns()
+        {
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".nc");
+            Process child = null;
+            try
+            {
+                using (var ds = DataSet.Open(path, ResourceOpenMode.Create))
+                {
+                    ds.AddCoordinateVariable<DateTime>("time");
+                    child = Process.Start("sleep", "30");
+                }
+
+                using (var ds = DataSet.Open(path, ResourceOpenMode.Open))
+                    Assert.Equal(0, ds["time"].GetShape()[0]);
+            }
+            finally
+            {
+                child?.Kill();
                 File.Delete(path);
             }
         }
