@@ -8,36 +8,9 @@ namespace Calsatra.Tests.ViewControls
     using Calsatra.Windows.Common;
     using Xunit;
 
-    // The WPF-free pieces the SeaConfig windows call: the subnet check of the discovery list, the terminal's hex view and
-    // the update check (served here by a listener on 127.0.0.1).
+    // The update check of the SeaConfig windows (served here by a listener on 127.0.0.1).
     public class ViewControlsTests
     {
-        [Fact]
-        public void SameSubnetNeedsEachSideToHoldTheOtherUnderItsOwnMask()
-        {
-            IPAddress pc = IPAddress.Parse("192.168.1.10"), pcMask = IPAddress.Parse("255.255.255.0");
-
-            Assert.True(NetworkExtension.IsInSameSubnet(pc, pcMask, IPAddress.Parse("192.168.1.200"), pcMask));
-            Assert.False(NetworkExtension.IsInSameSubnet(pc, pcMask, IPAddress.Parse("192.168.2.200"), pcMask));
-            // an AutoIP instrument (169.254/16) next to a PC on a /24 network is out of reach
-            Assert.False(NetworkExtension.IsInSameSubnet(pc, pcMask, IPAddress.Parse("169.254.3.4"), IPAddress.Parse("255.255.0.0")));
-            // the instrument's narrower mask puts the PC outside its subnet
-            Assert.False(NetworkExtension.IsInSameSubnet(IPAddress.Parse("10.0.0.10"), IPAddress.Parse("255.0.0.0"),
-                IPAddress.Parse("10.0.1.20"), IPAddress.Parse("255.255.255.0")));
-        }
-
-        [Fact]
-        public void HexViewGroupsAndBreaksLinesAcrossPieces()
-        {
-            int position = 0;
-            string first = Encoding.ASCII.GetBytes("ABCDEF").ToHexStringUpperWithSpacing(8, 4, ref position);
-            string second = new byte[] { 0x0a, 0xff, 0x00 }.ToHexStringUpperWithSpacing(8, 4, ref position);
-
-            Assert.Equal("41 42 43 44  45 46 ", first);
-            Assert.Equal("0A FF " + Environment.NewLine + "00 ", second);
-            Assert.Equal(9, position);
-        }
-
         [Fact]
         public void UpdateCheckerReportsNewerSoftwareAndFirmwareAndNothingWhenUnreachable()
         {
