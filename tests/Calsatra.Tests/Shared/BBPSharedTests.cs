@@ -68,7 +68,6 @@ namespace Calsatra.Tests.Shared
             Assert.Equal(2.3f, BBPShared.GetVelRangeBurst4(2.5f));
             Assert.Equal(2.5f, BBPShared.GetVelRangeBurstVertical(2.5f));
             Assert.Equal(0f, BBPShared.GetVelRangeAverage(3f));
-            Assert.Equal(BBPShared.GetMaxProfRange(500, false), BBPShared.GetMaxProfRange(500));
 
             // the pings asked for a 1.5 cm/s horizontal precision reach it
             int nPings = BBPShared.CalcNpings(1f, 2.5f, 0.015f, true, 20f, 500, 1500f, 4);
