@@ -223,7 +223,9 @@ namespace Calsatra.NetCDF
             averageData.ProfileData.AmbiguityVelocity = toAverageData.Average(d => d.ProfileData.AmbiguityVelocity);
             for (int i = 0; i < toAverageData.Count; i++)
             {
-                averageData.ProfileData.Error.Error.AddFlag(toAverageData[i].ProfileData.Error.Error);
+                var error = averageData.ProfileData.Error;
+                error.Error = error.Error.AddFlag(toAverageData[i].ProfileData.Error.Error);
+                averageData.ProfileData.Error = error;
             }
 
             if (averageData.SensorData.Acceleration != null)

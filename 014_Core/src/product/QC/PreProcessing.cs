@@ -364,7 +364,9 @@ namespace Calsatra.Core.QC
             clone.ProfileData.AmbiguityVelocity = toAverageData.Average(d => d.ProfileData.AmbiguityVelocity);
             for (var i = 0; i < toAverageData.Count; i++)
             {
-                EnumHelper.AddFlag(clone.ProfileData.Error.Error, toAverageData[i].ProfileData.Error.Error);
+                var error = clone.ProfileData.Error;
+                error.Error = EnumHelper.AddFlag(error.Error, toAverageData[i].ProfileData.Error.Error);
+                clone.ProfileData.Error = error;
             }
             //------------------
             //------------------SensorDAta------------
