@@ -19,9 +19,6 @@ namespace MathLib
         /// <summary>Real part.</summary>
         public double Re { get { return value.Real; } }
 
-        /// <summary>Imaginary part.</summary>
-        public double Im { get { return value.Imaginary; } }
-
         /// <summary>Complex conjugate.</summary>
         public static Complex Conj(Complex c)
         {
@@ -63,11 +60,6 @@ namespace MathLib
         public static Complex operator /(Complex a, Complex b)
         {
             return new Complex(a.value / b.value);
-        }
-
-        public override string ToString()
-        {
-            return value.ToString();
         }
     }
 }

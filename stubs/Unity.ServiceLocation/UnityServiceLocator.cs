@@ -8,9 +8,9 @@ namespace Unity.ServiceLocation
     /// <summary>
     /// Resolves the service locator's requests from a Unity container.
     /// </summary>
-    public class UnityServiceLocator : ServiceLocatorImplBase, IDisposable
+    public class UnityServiceLocator : ServiceLocatorImplBase
     {
-        private IUnityContainer container;
+        private readonly IUnityContainer container;
 
         public UnityServiceLocator(IUnityContainer container)
         {
@@ -25,11 +25,6 @@ namespace Unity.ServiceLocation
         protected override IEnumerable<object> DoGetAllInstances(Type serviceType)
         {
             return container.ResolveAll(serviceType);
-        }
-
-        public void Dispose()
-        {
-            container = null;
         }
     }
 }

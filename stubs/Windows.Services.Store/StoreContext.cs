@@ -7,8 +7,6 @@ namespace Windows.Services.Store
     public enum StorePackageUpdateState
     {
         Pending = 0,
-        Downloading = 1,
-        Deploying = 2,
         Completed = 3,
         Canceled = 4,
         OtherError = 5,
@@ -20,7 +18,6 @@ namespace Windows.Services.Store
     /// <summary>An update of a store package.</summary>
     public sealed class StorePackageUpdate
     {
-        public bool Mandatory { get; internal set; }
     }
 
     public sealed class StorePackageUpdateResult

@@ -3,7 +3,6 @@ namespace SciChart.Charting
 {
     public enum XyDirection
     {
-        XDirection,
         YDirection,
         XYDirection
     }

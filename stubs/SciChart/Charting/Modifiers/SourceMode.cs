@@ -3,9 +3,6 @@ namespace SciChart.Charting.ChartModifiers
 {
     public enum SourceMode
     {
-        AllSeries,
-        AllVisibleSeries,
-        SelectedSeries,
-        UnselectedSeries
+        AllVisibleSeries
     }
 }
