@@ -548,7 +548,7 @@ namespace Calsatra.SeaConfig.StndApp
       System.Threading.Tasks.Task
         .Run(() =>
         {
-          return this.repairService.AnalyseHeadingCorrection(sourcePath, bugs, customFile, maxSamples: 0, cancellationToken: uiToken, externalProgress: progress);
+          return this.repairService.AnalyseHeadingCorrection(sourcePath, bugs, customFile, maxBlocks: 0, cancellationToken: uiToken, progress: progress);
         }, uiToken)
         .ContinueWith(t =>
         {

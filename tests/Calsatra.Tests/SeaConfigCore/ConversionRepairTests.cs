@@ -73,7 +73,7 @@ namespace Calsatra.Tests.SeaConfigCore
                 File.WriteAllText(custom, "{\"Records\":[{\"InstrumentSerialNumber\":\"666\",\"Px\":[1,0],\"Py\":[0],\"Pz\":[0]}]}");
 
                 // as the repair window calls it
-                var summary = service.AnalyseHeadingCorrection(f.FilePath, bugs, custom, maxSamples: 0, cancellationToken: CancellationToken.None, externalProgress: null);
+                var summary = service.AnalyseHeadingCorrection(f.FilePath, bugs, custom, maxBlocks: 0, cancellationToken: CancellationToken.None, progress: null);
                 service.RunRepair(f.FilePath, fixedPath, bugs, CancellationToken.None, null, custom).Wait();
 
                 // level and facing up (status 0): heading from X and -Y

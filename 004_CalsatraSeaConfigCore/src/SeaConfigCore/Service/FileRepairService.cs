@@ -1054,32 +1054,32 @@ namespace Calsatra.SeaConfig.Core.Service
         /// <para>Blocks with a magnetometer magnitude below 50 counts or pitch / roll beyond ±45°
         /// are excluded from the sample list. Compass offsets from the last
         /// <see cref="CheckForBugs"/> call are used.</para>
-        /// <para>Set <paramref name="maxSamples"/> &gt; 0 to stop after that many samples; the
+        /// <para>Set <paramref name="maxBlocks"/> &gt; 0 to stop after that many samples; the
         /// returned summary has <c>IsTruncated = true</c> in that case so the UI can label it as
         /// a preview.</para>
         /// </summary>
         public HeadingCorrectionSummary AnalyseHeadingCorrection(string sourceFilePath,
                                                                  BugCheckResult bugs,
                                                                  string customMagTempCompFile = null,
-                                                                 int maxSamples = 0,
+                                                                 int maxBlocks = 0,
                                                                  CancellationToken cancellationToken = default,
-                                                                 IProgress<double> externalProgress = null)
+                                                                 IProgress<double> progress = null)
         {
             var samples = new List<HeadingCorrectionSample>();
             var summary = new HeadingCorrectionSummary
             {
                 Samples = samples,
-                MaxBlocks = maxSamples
+                MaxBlocks = maxBlocks
             };
 
             long totalBytes = new FileInfo(sourceFilePath).Length;
             long bytesScanned = 0;
             int blocksScanned = 0;
-            externalProgress?.Report(0);
+            progress?.Report(0);
 
             if (!bugs.HasFWMagTempBug && !bugs.HasFWBug)
             {
-                externalProgress?.Report(100);
+                progress?.Report(100);
                 return summary;
             }
 
@@ -1107,7 +1107,7 @@ namespace Calsatra.SeaConfig.Core.Service
                 bytesScanned += block.RawBytes.Length;
                 blocksScanned++;
                 if (blocksScanned % 100 == 0 && totalBytes > 0)
-                    externalProgress?.Report(Math.Min(99, 100.0 * bytesScanned / totalBytes));
+                    progress?.Report(Math.Min(99, 100.0 * bytesScanned / totalBytes));
 
                 if (!IsVelocityBlock(block.Type)) continue;
                 if (!TryReadVelocityHeader(block, out _, out _, out _, out _)) continue;
@@ -1178,7 +1178,7 @@ namespace Calsatra.SeaConfig.Core.Service
                 });
 
                 blockIndex++;
-                if (maxSamples > 0 && blockIndex >= maxSamples)
+                if (maxBlocks > 0 && blockIndex >= maxBlocks)
                 {
                     summary.IsTruncated = true;
                     break;
@@ -1212,7 +1212,7 @@ namespace Calsatra.SeaConfig.Core.Service
                 summary.MaxDeltaDeg = max;
             }
 
-            externalProgress?.Report(100);
+            progress?.Report(100);
             return summary;
         }
 
