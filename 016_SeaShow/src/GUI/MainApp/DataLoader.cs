@@ -398,10 +398,6 @@ namespace Calsatra.SeaShow.GUI
             TimeSeries<T> ts = GetTimeSeries<T>(true);
             lock (ts.AccessLock)
             {
-                if (ts.Data.Count == 0 || time < ts.Start)
-                    ts.Start = time;
-                if (ts.Data.Count == 0 || time > ts.End)
-                    ts.End = time;
                 ts.Add(time, data);
             }
 
