@@ -5,20 +5,13 @@ using Retlang.Fibers;
 
 namespace Retlang.Channels
 {
-    public interface IPublisher<T>
+    public interface IChannel<T>
     {
         /// <summary>Hands the message to every subscriber's fiber; false when nobody subscribes.</summary>
         bool Publish(T msg);
-    }
 
-    public interface ISubscriber<T>
-    {
         /// <summary>Delivers each later message on the fiber, in publishing order. Dispose the result to unsubscribe.</summary>
         IDisposable Subscribe(IFiber fiber, Action<T> receive);
-    }
-
-    public interface IChannel<T> : IPublisher<T>, ISubscriber<T>
-    {
     }
 
     public class Channel<T> : IChannel<T>

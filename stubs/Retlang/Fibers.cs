@@ -99,11 +99,6 @@ namespace Retlang.Fibers
             thread = new Thread(Run) { IsBackground = true, Name = "ThreadFiber" };
         }
 
-        public Thread Thread
-        {
-            get { return thread; }
-        }
-
         public void Start()
         {
             if (thread.ThreadState == ThreadState.Unstarted || thread.ThreadState == (ThreadState.Unstarted | ThreadState.Background))
