@@ -33,7 +33,6 @@ namespace Calsatra.Driver.AD2CP.Instrument.impl
 
             return new InstrumentToken
             {
-                BaseToken = locationToken,
                 IpAddress = locationToken.IpAddress,
                 Netmask = new IPAddress(packet.Netmask),
                 MacAddress = packet.MacAddress,

@@ -2,7 +2,6 @@
 
 using System;
 using System.Net;
-using Calsatra.Driver.AD2CP.SECLocator;
 
 namespace Calsatra.Driver.AD2CP.Instrument.impl
 {
@@ -28,11 +27,6 @@ namespace Calsatra.Driver.AD2CP.Instrument.impl
         public Version FirmwareVersion { get; set; }
 
         public bool PasswordProtected { get; set; }
-
-        /// <summary>
-        /// The SEC locator's answer this token was made from (null when made by Instrument.GetToken()).
-        /// </summary>
-        public SECLocationToken BaseToken { get; set; }
 
         public IInstrument GetInstrument()
         {
