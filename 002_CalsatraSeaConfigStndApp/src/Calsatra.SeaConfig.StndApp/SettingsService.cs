@@ -82,7 +82,7 @@ namespace Calsatra.SeaConfig.StndApp
                     if (appConfig.Application.HasFlag(Application.BurstMonPrePostSampling))
                     {
                         appConfig.Application = appConfig.Application.RemoveFlag(Application.BurstMonPrePostSampling);
-                        appConfig.Application = appConfig.Application.AddFlag(Application.Burst4Beams);
+                        appConfig.Application = appConfig.Application.AddFlag(Application.Burst);
                         appConfig.Application = appConfig.Application.AddFlag(Application.AwacLikePrePostSample);
                     }
 

@@ -373,7 +373,7 @@ namespace Calsatra.SeaConfig.ViewControls
             SetRow(group, LocalizationHelper.GetValue("SummaryControl.PowerLevel"), $"{profileConfig.PowerLevel}");
             SetRow(group, LocalizationHelper.GetValue("SummaryControl.MeasurementLoad"), $"{ appBasedDeployConfig.DeploymentConfigExtensions[index].AvgMeasurementLoad:0.##}");
 
-            if (!application.HasFlag(Application.ExtBurstHR) && !application.HasFlag(Application.ExtBurstHR) && btConfig != null)
+            if (!application.HasFlag(Application.AverageHR) && !application.HasFlag(Application.AverageHR5) && btConfig != null)
             {
               SetRow(group, LocalizationHelper.GetValue("SummaryControl.BottomTrackRange"), $"{btConfig.Range:0.#}");
               SetRow(group, LocalizationHelper.GetValue("SummaryControl.PowerLevelBT"), $"{btConfig.PowerLevel}");
@@ -435,7 +435,7 @@ namespace Calsatra.SeaConfig.ViewControls
                 SetRow(group, LocalizationHelper.GetValue("SummaryControl.CellSize"), $"{burstConfig.CellSize:0.##}");
                 SetRow(group, LocalizationHelper.GetValue("SummaryControl.PowerLevel"), $"{burstConfig.PowerLevel}");
               }
-              SetRow(group, LocalizationHelper.GetValue("SummaryControl.MeasurementLoad"), application.HasFlag(Application.BurstAltimeter) ? "n/a" : $"{appBasedDeployConfig.DeploymentConfigExtensions[index].BurstMeasurementLoad:0.##}");
+              SetRow(group, LocalizationHelper.GetValue("SummaryControl.MeasurementLoad"), application.HasFlag(Application.BurstHR5) ? "n/a" : $"{appBasedDeployConfig.DeploymentConfigExtensions[index].BurstMeasurementLoad:0.##}");
               SetRow(group, LocalizationHelper.GetValue("SummaryControl.MeasurementInterval"), $"{TimeSpan.FromSeconds(planConfig.BurstInterval):hh\\:mm\\:ss}");
               SetRow(group, LocalizationHelper.GetValue("SummaryControl.SamplingRateHz"), $"{burstConfig.SamplingRate}");
               if (appBasedDeployConfig.DeploymentConfigExtensions[index].BurstMeasurementContinuous)
@@ -590,7 +590,7 @@ namespace Calsatra.SeaConfig.ViewControls
         ? LocalizationHelper.GetValue("ON") : LocalizationHelper.GetValue("OFF"));
       SetRow(group, LocalizationHelper.GetValue("SummaryControl.Multiplexing"), profileConfig.MultiplexorSelection ? LocalizationHelper.GetValue("ON") : LocalizationHelper.GetValue("OFF"));
       SetRow(group, LocalizationHelper.GetValue("SummaryControl.NumberOfPings"), $"{profileConfig.NPings}");
-      if (!applicationConfig.Application.HasFlag(Application.ExtBurstHR) && !applicationConfig.Application.HasFlag(Application.ExtBurstHR) && btConfig != null)
+      if (!applicationConfig.Application.HasFlag(Application.AverageHR) && !applicationConfig.Application.HasFlag(Application.AverageHR5) && btConfig != null)
       {
         SetRow(group, LocalizationHelper.GetValue("SummaryControl.PowerLevelBT"), $"{btConfig.PowerLevel}");
       }
@@ -619,7 +619,7 @@ namespace Calsatra.SeaConfig.ViewControls
         nominalRange = EstimatedRange(nominalRange, appBasedDeployConfig.ApplicationConfig[0].InstrumentDepth);
       }
       group = "SummaryControl.MeasurementRange";
-      if (singleApp.HasFlag(Application.BurstVerticalBeam) && appBasedDeployConfig.ApplicationConfig[planIndex].Application.HasFlag(Application.ExtBurstHR))
+      if (singleApp.HasFlag(Application.CurrentsVectrino) && appBasedDeployConfig.ApplicationConfig[planIndex].Application.HasFlag(Application.ExtBurstHR))
       {
         SetRow(group, LocalizationHelper.GetValue("SummaryControl.DesiredRange"), "⇒");
         SetRow(group, LocalizationHelper.GetValue("SummaryControl.ConfigureRange"), "⇒");
@@ -628,7 +628,7 @@ namespace Calsatra.SeaConfig.ViewControls
         SetRow(group, LocalizationHelper.GetValue("SummaryControl.CellSize"), "⇒");
         SetRow(group, LocalizationHelper.GetValue("SummaryControl.NumberOfCells"), "⇒");
       }
-      else if (singleApp.HasFlag(Application.BurstWaveHeight))
+      else if (singleApp.HasFlag(Application.Dynamics))
       {
         SetRow(group, LocalizationHelper.GetValue("SummaryControl.DesiredRange"), $"{desiredRange:0.#}");
         SetRow(group, LocalizationHelper.GetValue("SummaryControl.ConfigureRange"), $"{measurementRange:0.#}", desiredRange > measurementRange ? "The desired profile range exeeds\r\nthe maximum profiling range!" : "");
@@ -660,7 +660,7 @@ namespace Calsatra.SeaConfig.ViewControls
         SetRow(group, LocalizationHelper.GetValue("SummaryControl.AltimeterStart"), "n/a");
         SetRow(group, LocalizationHelper.GetValue("SummaryControl.AltimeterEnd"), "n/a");
       }
-      if (!applicationConfig.Application.HasFlag(Application.ExtBurstHR) && !applicationConfig.Application.HasFlag(Application.ExtBurstHR) && btConfig != null)
+      if (!applicationConfig.Application.HasFlag(Application.AverageHR) && !applicationConfig.Application.HasFlag(Application.AverageHR5) && btConfig != null)
       {
         SetRow(group, LocalizationHelper.GetValue("SummaryControl.BottomTrackRange"), $"{btConfig.Range:0.#}");
       }
@@ -687,7 +687,7 @@ namespace Calsatra.SeaConfig.ViewControls
 
       if (FactoryMode && appBasedDeployConfig.DeploymentConfig.AlternateConfig != null)
       {
-        var isAvgSampling = applicationConfig.Application.HasFlag(Application.Avg) || applicationConfig.Application.HasFlag(Application.AvgBottomTrack);
+        var isAvgSampling = applicationConfig.Application.HasFlag(Application.Avg) || applicationConfig.Application.HasFlag(Application.AverageDynamics);
         var runTime = planIndex == 1 ? appBasedDeployConfig.DeploymentConfig.AlternateConfig.Plan1RunTime : appBasedDeployConfig.DeploymentConfig.AlternateConfig.PlanRunTime;
         var idleTime = planIndex == 1 ? appBasedDeployConfig.DeploymentConfig.AlternateConfig.Plan1IdleTime : appBasedDeployConfig.DeploymentConfig.AlternateConfig.PlanIdleTime;
         if (appBasedDeployConfig.ApplicationConfig[planIndex].Enabled & isAvgSampling)
@@ -786,13 +786,13 @@ namespace Calsatra.SeaConfig.ViewControls
       }
       else
       {
-        SetRow(group, LocalizationHelper.GetValue("SummaryControl.PowerLevel"), application.HasFlag(Application.BurstAltimeter) ?  "n/a" : $"{burstConfig.PowerLevel}");
+        SetRow(group, LocalizationHelper.GetValue("SummaryControl.PowerLevel"), application.HasFlag(Application.BurstHR5) ?  "n/a" : $"{burstConfig.PowerLevel}");
       }
       SetRow(group, LocalizationHelper.GetValue("SummaryControl.LongRangeMode"), "n/a");
       SetRow(group, LocalizationHelper.GetValue("SummaryControl.Multiplexing"), "n/a");
       if (singleApp != Application.ExtBurstHR || isFullHR)
       {
-        SetRow(group, LocalizationHelper.GetValue("SummaryControl.NumberOfPings"), application.HasFlag(Application.BurstAltimeter) ? "n/a" : $"{burstConfig.NPings}");
+        SetRow(group, LocalizationHelper.GetValue("SummaryControl.NumberOfPings"), application.HasFlag(Application.BurstHR5) ? "n/a" : $"{burstConfig.NPings}");
       }
       else
       {
@@ -843,7 +843,7 @@ namespace Calsatra.SeaConfig.ViewControls
 
       // measurement range
       group = "SummaryControl.MeasurementRange";
-      if (singleApp == Application.BurstAltimeter)
+      if (singleApp == Application.BurstHR5)
       {
         SetRow(group, LocalizationHelper.GetValue("SummaryControl.DesiredRange"), "n/a");
         SetRow(group, LocalizationHelper.GetValue("SummaryControl.ConfigureRange"), "n/a");
@@ -874,7 +874,7 @@ namespace Calsatra.SeaConfig.ViewControls
           nominalRange = PerformanceEstimator.With(bbpInfo, deploymentConfig, voltage, ahrsInstalled, true).GetNominalRangeBurst(planIndex, appBasedDeployConfig.InstrumentId.InstrumentType.SnrAdjustment(applicationConfig.Geography));
         }
 
-        if (singleApp == Application.BurstWaveHeight)
+        if (singleApp == Application.Dynamics)
         {
           SetRow(group, LocalizationHelper.GetValue("SummaryControl.DesiredRange"), $"{desiredRange.ToString(numFormat)}");
           SetRow(group, LocalizationHelper.GetValue("SummaryControl.ConfigureRange"), $"{measurementRange.ToString(numFormat)}", desiredRange > measurementRange ? "The desired profile range exeeds\r\nthe maximum profiling range!" : "");
@@ -912,7 +912,7 @@ namespace Calsatra.SeaConfig.ViewControls
       }
       else
       {
-        SetRow(group, LocalizationHelper.GetValue("SummaryControl.NumberOfBeams"), application.HasFlag(Application.BurstAltimeter) ? "n/a" : $"{burstConfig.NBeams}");
+        SetRow(group, LocalizationHelper.GetValue("SummaryControl.NumberOfBeams"), application.HasFlag(Application.BurstHR5) ? "n/a" : $"{burstConfig.NBeams}");
         SetRow(group, LocalizationHelper.GetValue("SummaryControl.Altimeter"), burstConfig.Altimeter ? LocalizationHelper.GetValue("ON") : LocalizationHelper.GetValue("OFF"));
         SetRow(group, LocalizationHelper.GetValue("SummaryControl.IceDrift"), "OFF");
         SetRow(group, LocalizationHelper.GetValue("SummaryControl.PulseDistance"), "n/a");
@@ -927,7 +927,7 @@ namespace Calsatra.SeaConfig.ViewControls
         SetRow(group, LocalizationHelper.GetValue("SummaryControl.AltimeterStart"), "n/a");
         SetRow(group, LocalizationHelper.GetValue("SummaryControl.AltimeterEnd"), "n/a");
       }
-      if (!applicationConfig.Application.HasFlag(Application.ExtBurstHR) && !applicationConfig.Application.HasFlag(Application.ExtBurstHR) && btConfig != null)
+      if (!applicationConfig.Application.HasFlag(Application.AverageHR) && !applicationConfig.Application.HasFlag(Application.AverageHR5) && btConfig != null)
       {
         SetRow(group, LocalizationHelper.GetValue("SummaryControl.BottomTrackRange"), $"{btConfig.Range:0.#}");
       }
@@ -1022,7 +1022,7 @@ namespace Calsatra.SeaConfig.ViewControls
       SetRow(group, LocalizationHelper.GetValue("SummaryControl.PowerLevel"), $"{powerLevel}");
       SetRow(group, LocalizationHelper.GetValue("SummaryControl.LongRangeMode"), "n/a");
       SetRow(group, LocalizationHelper.GetValue("SummaryControl.Multiplexing"), "n/a");
-      if (application.HasFlag(Application.BurstAltimeter))
+      if (application.HasFlag(Application.BurstHR5))
       {
         SetRow(group, LocalizationHelper.GetValue("SummaryControl.NumberOfPings"), $"{fastSampleConfig.NPings}");
       }
@@ -1208,7 +1208,7 @@ namespace Calsatra.SeaConfig.ViewControls
         return false;
       }
 
-      if (applicationConfig.Application.HasFlag(Application.Burst4Beams) || applicationConfig.Application.HasFlag(Application.Burst5Beams))
+      if (applicationConfig.Application.HasFlag(Application.BottomTrack) || applicationConfig.Application.HasFlag(Application.BurstCurrents))
       {
         if (applicationConfig.BurstHR)
         {
@@ -1225,7 +1225,7 @@ namespace Calsatra.SeaConfig.ViewControls
         return false;
       }
 
-      if (applicationConfig.Application.HasFlag(Application.Burst5Beams) && applicationConfig.BurstHR && applicationConfig.BurstHR5)
+      if (applicationConfig.Application.HasFlag(Application.BurstCurrents) && applicationConfig.BurstHR && applicationConfig.BurstHR5)
       {
         return true;
       }
@@ -1239,7 +1239,7 @@ namespace Calsatra.SeaConfig.ViewControls
         return false;
       }
 
-      if (applicationConfig.Application.HasFlag(Application.BurstVerticalBeam) || applicationConfig.Application.HasFlag(Application.Burst5Beams) || applicationConfig.Application.HasFlag(Application.BurstWaves5Beams))
+      if (applicationConfig.Application.HasFlag(Application.CurrentsVectrino) || applicationConfig.Application.HasFlag(Application.BurstCurrents) || applicationConfig.Application.HasFlag(Application.VelocityCore))
       {
         if (applicationConfig.BurstHR5)
         {
@@ -1260,15 +1260,15 @@ namespace Calsatra.SeaConfig.ViewControls
       var list = ApplicationConfigHelper.GetApplicationList(applicationConfig.Application);
       for (int i = 0; i < list.Count(); i++)
       {
-        if (list[i] == Application.Burst4Beams && applicationConfig.BurstHR)
+        if (list[i] == Application.BottomTrack && applicationConfig.BurstHR)
         {
           b = true;
         }
-        if (list[i] == Application.Burst5Beams && applicationConfig.BurstHR && applicationConfig.BurstHR5)
+        if (list[i] == Application.BurstCurrents && applicationConfig.BurstHR && applicationConfig.BurstHR5)
         {
           b = true;
         }
-        if (list[i] == Application.BurstVerticalBeam && applicationConfig.BurstHR5)
+        if (list[i] == Application.CurrentsVectrino && applicationConfig.BurstHR5)
         {
           b = true;
         }
@@ -1315,7 +1315,7 @@ namespace Calsatra.SeaConfig.ViewControls
               continue;
             }
 
-            if (singleApp == Application.BurstAltimeter && appBasedDeployConfig.InstrumentId.InstrumentType == InstrumentType.EchoSounder)
+            if (singleApp == Application.BurstHR5 && appBasedDeployConfig.InstrumentId.InstrumentType == InstrumentType.EchoSounder)
             {
               continue;
             }
@@ -1337,24 +1337,24 @@ namespace Calsatra.SeaConfig.ViewControls
               name = LocalizationHelper.GetValue(descriptorKey);
               display = name;
 
-              if (singleApp.HasFlag(Application.Burst4Beams))
+              if (singleApp.HasFlag(Application.BottomTrack))
               {
                 name += applicationConfig.BurstHR ? " HR1-4" : " 1-4";
               }
-              else if (singleApp.HasFlag(Application.Burst5Beams) && (applicationConfig.BurstHR != applicationConfig.BurstHR5))
+              else if (singleApp.HasFlag(Application.BurstCurrents) && (applicationConfig.BurstHR != applicationConfig.BurstHR5))
               {
                 name += applicationConfig.BurstHR ? " HR1-4" : " 1-4";
                 display += applicationConfig.BurstHR5 ? " HR5" : " 5";
               }
-              else if (singleApp.HasFlag(Application.Burst5Beams))
+              else if (singleApp.HasFlag(Application.BurstCurrents))
               {
                 name += applicationConfig.BurstHR && applicationConfig.BurstHR5 ? " HR1-5" : " 1-5";
               }
-              else if (singleApp.HasFlag(Application.BurstVerticalBeam))
+              else if (singleApp.HasFlag(Application.CurrentsVectrino))
               {
                 name += applicationConfig.BurstHR5 ? " HR5" : " 5";
               }
-              else if (singleApp.HasFlag(Application.BurstWaves5Beams) && (applicationConfig.BurstHR != applicationConfig.BurstHR5))
+              else if (singleApp.HasFlag(Application.VelocityCore) && (applicationConfig.BurstHR != applicationConfig.BurstHR5))
               {
                 name += applicationConfig.BurstHR ? " HR1-4" : " 1-4";
                 display += applicationConfig.BurstHR5 ? " HR5" : " 5";

@@ -124,6 +124,24 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
         ContinuousMode = 1UL << 42,
 
         [Description("AWAC-like pre/post sample")]
-        AwacLikePrePostSample = 1UL << 43
+        AwacLikePrePostSample = 1UL << 43,
+
+        // The names the SeaConfig windows (002, 005) use for other instrument families' plans (bits 44-59).
+        Burst = 1UL << 44,
+        RegularProfileVBeam = 1UL << 45,
+        RegularEchoSounder = 1UL << 46,
+        AverageDynamics = 1UL << 47,
+        BottomTrack = 1UL << 48,
+        BurstCurrents = 1UL << 49,
+        CurrentsVectrino = 1UL << 50,
+        VelocityCore = 1UL << 51,
+        AverageHR = 1UL << 52,
+        AverageHR5 = 1UL << 53,
+        BurstHR5 = 1UL << 54,
+        Dynamics = 1UL << 55,
+        TimeSeriesEchosounder = 1UL << 56,
+        Ambiguity195 = 1UL << 57,
+        WaveHeightEchosounder = 1UL << 58,
+        TimeSeriesEchosounderBT = 1UL << 59
     }
 }

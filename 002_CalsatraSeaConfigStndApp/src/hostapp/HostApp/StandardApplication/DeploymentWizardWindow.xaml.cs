@@ -522,7 +522,7 @@ namespace Calsatra.SeaConfig.StndApp
 
                     foreach (Application application in ApplicationConfigHelper.GetApplicationList(config.Application, true, isLadcp))
                     {
-                        if (application == Application.BurstVerticalBeam || application == Application.AvgBottomTrack)
+                        if (application == Application.RegularProfileVBeam || application == Application.AvgBottomTrack)
                         {
                             if (numHr > 0)
                             {
@@ -732,7 +732,7 @@ namespace Calsatra.SeaConfig.StndApp
                         {
                             profileMode = ProfileMode.RegularDual;
                         }
-                        else if (profileapplication == Application.BurstEchoSounder)
+                        else if (profileapplication == Application.RegularEchoSounder)
                         {
                             profileMode = ProfileMode.RegularEchoSounder;
                         }

@@ -287,10 +287,10 @@ namespace Calsatra.SeaConfig.ViewControls
 
                 foreach (var appConfig in this.appDeployConfig.ApplicationConfig)
                 {
-                    if (appConfig.Application.HasFlag(Application.BurstTide)
-                        || appConfig.Application.HasFlag(Application.BurstWaves)
-                        || appConfig.Application.HasFlag(Application.BurstWaveHeight)
-                        || appConfig.Application.HasFlag(Application.BurstWaves5Beams))
+                    if (appConfig.Application.HasFlag(Application.TimeSeriesEchosounder)
+                        || appConfig.Application.HasFlag(Application.Ambiguity195)
+                        || appConfig.Application.HasFlag(Application.WaveHeightEchosounder)
+                        || appConfig.Application.HasFlag(Application.TimeSeriesEchosounderBT))
                     {
                         windowType = MessageBoxImage.Hand;
                     }
