@@ -619,7 +619,7 @@ namespace Calsatra.SeaConfig.ViewControls
         nominalRange = EstimatedRange(nominalRange, appBasedDeployConfig.ApplicationConfig[0].InstrumentDepth);
       }
       group = "SummaryControl.MeasurementRange";
-      if (singleApp.HasFlag(Application.CurrentsVectrino) && appBasedDeployConfig.ApplicationConfig[planIndex].Application.HasFlag(Application.ExtBurstHR))
+      if (singleApp.HasFlag(Application.BurstVerticalBeam) && appBasedDeployConfig.ApplicationConfig[planIndex].Application.HasFlag(Application.ExtBurstHR))
       {
         SetRow(group, LocalizationHelper.GetValue("SummaryControl.DesiredRange"), "⇒");
         SetRow(group, LocalizationHelper.GetValue("SummaryControl.ConfigureRange"), "⇒");
@@ -1208,7 +1208,7 @@ namespace Calsatra.SeaConfig.ViewControls
         return false;
       }
 
-      if (applicationConfig.Application.HasFlag(Application.BottomTrack) || applicationConfig.Application.HasFlag(Application.BurstCurrents))
+      if (applicationConfig.Application.HasFlag(Application.Burst4Beams) || applicationConfig.Application.HasFlag(Application.Burst5Beams))
       {
         if (applicationConfig.BurstHR)
         {
@@ -1225,7 +1225,7 @@ namespace Calsatra.SeaConfig.ViewControls
         return false;
       }
 
-      if (applicationConfig.Application.HasFlag(Application.BurstCurrents) && applicationConfig.BurstHR && applicationConfig.BurstHR5)
+      if (applicationConfig.Application.HasFlag(Application.Burst5Beams) && applicationConfig.BurstHR && applicationConfig.BurstHR5)
       {
         return true;
       }
@@ -1239,7 +1239,7 @@ namespace Calsatra.SeaConfig.ViewControls
         return false;
       }
 
-      if (applicationConfig.Application.HasFlag(Application.CurrentsVectrino) || applicationConfig.Application.HasFlag(Application.BurstCurrents) || applicationConfig.Application.HasFlag(Application.VelocityCore))
+      if (applicationConfig.Application.HasFlag(Application.BurstVerticalBeam) || applicationConfig.Application.HasFlag(Application.Burst5Beams) || applicationConfig.Application.HasFlag(Application.BurstWaves5Beams))
       {
         if (applicationConfig.BurstHR5)
         {
@@ -1260,15 +1260,15 @@ namespace Calsatra.SeaConfig.ViewControls
       var list = ApplicationConfigHelper.GetApplicationList(applicationConfig.Application);
       for (int i = 0; i < list.Count(); i++)
       {
-        if (list[i] == Application.BottomTrack && applicationConfig.BurstHR)
+        if (list[i] == Application.Burst4Beams && applicationConfig.BurstHR)
         {
           b = true;
         }
-        if (list[i] == Application.BurstCurrents && applicationConfig.BurstHR && applicationConfig.BurstHR5)
+        if (list[i] == Application.Burst5Beams && applicationConfig.BurstHR && applicationConfig.BurstHR5)
         {
           b = true;
         }
-        if (list[i] == Application.CurrentsVectrino && applicationConfig.BurstHR5)
+        if (list[i] == Application.BurstVerticalBeam && applicationConfig.BurstHR5)
         {
           b = true;
         }
@@ -1337,24 +1337,24 @@ namespace Calsatra.SeaConfig.ViewControls
               name = LocalizationHelper.GetValue(descriptorKey);
               display = name;
 
-              if (singleApp.HasFlag(Application.BottomTrack))
+              if (singleApp.HasFlag(Application.Burst4Beams))
               {
                 name += applicationConfig.BurstHR ? " HR1-4" : " 1-4";
               }
-              else if (singleApp.HasFlag(Application.BurstCurrents) && (applicationConfig.BurstHR != applicationConfig.BurstHR5))
+              else if (singleApp.HasFlag(Application.Burst5Beams) && (applicationConfig.BurstHR != applicationConfig.BurstHR5))
               {
                 name += applicationConfig.BurstHR ? " HR1-4" : " 1-4";
                 display += applicationConfig.BurstHR5 ? " HR5" : " 5";
               }
-              else if (singleApp.HasFlag(Application.BurstCurrents))
+              else if (singleApp.HasFlag(Application.Burst5Beams))
               {
                 name += applicationConfig.BurstHR && applicationConfig.BurstHR5 ? " HR1-5" : " 1-5";
               }
-              else if (singleApp.HasFlag(Application.CurrentsVectrino))
+              else if (singleApp.HasFlag(Application.BurstVerticalBeam))
               {
                 name += applicationConfig.BurstHR5 ? " HR5" : " 5";
               }
-              else if (singleApp.HasFlag(Application.VelocityCore) && (applicationConfig.BurstHR != applicationConfig.BurstHR5))
+              else if (singleApp.HasFlag(Application.BurstWaves5Beams) && (applicationConfig.BurstHR != applicationConfig.BurstHR5))
               {
                 name += applicationConfig.BurstHR ? " HR1-4" : " 1-4";
                 display += applicationConfig.BurstHR5 ? " HR5" : " 5";
