@@ -172,17 +172,17 @@ namespace Calsatra.SeaConfig.Core.VirtualModel
 
         public bool IsDvl()
         {
-            return true;
+            return config.HardwareInfo.Hardware.FWVersion >= 4000 && config.HardwareInfo.Hardware.FWVersion <= 4999;
         }
 
         public bool IsNLRDvl()
         {
-            return true;
+            return config.HardwareInfo.Hardware.FWVersion >= 1000 && config.HardwareInfo.Hardware.FWVersion <= 1999;
         }
 
         public bool IsAnyDvl()
         {
-            return true;
+            return IsDvl() || IsNLRDvl();
         }
 
         public bool IsSignature()
@@ -248,9 +248,12 @@ namespace Calsatra.SeaConfig.Core.VirtualModel
 
         public int BaudRate { get; }
 
-        public AD ADState { get; }
+        public AD ADState { get; } = new AD();
 
-        public BBPStateEx BbpStateEx { get; }
+        public BBPStateEx BbpStateEx
+        {
+            get { return new BBPStateEx() { Mode = deployed ? BBPMode.DeploymentMode : BBPMode.CommandMode, CurrentTime = GetTime(), Wakeup = BBPWakeupReason.PowerOn }; }
+        }
 
         public SECConfiguration SECConfiguration { 
             get { return config.SECConfiguration; } 
@@ -486,7 +489,7 @@ namespace Calsatra.SeaConfig.Core.VirtualModel
 
         public IInstrumentToken GetToken()
         {
-            throw new NotImplementedException();
+            return new VirualInstrumentToken(this);
         }
 
         public InstrumentStatus Status { get { return InstrumentStatus.UpgradingFirmware; } }

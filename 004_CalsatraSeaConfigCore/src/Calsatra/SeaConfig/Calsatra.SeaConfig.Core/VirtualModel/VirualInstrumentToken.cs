@@ -16,6 +16,11 @@ namespace Calsatra.SeaConfig.Core.VirtualModel
             vInstrument = new VirtualInstrument(IPAddress.Parse(VirtualIP), config);
         }
 
+        public VirualInstrumentToken(VirtualInstrument vInstrument)
+        {
+            this.vInstrument = vInstrument;
+        }
+
         public string Name { get => "Signature series"; set { } }
 
         public IInstrument Connect()
@@ -50,8 +55,8 @@ namespace Calsatra.SeaConfig.Core.VirtualModel
         }
 
         public Version FirmwareVersion { 
-            get => throw new NotImplementedException(); 
-            set => throw new NotImplementedException(); 
+            get => new Version(vInstrument.BBPInfo.Hardware.FWVersion, vInstrument.BBPInfo.Hardware.FWVersionMinor); 
+            set { } 
         }
     }
 }
