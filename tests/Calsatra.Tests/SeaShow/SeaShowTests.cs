@@ -1,16 +1,24 @@
 namespace Calsatra.Tests.SeaShow
 {
     using System;
+    using System.Collections;
     using System.Collections.Generic;
     using System.IO;
     using System.Linq;
+    using System.Reflection;
+    using System.Reflection.Metadata;
+    using System.Reflection.Metadata.Ecma335;
+    using System.Reflection.PortableExecutable;
+    using System.Resources;
     using System.Security.Cryptography;
     using System.Text;
     using Calsatra.Convert.Pd;
     using Calsatra.DataModels.Pd;
     using Calsatra.SeaShow.GUI;
     using Calsatra.SeaShow.GUI.Export;
+    using Calsatra.SeaShow.GUI.ViewModels;
     using Calsatra.Spectrum;
+    using Calsatra.WPFTools;
     using Xunit;
     using PdConfig = Calsatra.Core.Data.Pd.Models.PdConfig;
 
@@ -152,6 +160,73 @@ namespace Calsatra.Tests.SeaShow
                 "03 15 2021 12 20 00 00000000 00000000  12.5 1500.5 123.5  -4.5   2.5   0.000  12.00     0     0"
             }, lines);
             Assert.Equal(lines[1] + "\r\n", File.ReadAllText(Path.Combine(folder, "Export", "single.sen")));
+        }
+
+        [Fact]
+        public void AppsStartupUriNamesAPageOfTheProgramsCompiledResources()
+        {
+            Assembly program = typeof(PathManager).Assembly;
+            var names = new List<string>();
+            using (var reader = new ResourceReader(program.GetManifestResourceStream(program.GetName().Name + ".g.resources")))
+            {
+                foreach (DictionaryEntry entry in reader)
+                    names.Add((string)entry.Key);
+            }
+
+            // WPF resolves a relative StartupUri against App's own BAML (App.xaml's location), or against the
+            // application root when App has none; the page is its BAML, named in lower case
+            const string App = "src/GUI/MainApp/App.xaml";
+            var root = new Uri("http://application/");
+            Uri appBase = names.Contains(Path.ChangeExtension(App, ".baml").ToLowerInvariant()) ? new Uri(root, App) : root;
+            string target = new Uri(appBase, StartupUri(program)).AbsolutePath.TrimStart('/');
+            Assert.Contains(Path.ChangeExtension(target, ".baml").ToLowerInvariant(), names);
+        }
+
+        // the string App.InitializeComponent sets StartupUri from (its first ldstr), read from the program's IL
+        private static string StartupUri(Assembly program)
+        {
+            using (var pe = new PEReader(File.OpenRead(program.Location)))
+            {
+                MetadataReader md = pe.GetMetadataReader();
+                TypeDefinition app = md.TypeDefinitions.Select(md.GetTypeDefinition).Single(t => md.GetString(t.Name) == "App");
+                MethodDefinition init = app.GetMethods().Select(md.GetMethodDefinition).Single(m => md.GetString(m.Name) == "InitializeComponent");
+                byte[] il = pe.GetMethodBody(init.RelativeVirtualAddress).GetILBytes();
+                int ldstr = Array.IndexOf(il, (byte)0x72);
+                return md.GetUserString(MetadataTokens.UserStringHandle(BitConverter.ToInt32(il, ldstr + 1) & 0xFFFFFF));
+            }
+        }
+
+        [Fact]
+        public void WithoutLicenceTheDemoStartShowsTheDemoDataShippedBesideTheProgram()
+        {
+            LicenseChecker.IsDemo();
+            foreach (var pair in LicenseChecker.Licenses.ToList())
+                LicenseChecker.RemoveLicense(pair.License);
+            Assert.True(LicenseChecker.IsDemo());
+
+            // as MainWindow starts in demo mode
+            PathManager.Paths = new PathManager(PathManager.DemoFolderPath);
+            var loader = new DataLoader(PathManager.DemoFolderPath) { Demo = true };
+            loader.Load();
+
+            Assert.Equal(PathManager.Paths.DemoFilePath, loader.CurrentFile);
+            Assert.Equal("DEMO", loader.SerialNumber);
+
+            // the pages' time span ends at the demo data: the last day holds all of it
+            DateTime from, to;
+            TimeSpanSelector.GetPeriod(TimeSpanType.LastDay, loader.Now, out from, out to);
+            var profiles = loader.GetSeries<ProfileData>(from, to).ToList();
+            Assert.Equal(6, profiles.Count);
+            Assert.Equal(6, loader.GetSeries<SensorData>(from, to).Count());
+            Assert.Equal(1.25, Assert.Single(loader.GetSeries<WaveData>(from, to)).Hm0);
+            Assert.Single(loader.GetSeries<WaveFourierCoefData>(from, to));
+            Assert.Single(loader.GetSeries<WaveSpectrumData>(from, to));
+
+            // the Currents page's surface has a column for the newest profile only before the span's end
+            Assert.True(profiles.Last().Timestamp < to);
+
+            // and the Documentation page's link opens the page shipped beside the program
+            Assert.Contains("Content-Type: text/html", File.ReadAllText(PathManager.DocFilePath));
         }
 
         private static string NewDataFolder(string serial)

@@ -46,6 +46,7 @@ namespace Calsatra.SeaShow.GUI
         private readonly HashSet<string> refusedSerials = new HashSet<string>();
         private WaveProcessWrapper waveProcessor;
         private string currentFile;
+        private DateTime newest = DateTime.MinValue;
         private bool notFoundReported;
         private Timer timer;
 
@@ -68,6 +69,25 @@ namespace Calsatra.SeaShow.GUI
         /// Serial number (board id) of that instrument.
         /// </summary>
         public string SerialNumber { get; private set; }
+
+        /// <summary>
+        /// True when the folder holds the demo data, which an instrument no longer writes to.
+        /// </summary>
+        public bool Demo { get; set; }
+
+        /// <summary>
+        /// End (UTC) of the time spans the pages show: now, or for the demo data the time its next record would have
+        /// come (its newest record plus the measurement interval), so that the demo data shows.
+        /// </summary>
+        public DateTime Now
+        {
+            get
+            {
+                if (!Demo || newest == DateTime.MinValue)
+                    return DateTime.UtcNow;
+                return newest.AddSeconds(InstrumentConfiguration.GetMeasurementInterval());
+            }
+        }
 
         /// <summary>
         /// Raw data file being written (the newest one).
@@ -400,6 +420,8 @@ namespace Calsatra.SeaShow.GUI
             {
                 ts.Add(time, data);
             }
+            if (time > newest)
+                newest = time;
 
             if (!raise)
                 return;

@@ -45,7 +45,7 @@ namespace Calsatra.SeaShow.GUI
             var appender = ConfigureLogging();
             log.InfoFormat("SeaShow started on \"{0}\"{1}", baseFolder, demo ? " (demo: no license, demo data only)" : "");
 
-            loader = new DataLoader(baseFolder);
+            loader = new DataLoader(baseFolder) { Demo = demo };
             loader.DataFileChanged += (s, e) => Dispatcher.BeginInvoke(new Action(() =>
             {
                 statusText.Text = "Data file: " + e.NewFile;
@@ -158,8 +158,10 @@ namespace Calsatra.SeaShow.GUI
                 saver.PreProcess();
             try
             {
+                // the page's presenter, at the origin of mainContent: rendering mainContent itself would keep its offset in the window
+                var page = (Visual)VisualTreeHelper.GetChild(mainContent, 0);
                 var bitmap = new RenderTargetBitmap((int)mainContent.ActualWidth, (int)mainContent.ActualHeight, 96, 96, PixelFormats.Pbgra32);
-                bitmap.Render(mainContent);
+                bitmap.Render(page);
                 var encoder = new PngBitmapEncoder();
                 encoder.Frames.Add(BitmapFrame.Create(bitmap));
 
@@ -202,7 +204,7 @@ namespace Calsatra.SeaShow.GUI
 
         private void AddLicense_Click(object sender, RoutedEventArgs e)
         {
-            AddLicenses(new[] { new LicenseKeyPair(licenseName.Text.Trim(), licenseKey.Text.Trim().ToUpperInvariant()) });
+            AddLicenses(new[] { new LicenseKeyPair(licenseName.Text.Trim(), licenseKey.Text.Trim()) });
         }
 
         private void PasteLicenses_Click(object sender, RoutedEventArgs e)
@@ -226,7 +228,7 @@ namespace Calsatra.SeaShow.GUI
             int added = 0;
             foreach (var pair in pairs)
             {
-                if (LicenseChecker.AddLicense(pair.Name, pair.License))
+                if (LicenseChecker.AddLicense(pair.Name, pair.License.ToUpperInvariant()))
                     added++;
                 else
                     refused.Add(pair.Name);

@@ -36,16 +36,7 @@ namespace Calsatra.SeaShow.GUI.ViewModels
         {
             this.loader = loader;
             Coupled = new DatapointsCoupledChartsHelper();
-            loader.RegisterOnNewData<ProfileData>((s, e) => SensorsViewModel.Dispatch(() =>
-            {
-                if (surface == null)
-                {
-                    Reload();
-                    return;
-                }
-                surface.AddNewProfileData((ProfileData)e.Data);
-                Compose();
-            }));
+            loader.RegisterOnNewData<ProfileData>((s, e) => SensorsViewModel.Dispatch(Reload));
         }
 
         public DatapointsCoupledChartsHelper Coupled { get; private set; }
@@ -101,7 +92,7 @@ namespace Calsatra.SeaShow.GUI.ViewModels
                 }
 
                 DateTime from, to;
-                TimeSpanSelector.GetPeriod(timeSpan, DateTime.UtcNow, out from, out to);
+                TimeSpanSelector.GetPeriod(timeSpan, loader.Now, out from, out to);
                 surface.LoadProfileData(from, to, true);
             }
             catch (Exception ex)

@@ -62,7 +62,7 @@ namespace Calsatra.SeaShow.GUI.ViewModels
         public void Reload()
         {
             DateTime from, to;
-            TimeSpanSelector.GetPeriod(timeSpan, DateTime.UtcNow, out from, out to);
+            TimeSpanSelector.GetPeriod(timeSpan, loader.Now, out from, out to);
             var data = loader.GetSeries<SensorData>(from, to).ToList();
 
             Charts = new List<SensorChart>
