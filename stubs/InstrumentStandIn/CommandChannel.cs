@@ -1,4 +1,5 @@
-// Stand-in for the instrument (a device): the command channel (TCP 9000), as the driver's BBPDriver/BBPCommandDriver talk to it.
+// Stand-in for the instrument (a device): the command channel (TCP 9000), as the driver's BBPDriver/BBPCommandDriver talk to it,
+// and the terminal (TCP 9001), as SeaConfig's TerminalWindow talks to it.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -20,6 +21,14 @@ namespace Calsatra.InstrumentStandIn
         private BBPMode mode = BBPMode.CommandMode;
         private bool confirm;
         private string lastError = "No error";
+        private TimeSpan clockOffset;
+        private bool plain;
+
+        // the instrument's clock: the host's, moved by SETCLOCK
+        private DateTime Clock
+        {
+            get { return DateTime.Now + clockOffset; }
+        }
 
         private void SetIdentity()
         {
@@ -43,13 +52,16 @@ namespace Calsatra.InstrumentStandIn
             table.Set("READABSPRESSURE", "VAL", 10.1325);
         }
 
-        // A reply line as the instrument frames it: $PNOR,<content>*HH CRLF
-        private static string Frame(string content)
+        // A reply line as the instrument frames it: $PNOR,<content>*HH CRLF; a plain command (typed in the terminal) gets plain lines
+        private string Frame(string content)
         {
-            return (BBPDefines.NmeaId + content).ToNmeaWoEol(true) + BBPDefines.Eol;
+            return (plain ? content : (BBPDefines.NmeaId + content).ToNmeaWoEol(true)) + BBPDefines.Eol;
         }
 
-        private static readonly string Ok = Frame(BBPDefines.OkStr);
+        private string Ok
+        {
+            get { return Frame(BBPDefines.OkStr); }
+        }
 
         private void ServeCommands(TcpClient client)
         {
@@ -83,6 +95,7 @@ namespace Calsatra.InstrumentStandIn
 
         private byte[] Execute(string line)
         {
+            plain = false;
             if (line.Contains("K1W%!Q"))
             {
                 // break: confirm first when measuring or deployed (the driver then sends MC)
@@ -93,11 +106,12 @@ namespace Calsatra.InstrumentStandIn
                 return Encoding.ASCII.GetBytes(Ok);
             if (line.Trim().Length == 0)
                 return null;
-            if (!line.IsValidChecksumOnNmea())
+            plain = !line.StartsWith("$");
+            if (!plain && !line.IsValidChecksumOnNmea())
                 return Error("Checksum error");
             try
             {
-                return Command(line.GetInnerNmeaContent(BBPDefines.NmeaId));
+                return Command(plain ? line.Trim() : line.GetInnerNmeaContent(BBPDefines.NmeaId));
             }
             catch (Exception ex)
             {
@@ -132,7 +146,7 @@ namespace Calsatra.InstrumentStandIn
                     var time = DateTime.ParseExact(Value(args, "TIME").Trim('"'), "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
                     Log("Deployment started " + Value(args, "TIME"));
                     mode = BBPMode.DeploymentMode;
-                    reply.Append(Frame("DEPLOY," + (int)Math.Max(0, (time - DateTime.Now).TotalSeconds)));
+                    reply.Append(Frame("DEPLOY," + (int)Math.Max(0, (time - Clock).TotalSeconds)));
                     break;
                 case "INQ":
                     reply.Append(Frame("INQ," + (confirm ? 5 : mode == BBPMode.CommandMode ? 2 : 1)));
@@ -144,6 +158,27 @@ namespace Calsatra.InstrumentStandIn
                 case "SETDEFAULT":
                     table.Reset("LOADNVOL", "ID");
                     break;
+                case "SETCLOCK":
+                    var clock = new[] { "YEAR", "MONTH", "DAY", "HOUR", "MINUTE", "SECOND" }.Select(x => int.Parse(Value(args, x))).ToArray();
+                    clockOffset = new DateTime(clock[0], clock[1], clock[2], clock[3], clock[4], clock[5]) - DateTime.Now;
+                    break;
+                case "ERASE":
+                case "FORMAT":
+                    foreach (var entry in new DirectoryInfo(Recorder).GetFileSystemInfos())
+                    {
+                        if (entry is DirectoryInfo folder)
+                            folder.Delete(true);
+                        else
+                            entry.Delete();
+                    }
+                    break;
+                case "SAVELOG":
+                    // the log into the recorder under the file name given (the driver then fetches it over FTP); one log serves every NAME
+                    File.WriteAllBytes(Path.Combine(Recorder, Path.GetFileName(Value(args, "FN").Trim('"'))), LogBytes());
+                    break;
+                case "ADDLICENSE":
+                    // the stand-in cannot check a key: every key is refused
+                    return Error("License key not valid");
                 case "ADDLOG":
                     Log(Value(args, "MSG").Trim('"'));
                     break;
@@ -180,12 +215,12 @@ namespace Calsatra.InstrumentStandIn
                     if (name == "GETSTATE")
                     {
                         table.Set(name, "MODE", !confirm ? mode : mode == BBPMode.DeploymentMode ? BBPMode.ConfirmationDeploymentMode : BBPMode.ConfirmationMeasurementMode);
-                        table.Set(name, "CURRTIME", DateTime.Now);
+                        table.Set(name, "CURRTIME", Clock);
                         table.Set(name, "WAKEUP", BBPWakeupReason.Break);
                     }
                     if (name == "GETCLOCK")
                     {
-                        var now = DateTime.Now;
+                        var now = Clock;
                         foreach (var part in new[] { ("YEAR", now.Year), ("MONTH", now.Month), ("DAY", now.Day), ("HOUR", now.Hour), ("MINUTE", now.Minute), ("SECOND", now.Second) })
                             table.Set(name, part.Item1, part.Item2);
                     }

@@ -21,8 +21,9 @@ namespace Calsatra.InstrumentStandIn
             Console.CancelKeyPress += (s, e) => { e.Cancel = true; stop.Set(); };
             AppDomain.CurrentDomain.ProcessExit += (s, e) => standIn.Stop();
             standIn.Start();
-            Console.WriteLine("Instrument stand-in (Signature500) on {0}: commands {1}, data {2}, SEC {3}, FTP {4} over {5}. Ctrl+C stops it.",
-                IPAddress.Loopback, StandInInstrument.CommandPort, StandInInstrument.DataPort, StandInInstrument.SecPort, StandInInstrument.FtpPort, standIn.Recorder);
+            Console.WriteLine("Instrument stand-in (Signature500) on {0}: commands {1}, terminal {2}, data {3}, SEC {4}, FTP {5} over {6}, HTTP {7}. Ctrl+C stops it.",
+                IPAddress.Loopback, StandInInstrument.CommandPort, StandInInstrument.TerminalPort, StandInInstrument.DataPort, StandInInstrument.SecPort,
+                StandInInstrument.FtpPort, standIn.Recorder, StandInInstrument.HttpPort);
             stop.Wait();
             standIn.Stop();
             return 0;

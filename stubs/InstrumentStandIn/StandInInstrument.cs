@@ -2,7 +2,9 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Formats.Tar;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -13,22 +15,26 @@ using Calsatra.Core.Data.AD2CP.Serializer;
 using Calsatra.Core.Data.Models;
 using Calsatra.Driver.AD2CP.Common;
 using Calsatra.Driver.AD2CP.DataModel;
+using Calsatra.Driver.AD2CP.Instrument;
 using Calsatra.Driver.AD2CP.SEC;
 
 namespace Calsatra.InstrumentStandIn
 {
     /// <summary>
     /// A plain stand-in for a Signature500 instrument, so that the driver (Calsatra.Driver's Instrument) and SeaConfig run
-    /// against it: TCP 9000 command channel (login, $PNOR framed commands), TCP 9002 binary AD2CP average records while a
-    /// test measurement runs, TCP 9003 SEC messages (the driver's Commands and SECDataModelExtension), and FTP on 21 over
-    /// the recorder folder (Debian's python3-pyftpdlib as a child process). Start and Stop it in-process or run the program.
+    /// against it: TCP 9000 command channel (login, $PNOR framed commands), TCP 9001 the terminal (the same session, plain
+    /// commands answered plain), TCP 9002 binary AD2CP average records while a test measurement runs, TCP 9003 SEC messages
+    /// (the driver's Commands and SECDataModelExtension), FTP on 21 over the recorder folder (Debian's python3-pyftpdlib as a
+    /// child process) and HTTP on 80 for the support file. Start and Stop it in-process or run the program.
     /// </summary>
     public partial class StandInInstrument : IDisposable
     {
         public const int CommandPort = 9000;
+        public const int TerminalPort = 9001;
         public const int DataPort = 9002;
         public const int SecPort = 9003;
         public const int FtpPort = 21;
+        public const int HttpPort = 80;
         public const string Username = "calsatra";
 
         private readonly IPAddress address;
@@ -76,8 +82,10 @@ namespace Calsatra.InstrumentStandIn
             }
             running = true;
             Listen(CommandPort, ServeCommands);
+            Listen(TerminalPort, ServeCommands);
             Listen(DataPort, client => { lock (sync) dataStreams.Add(client.GetStream()); });
             Listen(SecPort, ServeSec);
+            Listen(HttpPort, ServeHttp);
             new Thread(StreamData) { IsBackground = true, Name = "StandIn data" }.Start();
             StartFtp();
         }
@@ -131,9 +139,14 @@ namespace Calsatra.InstrumentStandIn
             }) { IsBackground = true, Name = "StandIn " + port }.Start();
         }
 
+        private byte[] LogBytes()
+        {
+            lock (log) return Encoding.ASCII.GetBytes(string.Join("\n", log) + "\n");
+        }
+
         private void Log(string message)
         {
-            lock (log) log.Add(DateTime.Now.ToString("ddd MMM dd HH:mm:ss yyyy", System.Globalization.CultureInfo.InvariantCulture) + " : " + message);
+            lock (log) log.Add(Clock.ToString("ddd MMM dd HH:mm:ss yyyy", System.Globalization.CultureInfo.InvariantCulture) + " : " + message);
         }
 
         #region Data (TCP 9002)
@@ -228,8 +241,7 @@ namespace Calsatra.InstrumentStandIn
                     return SecFrame(Response.Success, new PTPStatus().Serialize());
                 case Commands.CommandGetFile:
                     // u8 start position (1 from the beginning) + path; the log in parts, an Error reply at its end
-                    byte[] text;
-                    lock (log) text = Encoding.ASCII.GetBytes(string.Join("\n", log) + "\n");
+                    var text = LogBytes();
                     if (data.Length > 0 && data[0] == 1)
                         fileOffset = 0;
                     if (fileOffset >= text.Length)
@@ -243,7 +255,7 @@ namespace Calsatra.InstrumentStandIn
                         return SecFrame(Response.Success, new BundeFwUpgradeStatus { BbpStatus = new FwUpgradeStatus { Progress = 100, Message = "CALSATRA AS" } }.Serialize());
                     return SecFrame(Response.Success, new byte[0]);
                 case Commands.CommandLoadDisk:
-                    // u8 meta: 1 start with the file name, 0 data, 0 without data ends; the file goes to the recorder
+                    // u8 meta: 1 start with the file name, 0 data, 0 alone ends; the file goes to the recorder
                     if (data.Length > 0 && data[0] == 1)
                     {
                         upload?.Dispose();
@@ -270,6 +282,40 @@ namespace Calsatra.InstrumentStandIn
             var header = new CommandHeader((ushort)id, (ushort)data.Length) { DataChecksum = data.CalculateCalsatraChecksum().GetValueOrDefault() };
             header.HeaderChecksum = CalsatraChecksum.CalculateCalsatraChecksum(header.Serialize(), 0, CommandHeader.SizeOfPacket - 2).GetValueOrDefault();
             return header.Serialize().Concat(data).ToArray();
+        }
+
+        #endregion
+
+        #region HTTP (TCP 80)
+
+        // GET /cgi-bin/cgi_getSupport: the support file, a .tar.gz holding the log under each name the driver saves it
+        private void ServeHttp(TcpClient client)
+        {
+            using (var stream = client.GetStream())
+            {
+                var reader = new StreamReader(stream, Encoding.ASCII);
+                var request = reader.ReadLine() ?? "";
+                while (!string.IsNullOrEmpty(reader.ReadLine()))
+                {
+                }
+                var found = request.StartsWith("GET /cgi-bin/cgi_getSupport ");
+                var body = found ? SupportFile() : new byte[0];
+                var head = (found ? "HTTP/1.1 200 OK\r\nContent-Type: application/gzip" : "HTTP/1.1 404 Not Found")
+                    + "\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n";
+                stream.Write(Encoding.ASCII.GetBytes(head).Concat(body).ToArray());
+            }
+        }
+
+        private byte[] SupportFile()
+        {
+            var output = new MemoryStream();
+            using (var gzip = new GZipStream(output, CompressionLevel.Optimal))
+            using (var tar = new TarWriter(gzip))
+            {
+                foreach (var name in new[] { LogType.Instrument, LogType.Deployment, LogType.System }.Select(x => x.GetStringValue() + ".log"))
+                    tar.WriteEntry(new PaxTarEntry(TarEntryType.RegularFile, name) { DataStream = new MemoryStream(LogBytes()) });
+            }
+            return output.ToArray();
         }
 
         #endregion

@@ -2,16 +2,21 @@ namespace Calsatra.Tests.Instruments
 {
     using System;
     using System.Collections.Concurrent;
+    using System.Formats.Tar;
     using System.IO;
+    using System.IO.Compression;
     using System.Linq;
     using System.Net;
     using System.Security.Authentication;
+    using System.Text;
     using System.Threading;
     using Calsatra.Core.Data.Models;
+    using Calsatra.Driver.AD2CP.BBP;
     using Calsatra.Driver.AD2CP.Common;
     using Calsatra.Driver.AD2CP.Instrument;
     using Calsatra.Driver.AD2CP.Parser.Command;
     using Calsatra.Driver.Driver.Instrument;
+    using Calsatra.Driver.Link;
     using Calsatra.InstrumentStandIn;
     using Calsatra.SeaConfig.Core;
     using Calsatra.SeaConfig.Core.DeployWizardModel;
@@ -153,6 +158,108 @@ namespace Calsatra.Tests.Instruments
                 // the SEC log comes in parts until the SEC answers Error at its end
                 instrument.DownloadLog(LogType.Sec, Path.Combine(local, "sec.log"));
                 Assert.Contains("Power on", File.ReadAllText(Path.Combine(local, "sec.log")));
+            }
+        }
+
+        [Fact]
+        public void AnUploadedFileArrivesWholeAndEraseAndFormatEmptyTheRecorder()
+        {
+            StartStandIn();
+            // two full SEC blocks of 4096 bytes and a short one
+            var content = Enumerable.Range(0, 10000).Select(i => (byte)(i * 7 + i / 256)).ToArray();
+            File.WriteAllBytes(Path.Combine(local, "apps.zip"), content);
+            using (var instrument = Connect())
+            {
+                Assert.True(instrument.UploadFileAsync(Path.Combine(local, "apps.zip"), CancellationToken.None, new Progress<UpgradeProgress>()).Result);
+                Assert.Equal(content, File.ReadAllBytes(Path.Combine(recorder, "apps.zip")));
+
+                Assert.Single(instrument.GetFiles());
+                instrument.EraseRecorder();
+                Assert.Empty(instrument.GetFiles());
+                File.WriteAllBytes(Path.Combine(recorder, "S101234A003.ad2cp"), content);
+                instrument.FormatRecorder(true);
+                Assert.Empty(instrument.GetFiles());
+            }
+        }
+
+        [Fact]
+        public void TheClockIsSetLogsAndTheSupportFileAreFetchedAndALicenceKeyIsRefused()
+        {
+            StartStandIn();
+            using (var instrument = Connect())
+            {
+                var time = new DateTime(2031, 5, 6, 7, 8, 9);
+                instrument.SetTime(time);
+                Assert.InRange(instrument.GetTime(), time, time.AddSeconds(5));
+
+                // LogWindow: a comment into the deployment log, then the log saved on the recorder and fetched over FTP
+                instrument.WriteLog(LogType.Deployment, "North mooring");
+                instrument.DownloadLog(LogType.Deployment, Path.Combine(local, "deployment.log"));
+                Assert.Contains("2031 : North mooring", File.ReadAllText(Path.Combine(local, "deployment.log")));
+
+                // the driver joins folder and name with a backslash (Windows)
+                var support = local + "\\" + instrument.GetSupportFile(local);
+                string first;
+                using (var tar = new TarReader(new GZipStream(File.OpenRead(support), CompressionMode.Decompress)))
+                {
+                    var entry = tar.GetNextEntry();
+                    first = entry.Name + " " + new StreamReader(entry.DataStream).ReadToEnd();
+                }
+                File.Delete(support);
+                Assert.StartsWith("INST4321.log ", first);
+                Assert.Contains("North mooring", first);
+
+                // LicenseWindow marks the key on an Error answer; the list stays as it was
+                var refused = Assert.Throws<BBPException>(() => instrument.AddLicense("1234-5678-9ABC-DEF0"));
+                Assert.Equal(CommandResult.Error, refused.Response);
+                Assert.Equal(2, instrument.Licenses.Count);
+            }
+        }
+
+        [Fact]
+        public void TheTerminalLogsInOnItsPortAndAnswersCommands()
+        {
+            StartStandIn("secret");
+            var shown = new StringBuilder();
+            string Shown()
+            {
+                lock (shown) return shown.ToString();
+            }
+            string Wait(string expected)
+            {
+                for (var i = 0; i < 100 && !Shown().Contains(expected); i++)
+                    Thread.Sleep(100);
+                return Shown();
+            }
+            // as TerminalWindow.Init: the user name on "Username", the password on "Password", then what arrives is shown
+            var server = new LinkServer(new TcpLink(new IPEndPoint(IPAddress.Loopback, StandInInstrument.TerminalPort), SessionManagementType.NoNesting));
+            var login = true;
+            using (var fiber = new PoolFiber())
+            using (server.InDataChannel.Subscribe(fiber, e =>
+            {
+                var text = Encoding.ASCII.GetString(e.Data);
+                byte[] answer = null;
+                if (login && text.Contains("Username"))
+                    answer = Encoding.ASCII.GetBytes("calsatra\r\n");
+                else if (login && text.StartsWith("Password"))
+                {
+                    answer = Encoding.ASCII.GetBytes("secret\r\n");
+                    login = false;
+                }
+                if (answer != null)
+                    server.QueForWriting(answer, 0, answer.Length);
+                else
+                    lock (shown) shown.Append(text);
+            }))
+            {
+                fiber.Start();
+                server.Start();
+                Assert.Contains("Command Interface", Wait("Command Interface"));
+
+                var command = Encoding.ASCII.GetBytes("INQ\r\n");
+                server.QueForWriting(command, 0, command.Length);
+                Assert.EndsWith("INQ,2\r\nOK\r\n", Wait("OK\r\n"));
+                server.Stop();
             }
         }
 

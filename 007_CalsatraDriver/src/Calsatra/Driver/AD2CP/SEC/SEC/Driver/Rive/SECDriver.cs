@@ -437,8 +437,7 @@ namespace Calsatra.Driver.AD2CP.SEC
                         bw.Write((byte)command);
                         bw.Write(data, offset, nBytes);
                     }
-
-                    if (command == UploadCommands.UploadMetaEnd)
+                    else if (command == UploadCommands.UploadMetaEnd)
                     {
                         bw.Write((byte)command);
                         bw.Write(data, offset, nBytes);
