@@ -27,15 +27,14 @@ namespace Calsatra.Windows.Common
             this.updateFileUrl = updateFileUrl;
         }
 
-        /// <summary>Software: a text saying whether a newer version than <paramref name="version"/> exists, null if the file could not be read.</summary>
+        /// <summary>
+        /// Software: a text saying whether a newer version than <paramref name="version"/> exists. Throws when the file
+        /// cannot be read: the caller logs it and, when the user asked, shows the error.
+        /// </summary>
         public string CheckForUpdates(string version, string product, string productName)
         {
             url = null;
-            var entries = Load();
-            if (entries == null)
-            {
-                return null;
-            }
+            var entries = Load(true);
 
             var entry = entries.FirstOrDefault(x => Matches(x, product, ""));
             if (entry == null)
@@ -50,7 +49,7 @@ namespace Calsatra.Windows.Common
             return productName + " is up to date (version " + version + ").";
         }
 
-        /// <summary>Firmware: a text saying whether a newer firmware than fwMajor.fwMinor exists for the instrument, null if the file could not be read.</summary>
+        /// <summary>Firmware: a text saying whether a newer firmware than fwMajor.fwMinor exists for the instrument, null if the file could not be read (Connect runs it without a try).</summary>
         public string CheckForUpdates(string instrument, string boardFw, string fwMajor, string fwMinor)
         {
             url = null;
@@ -99,7 +98,7 @@ namespace Calsatra.Windows.Common
             return Version.TryParse(text, out version) ? version : new Version(0, 0);
         }
 
-        private List<Entry> Load()
+        private List<Entry> Load(bool throwOnError = false)
         {
             string text;
             try
@@ -112,6 +111,10 @@ namespace Calsatra.Windows.Common
             catch (Exception ex)
             {
                 log.Warn("Failed to read the update file " + updateFileUrl, ex);
+                if (throwOnError)
+                {
+                    throw;
+                }
                 return null;
             }
 

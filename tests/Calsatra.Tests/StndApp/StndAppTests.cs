@@ -4,10 +4,14 @@ namespace Calsatra.Tests.StndApp
     using System.Collections.Generic;
     using System.IO;
     using System.Linq;
+    using System.Reflection;
     using Calsatra.Core.Common.Shapes;
+    using Calsatra.SeaConfig.Core;
+    using Calsatra.SeaConfig.Core.DeployWizardModel;
     using Calsatra.SeaConfig.StndApp;
     using Calsatra.SeaConfig.StndApp.Properties;
     using Calsatra.Windows.Calibrator;
+    using global::Common.Logging;
     using Newtonsoft.Json;
     using Xunit;
 
@@ -74,34 +78,74 @@ namespace Calsatra.Tests.StndApp
         }
 
         [Fact]
-        public void SerializedSettingsSavesTheUserSettingsAndLoadsThemBack()
+        public void StartWritesTheLogFileSetsTheHistoriesAndRestoresSavedSettingsInAFreshProcess()
         {
-            string file = Path.Combine(Path.GetTempPath(), "stndapp-settings-" + Guid.NewGuid().ToString("N") + ".bin");
+            string folder = Path.Combine(Path.GetTempPath(), "stndapp-start-" + Guid.NewGuid().ToString("N"));
+            var adapter = LogManager.Adapter;
             try
             {
-                Settings.Default.SerialPort = "COM7";
-                Settings.Default.RecordData = false;
-                Settings.Default.LastOpenedDeploymentFolder = "/data/deployments";
-                SerializedSettings.GetFromWpfSettings(file);
+                // first start, as App.SetCoreContext and OnStartup: the context, its folders, the log file, no saved settings
+                var context = CoreContext.GetDefault(AppContext.BaseDirectory, Path.Combine(folder, "app"), Path.Combine(folder, "user"));
+                Directory.CreateDirectory(context.AppLogFolderPath);
+                Directory.CreateDirectory(context.SettingsPath);
+                LogManager.Adapter = new LogFileLoggerFactoryAdapter(context);
+                string logFile = Path.Combine(context.AppLogFolderPath, LogFileLoggerFactoryAdapter.FileName);
+                Assert.False(File.Exists(logFile));
+                LogManager.GetLogger(typeof(StndAppTests)).Info("Connected to 127.0.0.1");
+                Assert.Contains("[INFO]  Calsatra.Tests.StndApp.StndAppTests - Connected to 127.0.0.1", File.ReadAllText(logFile));
 
-                var saved = JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(file));
-                Assert.Equal("\"COM7\"", saved["SerialPort"]);
+                Settings.Default.Reset();
+                AppStartup.LoadSettings(context);
+                Assert.Empty(context.ConnectionHistory);
+                Assert.Empty(context.CommandHistory);
+
+                // the user connects, sends a command, switches recording off and closes the program (MainWindow_OnClosing)
+                context.ConnectionHistory.Add("127.0.0.1");
+                context.CommandHistory.Add("GETCLOCKSTR");
+                Settings.Default.RecordData = false;
+                Settings.Default.Save();
+                SerializedSettings.GetFromWpfSettings(context.WpfSettingsFilePath);
+                var saved = JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(context.WpfSettingsFilePath));
                 Assert.False(saved.ContainsKey(nameof(Settings.IsStandAloneInstallation)));
 
-                Settings.Default.SerialPort = "COM1";
-                Settings.Default.RecordData = true;
-                Settings.Default.LastOpenedDeploymentFolder = "";
-                SerializedSettings.SendToWpfSettings(file + ".missing");
-                Assert.Equal("COM1", Settings.Default.SerialPort);
-
-                SerializedSettings.SendToWpfSettings(file);
-                Assert.Equal("COM7", Settings.Default.SerialPort);
+                // a fresh process of a new version: its user settings are the defaults and none is loaded yet
+                Settings.Default.Reset();
+                var restarted = CoreContext.GetDefault(AppContext.BaseDirectory, Path.Combine(folder, "app"), Path.Combine(folder, "user"));
+                AppStartup.LoadSettings(restarted);
+                Assert.False(restarted.RecordData);
                 Assert.False(Settings.Default.RecordData);
-                Assert.Equal("/data/deployments", Settings.Default.LastOpenedDeploymentFolder);
+                Assert.Equal(new[] { "127.0.0.1" }, restarted.ConnectionHistory.Cast<string>());
+                Assert.Equal(new[] { "GETCLOCKSTR" }, restarted.CommandHistory.Cast<string>());
             }
             finally
             {
-                File.Delete(file);
+                LogManager.Adapter = adapter;
+                Settings.Default.Reset();
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
+        public void WizardEchoSounderLabelResolvesInTheProgramsResources()
+        {
+            // LocalizationHelper looks keys up in the running program's resources: the tests, which carry SeaConfig's
+            var entry = Assembly.GetEntryAssembly();
+            Assembly.SetEntryAssembly(typeof(StndAppTests).Assembly);
+            try
+            {
+                var plan = new AppBasedDeployConfig
+                {
+                    InstrumentId = new InstrumentId { InstrumentType = InstrumentType.Signature500 },
+                    ApplicationConfig = new[] { new ApplicationConfig() }
+                };
+                using (var page = new ApplicationViewModel(null, plan, null, true, null))
+                {
+                    Assert.Equal("Burst with echo sounder", page.EchosounderAppName);
+                }
+            }
+            finally
+            {
+                Assembly.SetEntryAssembly(entry);
             }
         }
     }

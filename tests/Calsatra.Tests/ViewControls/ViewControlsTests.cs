@@ -2,6 +2,7 @@ namespace Calsatra.Tests.ViewControls
 {
     using System;
     using System.Net;
+    using System.Net.Http;
     using System.Net.Sockets;
     using System.Text;
     using System.Threading.Tasks;
@@ -12,7 +13,7 @@ namespace Calsatra.Tests.ViewControls
     public class ViewControlsTests
     {
         [Fact]
-        public void UpdateCheckerReportsNewerSoftwareAndFirmwareAndNothingWhenUnreachable()
+        public void UpdateCheckerReportsNewerSoftwareAndFirmware_UnreachableFailsOnlyTheSoftwareCheck()
         {
             int port = FreePort();
             string file = "# product;family;version;url\n"
@@ -40,7 +41,9 @@ namespace Calsatra.Tests.ViewControls
             }
 
             var unreachable = new UpdateChecker("http://127.0.0.1:" + FreePort() + "/update-file");
-            Assert.Null(unreachable.CheckForUpdates("4.7.45.1", "Deployment", "Signature Deployment"));
+            // Help > check for updates shows the error its caller catches; the firmware check during Connect has no try
+            Assert.Throws<HttpRequestException>(() => unreachable.CheckForUpdates("4.7.45.1", "Deployment", "Signature Deployment"));
+            Assert.Null(unreachable.CheckForUpdates("Signature500", "0.0.0", "2.0", "0"));
             Assert.Null(unreachable.GetUrl("MIDAS"));
         }
 

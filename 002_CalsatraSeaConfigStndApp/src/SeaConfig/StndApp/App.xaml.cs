@@ -9,12 +9,13 @@ using Calsatra.SeaConfig.StndApp.Properties;
 namespace Calsatra.SeaConfig.StndApp
 {
     /// <summary>
-    /// Signature Deployment: creates the core context (folders, shipped limits and virtual-instrument files),
+    /// Signature Deployment: creates the core context (folders, the log file, shipped limits and virtual-instrument files),
     /// loads the saved user settings and shows the main window.
     /// </summary>
     public partial class App : Application
     {
-        private static readonly ILog log = LogManager.GetLogger(typeof(App));
+        // got when used: a logger got before SetCoreContext sets up the log file would write nowhere
+        private static ILog log => LogManager.GetLogger(typeof(App));
 
         /// <summary>Folder of the application's own settings and logs (limits, virtual instruments).</summary>
         private static readonly string AppDataFolder = Path.Combine(
@@ -42,12 +43,9 @@ namespace Calsatra.SeaConfig.StndApp
             // Factory mode is switched on by a "/factory" (or "-factory") argument
             CoreContext.FactoryMode = e.Args.Any(a => a.TrimStart('/', '-').Equals("factory", StringComparison.OrdinalIgnoreCase));
 
-            SerializedSettings.SendToWpfSettings(CoreContext.WpfSettingsFilePath);
+            AppStartup.LoadSettings(CoreContext);
             SerialPort = Settings.Default.SerialPort;
             BaudRate = Settings.Default.BaudRate;
-            CoreContext.RecordData = Settings.Default.RecordData;
-            CoreContext.RecordOnlineData = Settings.Default.RecordOnlineData;
-            CoreContext.EchoSounderCalibrationData = Settings.Default.EchoSounderCalibrationData;
 
             MainWindow = new MainWindow();
             MainWindow.Show();
@@ -63,6 +61,7 @@ namespace Calsatra.SeaConfig.StndApp
             if (CoreContext == null)
             {
                 CoreContext = context;
+                LogManager.Adapter = new LogFileLoggerFactoryAdapter(CoreContext);
             }
             else
             {

@@ -57,7 +57,7 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
                 }
                 else
                 {
-                    return LocalizationHelper.GetValue("ApplicationViewMOdel.BurstWithEchoSounder");
+                    return LocalizationHelper.GetValue("ApplicationViewModel.BurstWithEchoSounder");
                 }
             }
         }

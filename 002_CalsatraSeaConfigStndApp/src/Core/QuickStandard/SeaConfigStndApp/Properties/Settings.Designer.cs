@@ -145,5 +145,27 @@ namespace Calsatra.SeaConfig.StndApp.Properties {
                 this["LastOpenedDeploymentFolder"] = value;
             }
         }
+        
+        /// <summary>IP addresses connected to, oldest first (the discovery window's history).</summary>
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        public global::System.Collections.Specialized.StringCollection ConnectionHistory {
+            get {
+                return ((global::System.Collections.Specialized.StringCollection)(this["ConnectionHistory"]));
+            }
+            set {
+                this["ConnectionHistory"] = value;
+            }
+        }
+        
+        /// <summary>Commands sent in the terminal, oldest first.</summary>
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        public global::System.Collections.Specialized.StringCollection CommandHistory {
+            get {
+                return ((global::System.Collections.Specialized.StringCollection)(this["CommandHistory"]));
+            }
+            set {
+                this["CommandHistory"] = value;
+            }
+        }
     }
 }
