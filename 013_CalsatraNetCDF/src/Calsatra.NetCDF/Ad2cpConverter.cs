@@ -48,7 +48,7 @@ namespace Calsatra.NetCDF
             for (int i = 0; i < cellAxisValues.Length; i++)
             {
                 cellAxisValues[i] = i;
-                distanceAxisValues[i] = DataHelper.Position(configV.BlankingDistance, configV.CellSize, i);
+                distanceAxisValues[i] = DataHelper.Position(configV.BlankingDistance, configV.CellSize, i + 1);
             }
 
             cdf.AddCoordinateVariable("beam", beamAxisValues);

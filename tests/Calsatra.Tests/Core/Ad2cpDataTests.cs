@@ -68,13 +68,17 @@ namespace Calsatra.Tests.Core
                 bt.FomBeam[b] = 100 + b;
             }
             var text = new StringDataRecord { ID = 0x10, Content = "GETCLOCK" };
+            // echo-sounder records (0.01 dB a count), one from each serializer; 40.25 dB is beyond a short's range at 0.001
+            var echo = new ProfileData { NBeams = 1, NCells = 3, Timestamp = Time, CellSize = 0.5f, BlankingDistance = 0.1f, Echo = new[] { 10.5f, 40.25f, 0.75f } };
+            var echoAvg = new AvgData { SensorData = Sensor(), ProfileData = echo };
+            var echoBurst = new BurstData { SensorData = Sensor(), ProfileData = echo };
 
-            var path = WriteFile(avg.SerializeV3(), burst.SerializeV3(), bt.SerializeV1(), text.Serialize());
+            var path = WriteFile(avg.SerializeV3(), burst.SerializeV3(), bt.SerializeV1(), text.Serialize(), echoAvg.SerializeV3(), echoBurst.SerializeV3());
             try
             {
                 var records = Builder.DataEnumerableFromFile(path).ToList();
 
-                Assert.Equal(4, records.Count);
+                Assert.Equal(6, records.Count);
                 var a = Assert.IsType<AvgData>(records[0]);
                 AssertProfile(avg.ProfileData, avg.SensorData, a.ProfileData, a.SensorData);
                 var u = Assert.IsType<BurstData>(records[1]);
@@ -95,6 +99,9 @@ namespace Calsatra.Tests.Core
                 var s = Assert.IsType<StringDataRecord>(records[3]);
                 Assert.Equal(0x10, s.ID);
                 Assert.Equal("GETCLOCK", s.Content);
+
+                for (var k = 4; k < 6; k++)
+                    Assert.Equal(echo.Echo, Assert.IsType<BurstData>(records[k]).ProfileData.Echo);
             }
             finally
             {

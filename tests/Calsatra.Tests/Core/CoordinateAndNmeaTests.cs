@@ -28,16 +28,16 @@ namespace Calsatra.Tests.Core
         }
 
         [Fact]
-        public void NmeaSentenceWithABadChecksumIsRejected()
+        public void NmeaSentenceWithABadChecksumIsRejectedAndTheTimeKeepsItsFraction()
         {
             var reader = new NMEASentenceReader();
             reader.Parser.Register(new GpggaDataParser());
             reader.AppendData("$GPGGA,123519,4807.038,N,01131.000,E,1,08,0.9,545.4,M,46.9,M,,*48\r\n");
-            reader.AppendData("$GPGGA,123519,4807.038,N,01131.000,E,1,08,0.9,545.4,M,46.9,M,,*47\r\n");
+            reader.AppendData("$GPGGA,123519.50,4807.038,N,01131.000,E,1,08,0.9,545.4,M,46.9,M,,*6C\r\n");
 
             var gga = Assert.IsType<GpggaData>(reader.NextNmeaData());
 
-            Assert.Equal(new TimeSpan(12, 35, 19), gga.UtcTime);
+            Assert.Equal(new TimeSpan(0, 12, 35, 19, 500), gga.UtcTime);
             Assert.Equal(8, gga.NumberOfSatelitesInUse);
             Assert.Equal(545.4, gga.AltitudeInMeter, 3);
             Assert.Null(reader.NextNmeaData());

@@ -46,11 +46,11 @@ namespace Calsatra.Tests.NetCDF
             return new AvgData { ProfileData = p, SensorData = s };
         }
 
-        private static string Converted(string dir)
+        private static string Converted(string dir, Func<int, AvgData> record = null)
         {
             var raw = Path.Combine(dir, "data.ad2cp");
             var blocks = new[] { new StringDataRecord { ID = 0x10, Content = Config }.Serialize() }
-                .Concat(Enumerable.Range(0, 3).Select(r => Record(r).SerializeV3()));
+                .Concat(Enumerable.Range(0, 3).Select(r => (record ?? Record)(r).SerializeV3()));
             File.WriteAllBytes(raw, blocks.SelectMany(b => b.RawBytes).ToArray());
 
             var nc = Path.Combine(dir, "data.nc");
@@ -108,6 +108,44 @@ namespace Calsatra.Tests.NetCDF
                     export.Start();
                     Assert.True(done.Wait(10000));
                     AssertMatFile(mat, (double[,,])ds["velocity_beams"].GetData());
+                }
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
+        // Job: water at 0.3 m/s along X (the beam velocities that the XFAVG matrix, given by rows, turns into it), heading 90,
+        // comes out on the SDU levels as 0.3 m/s toward 90 degrees; the distance axis holds the centres of cells 1 to 4.
+        [Fact]
+        public void SduVelocityPointsWithTheCurrentAndDistancesStartAtTheFirstCell()
+        {
+            var dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
+            try
+            {
+                var beams = new[] { 0.4f / 3, -0.2f / 3, -0.2f / 3 };
+                var nc = Converted(dir, r =>
+                {
+                    var d = Record(r);
+                    d.SensorData.Heading = 90f;
+                    d.SensorData.Pitch = 0f;
+                    d.SensorData.Roll = 0f;
+                    d.SensorData.Acceleration = new Calsatra.Core.Common.DataVector<float>(0f, 0f, 1f); // tilt and compass valid
+                    for (var i = 0; i < Beams * Cells; i++)
+                        d.ProfileData.Velocity[i] = beams[i / Cells];
+                    return d;
+                });
+                using (var ds = DataSet.Open(nc, ResourceOpenMode.Open))
+                {
+                    Assert.Equal(new[] { 0.7, 1.2, 1.7, 2.2 }, ((double[])ds["distance"].GetData()).Select(d => Math.Round(d, 3)));
+
+                    Writer.AddRawQC(ds, new QCParameters());
+                    Writer.AddSDUAndQCVariables(ds, new[] { 1.0, 1.5 }, false, true);
+                    var sdu = (double[,,])ds["velocity_level_sdu"].GetData();
+                    Assert.Equal(0.3, sdu[0, 0, 0], 3);   // speed
+                    Assert.Equal(90, sdu[0, 1, 0], 3);    // toward east
+                    Assert.Equal(0, sdu[0, 2, 0], 3);     // up
                 }
             }
             finally

@@ -173,7 +173,7 @@ namespace Calsatra.Tests.Pd
         }
 
         [Fact]
-        public void PreScanSummaryCountsTheRecords()
+        public void PreScanSummaryCountsTheRecordsAndAveragesTheAmplitudePerCell()
         {
             var stream = new MemoryStream(PdFile(Config(), Record(0), Record(1), Record(2)));
 
@@ -189,6 +189,7 @@ namespace Calsatra.Tests.Pd
             Assert.Equal(12, pre.Summary.MaxPressure, 3);
             Assert.Equal(4, pre.Summary.Configuration.NCells);
             Assert.Equal(3, pre.AmpProfile.Profile.Count);
+            Assert.Equal(new[] { 96.0, 95, 94, 93 }, pre.AmpProfile.Profile[0]); // beam mean of cells 1 to 4
         }
     }
 }

@@ -198,7 +198,7 @@ namespace Calsatra.Core.QC
 
                         for (int i = 0; i < cellCount; i++)
                         {
-                            cols[i] = (profile.GetAmplitude(0, i) + profile.GetAmplitude(1, i) + profile.GetAmplitude(2, i)) / 3.0 ?? 0;
+                            cols[i] = (profile.GetAmplitude(0, i + 1) + profile.GetAmplitude(1, i + 1) + profile.GetAmplitude(2, i + 1)) / 3.0 ?? 0;
                         }
 
                         AmpProfile.Add(cols);
@@ -455,7 +455,7 @@ namespace Calsatra.Core.QC
 
                 for (int i = 0; i < cellCount; i++)
                 {
-                    cols[i] = (profile.GetAmplitude(0, i) + profile.GetAmplitude(1, i) + profile.GetAmplitude(2, i)) / 3.0 ?? 0;
+                    cols[i] = (profile.GetAmplitude(0, i + 1) + profile.GetAmplitude(1, i + 1) + profile.GetAmplitude(2, i + 1)) / 3.0 ?? 0;
                 }
 
                 AmpProfile.Add(cols);

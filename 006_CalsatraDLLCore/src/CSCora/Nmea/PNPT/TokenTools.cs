@@ -101,7 +101,7 @@ namespace Calsatra.Core.Nmea
                 var hour = int.Parse(timeToken.Substring(0, 2), System.Globalization.CultureInfo.InvariantCulture);
                 var min = int.Parse(timeToken.Substring(2, 2), System.Globalization.CultureInfo.InvariantCulture);
                 var sec = int.Parse(timeToken.Substring(4, 2), System.Globalization.CultureInfo.InvariantCulture);
-                var ms = int.Parse(timeToken.Substring(7, 2), System.Globalization.CultureInfo.InvariantCulture);
+                var ms = int.Parse(timeToken.Substring(7, 2), System.Globalization.CultureInfo.InvariantCulture) * 10; // hundredths
 
                 return new TimeSpan(0, hour, min, sec, ms);
             }

@@ -16,7 +16,7 @@ namespace Calsatra.Core.Data.Tools
 
         public void SetBeam2Xyz(double[][] b2x)
         {
-            Beam2Xyz = Matrix<double>.Build.DenseOfColumnArrays(b2x);
+            Beam2Xyz = Matrix<double>.Build.DenseOfRowArrays(b2x);
         }
 
         public void SetBeam2XyzFrom(double[,] b2xTrans)

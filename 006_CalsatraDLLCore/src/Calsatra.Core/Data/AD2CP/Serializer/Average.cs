@@ -166,7 +166,7 @@ namespace Calsatra.Core.Data.AD2CP.Serializer
                     br.Write(burstdata.ProfileData.Correlation);
                 if (burstdata.ProfileData.Echo != null)
                     foreach (var x in burstdata.ProfileData.Echo)
-                        br.Write(BitConverter.GetBytes(Convert.ToInt16(x * 1000)));
+                        br.Write(BitConverter.GetBytes(Convert.ToInt16(x * 100)));
                 if (burstdata.ProfileData.AltimeterDistanceLE != null)
                     br.Write(burstdata.CreateAltimeterStruc());
                 if (burstdata.ProfileData.AltimeterDistanceAST != null)

@@ -133,7 +133,7 @@ namespace Calsatra.Core.Data.AD2CP.Serializer
                     writer.Write(burstdata.ProfileData.Correlation);
                 if (burstdata.ProfileData.Echo != null)
                     foreach (var item in burstdata.ProfileData.Echo)
-                        writer.Write(BitConverter.GetBytes(Convert.ToInt16(item * 1000f)));
+                        writer.Write(BitConverter.GetBytes(Convert.ToInt16(item * 100f)));
                 if (burstdata.ProfileData.AltimeterDistanceLE.HasValue)
                     writer.Write(CreateAltimeterStruc(burstdata));
                 if (burstdata.ProfileData.AltimeterDistanceAST.HasValue)
