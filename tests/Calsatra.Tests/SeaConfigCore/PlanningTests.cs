@@ -1,6 +1,7 @@
 namespace Calsatra.Tests.SeaConfigCore
 {
     using System;
+    using System.Collections.Generic;
     using System.IO;
     using System.Linq;
     using Calsatra.Driver.AD2CP.DataModel;
@@ -8,6 +9,7 @@ namespace Calsatra.Tests.SeaConfigCore
     using Calsatra.Driver.AD2CP.Validator;
     using Calsatra.SeaConfig.Core;
     using Calsatra.SeaConfig.Core.DeployWizardModel;
+    using Calsatra.SeaConfig.Core.Model;
     using Calsatra.SeaConfig.Core.Service;
     using Calsatra.SeaConfig.Core.VirtualModel;
     using Calsatra.Windows.PerformanceEstimator;
@@ -43,11 +45,11 @@ namespace Calsatra.Tests.SeaConfigCore
             Directory.Delete(folder, true);
         }
 
-        // DeploymentWizardWindow: the defined configuration of a family, the model factory, the default plan, processed
-        private AppBasedDeployConfig NewPlan(int frequency)
+        // DeploymentWizardWindow: the defined configuration of a family (its shipped virtual instrument)
+        private AD2CPConfiguration Defined(VirtualInstrumentConfigKey key)
         {
-            var vConfig = VirtualModelHelper.GetVInstrumentConfig(context.VirtualConfigFolderPath)[new VirtualInstrumentConfigKey { Frequency = frequency }];
-            ad2cp = new AD2CPConfiguration
+            var vConfig = VirtualModelHelper.GetVInstrumentConfig(context.VirtualConfigFolderPath)[key];
+            return new AD2CPConfiguration
             {
                 BBPInfo = vConfig.HardwareInfo,
                 BoardInfo = vConfig.BoardInfo,
@@ -55,6 +57,12 @@ namespace Calsatra.Tests.SeaConfigCore
                 SECConfiguration = vConfig.SECConfiguration,
                 Licenses = vConfig.Licenses
             };
+        }
+
+        // DeploymentWizardWindow: the model factory of the defined configuration, the default plan, processed
+        private AppBasedDeployConfig NewPlan(int frequency)
+        {
+            ad2cp = Defined(new VirtualInstrumentConfigKey { Frequency = frequency });
             modelFactory = new ModelFactory(InstrumentId.BuildFrom(ad2cp), ruleManager);
             var plan = modelFactory.CreateDefaultApplicationDeployConfig(true);
             processor = new AppDeployConfigProcessor(ad2cp, plan, modelFactory);
@@ -157,6 +165,243 @@ namespace Calsatra.Tests.SeaConfigCore
                 Assert.Equal("CS", result.ParameterName);
                 Assert.Equal(ResultType.Error, result.Type);
                 Assert.Equal("ValueRange: AVG CS=5 is not in ([0.2;4])", result.Message);
+            }
+        }
+
+        [Fact]
+        public void SwitchingTheInstrument_GivesTheNewInstrumentsDefaults_ALicenceChangeKeepsThePlansSettings()
+        {
+            var plan = NewPlan(500);
+            var page = new InstrumentViewModel(ad2cp, plan, context, true, null);
+            page.SelectedRecorder = RecorderItem.Recorder64;
+            page.AhrsInstalled = true;
+            plan.DeploymentDays = 45;
+
+            // DeploymentWizardWindow's answer to "InstrumentChanged": the model factory of the defined configuration of the
+            // now selected family makes the plan, new when the instrument type changed ("string message, object source, object args")
+            AppBasedDeployConfig switched = null;
+            var window = new Colleague((message, source, args) =>
+            {
+                Assert.Same(page, source);
+                var factory = new ModelFactory(InstrumentId.BuildFrom(Defined(new VirtualInstrumentConfigKey { Frequency = plan.InstrumentId.InstrumentType == InstrumentType.Signature1000 ? 1000 : 500 })), ruleManager);
+                switched = factory.CreateDefaultApplicationDeployConfig(args.ToString() == "InstrumentType", plan);
+            });
+            WizardViewModel.mediatorInstance.Register(window, "InstrumentChanged");
+            try
+            {
+                page.InstrumentTypeEx = "Signature1000";
+                Assert.Equal(InstrumentType.Signature1000, switched.InstrumentId.InstrumentType);
+                Assert.Equal(30, switched.DeploymentDays);
+                Assert.Same(RecorderItem.Recorder16, switched.RecorderItem);
+                Assert.False(switched.AhrsInstalled);
+                Assert.Equal(1000, switched.DeploymentConfig.PlanConfig[0].Frequency);
+
+                page.HasAverageMode4BeamsLicensedFeature = true;
+                Assert.Equal(45, switched.DeploymentDays);
+                Assert.Same(RecorderItem.Recorder64, switched.RecorderItem);
+                Assert.True(switched.AhrsInstalled);
+            }
+            finally
+            {
+                WizardViewModel.mediatorInstance.Unregister(window);
+                page.Dispose();
+            }
+        }
+
+        [Fact]
+        public void EveryPlanTheWizardOffers_Processes_AndTheValidatorChecksItAgainstItsRules()
+        {
+            var processed = new List<string>();
+            var failures = new List<string>();
+            var reports = new List<string>();
+            foreach (var key in VirtualModelHelper.GetVInstrumentConfig(context.VirtualConfigFolderPath).Keys)
+            {
+                var name = key.Frequency + (key.BottomTrack ? "BT" : "");
+                ad2cp = Defined(key);
+                modelFactory = new ModelFactory(InstrumentId.BuildFrom(ad2cp), ruleManager);
+                var page = new ApplicationViewModel(ad2cp, modelFactory.CreateDefaultApplicationDeployConfig(true), context, true, new PersistentSettings());
+                var offered = OfferedPlans(page).ToList();
+                page.Dispose();
+                using (var validator = new DeploymentConfigValidator(context.LimitsFilePath, ad2cp, null, null))
+                {
+                    foreach (var choice in offered)
+                    {
+                        // the plan alone, then with each extension the application page offers for it
+                        var options = new List<string> { null };
+                        for (int o = 0; o < options.Count; o++)
+                        {
+                            var plan = modelFactory.CreateDefaultApplicationDeployConfig(true);
+                            processor = new AppDeployConfigProcessor(ad2cp, plan, modelFactory);
+                            var application = new ApplicationViewModel(ad2cp, plan, context, true, new PersistentSettings());
+                            var pages = new List<IViewModel>();
+                            var what = name + " " + choice + (options[o] == null ? "" : " +" + options[o]);
+                            try
+                            {
+                                application.ApplicationPlan = choice;
+                                if (options[o] != null)
+                                {
+                                    var kind = application.IsAlternating ? "Alternating" : application.IsConcurrent ? "Concurrent" : "Single";
+                                    typeof(ApplicationViewModel).GetProperty(kind + "PlanWith" + options[o]).SetValue(application, true);
+                                }
+                                else
+                                {
+                                    options.AddRange(new[] { ("HR", application.HasHROption), ("HR5", application.HasHR5Option), ("EchoSounder", application.HasEchoSounderOption),
+                                        ("WaveProcessing", application.HasWaveProcessingOption) }.Where(x => x.Item2).Select(x => x.Item1));
+                                }
+                                pages = ApplicationChanged(plan);
+                                pages.ForEach(Read);
+                                processed.Add(what);
+
+                                var config = plan.DeploymentConfig;
+                                reports.AddRange(validator.ValidateDeploymentConfig(config).Select(r => what + ": " + r.Message));
+                                // every plan of it is checked against rules: a salinity over the limit is reported
+                                for (int i = 0; i < config.PlanConfig.Length; i++)
+                                {
+                                    var salinity = config.PlanConfig[i].Salinity;
+                                    config.PlanConfig[i].Salinity = 99;
+                                    if (!validator.ValidateDeploymentConfig(config).Any(r => r.ParameterName == "SA" && r.Idx == i))
+                                    {
+                                        failures.Add(what + ": no rules for plan " + i);
+                                    }
+                                    config.PlanConfig[i].Salinity = salinity;
+                                }
+                            }
+                            catch (Exception e)
+                            {
+                                failures.Add(what + ": " + e.GetType().Name + " " + e.Message);
+                            }
+                            finally
+                            {
+                                pages.ForEach(x => x.Dispose());
+                                application.Dispose();
+                                processor.Dispose();
+                                processor = null;
+                            }
+                        }
+                    }
+                }
+            }
+
+            Assert.Empty(failures);
+            Assert.Equal(16, processed.Count);
+            Assert.Contains("100BT AvgBottomTrack,AvgBottomTrack", processed);
+            // the application page offers a five-beam burst to the four-beam Signature100 (HasBurstMode5BeamsLicensedFeature)
+            Assert.Equal(new[] { "100 Burst5Beams,None: ValueRange: BURST NB=5 is not in ([1;4])", "100BT Burst5Beams,None: ValueRange: BURST NB=5 is not in ([1;4])" },
+                reports.OrderBy(x => x));
+        }
+
+        // ApplicationControl.xaml: the plans ("first,alternating") its buttons select, each where the member enabling it holds
+        private static IEnumerable<string> OfferedPlans(ApplicationViewModel vm)
+        {
+            var single = new[]
+            {
+                ("Avg", vm.HasAverageMode4BeamsLicensedFeature), ("AvgFine", vm.HasAverageMode3BeamsDualFreqLicensedFeature),
+                ("AvgCoarse", vm.HasAverageMode3BeamsDualFreqLicensedFeature), ("AvgIce", vm.HasIceLicensedFeature), ("AvgIceThick", vm.HasIceLicensedFeature),
+                ("Burst4Beams", vm.HasBurstMode4BeamsLicensedFeature), ("Burst5Beams", vm.HasBurstMode5BeamsLicensedFeature),
+                ("BurstVerticalBeam", vm.HasBurstMode5BeamsLicensedFeature), ("BurstWaves", vm.HasWavesLicensedFeature),
+                ("BurstWaves5Beams", vm.HasWavesAndBurstMode5BeamsLicensedFeature), ("BurstAltimeter", vm.HasAltimeterLicense),
+                ("BurstEchoSounder", vm.HasEchoSounderLicensedFeature)
+            };
+            var average = single.Where(x => x.Item1 == "Avg" || x.Item1.StartsWith("AvgIce"));
+            var burst = single.Skip(5).Where(x => x.Item1 != "BurstAltimeter").Concat(new[] { ("BurstWaveHeight", vm.HasWaveModeLicense), ("BurstIceThickness", vm.HasIceLicensedFeature) });
+            var alternating = new[]
+            {
+                ("AvgFine,AvgCoarse", vm.HasAverageMode3BeamsDualFreqLicensedFeature), ("Avg|BurstVerticalBeam,Avg|BurstWaves", vm.HasWavesLicensedFeature),
+                ("Avg|BurstTide,Avg|BurstWaves", vm.HasWavesLicensedFeature), ("AvgBottomTrack,AvgBottomTrack", vm.HasBottomTrackLicense),
+                ("BurstWaves,BurstAltimeter", vm.HasAltimeterLicense)
+            };
+            return single.Where(x => x.Item2).Select(x => x.Item1 + ",None")
+                .Concat(from a in average from b in burst where vm.HasConcurrentPlans && vm.HasConcurrentLicenseFeature && a.Item2 && b.Item2 select a.Item1 + "|" + b.Item1 + ",None")
+                .Concat(alternating.Where(x => vm.HasAlternatingPlans && x.Item2).Select(x => x.Item1));
+        }
+
+        // DeploymentWizardWindow's answer to "ApplicationChanged": the plan made anew, its pages and consequences
+        // (InitializeViewModels), processed
+        private List<IViewModel> ApplicationChanged(AppBasedDeployConfig plan)
+        {
+            modelFactory.BuildEnvironment(plan);
+            plan.DeploymentConfigExtensions = modelFactory.CreateFrom(plan.ApplicationConfig);
+            var config = plan.DeploymentConfig = modelFactory.CreateDefaultFrom(plan.ApplicationConfig, plan.DeploymentConfigExtensions);
+            config.AlternateConfig = config.PlanConfig.Length == 2 ? new AlternateConfig { Enable = true } : null;
+            config.LadcpConfig = config.PlanConfig.Length == 2 && plan.ApplicationConfig[0].Application == Application.AvgBottomTrack ? new LadcpConfig { Enable = true } : null;
+            var alternating = config.AlternateConfig != null;
+            var pages = new List<IViewModel>();
+            for (int i = 0; i < plan.ApplicationConfig.Length; i++)
+            {
+                var app = plan.ApplicationConfig[i];
+                if (!app.Enabled)
+                {
+                    continue;
+                }
+
+                var resolver = modelFactory.Get(app.Application, i);
+                var extension = plan.DeploymentConfigExtensions[i];
+                if (config.ProfileConfig != null)
+                {
+                    var average = ApplicationConfigHelper.GetAvgApplication(app.Application);
+                    var mode = average == Application.AvgCoarse ? ProfileMode.RegularDual : average == Application.AvgBottomTrack ? ProfileMode.RegularLadcp : ProfileMode.RegularSingle;
+                    pages.Add(new ProfileViewModel(ad2cp, config.PlanConfig[i], config.ProfileConfig[i], config.TmAvgConfig[i], config.BTConfig?[i], config.TmBottomTrackConfig?[i], extension, app, resolver, mode, alternating, context));
+                    pages.Add(new ProfileConsqVM(ad2cp, plan, i));
+                }
+                var echoSounder = config.EchoSounderConfig?.Length > i ? config.EchoSounderConfig[i] : null;
+                if (echoSounder != null)
+                {
+                    pages.Add(new EchoSounderViewModel(ad2cp, config.PlanConfig[i], echoSounder, extension, app, resolver, alternating, context));
+                    pages.Add(new EchoSounderConsqVM(ad2cp, plan, i));
+                }
+                if (config.BurstConfig != null)
+                {
+                    pages.Add(new TurbulenceVM(ad2cp, config.PlanConfig[i], config.BurstConfig[i], echoSounder, config.WaveProcessingConfig?.Length > i ? config.WaveProcessingConfig[i] : null,
+                        config.TmWaveConfig?.Length > i ? config.TmWaveConfig[i] : null, extension, app, resolver, alternating, context));
+                    pages.Add(new TurbConsqVM(ad2cp, plan, i));
+                }
+                if (config.BurstHrConfig?.Length > i)
+                {
+                    pages.Add(new BurstHrViewModel(config.PlanConfig[i], config.BurstHrConfig[i], extension, app, resolver, alternating, context));
+                    pages.Add(new BurstHrConsqVM(ad2cp, plan, i));
+                }
+            }
+            WizardViewModel.mediatorInstance.NotifyColleagues("ProcessDeployConfig", null, null);
+            return pages;
+        }
+
+        // what a page's bindings read: each property, and of each range its Min, Max and Value
+        private static void Read(object page)
+        {
+            foreach (var property in page.GetType().GetProperties())
+            {
+                object value;
+                try
+                {
+                    value = property.GetIndexParameters().Length == 0 ? property.GetValue(page) : null;
+                }
+                catch (FileNotFoundException)
+                {
+                    continue;   // the option lists are WPF collection views, which do not load here
+                }
+                catch (System.Reflection.TargetInvocationException e)
+                {
+                    throw new InvalidOperationException(page.GetType().Name + "." + property.Name + ": " + e.InnerException.Message, e.InnerException);
+                }
+                if (value != null && value.GetType().Name == "MinMaxValue`1")
+                {
+                    Read(value);
+                }
+            }
+        }
+
+        private class Colleague : IViewModelColleague
+        {
+            private readonly Action<string, object, object> notified;
+
+            public Colleague(Action<string, object, object> notified)
+            {
+                this.notified = notified;
+            }
+
+            public void MessageNotification(string message, object source, object args)
+            {
+                notified(message, source, args);
             }
         }
     }

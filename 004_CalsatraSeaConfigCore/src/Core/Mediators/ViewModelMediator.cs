@@ -5,7 +5,8 @@ namespace Calsatra.SeaConfig.Core
 {
     /// <summary>
     /// Hands a message to every colleague registered for it. Colleagues may register, unregister or be disposed while a
-    /// message is handed on, so each notification walks a copy of the list.
+    /// message is handed on, so each notification walks a copy of the list. Callers pass (message, args, source), e.g.
+    /// ("InstrumentChanged", "InstrumentType", this); colleagues receive (message, source, args).
     /// </summary>
     public class ViewModelMediator
     {
@@ -67,7 +68,7 @@ namespace Calsatra.SeaConfig.Core
             }
         }
 
-        public void NotifyColleagues(string message, object source = null, object args = null)
+        public void NotifyColleagues(string message, object args = null, object source = null)
         {
             IViewModelColleague[] receivers;
             lock (sync)

@@ -29,6 +29,12 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
             this.conseqVMs.Add(conseqVm);
         }
 
+        [Browsable(false)]
+        public IEnumerable<ModeConseqVM> ModeConseqVMs
+        {
+            get { return conseqVMs; }
+        }
+
         public override void Dispose()
         {
             base.Dispose();

@@ -180,18 +180,20 @@ namespace Calsatra.SeaConfig.Core
 
             for (int i = 0; i < deploymentConfig.PlanConfig.Count(); i++)
             {
-                if (i == 1 && !deploymentConfig.SeasonConfig.Enable1)
+                if (i == 1 && deploymentConfig.SeasonConfig?.Enable1 == false)   // without a season, plan 1 is the wizard's alternating plan
                 {
                     continue;
                 }
 
+                // a plan without an average (burst only) is narrow band without multiplexing, as TurbConsqVM shows it
+                var profileConfig = deploymentConfig.ProfileConfig?.Length > i ? deploymentConfig.ProfileConfig[i] : null;
                 var instrumentType = InstrumentId.GetType(configuration.BBPInfo.Id.InstrumentName);
                 var key = new Key(instrumentType.ToString(),
                 configuration.BBPInfo.Sensors.Frequency,
                 new Version(configuration.BBPInfo.Hardware.FWVersion, configuration.BBPInfo.Hardware.FWVersionMinor),
                 deploymentConfig.PlanConfig[i].Frequency,
-                deploymentConfig.ProfileConfig[i].BandwidthSelection,
-                deploymentConfig.ProfileConfig[i].MultiplexorSelection);
+                profileConfig?.BandwidthSelection ?? Bandwidth.NARROW,
+                profileConfig?.MultiplexorSelection ?? false);
 
                 var validator = validationFactory.CreateValidator(key);
                 validator.Validate(deploymentConfig);
