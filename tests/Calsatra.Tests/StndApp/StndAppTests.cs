@@ -98,10 +98,14 @@ namespace Calsatra.Tests.StndApp
                 AppStartup.LoadSettings(context);
                 Assert.Empty(context.ConnectionHistory);
                 Assert.Empty(context.CommandHistory);
+                Assert.Equal(("COM1", "9600"), (context.SerialPort, context.BaudRate));
 
-                // the user connects, sends a command, switches recording off and closes the program (MainWindow_OnClosing)
+                // the user connects (over a serial port, as MenuItem_Connect_OnClick saves it), sends a command, switches
+                // recording off and closes the program (MainWindow_OnClosing)
                 context.ConnectionHistory.Add("127.0.0.1");
                 context.CommandHistory.Add("GETCLOCKSTR");
+                Settings.Default.SerialPort = "/dev/ttyUSB0";
+                Settings.Default.BaudRate = "115200";
                 Settings.Default.RecordData = false;
                 Settings.Default.Save();
                 SerializedSettings.GetFromWpfSettings(context.WpfSettingsFilePath);
@@ -116,6 +120,7 @@ namespace Calsatra.Tests.StndApp
                 Assert.False(Settings.Default.RecordData);
                 Assert.Equal(new[] { "127.0.0.1" }, restarted.ConnectionHistory.Cast<string>());
                 Assert.Equal(new[] { "GETCLOCKSTR" }, restarted.CommandHistory.Cast<string>());
+                Assert.Equal(("/dev/ttyUSB0", "115200"), (restarted.SerialPort, restarted.BaudRate));
             }
             finally
             {

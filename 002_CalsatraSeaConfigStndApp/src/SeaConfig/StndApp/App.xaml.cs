@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows;
 using Common.Logging;
 using Calsatra.SeaConfig.Core;
-using Calsatra.SeaConfig.StndApp.Properties;
 
 namespace Calsatra.SeaConfig.StndApp
 {
@@ -29,9 +28,9 @@ namespace Calsatra.SeaConfig.StndApp
 
         public static new App Current => (App)Application.Current;
 
-        /// <summary>Serial port and baud rate of the last serial connection.</summary>
-        public string SerialPort { get; set; }
-        public string BaudRate { get; set; }
+        /// <summary>Serial port and baud rate of the last serial connection: the context's, which the windows preselect.</summary>
+        public string SerialPort { get => CoreContext.SerialPort; set => CoreContext.SerialPort = value; }
+        public string BaudRate { get => CoreContext.BaudRate; set => CoreContext.BaudRate = value; }
 
         /// <summary>Raised when <see cref="Core.CoreContext.FactoryMode"/> changes.</summary>
         public static event EventHandler FactoryModeChanged;
@@ -44,8 +43,6 @@ namespace Calsatra.SeaConfig.StndApp
             CoreContext.FactoryMode = e.Args.Any(a => a.TrimStart('/', '-').Equals("factory", StringComparison.OrdinalIgnoreCase));
 
             AppStartup.LoadSettings(CoreContext);
-            SerialPort = Settings.Default.SerialPort;
-            BaudRate = Settings.Default.BaudRate;
 
             MainWindow = new MainWindow();
             MainWindow.Show();
