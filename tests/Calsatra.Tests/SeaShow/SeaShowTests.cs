@@ -15,6 +15,7 @@ namespace Calsatra.Tests.SeaShow
     using Calsatra.Convert.Pd;
     using Calsatra.DataModels.Pd;
     using Calsatra.SeaShow.GUI;
+    using Calsatra.SeaShow.GUI.Charts;
     using Calsatra.SeaShow.GUI.Export;
     using Calsatra.SeaShow.GUI.ViewModels;
     using Calsatra.Spectrum;
@@ -229,6 +230,48 @@ namespace Calsatra.Tests.SeaShow
             Assert.Contains("Content-Type: text/html", File.ReadAllText(PathManager.DocFilePath));
         }
 
+        [Fact]
+        public void TheLogPageShowsTheFirstLinesLoggedBeforeItListened()
+        {
+            // as MainWindow: the appender joins the program's log, the start is logged, then the Log page is made
+            var repository = log4net.LogManager.CreateRepository(Guid.NewGuid().ToString("N"));
+            var appender = new LogEventAppender();
+            appender.ActivateOptions();
+            log4net.Config.BasicConfigurator.Configure(repository, appender);
+            log4net.LogManager.GetLogger(repository.Name, "Calsatra.SeaShow.GUI.MainWindow").Info("SeaShow started on \"data\"");
+            log4net.LogManager.GetLogger(repository.Name, "Calsatra.SeaShow.GUI.DataLoader").Warn("No data file");
+
+            var page = new LogViewModel(appender);
+            Assert.Equal(new[] { "No data file", "SeaShow started on \"data\"" }, page.Events.Select(e => e.Message));
+            Assert.Equal("Calsatra.SeaShow.GUI.MainWindow", page.Events[1].LogSource);
+        }
+
+        [Fact]
+        public void TheCurrentsAtTheSelectedPointFollowANewProfile()
+        {
+            string folder = NewDataFolder("WPR 4545");
+            Write(folder, "data_0000.wpr", ConfigChunks("WPR 4545"), Record(T0, 10.5));
+            var loader = new DataLoader(folder);
+            loader.Load();
+
+            // as CurrentsViewModel.Reload and Compose, then the X-Z / Z-Y lists of the point selected at the second cell
+            var surface = new CurrentSurface(loader);
+            surface.LoadProfileData(T0.AddHours(-1), T0.AddHours(1), false);
+            surface.Compose(CurrentData.VelocityEast);
+            double secondCell = surface.YRange.Min + 1.5 * loader.InstrumentConfiguration.GetCellSize();
+            Assert.Equal(new[] { T0 }, surface.GetDataPointsOnXZ(secondCell).Select(p => (DateTime)p.Key));
+            Assert.Empty(surface.GetDataPointsOnZY(T0.AddMinutes(10)));
+
+            // the instrument writes the next profile; the page reloads the same surface
+            using (var fs = new FileStream(Path.Combine(folder, "data_0000.wpr"), FileMode.Append))
+                fs.Write(Record(T0.AddMinutes(10), 11.25, new[] { 0.7, -0.9, 0.3, 0.4, 0.5, -0.6 }));
+            loader.Update();
+            surface.LoadProfileData(T0.AddHours(-1), T0.AddHours(1), false);
+            surface.Compose(CurrentData.VelocityEast);
+            Assert.Equal(new[] { -0.2, -0.9 }, surface.GetDataPointsOnXZ(secondCell).Select(p => Math.Round(p.Value, 3)));
+            Assert.Equal(new[] { 0.7, -0.9 }, surface.GetDataPointsOnZY(T0.AddMinutes(10)).Select(p => Math.Round((double)p.Key, 3)));
+        }
+
         private static string NewDataFolder(string serial)
         {
             string name, key;
@@ -246,18 +289,21 @@ namespace Calsatra.Tests.SeaShow
             File.WriteAllBytes(Path.Combine(folder, file), chunks.SelectMany(c => c).ToArray());
         }
 
-        // hardware, head and user configuration of a 3-beam instrument with 2 cells in ENU
+        // hardware, head and user configuration of a 3-beam 600 kHz instrument with 2 cells of 1 m in ENU
         private static byte[] ConfigChunks(string serial)
         {
             var config = new PdConfig();
             Encoding.ASCII.GetBytes(serial).CopyTo(config.GetHardwareConfig(), 4); // serial number
             config.GetUserConfig()[18] = 3;                                         // beams
+            BitConverter.GetBytes((ushort)600).CopyTo(config.GetHeadConfig(), 6);   // 600 kHz
             config.SetNCells(2);
+            config.SetCellSize(1f);
+            config.SetMeasurementInterval(600);                                     // a profile every 10 minutes
             config.Update();
             return config.GetHardwareConfig().Concat(config.GetHeadConfig()).Concat(config.GetUserConfig()).ToArray();
         }
 
-        private static byte[] Record(DateTime time, double temperature)
+        private static byte[] Record(DateTime time, double temperature, double[] velocity = null)
         {
             var sensor = new SensorData
             {
@@ -266,7 +312,7 @@ namespace Calsatra.Tests.SeaShow
             };
             var profile = new ProfileData
             {
-                NBeams = 3, NCells = 2, Velocity = new[] { 0.1, -0.2, 0.3, 0.4, 0.5, -0.6 }, Amplitude = new byte[] { 1, 2, 3, 4, 5, 6 }
+                NBeams = 3, NCells = 2, Velocity = velocity ?? new[] { 0.1, -0.2, 0.3, 0.4, 0.5, -0.6 }, Amplitude = new byte[] { 1, 2, 3, 4, 5, 6 }
             };
             return PdSerializer.SerilizeAsAWAC(sensor, profile);
         }

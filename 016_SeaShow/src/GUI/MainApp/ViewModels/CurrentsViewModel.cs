@@ -134,6 +134,8 @@ namespace Calsatra.SeaShow.GUI.ViewModels
                 Status = ex.Message;
             }
             Readout = Read(surface.GetLastProfileData);
+            // the lists of the selected point follow the new data and option as the image does
+            Coupled.SelectedXYValue = Coupled.SelectedXYValue;
         }
 
         private ProfileDataModel Read(Func<ProfileDataModel> read)
