@@ -4,11 +4,13 @@ namespace Calsatra.Tests.SeaConfigCore
     using System.Collections.Generic;
     using System.IO;
     using System.Linq;
+    using System.Reflection;
     using Calsatra.Driver.AD2CP.DataModel;
     using Calsatra.Driver.AD2CP.Instrument;
     using Calsatra.Driver.AD2CP.Validator;
     using Calsatra.SeaConfig.Core;
     using Calsatra.SeaConfig.Core.DeployWizardModel;
+    using Calsatra.SeaConfig.Core.Misc;
     using Calsatra.SeaConfig.Core.Model;
     using Calsatra.SeaConfig.Core.Service;
     using Calsatra.SeaConfig.Core.VirtualModel;
@@ -209,8 +211,11 @@ namespace Calsatra.Tests.SeaConfigCore
         }
 
         [Fact]
-        public void EveryPlanTheWizardOffers_Processes_AndTheValidatorChecksItAgainstItsRules()
+        public void EveryPlanTheWizardOffers_Processes_AndTheValidatorChecksItAgainstItsRules_AndEachStepFindsItsPage()
         {
+            // the step names and page headers are the program's texts, which LocalizationHelper reads from the running program
+            var entry = Assembly.GetEntryAssembly();
+            Assembly.SetEntryAssembly(typeof(PlanningTests).Assembly);
             var processed = new List<string>();
             var failures = new List<string>();
             var reports = new List<string>();
@@ -250,6 +255,7 @@ namespace Calsatra.Tests.SeaConfigCore
                                 }
                                 pages = ApplicationChanged(plan);
                                 pages.ForEach(Read);
+                                CheckSteps(plan, pages);
                                 processed.Add(what);
 
                                 var config = plan.DeploymentConfig;
@@ -282,12 +288,47 @@ namespace Calsatra.Tests.SeaConfigCore
                 }
             }
 
+            Assembly.SetEntryAssembly(entry);
             Assert.Empty(failures);
-            Assert.Equal(16, processed.Count);
-            Assert.Contains("100BT AvgBottomTrack,AvgBottomTrack", processed);
-            // the application page offers a five-beam burst to the four-beam Signature100 (HasBurstMode5BeamsLicensedFeature)
-            Assert.Equal(new[] { "100 Burst5Beams,None: ValueRange: BURST NB=5 is not in ([1;4])", "100BT Burst5Beams,None: ValueRange: BURST NB=5 is not in ([1;4])" },
-                reports.OrderBy(x => x));
+            Assert.Equal(263, processed.Count);
+            // the virtual instruments' licences open the echo sounder, HR (Signature1000), waves with processing, ice, dual frequency,
+            // concurrent and alternating plans
+            Assert.Subset(processed.ToHashSet(), new HashSet<string> { "100BT AvgBottomTrack,AvgBottomTrack", "100 AvgIce|BurstEchoSounder,None", "55 AvgFine,AvgCoarse",
+                "250 BurstWaves,None +WaveProcessing", "500 BurstEchoSounder,None", "500 Avg|BurstTide,Avg|BurstWaves +WaveProcessing", "1000 Burst5Beams,None +HR5",
+                "1000 BurstWaves,BurstAltimeter +EchoSounder" });
+            Assert.DoesNotContain(processed, x => x.EndsWith("+HR") && !x.StartsWith("1000 "));
+            // the application page offers a five-beam burst to the four-beam Signature100 (HasBurstMode5BeamsLicensedFeature); on the
+            // Signature250 a four- or five-beam burst with the echo sounder leaves no time for a velocity ping
+            Assert.Equal(new[] { "100 Avg|Burst5Beams,None", "100 AvgIce|Burst5Beams,None", "100 AvgIceThick|Burst5Beams,None", "100 Burst5Beams,None", "100BT Burst5Beams,None" }
+                .Select(x => x + ": ValueRange: BURST NB=5 is not in ([1;4])")
+                .Concat(new[] { "250 Avg|Burst5Beams,None", "250 AvgIce|Burst5Beams,None", "250 AvgIceThick|Burst5Beams,None", "250 Burst4Beams,None" }
+                .Select(x => x + " +EchoSounder: ValueRange: BURST NPING=0 is not in ([1;65535])")).OrderBy(x => x), reports.OrderBy(x => x));
+        }
+
+        // DeploymentWizardWindow.InitializeStepMenu: each step of the plan opens the page whose Header is the step's name
+        private static void CheckSteps(AppBasedDeployConfig plan, List<IViewModel> pages)
+        {
+            var contents = pages.OfType<ContentViewModel>().Where(x => !(x is ModeConseqVM)).ToList();
+            bool isLadcp = plan.InstrumentId.InstrumentType == InstrumentType.Signature100 && contents.Count == 3;
+            int numHr = 0;
+            foreach (var config in plan.ApplicationConfig.Where(x => x.Enabled))
+            {
+                foreach (var application in ApplicationConfigHelper.GetApplicationList(config.Application, true, isLadcp))
+                {
+                    if ((application == Application.RegularProfileVBeam || application == Application.AvgBottomTrack) && numHr++ > 0)
+                    {
+                        continue;
+                    }
+                    string modeName = UIHelper.GetModeHeaderName(application, plan.InstrumentId.InstrumentType);
+                    var page = contents.FirstOrDefault(item => item.Header == modeName);
+                    var expected = ApplicationConfigHelper.IsAvgApp(application) ? typeof(ProfileViewModel) : application.IsBurstApp() ? typeof(TurbulenceVM)
+                        : application == Application.ExtBurstHR ? typeof(BurstHrViewModel) : typeof(EchoSounderViewModel);
+                    if (page?.GetType() != expected)
+                    {
+                        throw new InvalidOperationException("step " + modeName + " (" + application + ") opens " + (page?.GetType().Name ?? "no page"));
+                    }
+                }
+            }
         }
 
         // ApplicationControl.xaml: the plans ("first,alternating") its buttons select, each where the member enabling it holds
@@ -316,7 +357,7 @@ namespace Calsatra.Tests.SeaConfigCore
         }
 
         // DeploymentWizardWindow's answer to "ApplicationChanged": the plan made anew, its pages and consequences
-        // (InitializeViewModels), processed
+        // (InitializeViewModels, with their headers), processed
         private List<IViewModel> ApplicationChanged(AppBasedDeployConfig plan)
         {
             modelFactory.BuildEnvironment(plan);
@@ -325,6 +366,7 @@ namespace Calsatra.Tests.SeaConfigCore
             config.AlternateConfig = config.PlanConfig.Length == 2 ? new AlternateConfig { Enable = true } : null;
             config.LadcpConfig = config.PlanConfig.Length == 2 && plan.ApplicationConfig[0].Application == Application.AvgBottomTrack ? new LadcpConfig { Enable = true } : null;
             var alternating = config.AlternateConfig != null;
+            var type = plan.InstrumentId.InstrumentType;
             var pages = new List<IViewModel>();
             for (int i = 0; i < plan.ApplicationConfig.Length; i++)
             {
@@ -340,24 +382,28 @@ namespace Calsatra.Tests.SeaConfigCore
                 {
                     var average = ApplicationConfigHelper.GetAvgApplication(app.Application);
                     var mode = average == Application.AvgCoarse ? ProfileMode.RegularDual : average == Application.AvgBottomTrack ? ProfileMode.RegularLadcp : ProfileMode.RegularSingle;
-                    pages.Add(new ProfileViewModel(ad2cp, config.PlanConfig[i], config.ProfileConfig[i], config.TmAvgConfig[i], config.BTConfig?[i], config.TmBottomTrackConfig?[i], extension, app, resolver, mode, alternating, context));
+                    pages.Add(new ProfileViewModel(ad2cp, config.PlanConfig[i], config.ProfileConfig[i], config.TmAvgConfig[i], config.BTConfig?[i], config.TmBottomTrackConfig?[i], extension, app, resolver, mode, alternating, context)
+                        { Header = UIHelper.GetModeHeaderName(average, type) });
                     pages.Add(new ProfileConsqVM(ad2cp, plan, i));
                 }
                 var echoSounder = config.EchoSounderConfig?.Length > i ? config.EchoSounderConfig[i] : null;
                 if (echoSounder != null)
                 {
-                    pages.Add(new EchoSounderViewModel(ad2cp, config.PlanConfig[i], echoSounder, extension, app, resolver, alternating, context));
+                    pages.Add(new EchoSounderViewModel(ad2cp, config.PlanConfig[i], echoSounder, extension, app, resolver, alternating, context)
+                        { Header = UIHelper.GetModeHeaderName(Application.ExtBurstEchoSounder, type) });
                     pages.Add(new EchoSounderConsqVM(ad2cp, plan, i));
                 }
                 if (config.BurstConfig != null)
                 {
                     pages.Add(new TurbulenceVM(ad2cp, config.PlanConfig[i], config.BurstConfig[i], echoSounder, config.WaveProcessingConfig?.Length > i ? config.WaveProcessingConfig[i] : null,
-                        config.TmWaveConfig?.Length > i ? config.TmWaveConfig[i] : null, extension, app, resolver, alternating, context));
+                        config.TmWaveConfig?.Length > i ? config.TmWaveConfig[i] : null, extension, app, resolver, alternating, context)
+                        { Header = UIHelper.GetModeHeaderName(ApplicationConfigHelper.GetBurstApplication(app.Application), type) });
                     pages.Add(new TurbConsqVM(ad2cp, plan, i));
                 }
                 if (config.BurstHrConfig?.Length > i)
                 {
-                    pages.Add(new BurstHrViewModel(config.PlanConfig[i], config.BurstHrConfig[i], extension, app, resolver, alternating, context));
+                    pages.Add(new BurstHrViewModel(config.PlanConfig[i], config.BurstHrConfig[i], extension, app, resolver, alternating, context)
+                        { Header = UIHelper.GetModeHeaderName(Application.ExtBurstHR, type) });
                     pages.Add(new BurstHrConsqVM(ad2cp, plan, i));
                 }
             }

@@ -108,7 +108,7 @@ for (int i = 0; i < appBasedDeployConfig.DeploymentConfig.PlanConfig.Count(); i+
 if (appBasedDeployConfig.DeploymentConfig.PlanConfig[i].ProfileEnabled)
 {
 var burstConfig = appBasedDeployConfig.DeploymentConfig.BurstConfig?[i];
-var echoSounderConfig = appBasedDeployConfig.DeploymentConfig.EchoSounderConfig?[i];
+var echoSounderConfig = appBasedDeployConfig.DeploymentConfig.EchoSounderConfig?.Length > i ? appBasedDeployConfig.DeploymentConfig.EchoSounderConfig[i] : null;
 ProcessAvgConfig(appBasedDeployConfig.ApplicationConfig[i].Application,
 appBasedDeployConfig.DeploymentConfig.PlanConfig[i],
 appBasedDeployConfig.DeploymentConfig.ProfileConfig[i],

@@ -63,7 +63,8 @@ namespace Calsatra.SeaConfig.Core.Misc
                 case Application.BurstAltimeter:
                     return LocalizationHelper.GetValue("UIHelper.Altimeter");
                 case Application.BurstEchoSounder:
-                    return LocalizationHelper.GetValue("UIHelper.EchoSounder");
+                    // its echo-sounder extension's page is "UIHelper.EchoSounder"; the window finds a step's page by header
+                    return LocalizationHelper.GetValue("UIHelper.EchoInterval");
                 default:
                     return LocalizationHelper.GetValue("UIHelper.Burst");
             }
