@@ -12,8 +12,9 @@ namespace Calsatra.SeaConfig.StndApp
     {
         /// <summary>
         /// Restores the settings saved in the user data folder, then hands the context the record flags, the last
-        /// serial port and baud rate, the terminal font (when one was picked) and the connection and command histories. The histories are the settings' own collections, so what the windows add
-        /// is saved with the settings when the program closes.
+        /// serial port and baud rate, the terminal font (when one was picked) and the connection and command histories.
+        /// The histories are the settings' own collections, so what the windows add is saved with the settings when the
+        /// program closes.
         /// </summary>
         public static void LoadSettings(CoreContext context)
         {
