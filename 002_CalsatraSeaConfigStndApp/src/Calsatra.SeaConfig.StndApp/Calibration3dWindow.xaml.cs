@@ -64,6 +64,7 @@ namespace Calsatra.SeaConfig.StndApp
 		private double headingError = -1;
 		private IDisposable compassDataSubscriber;
 		private IDisposable lineDataSubscriber;
+		private bool offsetStored;
 
 		// ----------------------------------------------------------------------------
 		public Calibration3dWindow()
@@ -340,9 +341,10 @@ namespace Calsatra.SeaConfig.StndApp
 				this.compassDataSubscriber = instrument.CompassDataChannel.Subscribe(this.fiber, args =>
 				{
 					if (dataStore.Count >= maxPoints) return;
-					dataStore.Add(args.CompassData);
 					this.Dispatcher.BeginInvoke(new Action(() =>
 					{
+						if (dataStore.Count >= maxPoints) return;
+						dataStore.Add(args.CompassData);
 						this.CheckDistribution();
 						this.PopulateGraph(args.CompassData, (dataStore.Count % 10) == 0);
 					}));
@@ -837,6 +839,7 @@ namespace Calsatra.SeaConfig.StndApp
             Mouse.OverrideCursor = Cursors.Wait;
             this.SetCompassOffset();
             Mouse.OverrideCursor = null;
+            if (!this.offsetStored) return;
             this.buttonUpdate.IsEnabled = false;
             string message = string.Format("Xoffset = {0:0}, Yoffset = {1:0}, Zoffset = {2:0}",
                     this.Offset[0], this.Offset[1], this.Offset[2]);
@@ -847,9 +850,11 @@ namespace Calsatra.SeaConfig.StndApp
         // ----------------------------------------------------------------------------
         private void SetCompassOffset()
         {
+            this.offsetStored = false;
             try
             {
                 this.instrument.SetCompassOffset(this.Offset);
+                this.offsetStored = true;
             }
             catch (Exception ex)
             {
@@ -862,6 +867,8 @@ namespace Calsatra.SeaConfig.StndApp
                     {
                         this.instrument.GetBaseDriver<IBBPDriver>().Cmd.SetDefault(SettingType.ALL);
                         this.instrument.GetBaseDriver<IBBPDriver>().Cmd.Save(SettingType.ALL);
+                        this.instrument.SetCompassOffset(this.Offset);
+                        this.offsetStored = true;
                     }
                 }
                 else
