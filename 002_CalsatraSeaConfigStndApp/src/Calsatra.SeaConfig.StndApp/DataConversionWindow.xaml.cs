@@ -249,11 +249,11 @@ namespace Calsatra.SeaConfig.StndApp
                     var bbpConfigParser = new BBPConfigurationParser();
                     var deploySvc = CommonServiceLocator.ServiceLocator.Current.GetInstance<IDeployFileService>();
                     string firmware = deploySvc.FindConfigSetting(Encoding.UTF8.GetString(dest), "GETHW", "FW");
-                    firmware = firmware.Replace('_', '.');
+                    firmware = firmware?.Replace('_', '.') ?? "";
                     string minorFW = deploySvc.FindConfigSetting(Encoding.UTF8.GetString(dest), "GETHW", "FWMINOR");
 
                     String vStr = firmware + "." + (String.IsNullOrEmpty(minorFW) ? "0" : minorFW);
-                    Version version = new Version(vStr);
+                    Version version = firmware == "" ? App.CoreContext.BUNDLED_FIRMWARE_SIG1000 : new Version(vStr);
 
                     if (!App.CoreContext.FactoryMode && !Helper.IsSignature(version) && !Helper.IsEco(version))
                     {
@@ -337,6 +337,8 @@ namespace Calsatra.SeaConfig.StndApp
                     Exception ex = t.Exception;
                     while (ex is AggregateException && ex.InnerException != null)
                         ex = ex.InnerException;
+                    Busy = false;
+                    ProgressControl.Reset();
                     MessageBox.Show($"Data conversion failed.{Environment.NewLine}{Environment.NewLine}{ex.Message}", "Data conversion", MessageBoxButton.OK, MessageBoxImage.Error);
                 }
 
@@ -510,7 +512,7 @@ namespace Calsatra.SeaConfig.StndApp
                     if(StringRecord.DeSerialize(new StringDataRecord(), b).Content.Contains("GETCLOCK"))
                     {
                         outputStream?.Dispose();
-                        outputStream = new BinaryWriter(File.Open(filename.Replace(".ad2cp", "_" + i.ToString() + ".ad2cp"), FileMode.Create, FileAccess.ReadWrite, FileShare.Read));
+                        outputStream = new BinaryWriter(File.Open(Path.ChangeExtension(filename, null) + "_" + i.ToString() + Path.GetExtension(filename), FileMode.Create, FileAccess.ReadWrite, FileShare.Read));
                         i++;
                     }
 
