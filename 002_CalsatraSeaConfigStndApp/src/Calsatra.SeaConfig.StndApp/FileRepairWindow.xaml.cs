@@ -642,9 +642,7 @@ namespace Calsatra.SeaConfig.StndApp
                 "File repair cancelled.",
                 "File Repair",
                 MessageBoxButton.OK,
-                MessageBoxImage.Warning,
-                MessageBoxResult.OK,
-                MessageBoxOptions.DefaultDesktopOnly
+                MessageBoxImage.Warning
               );
 
               try
