@@ -163,6 +163,14 @@ namespace Calsatra.SeaConfig.StndApp
                     // Delete file
                     System.IO.File.Delete(pathName);
                 }
+                else if (e.Error != null)
+                {
+                    MessageBox.Show("Download failed!" + Environment.NewLine + e.Error.Message, progressTitle);
+                    if (System.IO.File.Exists(pathName))
+                    {
+                        System.IO.File.Delete(pathName);
+                    }
+                }
                 else
                 {
                     MessageBox.Show("Download completed!", progressTitle);
