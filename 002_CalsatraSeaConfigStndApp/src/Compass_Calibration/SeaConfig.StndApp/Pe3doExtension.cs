@@ -442,7 +442,7 @@ namespace Calsatra.SeaConfig.StndApp
             int m = Convert.ToInt32(360.0 / step) + 1;
             int n = Convert.ToInt32(360.0 / step) + 1;
 
-            int arraysize = Math.Min((2 * m * n), graph.PeData.Points);
+            int arraysize = 2 * m * n;
             ClearSubset(graph, subset);//clear the subset before plotting a new one
             float[] x = new float[arraysize];
             float[] y = new float[arraysize];
@@ -460,8 +460,8 @@ namespace Calsatra.SeaConfig.StndApp
                     x[index] = (float)(sphere.Center.X + sphere.Radius * Math.Cos(alpha) * Math.Sin(beta));
                     if(zAxisUp)
                     {
-                        y[index] = (float)(sphere.Center.Y + sphere.Radius * Math.Sin(alpha) * Math.Sin(beta));
-                        z[index] = (float)(sphere.Center.Z + sphere.Radius * Math.Cos(beta));
+                        y[index] = (float)(sphere.Center.Z + sphere.Radius * Math.Sin(alpha) * Math.Sin(beta));
+                        z[index] = (float)(sphere.Center.Y + sphere.Radius * Math.Cos(beta));
                     }
                     else
                     {
@@ -487,8 +487,8 @@ namespace Calsatra.SeaConfig.StndApp
                     x[index] = (float)(sphere.Center.X + sphere.Radius * Math.Cos(alpha) * Math.Sin(beta));
                     if(zAxisUp)
                     {
-                        y[index] = (float)(sphere.Center.Y + sphere.Radius * Math.Sin(alpha) * Math.Sin(beta));
-                        z[index] = (float)(sphere.Center.Z + sphere.Radius * Math.Cos(beta));
+                        y[index] = (float)(sphere.Center.Z + sphere.Radius * Math.Sin(alpha) * Math.Sin(beta));
+                        z[index] = (float)(sphere.Center.Y + sphere.Radius * Math.Cos(beta));
                     }
                     else {
                         z[index] = (float)(sphere.Center.Y + sphere.Radius * Math.Sin(alpha) * Math.Sin(beta));
@@ -512,7 +512,7 @@ namespace Calsatra.SeaConfig.StndApp
             int m = Convert.ToInt32(360.0 / step) + 1;
             step = 10.0;
             int n = Convert.ToInt32(180.0 / step) + 1;
-            int arraysize = Math.Min((2 * m * n), graph.PeData.Points);
+            int arraysize = 2 * m * n;
 
             ClearSubset(graph, subset);//clear the subset before plotting a new one
             float[] x = new float[arraysize];
