@@ -89,7 +89,7 @@ namespace Calsatra.SeaConfig.StndApp
             if (append)
             {
                 startIndex = count > graph.PeData.Points - counts[graph][subset] ? 0 : counts[graph][subset];
-                counts[graph][subset] += count;
+                counts[graph][subset] = startIndex + count;
             }
             else
             {
