@@ -442,7 +442,11 @@ namespace Calsatra.SeaConfig.StndApp
 				instrument.SyntaxType = SyntaxType.Normal;
 				Offset = new double[3];
 				if (Calibrate)
+				{
+					var savedOffset = (double[])prevOffset.Clone();
 					SetCompassOffset();
+					savedOffset.CopyTo(prevOffset, 0);
+				}
 				else
 					Offset = instrument.GetCompassOffset();
 				StartDataRecording();
@@ -450,15 +454,15 @@ namespace Calsatra.SeaConfig.StndApp
 
                 compassDataSubscriber = instrument.CompassDataChannel.Subscribe(fiber, (args) =>
 				{
-                    if (dataStore.Count >= maxPoints) return;
-                    if (!IsMoving(args.CompassData)) return;
-
-                    CompassCont filteredData = ApplyTiltCompensation(args.CompassData);
-                    dataStore.Add(filteredData);
                     this.Dispatcher.BeginInvoke(new Action(() =>
 					{
 						if (!IsIdle)
 						{
+							if (dataStore.Count >= maxPoints) return;
+							if (!IsMoving(args.CompassData)) return;
+
+							CompassCont filteredData = ApplyTiltCompensation(args.CompassData);
+							dataStore.Add(filteredData);
 							if (dataStore.Count % CheckInterval == 0 && dataStore.Count >= minSamples && Mode3D)
 							{
 								CalculateAndShowResults(updateGraphs: false);
