@@ -99,7 +99,7 @@ namespace Calsatra.SeaConfig.StndApp
             if (append)
             {
                 offset = size > (graph.PeData.Points - counts[graph][subset]) ? 0 : counts[graph][subset];
-                counts[graph][subset] += size;
+                counts[graph][subset] = offset + size;
             }
             else
                 counts[graph][subset] = size;
