@@ -487,8 +487,9 @@ namespace Calsatra.SeaConfig.StndApp
         var filePath = Path.GetTempFileName();
         if (instrument.DownloadFile(filePath, fi.ConfigFileName))
         {
-          var configIdx = FileNameHelper.GetConfigIndex(fi.DataFileName);
-          var remoteFile = remoteFiles.Find(x => x.Name == fi.DataFileName);
+          var configIdx = FileNameHelper.GetConfigIndex(fi.DataFileName ?? fi.ConfigFileName);
+          var remoteFile = remoteFiles.Find(x => x.Name == fi.DataFileName)
+                           ?? remoteFiles.Find(x => fi.DataFiles.Contains(x.Name) || x.Name == fi.AveragedFileName);
           var configRaw = File.ReadAllText(filePath);
           BBPConfiguration config = null;
           try
@@ -501,7 +502,7 @@ namespace Calsatra.SeaConfig.StndApp
           }
 
           var dialog = new DeploymentConfigurationForm();
-          dialog.Init(App.CoreContext, config, configIdx, configRaw, remoteFile.Size, remoteFile.Timestamp);
+          dialog.Init(App.CoreContext, config, configIdx, configRaw, remoteFile?.Size ?? fi.Size, remoteFile?.Timestamp ?? fi.Timestamp);
           dialog.StartPosition = System.Windows.Forms.FormStartPosition.Manual;
           var position = this.PointToScreen(new System.Windows.Point(0, 0));
           dialog.Location = new System.Drawing.Point((int)position.X + (((int)this.Width - dialog.Width) / 2),
