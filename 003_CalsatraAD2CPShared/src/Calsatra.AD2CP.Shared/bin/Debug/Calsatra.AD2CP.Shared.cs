@@ -180,16 +180,19 @@ namespace Calsatra.AD2CP.Shared
 		public void SetBatteryVoltage(float batteryVoltage)
 		{
 			m_fBatteryVoltage = batteryVoltage;
+			m_dirty = true;
 		}
 
 		public void SetAhrsInstalled([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool ahrsIinstalled)
 		{
 			m_bAhrsInstalled = ahrsIinstalled;
+			m_dirty = true;
 		}
 
 		public void SetIceFirmware([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool bIceFirmware)
 		{
 			m_bIceFirmware = bIceFirmware;
+			m_dirty = true;
 		}
 
 		public unsafe float GetMemoryAvg(int idx)
