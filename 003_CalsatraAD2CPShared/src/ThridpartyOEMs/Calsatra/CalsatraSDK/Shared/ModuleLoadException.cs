@@ -693,7 +693,7 @@ internal static partial class Module1
                 return -1f;
         }
 
-        if (bDisv)
+        if (!bDisv)
         {
             num = (float)((float)(NC * NB << 2) + (double)num);
         }
@@ -1548,7 +1548,7 @@ internal static partial class Module1
 
         if (avgActiveDuration == (double)(float)miavg)
         {
-            var num3 = burstActiveDuration > 0f ? burstActiveDuration + 0.5 : burstActiveDuration - 0.5;
+            var num3 = (int)(burstActiveDuration > 0f ? burstActiveDuration + 0.5 : burstActiveDuration - 0.5);
             if (num3 == miburst)
             {
                 return (float)((float)(planDuration * 0.05 / alternateDuration) * 1.15);
@@ -1723,6 +1723,7 @@ internal static partial class Module1
         var avg1MB = 0f;
         var burst1MB = 0f;
         float totalMB, burstMB, avgMB, grandTotalMB;
+        var dfBTrack = pBTrackCfg == null ? 0 : *(int*)((nint)pBTrackCfg + 16);
 
         float perMIBurst;
         if (*(byte*)((nint)pPlanCfg + 8) != 0)
@@ -1731,7 +1732,7 @@ internal static partial class Module1
             if (hrEnb == 0 && hrMode == 0 || hrMode == 1 && *(int*)pBurstCfg == 1)
             {
                 var nCells = hrMode == 0 ? *(int*)((nint)pBurstCfg + 4) : *(int*)((nint)pBrtHR + 16);
-                perMIBurst = calcMemoryUsagePerMIBURST(nCells, *(int*)pBurstCfg, *(int*)((nint)pBurstCfg + 8), *(int*)((nint)pBurstCfg + 44), *(byte*)((nint)pBurstCfg + 48) != 0, *(byte*)((nint)pBurstCfg + 49) != 0, *(int*)((nint)pBTrackCfg + 16), *(byte*)((nint)pBurstCfg + 50) != 0, echoEnb != 0, pEchoCfg, bAHRSinstalled);
+                perMIBurst = calcMemoryUsagePerMIBURST(nCells, *(int*)pBurstCfg, *(int*)((nint)pBurstCfg + 8), *(int*)((nint)pBurstCfg + 44), *(byte*)((nint)pBurstCfg + 48) != 0, *(byte*)((nint)pBurstCfg + 49) != 0, dfBTrack, *(byte*)((nint)pBurstCfg + 50) != 0, echoEnb != 0, pEchoCfg, bAHRSinstalled);
             }
             else
             {
@@ -1739,13 +1740,13 @@ internal static partial class Module1
                 var nCells = hrEnb == 0 ? *(int*)((nint)pBurstCfg + 4) : *(int*)((nint)pBrtHR + 16);
                 if (nBeams != 5)
                 {
-                    perMIBurst = calcMemoryUsagePerMIBURST(nCells, nBeams, *(int*)((nint)pBurstCfg + 8), *(int*)((nint)pBurstCfg + 44), *(byte*)((nint)pBurstCfg + 48) != 0, *(byte*)((nint)pBurstCfg + 49) != 0, *(int*)((nint)pBTrackCfg + 16), *(byte*)((nint)pBurstCfg + 50) != 0, echoEnb != 0, pEchoCfg, bAHRSinstalled);
+                    perMIBurst = calcMemoryUsagePerMIBURST(nCells, nBeams, *(int*)((nint)pBurstCfg + 8), *(int*)((nint)pBurstCfg + 44), *(byte*)((nint)pBurstCfg + 48) != 0, *(byte*)((nint)pBurstCfg + 49) != 0, dfBTrack, *(byte*)((nint)pBurstCfg + 50) != 0, echoEnb != 0, pEchoCfg, bAHRSinstalled);
                 }
                 else
                 {
                     var nCellsVertical = hrMode == 0 ? *(int*)((nint)pBurstCfg + 4) : *(int*)((nint)pBrtHR + 16);
-                    double slantedBeams = calcMemoryUsagePerMIBURST(nCells, 4, *(int*)((nint)pBurstCfg + 8), *(int*)((nint)pBurstCfg + 44), *(byte*)((nint)pBurstCfg + 48) != 0, *(byte*)((nint)pBurstCfg + 49) != 0, *(int*)((nint)pBTrackCfg + 16), *(byte*)((nint)pBurstCfg + 50) != 0, false, pEchoCfg, bAHRSinstalled);
-                    perMIBurst = (float)(calcMemoryUsagePerMIBURST(nCellsVertical, 1, *(int*)((nint)pBurstCfg + 8), *(int*)((nint)pBurstCfg + 44), false, false, *(int*)((nint)pBTrackCfg + 16), *(byte*)((nint)pBurstCfg + 50) != 0, *(byte*)((nint)pBurstCfg + 64) != 0, pEchoCfg, bAHRSinstalled) + slantedBeams);
+                    double slantedBeams = calcMemoryUsagePerMIBURST(nCells, 4, *(int*)((nint)pBurstCfg + 8), *(int*)((nint)pBurstCfg + 44), *(byte*)((nint)pBurstCfg + 48) != 0, *(byte*)((nint)pBurstCfg + 49) != 0, dfBTrack, *(byte*)((nint)pBurstCfg + 50) != 0, false, pEchoCfg, bAHRSinstalled);
+                    perMIBurst = (float)(calcMemoryUsagePerMIBURST(nCellsVertical, 1, *(int*)((nint)pBurstCfg + 8), *(int*)((nint)pBurstCfg + 44), false, false, dfBTrack, *(byte*)((nint)pBurstCfg + 50) != 0, *(byte*)((nint)pBurstCfg + 64) != 0, pEchoCfg, bAHRSinstalled) + slantedBeams);
                 }
             }
         }
@@ -1760,7 +1761,7 @@ internal static partial class Module1
 
         var perMICP = *(byte*)pPlanCfg == 0
             ? 0f
-            : calcMemoryUsagePerMICP(*(int*)((nint)pAvgCfg + 4), *(int*)pAvgCfg, *(int*)((nint)pAvgCfg + 16), *(int*)((nint)pAvgCfg + 20), *(int*)((nint)pAvgCfg + 40), *(byte*)((nint)pAvgCfg + 44) != 0, *(byte*)((nint)pAvgCfg + 45) != 0, *(int*)((nint)pBTrackCfg + 16), bAHRSinstalled);
+            : calcMemoryUsagePerMICP(*(int*)((nint)pAvgCfg + 4), *(int*)pAvgCfg, *(int*)((nint)pAvgCfg + 16), *(int*)((nint)pAvgCfg + 20), *(int*)((nint)pAvgCfg + 40), *(byte*)((nint)pAvgCfg + 44) != 0, *(byte*)((nint)pAvgCfg + 45) != 0, dfBTrack, bAHRSinstalled);
 
         var rawAltiAvg = *(byte*)((nint)pAvgCfg + 44) == 0
             ? 0f
