@@ -260,7 +260,7 @@ namespace Calsatra.SeaConfig.Core.Export
                         throw new NotSupportedException("Supports only data from one or two plans");
                     }
                     prefix += "Waves_";
-                    AddProcessedWaveData(plan.Value);
+                    AddProcessedWaveData(subType.Value);
                 }
             }
         }
