@@ -359,6 +359,10 @@ namespace Calsatra.SeaConfig.Core.Service
             {
                 throw new UnrecognizedContentException("Unable to read configuration file.\r\nVersion info is missing");
             }
+            else
+            {
+                lineIdx--;
+            }
 
             Dictionary<string, PropertyInfo> propDictionary = new Dictionary<string, PropertyInfo>();
 
