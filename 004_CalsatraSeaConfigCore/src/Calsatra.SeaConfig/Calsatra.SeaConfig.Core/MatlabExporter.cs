@@ -454,8 +454,7 @@ namespace Calsatra.SeaConfig.Core.Export
                 {
                     if (Attribute.GetCustomAttribute(prop, typeof(UnitAttribute), false) != null)
                     {
-                        tag += prop.Name + "_";
-                        this.AddDescription(tag, prop.GetValue(obj, null));
+                        this.AddDescription(tag + prop.Name + "_", prop.GetValue(obj, null));
                     }
                     else
                     {
@@ -498,12 +497,13 @@ namespace Calsatra.SeaConfig.Core.Export
                 }
                 else if (prop.PropertyType.IsClass)
                 {
+                    var childTag = tag;
                     if (Attribute.GetCustomAttribute(prop, typeof(UnitAttribute), false) != null)
                     {
-                        tag += prop.Name + "_";
+                        childTag += prop.Name + "_";
                     }
 
-                    this.AddUnit(tag, prop.GetValue(obj, null));
+                    this.AddUnit(childTag, prop.GetValue(obj, null));
                 }
             }
         }
