@@ -52,6 +52,8 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel {
 			OnPropertyChanged("Altimeter");
 			OnPropertyChanged("VertBeamVelPrecision");
 			OnPropertyChanged("VertBeamVelRange");
+			OnPropertyChanged("Power");
+			OnPropertyChanged("MemoryUsagePerHour");
 			OnPropertyChanged("EnergyConsumption");
 			OnPropertyChanged("MemoryUsage");
 		}
