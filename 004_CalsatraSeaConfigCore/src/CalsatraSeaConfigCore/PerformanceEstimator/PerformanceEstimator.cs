@@ -38,10 +38,11 @@ namespace Calsatra.Windows.PerformanceEstimator
                 {
                     if (avg != null)
                     {
-                        bbpShared.SetAvgCfg(idx++, (int)avg.NBeams, (int)avg.NCells, avg.CellSize, avg.BlankingDistance, (int)avg.NPings,
+                        bbpShared.SetAvgCfg(idx, (int)avg.NBeams, (int)avg.NCells, avg.CellSize, avg.BlankingDistance, (int)avg.NPings,
                             (int)avg.AverageInterval, (int)avg.BandwidthSelection, avg.VelocityRange, avg.PowerLevel, avg.MultiplexorSelection, (int)avg.DataFormat, avg.Altimeter,
                             (avg.BottomTrack || avg.IceTrack), includeRawAltimeter ? avg.RawAltimeterRecording : 0, avg.AltimeterStart, avg.AltimeterEnd);
                     }
+                    idx++;
                 }
             }
 
@@ -52,10 +53,11 @@ namespace Calsatra.Windows.PerformanceEstimator
                 {
                     if (burst != null)
                     {
-                        bbpShared.SetBurstCfg(idx++, (int)burst.NBeams, (int)burst.NCells, (int)burst.NSamples, burst.CellSize, burst.BlankingDistance, (int)burst.NPings, burst.SamplingRate, burst.VelocityRange, burst.VelocityRange5,
+                        bbpShared.SetBurstCfg(idx, (int)burst.NBeams, (int)burst.NCells, (int)burst.NSamples, burst.CellSize, burst.BlankingDistance, (int)burst.NPings, burst.SamplingRate, burst.VelocityRange, burst.VelocityRange5,
                             burst.PowerLevel, (uint)burst.BeamSel, (int)burst.DataFormat, burst.Altimeter, burst.BottomTrack, burst.DisableVelocity, includeRawAltimeter ? burst.RawAltimeterRecording : 0,
                             burst.AltimeterStart, burst.AltimeterEnd, burst.EchoSounder, burst.HighResolution, burst.HighResolution5);
                     }
+                    idx++;
                 }
             }
             if (deploymentConfig.BurstHrConfig != null)
