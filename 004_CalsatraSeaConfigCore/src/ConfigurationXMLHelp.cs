@@ -306,7 +306,7 @@ namespace Calsatra.SeaConfig.Core.Misc
 
                 MakeItem("Deployment time", deployTime == null ? "--" : deployTime.Value.ToString("yyyy-MM-dd HH:mm:ss")),
 
-                startTime == null ? null : MakeItem("Time left to start", startTime != null ? (startTime >= deployTime ? "immediate" : (deployTime - startTime).Value.ToString(@"d\.hh\:mm\:ss") + " days") : null),
+                startTime == null ? null : MakeItem("Time left to start", startTime != null && deployTime != null ? (startTime >= deployTime ? "immediate" : (deployTime - startTime).Value.ToString(@"d\.hh\:mm\:ss") + " days") : "--"),
 
                 season == false ? null : MakeItem("Season start time", seasonConfig.Start1.ToString("yyyy-MM-dd HH:mm:ss")),
 
