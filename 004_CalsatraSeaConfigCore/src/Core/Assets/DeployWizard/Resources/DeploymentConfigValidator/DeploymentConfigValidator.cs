@@ -266,7 +266,11 @@ namespace Calsatra.SeaConfig.Core
             
             SeasonConfig sc = deploymentConfig.SeasonConfig;
             PlanConfig plan = deploymentConfig.PlanConfig[idx];
-            ProfileConfig profileConfig = deploymentConfig.ProfileConfig[idx];
+            ProfileConfig profileConfig = deploymentConfig.ProfileConfig?.Length > idx ? deploymentConfig.ProfileConfig[idx] : null;
+            if (profileConfig == null)
+            {
+                return new List<ValidationResult>();   // burst only plan: the average rules do not apply
+            }
             
             var isAdvancedMode = true;
 
