@@ -27,7 +27,7 @@ namespace Calsatra.SeaConfig.Core
             }
 
             return InstrumentType == other.InstrumentType && HeadFrequency == other.HeadFrequency
-                     && IsDeepWater == other.IsDeepWater && IsLADCP == other.IsLADCP && FWVersion <= other.FWVersion;
+                     && IsDeepWater == other.IsDeepWater && IsLADCP == other.IsLADCP && FWVersion == other.FWVersion;
         }
 
         public override bool Equals(object obj)
