@@ -538,7 +538,7 @@ namespace Calsatra.SeaConfig.Core.Export.Pd0
                 msg.PingsPerEnsemble = config.Deployment.BurstConfig[pIdx].NPings;
                 msg.DepthCellLength = (ushort)(config.Deployment.BurstConfig[pIdx].CellSize * 100);
                 msg.BlankingAfterTransmit = (ushort)(config.Deployment.BurstConfig[pIdx].BlankingDistance * 100);
-                msg.Bin1Distance = (ushort)((config.Deployment.BurstConfig[pIdx].BlankingDistance + config.Deployment.BurstConfig[pIdx].CellSize) * 100);
+                msg.Bin1Distance = (ushort)(config.Deployment.BurstConfig[pIdx].BlankingDistance * 100 + config.Deployment.BurstConfig[pIdx].CellSize * 50);
                 msg.SystemPower = (byte)(config.Deployment.BurstConfig[pIdx].PowerLevel + 128);
 
                 switch (config.Deployment.BurstConfig[pIdx].CoordSystem)
@@ -563,7 +563,7 @@ namespace Calsatra.SeaConfig.Core.Export.Pd0
 
             msg.ProfilingMode = 1; // 1 is code for narrowband (not used in Pd0 supported products)
 
-            msg.CpuBoardSerialNo = config.Details.Id.InstrumentName.Substring(0, 8); // Limit to 8 chars, documentation inconclusive if spaces should be added at end.
+            msg.CpuBoardSerialNo = config.Details.Id.InstrumentName.Substring(0, Math.Min(8, config.Details.Id.InstrumentName.Length)); // Limit to 8 chars, documentation inconclusive if spaces should be added at end.
             msg.SystemBandwidth = (ushort)0x01; // Wideband
             msg.InstrumentSerialNo = config.Details.Id.SerialNumber.ToString().Substring(0,4);
             msg.FalseTargetTreshold = (byte)0x00;
@@ -672,8 +672,8 @@ namespace Calsatra.SeaConfig.Core.Export.Pd0
                 HeadingStdDev = (byte)(sensor.StdDevHeading.GetValueOrDefault() * 10),
                 PitchStdDev = (byte)(sensor.StdDevPitch.GetValueOrDefault() * 10),
                 RollStdDev = (byte)(sensor.StdDevRoll.GetValueOrDefault() * 10),
-                Pressure = (UInt32)(sensor.Pressure.GetValueOrDefault()) * 1000, // Action unit is dBar, so it is 1000 times larger than the argument
-                PressureVariance = ((UInt32)sensor.StdDevPressure.GetValueOrDefault()) * 1000, // Action unit is dBar, so it is 1000 times larger than the argument
+                Pressure = (UInt32)(sensor.Pressure.GetValueOrDefault() * 1000), // Action unit is dBar, so it is 1000 times larger than the argument
+                PressureVariance = (UInt32)(sensor.StdDevPressure.GetValueOrDefault() * 1000), // Action unit is dBar, so it is 1000 times larger than the argument
                 RtcClock2000 = new RtcClock2000Format()
                 {
                     Century = (byte)(sensor.Timestamp.Year / 100),
@@ -717,7 +717,7 @@ namespace Calsatra.SeaConfig.Core.Export.Pd0
                 HeadingStdDev = (byte)0, // Not supported in bottomtrack data packet
                 PitchStdDev = (byte)0, // Not supported in bottomtrack data packet
                 RollStdDev = (byte)0, // Not supported in bottomtrack data packet
-                Pressure = (UInt32)(bottomtrack.Pressure.GetValueOrDefault()) * 1000, // Action unit is dBar, so it is 1000 times larger than the argument
+                Pressure = (UInt32)(bottomtrack.Pressure.GetValueOrDefault() * 1000), // Action unit is dBar, so it is 1000 times larger than the argument
                 PressureVariance = (UInt32)0, // Not supported in bottomtrack data packet
                 RtcClock2000 = new RtcClock2000Format()
                 {
