@@ -356,7 +356,7 @@ namespace Calsatra.SeaConfig.Core.Export
             int ix = 0;
             foreach (var c in mconf)
             {
-                config_struct[c.Key, ix] = c.Value;
+                config_struct[c.Key, 0] = c.Value;
                 ix++;
             }
             mObject.Add("Config", config_struct);   //All config entries are combined into a single structure
