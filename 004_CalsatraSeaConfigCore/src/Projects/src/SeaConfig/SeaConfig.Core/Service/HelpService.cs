@@ -17,8 +17,8 @@ namespace Calsatra.SeaConfig.Core.Service
         {
             if (seasonConfig != null && seasonConfig.Enable1)
             {
-                DateTime start = new DateTime(deployTime.Year, seasonConfig.Start1.Month, seasonConfig.Start1.Day, seasonConfig.Start1.Hour, seasonConfig.Start1.Minute, seasonConfig.Start1.Second);
-                DateTime end = new DateTime(deployTime.Year, seasonConfig.End1.Month, seasonConfig.End1.Day, seasonConfig.End1.Hour, seasonConfig.End1.Minute, seasonConfig.End1.Second);
+                DateTime start = new DateTime(deployTime.Year, seasonConfig.Start1.Month, Math.Min(seasonConfig.Start1.Day, DateTime.DaysInMonth(deployTime.Year, seasonConfig.Start1.Month)), seasonConfig.Start1.Hour, seasonConfig.Start1.Minute, seasonConfig.Start1.Second);
+                DateTime end = new DateTime(deployTime.Year, seasonConfig.End1.Month, Math.Min(seasonConfig.End1.Day, DateTime.DaysInMonth(deployTime.Year, seasonConfig.End1.Month)), seasonConfig.End1.Hour, seasonConfig.End1.Minute, seasonConfig.End1.Second);
 
                 if (start < deployTime)
                 {
