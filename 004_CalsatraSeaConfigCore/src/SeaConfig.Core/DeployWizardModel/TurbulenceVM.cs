@@ -145,7 +145,7 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
                 {
                     // Takes into account altimeter interval restrictions.
                     var min = this.HasEchoSounderLicense ? planConfig.BurstInterval : Math.Max(planConfig.BurstInterval, (ushort)60);
-                    burstConfig.RawAltimeterRecording = (ushort)Math.Max(burstConfig.RawAltimeterRecording, min / planConfig.BurstInterval);
+                    burstConfig.RawAltimeterRecording = (ushort)Math.Max(burstConfig.RawAltimeterRecording, (min + planConfig.BurstInterval - 1) / planConfig.BurstInterval);
                     return (ulong)(burstConfig.RawAltimeterRecording * planConfig.BurstInterval);
                 },
                 x =>
@@ -775,7 +775,7 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
                     {
                         echoSounderConfig.RawRecordingFreq1++;
                     }
-                    rawEchoRecordingFreq1.Value = echoSounderConfig.RawRecordingFreq1 * SampleStep;
+                    if (rawEchoRecordingFreq1 != null) rawEchoRecordingFreq1.Value = echoSounderConfig.RawRecordingFreq1 * SampleStep;
                 }
                 if (Echogram2StoreRawData)
                 {
@@ -783,7 +783,7 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
                     {
                         echoSounderConfig.RawRecordingFreq2++;
                     }
-                    rawEchoRecordingFreq2.Value = echoSounderConfig.RawRecordingFreq2 * SampleStep;
+                    if (rawEchoRecordingFreq2 != null) rawEchoRecordingFreq2.Value = echoSounderConfig.RawRecordingFreq2 * SampleStep;
                 }
                 if (Echogram3StoreRawData)
                 {
@@ -791,7 +791,7 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
                     {
                         echoSounderConfig.RawRecordingFreq3++;
                     }
-                    rawEchoRecordingFreq3.Value = echoSounderConfig.RawRecordingFreq3 * SampleStep;
+                    if (rawEchoRecordingFreq3 != null) rawEchoRecordingFreq3.Value = echoSounderConfig.RawRecordingFreq3 * SampleStep;
                 }
             }
         }
