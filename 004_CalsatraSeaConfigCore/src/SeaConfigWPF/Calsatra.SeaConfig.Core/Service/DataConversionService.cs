@@ -135,6 +135,7 @@ namespace Calsatra.SeaConfig.Core.Service
                     var fs = new FileStream(sourceFilePath, FileMode.Open, FileAccess.Read);
 
                     MatlabExporter avgMex = null;
+                    bool avgMexPending = false;
                     Pd0Exporter avgPex = null;
                     Dictionary<string, CsvExporter> avgcex = null;
 
@@ -309,6 +310,7 @@ namespace Calsatra.SeaConfig.Core.Service
                                         avgMex, false);
                                     AverageAndFlushData(tempDataDic[typeof(AvgData)].Select(x => x as AvgData).Where(x => x.SensorData.Status.ActiveConfiguration == 1).ToList(),
                                         avgMex, false);
+                                    avgMexPending = true;
                                 }
                                 if (format.HasFlag(ExportFormat.Pd0))
                                 {
@@ -404,6 +406,7 @@ namespace Calsatra.SeaConfig.Core.Service
                                     avgMex, false);
                                 AverageAndFlushData(tempDataDic[typeof(AvgData)].Select(x => x as AvgData).Where(x => x.SensorData.Status.ActiveConfiguration == 1).ToList(),
                                     avgMex);
+                                avgMexPending = false;
                             }
                             if (format.HasFlag(ExportFormat.Pd0))
                             {
@@ -432,6 +435,7 @@ namespace Calsatra.SeaConfig.Core.Service
                     progress.Report(100);
 
                     fs.Dispose();
+                    if (avgMex != null && avgMexPending) avgMex.Flush();
                     if (avgPex != null) avgPex.Flush();
                     if (avgcex != null)
                     {
