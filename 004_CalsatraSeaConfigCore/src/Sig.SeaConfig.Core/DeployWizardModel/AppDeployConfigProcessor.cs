@@ -148,9 +148,9 @@ waveProcessingConfig,
 appBasedDeployConfig.DeploymentConfigExtensions[i],
 modelFactory.Get(appBasedDeployConfig.ApplicationConfig[i].Application, i));
 
-if (appBasedDeployConfig.DeploymentConfig.BurstConfig[i].HighResolution ||
-(appBasedDeployConfig.DeploymentConfig.BurstConfig[i].HighResolution5 &&
-burstHrConfig != null))
+if ((appBasedDeployConfig.DeploymentConfig.BurstConfig[i].HighResolution ||
+appBasedDeployConfig.DeploymentConfig.BurstConfig[i].HighResolution5) &&
+burstHrConfig != null)
 {
 ProcessBurstHrConfig(appBasedDeployConfig.ApplicationConfig[i].Application,
 appBasedDeployConfig.DeploymentConfig.PlanConfig[i],
@@ -302,7 +302,7 @@ BurstHrConfig burstHrConfig,
 EchoSounderConfig echoSounderConfig,
 DeploymentConfigExtension deploymentConfigExtension)
 {
-if (!deploymentConfigExtension.BurstAutoMeasurementLoad && deploymentConfigExtension.AvgMeasurementLoad < 0.001 &&
+if (!deploymentConfigExtension.BurstAutoMeasurementLoad && deploymentConfigExtension.BurstMeasurementLoad < 0.001 &&
 deploymentConfigExtension.BurstMeasurementLoadTick < 0.001 && burstConfig.NPings > 0)
 {
 int frequency = planConfig.Frequency;
