@@ -204,7 +204,7 @@ namespace Calsatra.SeaConfig.Core.Export
                 return;
             }
 
-            if ((config as BBPConfiguration).Details.Hardware.FWVersion > 2163)
+            if ((config as BBPConfiguration)?.Details.Hardware.FWVersion > 2163)
             {
                 return;
             }
