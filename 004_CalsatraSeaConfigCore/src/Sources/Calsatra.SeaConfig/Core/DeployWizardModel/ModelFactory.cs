@@ -38,6 +38,8 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
             List<TmBottomTrackConfig> tmBottomTrackConfigs = new List<TmBottomTrackConfig>();
             List<WaveProcessingConfig> waveProcessingConfigs = new List<WaveProcessingConfig>();
             List<TmWaveConfig> tmWaveConfigs = new List<TmWaveConfig>();
+            List<bool> profileEnabledFlags = new List<bool>();
+            List<bool> burstEnabledFlags = new List<bool>();
             for (int i = 0; i < applicationConfigs.Count(); i++)
             {
                 var appConfig = applicationConfigs[i];
@@ -65,6 +67,8 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
                     }
                     configInitializer.Initialize(i, Get(appConfig.Application, i));
                     planList.Add(configInitializer.PlanConfig);
+                    profileEnabledFlags.Add(configInitializer.ProfileConfig != null);
+                    burstEnabledFlags.Add(configInitializer.BurstConfig != null);
                     if (configInitializer.ProfileConfig != null) { profileList.Add(configInitializer.ProfileConfig); }
                     if (configInitializer.BurstConfig != null) { burstList.Add(configInitializer.BurstConfig); }
                     if (configInitializer.BurstHrConfig != null) { burstHrList.Add(configInitializer.BurstHrConfig); }
@@ -95,8 +99,8 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
             if (tmWaveConfigs.Count != 0) { deploymentConfig.TmWaveConfig = tmWaveConfigs.ToArray(); }
             for (int i = 0; i < deploymentConfig.PlanConfig.Count(); i++)
             {
-                deploymentConfig.PlanConfig[i].ProfileEnabled = profileList.Count > i;
-                deploymentConfig.PlanConfig[i].BurstEnabled = burstList.Count > i;
+                deploymentConfig.PlanConfig[i].ProfileEnabled = profileEnabledFlags[i];
+                deploymentConfig.PlanConfig[i].BurstEnabled = burstEnabledFlags[i];
             }
             if (applicationConfigs.Length > 1)
             {
