@@ -62,9 +62,9 @@ namespace Calsatra.SeaConfig.Core.Model
 
                 var plan = deploymentConfig.PlanConfig[i];
 
-                var burstconfig = deploymentConfig.BurstConfig[i];
+                var burstconfig = deploymentConfig.BurstConfig != null ? deploymentConfig.BurstConfig[i] : null;
 
-                var echogram = deploymentConfig.EchoSounderConfig[i];
+                var echogram = deploymentConfig.EchoSounderConfig != null ? deploymentConfig.EchoSounderConfig[i] : null;
 
                 Avg[i].Init(plan, profile, burstconfig, echogram);
 
