@@ -411,10 +411,6 @@ namespace Calsatra.SeaConfig.ViewControls
             var planConfig = appBasedDeployConfig.DeploymentConfig.PlanConfig[index];
             var burstConfig = appBasedDeployConfig.DeploymentConfig.BurstConfig[index];
             WaveProcessingConfig waveProcessingConfig = null;
-            if (appBasedDeployConfig.DeploymentConfig.WaveProcessingConfig != null)
-            {
-              waveProcessingConfig = appBasedDeployConfig.DeploymentConfig.WaveProcessingConfig[index];
-            }
             if(appBasedDeployConfig.DeploymentConfig.WaveProcessingConfig?.Length > index)
             {
               waveProcessingConfig = appBasedDeployConfig.DeploymentConfig.WaveProcessingConfig[index];
@@ -476,7 +472,7 @@ namespace Calsatra.SeaConfig.ViewControls
         SetRow(group, LocalizationHelper.GetValue("SummaryControl.StartTime"), DateTime.Now.ToString());
         SetRow(group, LocalizationHelper.GetValue("SummaryControl.LED"), $"{instrument.GetBaseDriver<Calsatra.Driver.AD2CP.BBP.IBBPDriver>().Cmd.GetInstrumentSetup().LedEnabled.GetDescription()}");
         SetRow(group, LocalizationHelper.GetValue("SummaryControl.InstrumentClock"), $"{instrument.GetTime()}");
-        SetRow(group, LocalizationHelper.GetValue("SummaryControl.RecorderFreeSpace"), $"{ad2cpConfiguration.RecorderState.TotalClusters * 1.0 / 1024 / 1024:0.#}");
+        SetRow(group, LocalizationHelper.GetValue("SummaryControl.RecorderFreeSpace"), $"{ad2cpConfiguration.RecorderState.FreeClusters * 1.0 / 1024 / 1024:0.#}");
         if (instrument.ADState != null)
         {
           SetRow(group, LocalizationHelper.GetValue("SummaryControl.InternalBatteryVoltage"), $"{instrument.ADState.BatteryIn}");
