@@ -13,6 +13,7 @@ namespace Calsatra.SeaConfig.ViewControls
         private bool progressIsIndeterminate;
         private double progressValue;
         private string progressDescription = "";
+        private string baseProgressDescription = "";
 
         private bool cancelStage;
 
@@ -45,6 +46,7 @@ namespace Calsatra.SeaConfig.ViewControls
             if (progressDescription != null)
             {
                 this.ProgressDescription = progressDescription;
+                this.baseProgressDescription = progressDescription;
             }
             this.ProgressIsIndeterminate = true;
         }
@@ -60,11 +62,11 @@ namespace Calsatra.SeaConfig.ViewControls
             {
                 if (progressDescription != null)
                 {
-                    this.progressDescription = progressDescription;
+                    this.baseProgressDescription = progressDescription;
                 }
 
                 this.ProgressValue = Math.Max(Math.Min((int)progress, 100), 0);
-                this.ProgressDescription = string.Format("{0} {1:0.00}%", this.progressDescription, progress);
+                this.ProgressDescription = string.Format("{0} {1:0.00}%", this.baseProgressDescription, progress);
                 this.ProgressIsIndeterminate = false;
             }
         }
