@@ -8,6 +8,7 @@ using System.Linq;
 using System.Net;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 using Calsatra.Core;
@@ -39,6 +40,8 @@ namespace Calsatra.SeaConfig.ViewControls
         private readonly Color COMMAND_COLOR;
         private CoreContext coreContext;
         private BinaryWriter writer;
+        private readonly object writerLock = new object();
+        private bool closing;
 
         public Font TerminalFont { get { return coreContext.AppStyles.TerminalFont; } set { coreContext.AppStyles.TerminalFont = value; } }
 
@@ -260,6 +263,7 @@ namespace Calsatra.SeaConfig.ViewControls
 
         private void TerminalWindow_OnClosing(object sender, CancelEventArgs e)
         {
+            closing = true;
             StopDataRecording();
 
             linkServer.Stop();
@@ -355,14 +359,14 @@ namespace Calsatra.SeaConfig.ViewControls
 
         private int richTextBoxTextLastEditablePosition;
 
-        private void Button_UploadFile_OnClick(object sender, RoutedEventArgs e)
+        private async void Button_UploadFile_OnClick(object sender, RoutedEventArgs e)
         {
             var openFileDialog1 = new OpenFileDialog { Multiselect = false };
             if (openFileDialog1.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
                 using (var stream = new StreamReader(openFileDialog1.FileName, Encoding.ASCII))
                 {
-                    while (!stream.EndOfStream)
+                    while (!stream.EndOfStream && !closing)
                     {
                         cmdTb.Clear();
                         var commandString = stream.ReadLine();
@@ -370,7 +374,7 @@ namespace Calsatra.SeaConfig.ViewControls
                         {
                             cmdTb.Text = commandString;
                             button_Send_OnClick(sender, e);
-                            Thread.Sleep(1000);
+                            await Task.Delay(1000);
                         }
                     }
                 }
@@ -457,28 +461,37 @@ namespace Calsatra.SeaConfig.ViewControls
 
         private void StartDataRecording()
         {
-            if (writer != null)
-                return;
+            lock (writerLock)
+            {
+                if (writer != null)
+                    return;
 
-            var file = Path.Combine(coreContext.OnlineDataPath,"Terminal_"+DateTime.Now.ToString("yyyyMMddTHHmmss")+".txt");
-            writer = new BinaryWriter(File.Open(file, FileMode.Create, FileAccess.ReadWrite, FileShare.Read));
+                var file = Path.Combine(coreContext.OnlineDataPath,"Terminal_"+DateTime.Now.ToString("yyyyMMddTHHmmss")+".txt");
+                writer = new BinaryWriter(File.Open(file, FileMode.Create, FileAccess.ReadWrite, FileShare.Read));
+            }
         }
 
         private void StopDataRecording()
         {
-            if (writer == null)
-                return;
+            lock (writerLock)
+            {
+                if (writer == null)
+                    return;
 
-            writer.Close();
-            writer = null;
+                writer.Close();
+                writer = null;
+            }
         }
 
         private void DoDataRecording(byte[] data)
         {
-            if (writer == null)
-                return;
-            writer.Write(data);
-            writer.Flush();
+            lock (writerLock)
+            {
+                if (writer == null)
+                    return;
+                writer.Write(data);
+                writer.Flush();
+            }
         }
     }
 }
