@@ -268,8 +268,6 @@ namespace Calsatra.SeaConfig.ViewControls
                                     break;
                                 }
                             }
-
-                            this.DialogResult = true;
                         }
 
                         break;
@@ -291,7 +289,12 @@ namespace Calsatra.SeaConfig.ViewControls
             bw.RunWorkerCompleted += (o, ea) =>
             {
                 this.IsBusy = false;
-                this.DialogResult = true;
+                if (ea.Error != null)
+                {
+                    MessageBox.Show(ea.Error.Message);
+                }
+
+                this.DialogResult = ea.Error == null;
                 this.Close();
             };
 
