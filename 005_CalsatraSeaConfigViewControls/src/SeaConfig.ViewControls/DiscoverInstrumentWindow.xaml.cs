@@ -679,7 +679,14 @@ namespace Calsatra.SeaConfig.ViewControls
                                             })).ContinueWith(t => {
                                                 this.Dispatcher.BeginInvoke(new System.Windows.Forms.MethodInvoker(() => {
                                                     progressWindow.Close();
-                                                    MessageBox.Show("Firmware upgrade is completed.");
+                                                    if (t.Status == TaskStatus.RanToCompletion && t.Result) {
+                                                        MessageBox.Show("Firmware upgrade is completed.");
+                                                    } else {
+                                                        if (t.Exception != null) {
+                                                            log.Error(t.Exception);
+                                                        }
+                                                        MessageBox.Show("Firmware upgrade failed.", "Firmware upgrade", MessageBoxButton.OK, MessageBoxImage.Hand);
+                                                    }
                                                     button_Discover_OnClick(null, null);
                                                 }));
                                             });
