@@ -113,14 +113,24 @@ namespace Calsatra.SeaConfig.ViewControls
         private void Button_Click(object sender, RoutedEventArgs e)
         {
             Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
-            if (!String.IsNullOrEmpty(Comment.Text))
+            try
             {
-                instrument.WriteLog(LogType.Deployment, Comment.Text);
-                DisplayBBPLog(instrument, LogType.Deployment, txtDeployment);
-                Comment.Text = String.Empty;
+                if (!String.IsNullOrEmpty(Comment.Text))
+                {
+                    instrument.WriteLog(LogType.Deployment, Comment.Text);
+                    DisplayBBPLog(instrument, LogType.Deployment, txtDeployment);
+                    Comment.Text = String.Empty;
+                }
             }
-
-            Mouse.OverrideCursor = null;
+            catch (Exception ex)
+            {
+                log.Error("Unable to write deployment Log", ex);
+                MessageBox.Show("The instrument is busy. Please try again later.");
+            }
+            finally
+            {
+                Mouse.OverrideCursor = null;
+            }
         }
 
         private void Comment_KeyDown(object sender, KeyEventArgs e)
@@ -151,15 +161,23 @@ namespace Calsatra.SeaConfig.ViewControls
                 //Since it is a binary file we need create a random Name.
 
                 string tempFile = System.IO.Path.Combine(System.IO.Path.GetTempPath(), System.IO.Path.GetRandomFileName());
-                instrument.DownloadLog(LogType.Sec, tempFile);
-
-                using (System.IO.StreamReader sr = new StreamReader(tempFile, System.Text.Encoding.ASCII))
+                try
                 {
-                    while (sr.Peek() > -1)
+                    instrument.DownloadLog(LogType.Sec, tempFile);
+
+                    using (System.IO.StreamReader sr = new StreamReader(tempFile, System.Text.Encoding.ASCII))
                     {
-                        txtSEC.AppendText(sr.ReadLine());
-                        txtSEC.AppendText(Environment.NewLine);
+                        while (sr.Peek() > -1)
+                        {
+                            txtSEC.AppendText(sr.ReadLine());
+                            txtSEC.AppendText(Environment.NewLine);
+                        }
                     }
+                }
+                catch (Exception ex)
+                {
+                    log.Error("Unable to download security Log", ex);
+                    MessageBox.Show("The instrument is busy. Please try again later.");
                 }
             }
             Mouse.OverrideCursor = null;
