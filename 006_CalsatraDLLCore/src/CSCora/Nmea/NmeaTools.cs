@@ -28,7 +28,7 @@ namespace Calsatra.Core.Nmea
                     return false;
                 }
 
-                if (CalNmeaChecksum(s.Substring(1, ast - 1)) == s.Substring(ast + 1, 2))
+                if (ast + 3 <= s.Length && CalNmeaChecksum(s.Substring(1, ast - 1)) == s.Substring(ast + 1, 2))
                 {
                     return true;
                 }
