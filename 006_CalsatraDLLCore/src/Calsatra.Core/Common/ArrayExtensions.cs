@@ -102,6 +102,7 @@ namespace Calsatra.Core.Common
         {
 
             //creates a new int if with the new rank/dimension
+            if (rankPos < 0) rankPos = a.Rank;
             int[] newRankLength = new int[a.Rank + 1];
             int l = 0;
             for (int i = 0; i < a.Rank + 1; i++)
@@ -133,7 +134,7 @@ namespace Calsatra.Core.Common
                 WriteRank<T>(src, dest, sidx, didx, sDim, dDim + 1, addDim);
                 return;
             }
-            if (dDim == dest.Rank -1)
+            if (sDim == src.Rank - 1)
             {
                 for (int i = 0; i < src.GetLength(sDim); i++)
                 {
@@ -329,7 +330,7 @@ namespace Calsatra.Core.Common
             int maxL = arr.Max(x => x.Length);
             var flattend = new T[arr.Length * maxL];
             for (int i = 0; i < arr.Length; i++)
-                for (int j = 0; j < maxL; j++)
+                for (int j = 0; j < arr[i].Length; j++)
                 {
                     flattend[i * maxL + j] = arr[i][j];
                 }
