@@ -29,7 +29,8 @@ namespace Calsatra.Core.Data.AD2CP.BlockDecoder
                 type.Equals(DataBlockTypes.Ad2cpWave) || type.Equals(DataBlockTypes.Ad2cpNavigation) || DataBlockTypes.IsAd2cpB64String(type) || type.Equals(DataBlockTypes.Ad2cpString) || type.Equals(DataBlockTypes.Ad2cpGnss) ||
                 type.Equals(DataBlockTypes.EcoString) ||
                 type.Equals(DataBlockTypes.EcoBurstV3) || type.Equals(DataBlockTypes.EcoAutoBurstV5) || type.Equals(DataBlockTypes.EcoAverageV3) || type.Equals(DataBlockTypes.EcoAutoAverageV5) || type.Equals(DataBlockTypes.EcoNavigation) || type.Equals(DataBlockTypes.EcoGnss)||
-                type.Equals(DataBlockTypes.AwacAverageV3) || type.Equals(DataBlockTypes.AwacBurstV3) || type.Equals(DataBlockTypes.AwacString) || type.Equals(DataBlockTypes.AwacB64String) || type.Equals(DataBlockTypes.LcadcpAverageV3))
+                type.Equals(DataBlockTypes.AwacAverageV3) || type.Equals(DataBlockTypes.AwacBurstV3) || type.Equals(DataBlockTypes.AwacString) || type.Equals(DataBlockTypes.AwacB64String) || type.Equals(DataBlockTypes.LcadcpAverageV3) ||
+                type.Equals(DataBlockTypes.LcadcpAverageV7) || type.Equals(DataBlockTypes.AwacAverageV7))
                 return true;
 
             return false;
