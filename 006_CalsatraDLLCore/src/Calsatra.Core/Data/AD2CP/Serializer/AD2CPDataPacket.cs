@@ -27,8 +27,8 @@ namespace Calsatra.Core.Data.AD2CP.Serializer
                 bw.Write(AD2CPBlockShortSize); //Size
                 bw.Write((byte)0xA0);  //Ad2cpBlockType
                 bw.Write((byte)0x10);  //Family
-                bw.Write(Convert.ToUInt16(arr.Length - 1)); //Payload size
-                bw.Write(CalsatraChecksum.CalculateCalsatraChecksum(arr, 0, arr.Length - 1).Value);  //Payload checksum
+                bw.Write(Convert.ToUInt16(arr.Length)); //Payload size
+                bw.Write(CalsatraChecksum.CalculateCalsatraChecksum(arr, 0, arr.Length).Value);  //Payload checksum
                 var headerBytes = ms.ToArray();
                 bw.Write(CalsatraChecksum.CalculateCalsatraChecksum(headerBytes, 0, headerBytes.Length).Value);  //Header checksum
                 bw.Write(arr);
