@@ -42,7 +42,7 @@ namespace Calsatra.Core.Data.AD2CP.Serializer
                 processedWave.SpectrumType = (SpectrumType)pd.spectrumType;
                 processedWave.ProcessingMethod = (ProcessingMethod)pd.processingMethod;
                 processedWave.TargetCell = pd.targetCell;
-                processedWave.NumberOfNoDetects = pd.numberOfBadDetects;
+                processedWave.NumberOfNoDetects = pd.numberOfNoDetects;
                 processedWave.NumberOfBadDetects = pd.numberOfBadDetects;
                 processedWave.CutOffFrequency = pd.cutOffFrequency;
                 processedWave.ProcessingTime = pd.processingTime;
