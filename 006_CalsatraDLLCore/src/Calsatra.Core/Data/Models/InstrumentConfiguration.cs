@@ -167,6 +167,14 @@ namespace Calsatra.Core.Data.Models
         /// <value>The internal configuration.</value>
         public T InternalConfig
         { get; set; }
+
+        public override object Clone()
+        {
+            var clone = new InstrumentConfiguration<T>();
+            clone.CopyFrom(this);
+            clone.InternalConfig = this.InternalConfig;
+            return clone;
+        }
     }
 
     public static class InstrumentConfigurationExtension
