@@ -58,7 +58,7 @@ namespace Calsatra.Core.Data.Tools
                         beams[x, 1] = xyz[x, 0] * Math.Sin(xyz[x, 1]) * Math.Sin(xyz[x, 2]);
                         beams[x, 2] = xyz[x, 0] * Math.Cos(xyz[x, 1]);
                     }
-                    Beam2Xyz = beams.Inverse();
+                    Beam2Xyz = beams.PseudoInverse();
                 }
                 else
                 {
@@ -181,15 +181,16 @@ namespace Calsatra.Core.Data.Tools
         public double[] Transform(Matrix<double> mat, double[] data, int nBeams, int rowIdx)
         {
             double[] tempArray = new double[nBeams];
+            var nCells = data.Length / nBeams;
             for (int colIdx = 0; colIdx < nBeams; colIdx++)
             {
-                tempArray[colIdx] = data[rowIdx * nBeams + colIdx];
+                tempArray[colIdx] = data[colIdx * nCells + rowIdx];
             }
             TransformArray(tempArray, mat, nBeams);
 
             for (int colIdx = 0; colIdx < nBeams; colIdx++)
             {
-                data[rowIdx * nBeams + colIdx] = tempArray[colIdx];
+                data[colIdx * nCells + rowIdx] = tempArray[colIdx];
             }
             return data;
         }
