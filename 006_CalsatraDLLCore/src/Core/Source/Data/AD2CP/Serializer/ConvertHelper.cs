@@ -14,8 +14,8 @@ namespace Calsatra.Core.Data.AD2CP.Serializer
         /// <param name="offset">Start position in Byte Stream</param>
         public static DateTime GetReadDateTime(byte[] data, int offset, DateTimeKind dateTimeKind)
         {
-            return new DateTime(data[offset], data[offset + 1], data[offset + 2], data[offset + 3],
-                data[offset + 4], data[offset + 5], BitConverter.ToUInt16(data, offset + 6) * 10, dateTimeKind);
+            return new DateTime(data[offset] + 1900, data[offset + 1] + 1, data[offset + 2], data[offset + 3],
+                data[offset + 4], data[offset + 5], BitConverter.ToUInt16(data, offset + 6) / 10, dateTimeKind).AddMicroseconds((BitConverter.ToUInt16(data, offset + 6) % 10) * 100);
         }
 
         public static DateTime GetDateTime(this AD2CP.Models.ProfileStructV3 data, DateTimeKind dateTimeKind = DateTimeKind.Unspecified)
