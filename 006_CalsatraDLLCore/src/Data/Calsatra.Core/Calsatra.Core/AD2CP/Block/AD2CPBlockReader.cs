@@ -159,24 +159,28 @@ namespace Calsatra.Core.Data.AD2CP.Block
                             else if (family == 0x40)
                                 mainType = MainType.AwacType;
 
-                            var t = dataDefs[new DataBlockType(mainType, chunkType)];
-                            if (BufferLength - BufferPos < chunkSize)
+                            BlockDataMetaDefinition t;
+                            if (!dataDefs.TryGetValue(new DataBlockType(mainType, chunkType), out t))
+                            {
+                                log.DebugFormat($"chunkType({chunkType}) not recognized for family (0x{family:X2})");
+                                BufferPos++;
+                                readState = ReadState.IdSearch;
+                                break;
+                            }
+                            int maxSize = (int)(((t.MaxSize == null) ? maxChunkSize : t.MaxSize));
+                            if ((chunkSize > maxSize) || (chunkSize > DataBuffer.Length))
+                            {
+                                log.DebugFormat($"Invalid chunk size for id (0x{chunkId:X2}) and PropertyType (0x{chunkType:X2}) found : {chunkSize} bytes.");
+                                BufferPos++;
+                                readState = ReadState.IdSearch;
+                            }
+                            else if (BufferLength - BufferPos < chunkSize)
                             {
                                 Success = false;
                             }
                             else
                             {
-                                int maxSize = (int)(((t.MaxSize == null) ? maxChunkSize : t.MaxSize));
-                                if ((chunkSize > maxSize) || (chunkSize > DataBuffer.Length))
-                                {
-                                    log.DebugFormat($"Invalid chunk size for id (0x{chunkId:X2}) and PropertyType (0x{chunkType:X2}) found : {chunkSize} bytes.");
-                                    BufferPos++;
-                                    readState = ReadState.IdSearch;
-                                }
-                                else
-                                {
-                                    readState = ReadState.EndSearch;
-                                }
+                                readState = ReadState.EndSearch;
                             }
                         }
                         break;
