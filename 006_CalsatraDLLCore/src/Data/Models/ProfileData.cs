@@ -650,6 +650,21 @@ namespace Calsatra.Core.Data.Models
             {
                 clone.Qualification = (UInt16[])this.Qualification.Clone();
             }
+
+            if ( SpectrumRawSamples != null )
+            {
+                clone.SpectrumRawSamples = (Single[])this.SpectrumRawSamples.Clone();
+            }
+
+            if ( beamToChannelMapping != null )
+            {
+                clone.beamToChannelMapping = (int[])this.beamToChannelMapping.Clone();
+            }
+
+            if ( AltimeterRawSamples != null )
+            {
+                clone.AltimeterRawSamples = (Single?[])this.AltimeterRawSamples.Clone();
+            }
             return clone;
         }
 
