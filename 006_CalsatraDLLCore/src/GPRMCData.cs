@@ -64,8 +64,10 @@ namespace Calsatra.Core.Nmea.GP
             retval.Validity = (Validity) Enum.ToObject(typeof(Validity), tokens[2].ToCharArray(0, 1)[0]);
             retval.Latitude = TokenTools.ParseLatitude(tokens[3], tokens[4]);
             retval.Longitude = TokenTools.ParseLongitude(tokens[5], tokens[6]);
-            retval.GroundSpeedInKnots = double.Parse(tokens[7], ci);
-            retval.Course = double.Parse(tokens[8], ci);
+            if (!string.IsNullOrWhiteSpace(tokens[7]))
+                retval.GroundSpeedInKnots = double.Parse(tokens[7], ci);
+            if (!string.IsNullOrWhiteSpace(tokens[8]))
+                retval.Course = double.Parse(tokens[8], ci);
             return retval;
         }
     }
