@@ -56,7 +56,7 @@ namespace Calsatra.Core.GISTools
 
         public bool IsInRange()
         {
-            if ((-180.0 <= degrees) && (degrees <= 180.0))
+            if ((-90.0 <= degrees) && (degrees <= 90.0))
                 return true;
             return false;
         }
