@@ -29,9 +29,9 @@ namespace Calsatra.Core.Data.Block
 
         protected void Remove(int nBytes)
         {
-            AbsBufferPos += BufferPos;
-            Array.Copy(DataBuffer, BufferPos, DataBuffer, 0, Remains);
-            BufferPos -= nBytes;
+            AbsBufferPos += nBytes;
+            Array.Copy(DataBuffer, nBytes, DataBuffer, 0, BufferLength - nBytes);
+            BufferPos = Math.Max(BufferPos - nBytes, 0);
             BufferLength -= nBytes;
         }
 
@@ -75,7 +75,7 @@ namespace Calsatra.Core.Data.Block
                 int removeLen = BufferLength + nBytes - DataBuffer.Length;
                 Remove(removeLen);
                 log.WarnFormat("{0}bytes appended to buffer({1}bytes) with unprocessed data({2}). Remove some unprocessed data({3})", nBytes, DataBuffer.Length, Remains, removeLen);
-                Array.Copy(data, offset, DataBuffer, BufferPos, nBytes);
+                Array.Copy(data, offset, DataBuffer, BufferLength, nBytes);
                 BufferLength += nBytes;
                 return true;
             }
