@@ -75,7 +75,7 @@ namespace Calsatra.Driver.AD2CP.Validator
             unchecked
             {
                 var hashCode = HeadFrequency.GetHashCode();
-                hashCode = (hashCode * 397) ^ FWVersion.GetHashCode();
+                hashCode = (hashCode * 397) ^ (FWVersion.Major / 1000).GetHashCode();
                 hashCode = hashCode ^ (Frequency.GetHashCode());
                 hashCode = hashCode ^ (BandWidth.GetHashCode());
                 hashCode = hashCode ^ (Multiplexor.GetHashCode());
