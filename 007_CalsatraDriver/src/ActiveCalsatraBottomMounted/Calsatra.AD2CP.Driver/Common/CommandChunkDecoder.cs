@@ -54,7 +54,8 @@ namespace Calsatra.Driver.AD2CP.Common
                         if (headerSize != CommandHeader.SizeOfPacket)
                         {
                             // If a disruption in sequence of commands, abandon this chunk
-                            result = false;  break;
+                            bufferPos++;
+                            readState = ReadState.SyncSearch; break;
                         }
 
                         readState = ReadState.HeaderSearch;
