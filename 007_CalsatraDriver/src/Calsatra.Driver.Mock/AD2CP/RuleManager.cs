@@ -35,6 +35,7 @@ namespace Calsatra.Driver.AD2CP.Validator
             {
                 rules = RulesSerializer.Deserialize(sr);
             }
+            rulesDict.Clear();
         }
 
         public async Task LoadRuleAsync(Stream stream)
@@ -79,6 +80,7 @@ namespace Calsatra.Driver.AD2CP.Validator
                     rules.Add(newRule);
                 }
             }
+            rulesDict.Clear();
         }
 
         /// <summary>
