@@ -169,8 +169,7 @@ namespace Calsatra.Driver.AD2CP.BBP
 
                     try
                     {
-                        if (progress != null)
-                            totalSize = Cmd.ListFilesExt().Find(x => x.Name.Equals(remoteFile)).Size;
+                        totalSize = Cmd.ListFilesExt().Find(x => x.Name.Equals(remoteFile)).Size;
 
                         while (offset < totalSize)
                         {
@@ -382,7 +381,7 @@ namespace Calsatra.Driver.AD2CP.BBP
                 if (config.BTConfig != null)
                     for (int i = 0; i < config.BTConfig.Length; i++)
                     {
-                        Cmd.SetBT(config.BTConfig[i], 0);
+                        Cmd.SetBT(config.BTConfig[i], i);
                     }
 
                 if (config.TmAvgConfig != null)
@@ -400,7 +399,7 @@ namespace Calsatra.Driver.AD2CP.BBP
                 if (config.WaveProcessingConfig != null)
                     for (int i = 0; i < config.WaveProcessingConfig.Length; i++)
                     {
-                        Cmd.SetWaveProcessing(config.WaveProcessingConfig[i], 0);
+                        Cmd.SetWaveProcessing(config.WaveProcessingConfig[i], i);
                     }
 
                 if (config.TmWaveConfig != null)
