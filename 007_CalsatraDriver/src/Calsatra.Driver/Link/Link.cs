@@ -136,7 +136,7 @@ namespace Calsatra.Driver.Link
                     break;
             }
 
-            sessionRefCount++;
+            Interlocked.Increment(ref sessionRefCount);
 
             InvokeOnStateChange(null, LinkStateChangeType.Connecting);
             ILinkSession session;
@@ -164,9 +164,7 @@ namespace Calsatra.Driver.Link
         /// <param name="session"></param>
         public void OnDisposeSession(ILinkSession session)
         {
-            sessionRefCount--;
-
-            if (sessionRefCount == 0)
+            if (Interlocked.Decrement(ref sessionRefCount) == 0)
             {
                 InvokeOnStateChange(session, LinkStateChangeType.Disconnecting);
                 OnDisposeSessionImpl();
