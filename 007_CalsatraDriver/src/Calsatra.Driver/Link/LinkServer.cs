@@ -67,6 +67,7 @@ namespace Calsatra.Driver.Link
                 }
 
                 cancellectionSource = new CancellationTokenSource();
+                IsRunning = true;
                 
                 NotificationChannel.Publish(new LinkServerNotificationArgs(LinkServerNotficationType.Starting));
 
