@@ -166,6 +166,8 @@ namespace Calsatra.Driver.Link
                             Thread.Sleep(100);
                             if (i == 4)
                             {
+                                SerialPort.ErrorReceived -= serialPort_ErrorReceived;
+                                SerialPort = null;
                                 throw;
                             }
                         }
@@ -196,7 +198,7 @@ namespace Calsatra.Driver.Link
         public override void OnDisposeSessionImpl()
         {
             // Always close this port once told to when all sessions are closed
-            if (SerialPort == null || !SerialPort.IsOpen) return;
+            if (SerialPort == null) return;
             SerialPort.ErrorReceived -= serialPort_ErrorReceived;
             SerialPort.Dispose();
             SerialPort = null;
