@@ -58,7 +58,7 @@ namespace Calsatra.Driver.AD2CP.BBP
         {
             using (var connection = Link.Connect())
             {
-                protocol.Write(connection, CommandBuilder.Cmd("SAVE,USER"));
+                protocol.Write(connection, CommandBuilder.Cmd("SAVE," + SaveType));
             }
         }
 
@@ -1058,7 +1058,7 @@ namespace Calsatra.Driver.AD2CP.BBP
                 {
                     float bd = blankingDistance.HasValue ? blankingDistance.Value : 0;
                     int df = dataFormat.HasValue ? dataFormat.Value : 199;
-                    protocol.Write(connection, CommandBuilder.Cmd(string.Format(string.Format("EMULATEBT,FN=\"{0}\",BD={1},DF={2}", rawFileName, bd, df))));
+                    protocol.Write(connection, CommandBuilder.Cmd(string.Format(string.Format(CultureInfo.InvariantCulture, "EMULATEBT,FN=\"{0}\",BD={1},DF={2}", rawFileName, bd, df))));
                 }
 
                 System.Threading.Thread.Sleep(500); // Give BBP some time to prepare for file
