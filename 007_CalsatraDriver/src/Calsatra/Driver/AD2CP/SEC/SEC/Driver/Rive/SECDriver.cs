@@ -86,7 +86,7 @@ namespace Calsatra.Driver.AD2CP.SEC
         public Task DownloadLogAsync(string fileName, CancellationToken cancellationToken, IProgress<int> progress)
         {
             var fs = new FileStream(fileName, FileMode.Create, FileAccess.Write, FileShare.Read);
-            return this.DownloadLogAsync(fs, cancellationToken, progress).ContinueWith(e => fs.Dispose());
+            return this.DownloadLogAsync(fs, cancellationToken, progress).ContinueWith(e => { fs.Dispose(); return e; }).Unwrap();
         }
 
         public Task DownloadLogAsync(Stream stream)
@@ -417,7 +417,7 @@ namespace Calsatra.Driver.AD2CP.SEC
 
         private void CmdFileBlock(byte[] buffer, int nRead)
         {
-            this.SendCommand(Commands.CommandLoadDisk, this.MakeUploadCommandParam(UploadCommands.UploadMetaEnd, buffer, 0, nRead));
+            this.SendCommand(Commands.CommandLoadDisk, this.MakeUploadCommandParam(UploadCommands.UploadMetaBuff, buffer, 0, nRead));
         }
 
         private void CmdFileStart(byte[] buffer, int nRead)
