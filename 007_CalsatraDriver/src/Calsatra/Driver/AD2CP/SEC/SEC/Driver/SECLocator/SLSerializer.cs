@@ -141,6 +141,13 @@ namespace Calsatra.Driver.AD2CP.SECLocator
                         bw.Write(obj.BBPName, SizeBBPName);
                     }
 
+                    if (obj.Version == 4)
+                    {
+                        bw.Write(obj.Frequency);
+                        bw.Write(obj.Sensors);
+                        bw.Write(obj.NBeams);
+                    }
+
                     return ms.ToArray();
                 }
             }
