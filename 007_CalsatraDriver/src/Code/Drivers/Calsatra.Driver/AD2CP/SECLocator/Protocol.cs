@@ -86,7 +86,7 @@ namespace Calsatra.Driver.AD2CP.SECLocator
             var mac = new short[6];
             if (physAddr != null)
             {
-                for (var i = 0; i < 6; ++i)
+                for (var i = 0; i < 6 && i < physAddr.Length; ++i)
                 {
                     mac[i] = (short)(physAddr[i]&0xff);
                 }
@@ -205,14 +205,14 @@ namespace Calsatra.Driver.AD2CP.SECLocator
                             if ((allFromIds.Contains(AllMembers) == true
                                  || allFromIds.Contains(messageHeader.FromIdent) == true))
                             {
-                                if (commandToSend.ToString().StartsWith("Get"))
+                                if (messageHeader.Command != (ushort)MessageCommand.Error && commandToSend.ToString().StartsWith("Get"))
                                 {
                                     if (messageHeader.Command == ((ushort)commandToSend + 1))
                                     {
                                         responses.Add(new ProtocolResponse {Result = Result.OK, data = returnData, FromId = messageHeader.FromIdent});
                                     }
                                 }
-                                else if (commandToSend.ToString().StartsWith("Set"))
+                                else if (messageHeader.Command != (ushort)MessageCommand.Error && commandToSend.ToString().StartsWith("Set"))
                                 {
                                     if (messageHeader.Command == 0)
                                     {
