@@ -19,7 +19,7 @@ namespace Calsatra.Driver.AD2CP.SECLocator
                     {
                         var locationTokens = new List<SECLocationToken>();
 
-                        var responses = protocol.Write(MessageCommand.GetIdentities, System.TimeSpan.FromSeconds(2));
+                        var responses = protocol.Write(MessageCommand.GetIdentities, System.TimeSpan.FromSeconds(waitTimeoutInSeconds));
 
                         foreach (var result in responses)
                         {
