@@ -569,6 +569,10 @@ namespace Calsatra.Driver.AD2CP.Instrument.impl
                     this.secLink = new TcpLink(new IPEndPoint(this.ipaddress, 9003), SessionManagementType.CrossThreadNested);
                     this.secDriver = new SECDriver(this.secLink, timeOut: 10);
 
+                    this.bbpDataLink = new TcpLink(new IPEndPoint(this.ipaddress, 9002), SessionManagementType.CrossThreadNested);
+                    this.bbpDataSession = this.bbpDataLink.Connect();
+                    SetSocketKeepAliveValues(this.bbpDataLink.Client, 5000, 1000); 
+
                     this.ftpDriver = new FTPDriver(this.ipaddress, 21, Username, Password);
                 }
                 else
@@ -1748,7 +1752,7 @@ namespace Calsatra.Driver.AD2CP.Instrument.impl
             
             if (deployConfigLimitKey.Frequency == 250)
             {
-                deployConfig.ProfileConfig[0].NPings = (ushort)Math.Max(deployConfig.ProfileConfig[1].NPings / 2, 1);
+                deployConfig.ProfileConfig[0].NPings = (ushort)Math.Max(deployConfig.ProfileConfig[0].NPings / 2, 1);
             }
 
             if (deployConfig.PlanConfig.Count() == 2)
