@@ -94,7 +94,7 @@ namespace Calsatra.Driver.AD2CP.Parser
             {
                 for (var j = 0; j < param.M.Cols; j++)
                 {
-                    param.M[i, j] = int.Parse(values[idx], culture);
+                    param.M[i, j] = double.Parse(values[idx], culture);
                     idx++;
                 }
             }
