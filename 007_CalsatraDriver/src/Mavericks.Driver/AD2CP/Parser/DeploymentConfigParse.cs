@@ -155,6 +155,8 @@ namespace Calsatra.Driver.AD2CP.Parser
                     continue;
                 if (s.ToLower().Contains("save,all"))
                     continue;
+                if (string.IsNullOrWhiteSpace(s))
+                    continue;
                 var result = PopulateDeploymentConfigByCommand(s, ref deploymentConfig);
                 if (!result && !ignoreUnknownCommand)
                 {
