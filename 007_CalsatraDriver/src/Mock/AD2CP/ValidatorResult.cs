@@ -59,7 +59,7 @@ namespace Calsatra.Driver.AD2CP.Validator
         }
         public bool IsWarning()
         {
-            return results.All(result => result.Warning);
+            return results.Any(result => result.Warning);
         }
 
         public override string ToString()
