@@ -20,7 +20,7 @@ namespace Calsatra.Driver.Data
 
         protected void Notify(T obj)
         {
-            foreach (var observer in this.observers)
+            foreach (var observer in SnapshotObservers())
             {
                 observer.OnNext(obj);
             }
@@ -28,7 +28,7 @@ namespace Calsatra.Driver.Data
 
         protected void NotifyRaw(byte[] data)
         {
-            foreach (var observer in observers)
+            foreach (var observer in SnapshotObservers())
             {
                 observer.OnRaw(data);
             }
@@ -36,7 +36,7 @@ namespace Calsatra.Driver.Data
 
         protected void NotifyCompleted()
         {
-            foreach (var observer in observers)
+            foreach (var observer in SnapshotObservers())
             {
                 observer.OnCompleted();
             }
@@ -44,20 +44,32 @@ namespace Calsatra.Driver.Data
 
         protected void NotifyError(Exception exception)
         {
-            foreach (var observer in observers)
+            foreach (var observer in SnapshotObservers())
             {
                 observer.OnError(exception);
             }
         }
 
+        private List<IDataObserver<T>> SnapshotObservers()
+        {
+            lock (observers)
+            {
+                return new List<IDataObserver<T>>(observers);
+            }
+        }
+
         public IDisposable Subscribe(IDataObserver<T> observer)
         {
-            if (!observers.Contains(observer))
-                observers.Add(observer);
-
-            if(observers.Count == 1)
+            lock (observers)
             {
-                thread.Start();
+                if (!observers.Contains(observer))
+                    observers.Add(observer);
+
+                if(observers.Count == 1 && !thread.IsAlive)
+                {
+                    thread = new Thread(ThreadRun);
+                    thread.Start();
+                }
             }
 
             return new Unsubscriber(observers, observer);
@@ -76,8 +88,11 @@ namespace Calsatra.Driver.Data
 
             public void Dispose()
             {
-                if (observer != null && observers.Contains(observer))
-                    observers.Remove(observer);
+                lock (observers)
+                {
+                    if (observer != null && observers.Contains(observer))
+                        observers.Remove(observer);
+                }
             }
         }
     }
