@@ -98,7 +98,7 @@ namespace Calsatra.Driver.Link
             {
                 log.DebugFormat("Adding TcpServerLink to life time manager {0}", link.Endpoint);
                 clients.Add(link, new TcpServerLinkStatus(behaviour));
-                link.InDataChannel.Subscribe(fiber, x => { clients[link].LastDataReceived = DateTime.Now; });
+                link.InDataChannel.Subscribe(fiber, x => { lock (clientAccessLock) { TcpServerLinkStatus status; if (clients.TryGetValue(link, out status)) { status.LastDataReceived = DateTime.Now; } } });
                 link.OnDisconnected += link_OnDisconnected;
                 SetSocketKeepAliveValues(link.Client, 120 * 1000, 5 * 1000);
             }
