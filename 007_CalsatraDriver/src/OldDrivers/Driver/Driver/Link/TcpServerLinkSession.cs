@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Net.Sockets;
 
 namespace Calsatra.Driver.Link
@@ -24,6 +25,9 @@ namespace Calsatra.Driver.Link
         public override void FlushInbuffer()
         {
             stream.Flush();
+            byte[] discard = new byte[1024];
+            while (stream.DataAvailable)
+                stream.Read(discard, 0, discard.Length);
         }
 
         protected override byte[] _ReadAvailable(TimeSpan timeout)
@@ -50,6 +54,10 @@ namespace Calsatra.Driver.Link
                 return buf;
             }
             catch (TimeoutException) //no data available , return null
+            {
+                return null;
+            }
+            catch (IOException ex) when ((ex.InnerException as SocketException)?.SocketErrorCode == SocketError.TimedOut) //no data available , return null
             {
                 return null;
             }
