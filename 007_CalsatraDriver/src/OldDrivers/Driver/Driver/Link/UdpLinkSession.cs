@@ -33,7 +33,7 @@ namespace Calsatra.Driver.Link
 
         public override bool IsDataAvailable()
         {
-            return server.Available != 0;
+            return server.Available != 0 || buffer.Size != 0;
         }
 
         protected override byte[] _ReadAvailable(TimeSpan timeout)
@@ -41,9 +41,9 @@ namespace Calsatra.Driver.Link
             var start = DateTime.Now;
             do
             {
-                if (server.Available > 0)
+                if (server.Available > 0 || buffer.Size > 0)
                 {
-                    byte[] buf = new byte[server.Available];
+                    byte[] buf = new byte[server.Available + buffer.Size];
                     _Read(buf, 0, buf.Length);
                     return buf;
                 }
