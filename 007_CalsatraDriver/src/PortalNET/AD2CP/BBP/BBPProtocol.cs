@@ -494,8 +494,9 @@ namespace Calsatra.Driver.AD2CP.BBP
                                     data = buffer.GetRange(dataIndex, dataSize).ToArray();
                                     var calcChecksum = CRC.CRC16_XMODEM(data);
 
-                                    if (verification == VerificationType.CRC && checksum == calcChecksum)
+                                    if (verification != VerificationType.CRC || checksum == calcChecksum)
                                         return CommandResult.Ok;
+                                    return CommandResult.Error;
                                 }
                                 else if (IsError(replyStr))
                                 {
