@@ -79,7 +79,7 @@ namespace Calsatra.Convert.Pd
                 {
                     if (IsArray((byte)dt) == dtIsArr && IsSigned((byte)dt) == dtIsSgn && GetUnitSize((byte)dt) == dzUnitSize && IsIntType((byte)dt))
                     {
-                        DeserializeData(br, dt);
+                        v.Data = DeserializeData(br, dt);
                         break;
                     }
                 }
