@@ -69,7 +69,7 @@ namespace Calsatra.Convert.Pd
             },
             (object o, int unitSize) => {
                 byte v = (byte)o;
-                return BitConverter.GetBytes((short)v);
+                return new byte[] { v };
             }) },
         { Datatypes.U, new DataTypeHelper(2,typeof(UInt16),
             (byte[] bytes, int unitSize) => {
