@@ -13,7 +13,7 @@ namespace Calsatra.Convert.Online {
         /// <returns>True if succesful</returns>
         /// <exception cref="System.FormatException">One or more fields does not have the right size to be serialized</exception>
         public static bool Serialize(this Calsatra.DataModels.Online.Device d, System.IO.Stream ms) {
-            using (System.IO.BinaryWriter sw = new System.IO.BinaryWriter(ms)) {
+            using (System.IO.BinaryWriter sw = new System.IO.BinaryWriter(ms, new UTF8Encoding(false, true), true)) {
                 sw.Write(d.DeviceId);
                 sw.Write(d.ParentId);
                 sw.Write(d.DeviceTypeId.Manifacturer);
@@ -63,7 +63,7 @@ namespace Calsatra.Convert.Online {
         /// <param name="ms">Stream to read data from, must have the right amount to do a complete deserialization</param>
         /// <returns>Instance of Device filled with data from the stream</returns>
         public static Calsatra.DataModels.Online.Device Deserialize(this Calsatra.DataModels.Online.Device d, System.IO.Stream ms) {
-            using (System.IO.BinaryReader br = new System.IO.BinaryReader(ms)) {
+            using (System.IO.BinaryReader br = new System.IO.BinaryReader(ms, new UTF8Encoding(), true)) {
                 d.DeviceId = br.ReadByte();
                 d.ParentId = br.ReadByte();
                 d.DeviceTypeId.Manifacturer = br.ReadByte();
