@@ -11,7 +11,7 @@ namespace Calsatra.Convert.Online {
         /// <param name="ms">Stream to put serialized data in</param>
         /// <returns>True if succesful</returns>
         public static bool Serialize(this Calsatra.DataModels.Online.DeviceValueQuality d, System.IO.Stream ms) {
-            using (System.IO.BinaryWriter sw = new System.IO.BinaryWriter(ms)) {
+            using (System.IO.BinaryWriter sw = new System.IO.BinaryWriter(ms, new System.Text.UTF8Encoding(false, true), true)) {
                 sw.Write(d.DeviceId);
                 sw.Write(d.DataQuality);
                 sw.Write(d.DataValue);
@@ -42,7 +42,7 @@ namespace Calsatra.Convert.Online {
         /// <param name="ms">Stream to read data from, must have the right amount to do a complete deserialization</param>
         /// <returns>Instance of DeviceValueQuality filled with data from the stream</returns>
         public static Calsatra.DataModels.Online.DeviceValueQuality Deserialize(this Calsatra.DataModels.Online.DeviceValueQuality d, System.IO.Stream ms) {
-            using (System.IO.BinaryReader br = new System.IO.BinaryReader(ms)) {
+            using (System.IO.BinaryReader br = new System.IO.BinaryReader(ms, new System.Text.UTF8Encoding(), true)) {
                 d.DeviceId = br.ReadByte();
                 d.DataQuality = br.ReadByte();
                 d.DataValue = br.ReadUInt32();
