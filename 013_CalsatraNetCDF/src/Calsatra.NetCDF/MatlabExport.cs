@@ -226,7 +226,7 @@ namespace Calsatra.NetCDF
                 dest.AddArray(output, variable.Name);
             }
 
-            return output.Size.NumberOfElements;
+            return output == null ? 0 : output.Size.NumberOfElements;
         }
     }
 }
