@@ -136,6 +136,12 @@ namespace Calsatra.NetCDF.SDS.Compliance
         {
             var cells = new ProfileData[count];
 
+            Reset();
+            for (int i = 0; i < offset; i++)
+            {
+                Next();
+            }
+
             index[0] = offset;
             timeIndex[0] = offset;
 
@@ -156,13 +162,10 @@ namespace Calsatra.NetCDF.SDS.Compliance
 
             length = dataSet.Variables["time"].GetShape()[0];
 
-            if (timeIter == null)
-                timeIter = timeEnum.GetEnumerator();
-            if (velIter == null)
-                velIter = velEnum.GetEnumerator();
-            if (ampIter == null)
-                ampIter = ampEnum.GetEnumerator();
-            if (corrIter == null && corrEnum != null)
+            timeIter = timeEnum.GetEnumerator();
+            velIter = velEnum.GetEnumerator();
+            ampIter = ampEnum.GetEnumerator();
+            if (corrEnum != null)
                 corrIter = corrEnum.GetEnumerator();
         }
 
