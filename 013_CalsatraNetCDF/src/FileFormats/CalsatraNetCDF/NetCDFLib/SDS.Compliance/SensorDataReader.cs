@@ -105,7 +105,9 @@ namespace Calsatra.NetCDF.SDS.Compliance
         {
             var cells = new SensorData[count];
 
-            index[0] = offset;
+            Reset();
+            for (int i = 0; i < offset; i++)
+                Next();
 
             for (int i = 0; i < count; i++)
             {
@@ -120,25 +122,25 @@ namespace Calsatra.NetCDF.SDS.Compliance
         {
             index[0] = 0;
 
-            if (timeIter == null && timeEnum != null)
+            if (timeEnum != null)
                 timeIter = timeEnum.GetEnumerator();
-            if (pressureIter == null && pressureEnum != null)
+            if (pressureEnum != null)
                 pressureIter = pressureEnum.GetEnumerator();
-            if (temperatureIter == null && temperatureEnum != null)
+            if (temperatureEnum != null)
                 temperatureIter = temperatureEnum.GetEnumerator();
-            if (pitchIter == null && pitchEnum != null)
+            if (pitchEnum != null)
                 pitchIter = pitchEnum.GetEnumerator();
-            if (rollIter == null && rollEnum != null)
+            if (rollEnum != null)
                 rollIter = rollEnum.GetEnumerator();
-            if (headingIter == null && headingEnum != null)
+            if (headingEnum != null)
                 headingIter = headingEnum.GetEnumerator();
-            if (soundSpeedIter == null && soundSpeedEnum != null)
+            if (soundSpeedEnum != null)
                 soundSpeedIter = soundSpeedEnum.GetEnumerator();
-            if (batteryIter == null && batteryEnum != null)
+            if (batteryEnum != null)
                 batteryIter = batteryEnum.GetEnumerator();
-            if (statusIter == null && statusEnum != null)
+            if (statusEnum != null)
                 statusIter = statusEnum.GetEnumerator();
-            if (errorIter == null && errorEnum != null)
+            if (errorEnum != null)
                 errorIter = errorEnum.GetEnumerator();
         }
 
