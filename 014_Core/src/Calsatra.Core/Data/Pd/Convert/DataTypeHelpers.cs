@@ -56,7 +56,7 @@ namespace Calsatra.Core.Data.Pd.Convert
             myTable.Add(Datatypes.UINT8, new DataTypeHelper(sizeof(byte),
                 typeof(byte),
                 (bytes, unitSize) => bytes[0],
-               (o, unitSize) => BitConverter.GetBytes((Int16)(byte)o)));
+               (o, unitSize) => new byte[] { (byte)o }));
 
             myTable.Add(Datatypes.UINT16, new DataTypeHelper(sizeof(ushort),
                 typeof(ushort),
