@@ -90,7 +90,7 @@ namespace Calsatra.Core.Data.Pd.Convert
                         && VariantDataElementSerializer.GetUnitSize((byte)dt) == unitSize
                         && VariantDataElementSerializer.IsIntType((byte)dt))
                     {
-                        VariantDataElementSerializer.DeserializeData(br, dt); //will deserialize based on the unit size only
+                        v.Data = VariantDataElementSerializer.DeserializeData(br, dt); //will deserialize based on the unit size only
                         break;
                     }
                 }
