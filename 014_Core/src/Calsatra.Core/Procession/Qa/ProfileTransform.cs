@@ -52,7 +52,7 @@ namespace Calsatra.Core.QC
             #region Transform back to original data form
             CoordinateSystem originalCoordinateSystem = data.OriginalCoordinateSystem;
 
-            data.OriginalCoordinateSystem = CoordinateSystem.BEAM;
+            newData.OriginalCoordinateSystem = CoordinateSystem.BEAM;
             newData.Transform(transform, originalCoordinateSystem);
             #endregion
 
@@ -246,6 +246,7 @@ namespace Calsatra.Core.QC
             levelQC = new uint[levelDistance.Length];
             CoordinateSystem originalCoordinateSystem = data.OriginalCoordinateSystem;
 
+            data = data.Clone();
             data.ToEnu(transform);
 
             ProfileData newData = data.Clone();
@@ -257,6 +258,12 @@ namespace Calsatra.Core.QC
             if (data.NCells == 1)
             {
                 CopyBinDataToLevelData(data, newData, 0, 0, levelQC, cellQC);
+                for (int lvl = 1; lvl < levelDistance.Length; lvl++)
+                {
+                    levelQC[lvl] |= 128u;
+                    for (int b2 = 0; b2 < data.NBeams; b2++)
+                        newData.Velocity[b2 * newData.NCells + lvl] = double.NaN;
+                }
             }
             else
             {
