@@ -15,7 +15,7 @@ namespace Calsatra.Core.Data.Pd.Serializer
 		{
 			s = s ?? new SensorData();
 
-			s.RawData = new DataBlock(new DataBlockType(MainType.BaseData, data[0], 0), data);
+			s.RawData = new DataBlock(new DataBlockType(MainType.BaseData, data[1], 0), data);
 
 			if (data.Length < DataMinSize)
 			{
