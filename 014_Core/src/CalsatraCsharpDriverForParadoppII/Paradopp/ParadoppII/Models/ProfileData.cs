@@ -83,7 +83,7 @@ namespace Calsatra.Core.Data.Pd.Models
             if (Velocity == null)
                 return null;
 
-            if (NBeams < beam)
+            if (beam >= NBeams || beam < 0)
                 return null;
 
             var index = ToBin(cell);
@@ -103,7 +103,7 @@ namespace Calsatra.Core.Data.Pd.Models
             if (Amplitude == null)
                 return null;
 
-            if (NBeams < beam)
+            if (beam >= NBeams || beam < 0)
                 return null;
 
             var index = ToBin(cell);
@@ -123,7 +123,7 @@ namespace Calsatra.Core.Data.Pd.Models
             if (Correlation == null)
                 return null;
 
-            if (NBeams < beam)
+            if (beam >= NBeams || beam < 0)
                 return null;
 
             var index = ToBin(cell);
