@@ -155,7 +155,7 @@ namespace Calsatra.Core.Data.Pd.Serializer
             p.Status = ConvertHelper.ToInstrumentStatus((PdStatusBits)Enum.ToObject(typeof(PdStatusBits), data[statusPos]));
 
             var nb = p.NBeams;
-            p.NCells = nCells;
+            if (hasCorr) nCells = p.NCells; else p.NCells = nCells;
 
             // Check sizes
             var count = 3;
