@@ -92,7 +92,7 @@ namespace Calsatra.Core.Data.Pd.Convert
                 // parse elements individually...
                 using (var br = new BinaryReader(new MemoryStream(reader.ReadBytes(v.Size - VariantData.MinSize))))
                 {
-                    while (br.BaseStream.Position < br.BaseStream.Length)
+                    while (br.BaseStream.Length - br.BaseStream.Position > 1)
                     {
                         var element = new VariantDataElement();
                         VariantDataElementSerializer.Deserialize(element, br);
