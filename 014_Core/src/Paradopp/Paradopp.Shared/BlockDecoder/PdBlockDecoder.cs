@@ -38,6 +38,7 @@ namespace Calsatra.Core.Data.Pd.BlockDecoder
         public PdBlockDecoder(InstrumentConfiguration config)
         {
             Config = config;
+            salinity = config != null ? config.Salinity : 0;
         }
 
         public bool CanDeserialize(DataBlockType type)
