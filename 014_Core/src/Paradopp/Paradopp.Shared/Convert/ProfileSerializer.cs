@@ -164,7 +164,10 @@ namespace Calsatra.Core.Data.Pd.Convert
                     throw new FormatException(String.Format("Invalid data type found for ProfileData : 0x{0}.", ((System.Enum)pdType).ToString("X2") )); // never..
             }
 
-            p.NCells = nCells;
+            if (!((pdType == PdDataTypes.HRProfileData) || (pdType == PdDataTypes.Ad2cpAvg_4Beams) || (pdType == PdDataTypes.Ad2cpAvg_DF7) || (pdType == PdDataTypes.ProcessedCurrentData)))
+            {
+                p.NCells = nCells;
+            }
 
             if (pdType != PdDataTypes.ProcessedCurrentData)
             {
