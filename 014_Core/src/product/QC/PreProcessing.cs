@@ -152,8 +152,9 @@ namespace Calsatra.Core.QC
                         var pressure = burstData.Pressure * 10;
                         if (pressure > Summary.MaxPressure)
                             Summary.MaxPressure = pressure.Value;
-                        if (pressure < Summary.MinPressure)
+                        if (!hasPressure || pressure < Summary.MinPressure)
                             Summary.MinPressure = pressure.Value;
+                        hasPressure = true;
                     }
 
 
@@ -226,6 +227,7 @@ namespace Calsatra.Core.QC
             return true;
         }
         bool isFirst = true;
+        bool hasPressure = false;
         float salinity = 35;
     }
 
@@ -408,6 +410,7 @@ namespace Calsatra.Core.QC
         }
 
         bool isFirst = true;
+        bool hasPressure = false;
         private void UpdateData(AvgData avgdata)
         {
             var sensorData = avgdata.SensorData;
@@ -418,8 +421,9 @@ namespace Calsatra.Core.QC
                 var pressure = sensorData.Pressure;
                 if (pressure > Summary.MaxPressure)
                     Summary.MaxPressure = pressure.Value;
-                if (pressure < Summary.MinPressure)
+                if (!hasPressure || pressure < Summary.MinPressure)
                     Summary.MinPressure = pressure.Value;
+                hasPressure = true;
             }
 
             if (Summary.LastTime > sensorData.Timestamp)
