@@ -52,7 +52,7 @@ namespace Calsatra.SeaShow.GUI
                     }
                     else
                     {
-                        frac = RoundExtreme((d - Math.Floor(d)) * 10)/10;
+                        frac = RoundExtreme((-d + Math.Floor(d)) * 10)/10;
                     }
                     Min = Math.Floor(d)*multiplier + frac*multiplier;
                 }
@@ -148,8 +148,8 @@ namespace Calsatra.SeaShow.GUI
                         ss += Interval;
                         while (ss < dataMax && border < maxTicks + 1)
                         {
-                            ss += Interval;
                             ticks.Add(ss);
+                            ss += Interval;
                             border++;
                         }
 
@@ -158,8 +158,8 @@ namespace Calsatra.SeaShow.GUI
                         ss -= Interval;
                         while (ss > dataMin && border < maxTicks + 1)
                         {
-                            ss -= Interval;
                             ticks.Add(ss);
+                            ss -= Interval;
                             border++;
                         }
                     }
