@@ -217,7 +217,7 @@ namespace Calsatra.SeaShow.GUI.Charts {
             if (profileDataList.Count != 0) {
                 DateTime lastTime = profileDataList.Max(p => { return p.Timestamp; });
 
-                ProfileDataModel model = GetFromProfileData(profileDataList.Single(p => p.Timestamp == lastTime), 0);
+                ProfileDataModel model = GetFromProfileData(profileDataList.Last(p => p.Timestamp == lastTime), 0);
                 if (localTime == true) {
                     model.Time = model.Time.ToLocalTime();
                 }
