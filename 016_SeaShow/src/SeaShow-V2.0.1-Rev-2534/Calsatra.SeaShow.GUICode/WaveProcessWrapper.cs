@@ -112,6 +112,8 @@ namespace Calsatra.SeaShow.GUI {
                     proc.StartInfo.UseShellExecute = false;
                     proc.StartInfo.ErrorDialog = false;
                     proc.Start();
+                    proc.BeginOutputReadLine();
+                    proc.BeginErrorReadLine();
 
                     return proc.WaitForExit((int)TimeSpan.FromSeconds(10.0).TotalMilliseconds);
                 }
