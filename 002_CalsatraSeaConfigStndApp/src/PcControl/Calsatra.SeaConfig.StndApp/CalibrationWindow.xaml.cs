@@ -155,6 +155,7 @@ namespace Calsatra.SeaConfig.StndApp
 		private bool isFilePlaybackRunning = false;
         private bool hasUniformCoverage = false;
         private bool isUpdated;
+        private bool offsetStored;
         private bool tiltCompensation = false;
         private List<Point> lastFilteredData;
         private double[] lastFilteredOffset;
@@ -1187,8 +1188,9 @@ namespace Calsatra.SeaConfig.StndApp
 			}
 			Mouse.OverrideCursor = Cursors.Wait;
 			SetCompassOffset();
-			isUpdated = true;
+			isUpdated = offsetStored;
 			Mouse.OverrideCursor = null;
+			if (!offsetStored) return;
 			buttonUpdate.IsEnabled = false;
 			string msg = $"Xoffset = {Offset[0]:0}, Yoffset = {Offset[1]:0}, Zoffset = {Offset[2]:0}";
 			MessageBox.Show("Compass offset values saved to instrument.\r\n\r\n" + msg, "Compass calibration", MessageBoxButton.OK, MessageBoxImage.Information);
@@ -1196,6 +1198,7 @@ namespace Calsatra.SeaConfig.StndApp
         
         private void SetCompassOffset()
 		{
+			offsetStored = false;
 			if (instrument == null)
 			{
 				MessageBox.Show("No instrument connected.", "Compass calibration", MessageBoxButton.OK, MessageBoxImage.Warning);
@@ -1205,6 +1208,7 @@ namespace Calsatra.SeaConfig.StndApp
 			{
 				instrument.SetCompassOffset(Offset);
 				Offset.CopyTo(prevOffset, 0);
+				offsetStored = true;
 			}
 			catch (System.Exception ex)
 			{
@@ -1215,6 +1219,9 @@ namespace Calsatra.SeaConfig.StndApp
 					{
 						instrument.GetBaseDriver<IBBPDriver>().Cmd.SetDefault(SettingType.ALL);
 						instrument.GetBaseDriver<IBBPDriver>().Cmd.Save(SettingType.ALL);
+						instrument.SetCompassOffset(Offset);
+						Offset.CopyTo(prevOffset, 0);
+						offsetStored = true;
 					}
 				}
 				else
@@ -1425,6 +1432,7 @@ namespace Calsatra.SeaConfig.StndApp
 			Offset = Mode3D ? new double[3] : new double[] { 0, 0, Offset[2] };
 			SetCompassOffset();
 			Mouse.OverrideCursor = null;
+			if (!offsetStored) return;
 			string msg = $"Xoffset = {Offset[0]:0}, Yoffset = {Offset[1]:0}, Zoffset = {Offset[2]:0}";
 			MessageBox.Show("Compass offset values updated.\r\n\r\n" + msg, "Compass calibration", MessageBoxButton.OK, MessageBoxImage.Information);
 		}
