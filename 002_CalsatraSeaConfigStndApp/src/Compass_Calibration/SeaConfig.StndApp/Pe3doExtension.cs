@@ -108,7 +108,7 @@ namespace Calsatra.SeaConfig.StndApp
                 Api.PEvsetEx(graph.PeSpecial.HObject, 2900, subset * graph.PeData.Points + start, count, z, ref nullPoint);
             }
             
-            Pe3doExtension.count[subset] += count;
+            Pe3doExtension.count[subset] = start + count;
         }
 
         public static void Initialize(this Gigasoft.ProEssentials.Pe3do graph, int subsets, int points, bool zup = false)
