@@ -1724,6 +1724,7 @@ internal static partial class Module1
         var burst1MB = 0f;
         float totalMB, burstMB, avgMB, grandTotalMB;
         var dfBTrack = pBTrackCfg == null ? 0 : *(int*)((nint)pBTrackCfg + 16);
+        var dfBTrack1 = pBTrack1Cfg == null ? 0 : *(int*)((nint)pBTrack1Cfg + 16);
 
         float perMIBurst;
         if (*(byte*)((nint)pPlanCfg + 8) != 0)
@@ -1796,7 +1797,7 @@ internal static partial class Module1
 
             double perMICP1 = *(byte*)pPlan1Cfg == 0
                 ? 0.0
-                : calcMemoryUsagePerMICP(*(int*)((nint)pAvg1Cfg + 4), *(int*)pAvg1Cfg, *(int*)((nint)pAvg1Cfg + 16), *(int*)((nint)pAvg1Cfg + 20), *(int*)((nint)pAvg1Cfg + 40), *(byte*)((nint)pAvg1Cfg + 44) != 0, *(byte*)((nint)pAvg1Cfg + 45) != 0, *(int*)((nint)pBTrack1Cfg + 16), bAHRSinstalled);
+                : calcMemoryUsagePerMICP(*(int*)((nint)pAvg1Cfg + 4), *(int*)pAvg1Cfg, *(int*)((nint)pAvg1Cfg + 16), *(int*)((nint)pAvg1Cfg + 20), *(int*)((nint)pAvg1Cfg + 40), *(byte*)((nint)pAvg1Cfg + 44) != 0, *(byte*)((nint)pAvg1Cfg + 45) != 0, dfBTrack1, bAHRSinstalled);
             avgCycles = getActiveCycles(*(byte*)pPlan1Cfg, *(int*)((nint)pAvg1Cfg + 20), *(int*)((nint)pPlan1Cfg + 4), (int)(double)*(float*)((nint)pAlternateCfg + 12));
             avg1MB = (float)((double)(float)perMICP1 * avgCycles);
             rawAltiAvg = *(byte*)((nint)pAvg1Cfg + 44) == 0
@@ -1812,7 +1813,7 @@ internal static partial class Module1
                 if (hr1Enb == 0 && hr1Mode == 0 || hr1Mode == 1 && *(int*)pBurst1Cfg == 1)
                 {
                     var nCells = hr1Mode == 0 ? *(int*)((nint)pBurst1Cfg + 4) : *(int*)((nint)pBrtHR1 + 16);
-                    perMIBurst = calcMemoryUsagePerMIBURST(nCells, *(int*)pBurst1Cfg, *(int*)((nint)pBurst1Cfg + 8), *(int*)((nint)pBurst1Cfg + 44), *(byte*)((nint)pBurst1Cfg + 48) != 0, *(byte*)((nint)pBurst1Cfg + 49) != 0, *(int*)((nint)pBTrack1Cfg + 16), *(byte*)((nint)pBurst1Cfg + 50) != 0, *(byte*)((nint)pBurst1Cfg + 64) != 0, pEcho1Cfg, bAHRSinstalled);
+                    perMIBurst = calcMemoryUsagePerMIBURST(nCells, *(int*)pBurst1Cfg, *(int*)((nint)pBurst1Cfg + 8), *(int*)((nint)pBurst1Cfg + 44), *(byte*)((nint)pBurst1Cfg + 48) != 0, *(byte*)((nint)pBurst1Cfg + 49) != 0, dfBTrack1, *(byte*)((nint)pBurst1Cfg + 50) != 0, *(byte*)((nint)pBurst1Cfg + 64) != 0, pEcho1Cfg, bAHRSinstalled);
                 }
                 else
                 {
@@ -1820,13 +1821,13 @@ internal static partial class Module1
                     var nCells = hr1Enb == 0 ? *(int*)((nint)pBurst1Cfg + 4) : *(int*)((nint)pBrtHR1 + 16);
                     if (nBeams != 5)
                     {
-                        perMIBurst = calcMemoryUsagePerMIBURST(nCells, nBeams, *(int*)((nint)pBurst1Cfg + 8), *(int*)((nint)pBurst1Cfg + 44), *(byte*)((nint)pBurst1Cfg + 48) != 0, *(byte*)((nint)pBurst1Cfg + 49) != 0, *(int*)((nint)pBTrack1Cfg + 16), *(byte*)((nint)pBurst1Cfg + 50) != 0, *(byte*)((nint)pBurst1Cfg + 64) != 0, pEcho1Cfg, bAHRSinstalled);
+                        perMIBurst = calcMemoryUsagePerMIBURST(nCells, nBeams, *(int*)((nint)pBurst1Cfg + 8), *(int*)((nint)pBurst1Cfg + 44), *(byte*)((nint)pBurst1Cfg + 48) != 0, *(byte*)((nint)pBurst1Cfg + 49) != 0, dfBTrack1, *(byte*)((nint)pBurst1Cfg + 50) != 0, *(byte*)((nint)pBurst1Cfg + 64) != 0, pEcho1Cfg, bAHRSinstalled);
                     }
                     else
                     {
                         var nCellsVertical = hr1Mode == 0 ? *(int*)((nint)pBurst1Cfg + 4) : *(int*)((nint)pBrtHR1 + 16);
-                        double slantedBeams = calcMemoryUsagePerMIBURST(nCells, 4, *(int*)((nint)pBurst1Cfg + 8), *(int*)((nint)pBurst1Cfg + 44), *(byte*)((nint)pBurst1Cfg + 48) != 0, *(byte*)((nint)pBurst1Cfg + 49) != 0, *(int*)((nint)pBTrack1Cfg + 16), *(byte*)((nint)pBurst1Cfg + 50) != 0, false, pEcho1Cfg, bAHRSinstalled);
-                        perMIBurst = (float)(calcMemoryUsagePerMIBURST(nCellsVertical, 1, *(int*)((nint)pBurst1Cfg + 8), *(int*)((nint)pBurst1Cfg + 44), false, false, *(int*)((nint)pBTrack1Cfg + 16), *(byte*)((nint)pBurst1Cfg + 50) != 0, *(byte*)((nint)pBurst1Cfg + 64) != 0, pEcho1Cfg, bAHRSinstalled) + slantedBeams);
+                        double slantedBeams = calcMemoryUsagePerMIBURST(nCells, 4, *(int*)((nint)pBurst1Cfg + 8), *(int*)((nint)pBurst1Cfg + 44), *(byte*)((nint)pBurst1Cfg + 48) != 0, *(byte*)((nint)pBurst1Cfg + 49) != 0, dfBTrack1, *(byte*)((nint)pBurst1Cfg + 50) != 0, false, pEcho1Cfg, bAHRSinstalled);
+                        perMIBurst = (float)(calcMemoryUsagePerMIBURST(nCellsVertical, 1, *(int*)((nint)pBurst1Cfg + 8), *(int*)((nint)pBurst1Cfg + 44), false, false, dfBTrack1, *(byte*)((nint)pBurst1Cfg + 50) != 0, *(byte*)((nint)pBurst1Cfg + 64) != 0, pEcho1Cfg, bAHRSinstalled) + slantedBeams);
                     }
                 }
             }
