@@ -183,6 +183,8 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
             OnPropertyChanged(nameof(Altimeter));
             OnPropertyChanged(nameof(VertBeamVelPrecision));
             OnPropertyChanged(nameof(VertBeamVelRange));
+            OnPropertyChanged(nameof(Power));
+            OnPropertyChanged(nameof(MemoryUsagePerHour));
             OnPropertyChanged(nameof(EnergyConsumption));
             OnPropertyChanged(nameof(MemoryUsage));
         }

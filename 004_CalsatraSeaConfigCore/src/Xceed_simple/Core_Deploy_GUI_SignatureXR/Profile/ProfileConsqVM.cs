@@ -139,6 +139,8 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
             OnPropertyChanged("CellSize");
             OnPropertyChanged("NBeam");
             OnPropertyChanged("Altimeter");
+            OnPropertyChanged("Power");
+            OnPropertyChanged("MemoryUsagePerHour");
             OnPropertyChanged("EnergyConsumption");
             OnPropertyChanged("MemoryUsage");
         }
