@@ -354,7 +354,7 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
                 if (altimeter)
                 {
                     this.burstConfig.DisableVelocity = true;
-                    this.burstConfig.AltimeterStart = this.profileConfig.BlankingDistance;
+                    this.burstConfig.AltimeterStart = this.burstConfig.BlankingDistance;
                     this.burstConfig.AltimeterEnd = (float)Math.Round(1.2 * applicationConfig.ProfileRange);
                 }
             }

@@ -321,7 +321,7 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
         if (altimeter)
         {
           burstConfig.DisableVelocity = true;
-          burstConfig.AltimeterStart = profileConfig.BlankingDistance;
+          burstConfig.AltimeterStart = burstConfig.BlankingDistance;
           burstConfig.AltimeterEnd = (float)Math.Round(1.2 * applicationConfig.ProfileRange);
         }
       }
