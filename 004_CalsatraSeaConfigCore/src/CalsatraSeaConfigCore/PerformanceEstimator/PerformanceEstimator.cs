@@ -67,8 +67,9 @@ namespace Calsatra.Windows.PerformanceEstimator
                 {
                     if (hr != null)
                     {
-                        bbpShared.SetBurstHrCfg(idx++, (int)hr.NCells, hr.CellSize, hr.BlankingDistance, hr.PowerLevel, hr.Lag, hr.Lag5, (int)hr.Processing, (int)hr.SideCorrelators);
+                        bbpShared.SetBurstHrCfg(idx, (int)hr.NCells, hr.CellSize, hr.BlankingDistance, hr.PowerLevel, hr.Lag, hr.Lag5, (int)hr.Processing, (int)hr.SideCorrelators);
                     }
+                    idx++;
                 }
             }
             if (deploymentConfig.EchoSounderConfig != null)
@@ -78,11 +79,12 @@ namespace Calsatra.Windows.PerformanceEstimator
                 {
                     if (hr != null)
                     {
-                        bbpShared.SetEchoSounderCfg(idx++, (int)hr.NCells, hr.CellSize, hr.BlankingDistance, (int)hr.DataFormat,
+                        bbpShared.SetEchoSounderCfg(idx, (int)hr.NCells, hr.CellSize, hr.BlankingDistance, (int)hr.DataFormat,
                             (int)hr.Frequency1, (int)hr.NBinFreq1, hr.XmitFreq1, hr.PowerLevelFreq1, hr.PulseCompFreq1, hr.RawRecordingFreq1,
                             (int)hr.Frequency2, (int)hr.NBinFreq2, hr.XmitFreq2, hr.PowerLevelFreq2, hr.PulseCompFreq2, hr.RawRecordingFreq2,
                             (int)hr.Frequency3, (int)hr.NBinFreq3, hr.XmitFreq3, hr.PowerLevelFreq3, hr.PulseCompFreq3, hr.RawRecordingFreq3);
                     }
+                    idx++;
                 }
             }
             if (deploymentConfig.BTConfig != null)
