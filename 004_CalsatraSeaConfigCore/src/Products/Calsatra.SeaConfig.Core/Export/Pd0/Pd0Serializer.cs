@@ -565,7 +565,7 @@ namespace Calsatra.SeaConfig.Core.Export.Pd0
 
             msg.CpuBoardSerialNo = config.Details.Id.InstrumentName.Substring(0, Math.Min(8, config.Details.Id.InstrumentName.Length)); // Limit to 8 chars, documentation inconclusive if spaces should be added at end.
             msg.SystemBandwidth = (ushort)0x01; // Wideband
-            msg.InstrumentSerialNo = config.Details.Id.SerialNumber.ToString().Substring(0,4);
+            msg.InstrumentSerialNo = config.Details.Id.SerialNumber.ToString().Substring(0, Math.Min(4, config.Details.Id.SerialNumber.ToString().Length));
             msg.FalseTargetTreshold = (byte)0x00;
             msg.LowCorrelationTreshold = (byte)0x00;
             msg.PercentGoodMinimum = (byte)0x00;
