@@ -145,7 +145,7 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
                 () =>
                 {
                     ushort conservativeMinInterval = HasEchoSounderLicense ? planConfig.ProfileInterval : Math.Max(planConfig.ProfileInterval, (ushort)60);
-                    profileConfig.RawAltimeterRecording = (ushort)Math.Max(profileConfig.RawAltimeterRecording, conservativeMinInterval / planConfig.ProfileInterval); // at least once per 60 seconds, or once per chosen sampling interval
+                    profileConfig.RawAltimeterRecording = (ushort)Math.Max(profileConfig.RawAltimeterRecording, (conservativeMinInterval + planConfig.ProfileInterval - 1) / planConfig.ProfileInterval); // at least once per 60 seconds, or once per chosen sampling interval
                     return (ulong)(profileConfig.RawAltimeterRecording * planConfig.ProfileInterval);
                 },
                 x =>
