@@ -18,9 +18,12 @@ namespace Calsatra.Core.Common
             Data = new T[length];
         }
 
+        /// <summary>
+        /// A vector of its own copy of the values, as the models' Clone methods expect.
+        /// </summary>
         public DataVector(params T[] data)
         {
-            Data = data;
+            Data = (T[])data?.Clone();
         }
 
         public T[] Data { get; set; }
