@@ -356,7 +356,7 @@ namespace Calsatra.Core.Data.Models
         {
             if (Velocity == null) return null; 
 
-            if (NBeams < dataSet) return null;
+            if (dataSet >= NBeams || dataSet < 0) return null;
 
             int bin = ToBin(cell);
 
@@ -376,7 +376,7 @@ namespace Calsatra.Core.Data.Models
         {
             if (Amplitude == null) return null; 
 
-            if (NBeams < dataSet) return null;
+            if (dataSet >= NBeams || dataSet < 0) return null;
 
             int bin = ToBin(cell);
 
@@ -395,7 +395,7 @@ namespace Calsatra.Core.Data.Models
         {
             if (Correlation == null) return null;  
 
-            if (NBeams < dataSet) return null;
+            if (dataSet >= NBeams || dataSet < 0) return null;
 
             int bin = ToBin(cell);
 

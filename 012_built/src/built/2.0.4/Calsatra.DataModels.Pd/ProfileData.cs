@@ -51,7 +51,7 @@ namespace Calsatra.DataModels.Pd
         {
             if (velocity == null)
                 return null;
-            if (nBeams < beam)
+            if (beam >= nBeams || beam < 0)
                 return null;
             if (nCells < cell || cell == -1)
                 return null;
@@ -62,7 +62,7 @@ namespace Calsatra.DataModels.Pd
         {
             if (amplitude == null)
                 return null;
-            if (nBeams < beam)
+            if (beam >= nBeams || beam < 0)
                 return null;
             if (nCells < cell)
                 return null;

@@ -51,7 +51,7 @@ namespace Calsatra.Core.Data.Pd.Models
 				return null;
 			}
 
-			if (nBeams < beam)
+			if (beam >= nBeams || beam < 0)
 			{
 				return null;
 			}
@@ -66,7 +66,7 @@ namespace Calsatra.Core.Data.Pd.Models
 				return null;
 			}
 
-			if (nBeams < beam)
+			if (beam >= nBeams || beam < 0)
 			{
 				return null;
 			}
@@ -81,7 +81,7 @@ namespace Calsatra.Core.Data.Pd.Models
 				return null;
 			}
 
-			if (nBeams < beam)
+			if (beam >= nBeams || beam < 0)
 			{
 				return null;
 			}
