@@ -49,7 +49,7 @@ namespace Calsatra.Core.Data
                 value[startIndex + 1] == 0x00 &&
                 value[startIndex + 2] == 0x00 &&
                 value[startIndex + 3] == 0x00 &&
-                value[startIndex + 4] == 0x80 &&
+                value[startIndex + 4] == 0x00 &&
                 value[startIndex + 5] == 0x00 &&
                 value[startIndex + 6] == 0x00 &&
                 value[startIndex + 7] == 0x00)
