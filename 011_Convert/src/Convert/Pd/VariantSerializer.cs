@@ -79,7 +79,7 @@ namespace Calsatra.Convert.Pd
                 byte[] deBytes = br.ReadBytes(v.Size - VariantData.MinSize);
                 using (System.IO.BinaryReader deReader = new System.IO.BinaryReader(new System.IO.MemoryStream(deBytes)))
                 {
-                    while (deReader.BaseStream.Position < deReader.BaseStream.Length)
+                    while (deReader.BaseStream.Length - deReader.BaseStream.Position > 1)
                     {
                         VariantDataElement de = new VariantDataElement();
                         de.Deserialize(deReader);
