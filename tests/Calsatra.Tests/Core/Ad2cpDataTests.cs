@@ -136,6 +136,30 @@ namespace Calsatra.Tests.Core
             var record = Builder.DataEnumerableFrom(new MemoryStream(block.RawBytes)).Single();
 
             Assert.Equal("ECO", Assert.IsType<StringDataRecord>(record).Content);
+
+            // a packet of a type the ECO family does not know is skipped, and the record after it comes out
+            var odd = AD2CPDataPacket.ToDataBlock(DataBlockTypes.Ad2cpBottomTrackV1, new byte[] { 1, 2, 3, 4 }, InstrumentFamily.ECO);
+            record = Builder.DataEnumerableFrom(new MemoryStream(odd.RawBytes.Concat(block.RawBytes).ToArray())).Single();
+            Assert.Equal("ECO", Assert.IsType<StringDataRecord>(record).Content);
+        }
+
+        [Fact]
+        public void ARecordLongerThanTheFreeBufferDoesNotStopTheFile()
+        {
+            var blocks = new[] { new StringDataRecord { ID = 1, Content = new string('x', 6000) }.Serialize() }
+                .Concat(Enumerable.Range(2, 200).Select(i => new StringDataRecord { ID = i, Content = "record " + i }.Serialize())).ToArray();
+
+            var path = WriteFile(blocks);
+            try
+            {
+                var ids = Builder.DataEnumerableFromFile(path, 8192).Cast<StringDataRecord>().Select(r => r.ID).ToArray();
+
+                Assert.Equal(201, ids.Last());
+            }
+            finally
+            {
+                File.Delete(path);
+            }
         }
     }
 }

@@ -25,6 +25,10 @@ namespace Calsatra.Tests.Core
             // heading 180: X points south
             Assert.Equal(new[] { 0, -1.0, 0 }, enu, new Tolerance());
             Assert.Equal(enu, ct.ToEnu(CoordinateSystem.BEAM, data, 3), new Tolerance());
+
+            // one cell of a two-cell profile, beam by beam: cell 1 moves along +X, cell 2 is still and stays so
+            var profile = new[] { s, 0, s * Math.Cos(120 * Math.PI / 180), 0, s * Math.Cos(240 * Math.PI / 180), 0 };
+            Assert.Equal(new[] { 1.0, 0, 0, 0, 0, 0 }, ct.ToXyz(CoordinateSystem.BEAM, profile, 3, 0), new Tolerance());
         }
 
         [Fact]

@@ -108,6 +108,32 @@ namespace Calsatra.Tests.Pd
         }
 
         [Fact]
+        public void HrProfileTakesItsCellCountFromTheRecord()
+        {
+            const int beams = 3, cells = 2; // the configuration says 4 cells
+            var rec = new byte[54 + beams * cells * 4 + 2];
+            rec[0] = 0xA5;
+            rec[1] = 0x2A;
+            BitConverter.GetBytes((ushort)(rec.Length / 2)).CopyTo(rec, 2);
+            Calsatra.Core.Common.PdTools.DateTimeToClock(Start).CopyTo(rec, 4);
+            rec[34] = beams;
+            rec[35] = cells;
+            for (var i = 0; i < beams * cells; i++)
+            {
+                BitConverter.GetBytes((short)(100 * i)).CopyTo(rec, 54 + 2 * i);
+                rec[54 + beams * cells * 2 + i] = (byte)(50 + i);
+            }
+
+            var p = new PdProfileData().Deserialize(rec, 4, CoordinateSystem.BEAM, 3);
+            Assert.Equal(2, p.NCells);
+            Assert.Equal(0.5, p.Velocity[5], 3);
+            Assert.Equal((byte)55, p.Amplitude[5]);
+
+            var q = Calsatra.Core.Data.Pd.Serializer.ProfileSerializer.Deserialize(new Calsatra.Core.Data.Models.ProfileData(), rec, 4, CoordinateSystem.BEAM, 3);
+            Assert.Equal(2, q.NCells);
+        }
+
+        [Fact]
         public void ReadPdConfigGivesCellsCellSizeAndBeamsAndQuickGetConfigRefusesABadChecksum()
         {
             var file = PdFile(Config(), Record(0));
@@ -187,6 +213,7 @@ namespace Calsatra.Tests.Pd
             Assert.Equal(Start.AddMinutes(20), pre.Summary.LastTime);
             Assert.True(pre.Summary.IsContinuous);
             Assert.Equal(12, pre.Summary.MaxPressure, 3);
+            Assert.Equal(10, pre.Summary.MinPressure, 3);
             Assert.Equal(4, pre.Summary.Configuration.NCells);
             Assert.Equal(3, pre.AmpProfile.Profile.Count);
             Assert.Equal(new[] { 96.0, 95, 94, 93 }, pre.AmpProfile.Profile[0]); // beam mean of cells 1 to 4

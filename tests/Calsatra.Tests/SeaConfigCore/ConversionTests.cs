@@ -173,6 +173,8 @@ namespace Calsatra.Tests.SeaConfigCore
                 }
                 Assert.Equal(new double[] { 10, 11, 12, 13 }, vars["Data.Average_Heading"].Values.Select(h => Math.Round(h, 2)));
                 Assert.True(File.Exists(f.Out("S101234A001_Test_avgd.mat")));
+                // the averaged file keeps its data: two ensembles (counters 1, 2, 1, 2)
+                Assert.Equal(new[] { 2, Ad2cpFile.Cells }, ReadMat(f.Out("S101234A001_Test_avgd.mat"))["Data.Average_VelBeam1"].Dims);
             }
         }
 
@@ -208,6 +210,7 @@ namespace Calsatra.Tests.SeaConfigCore
         {
             using (var f = Beam())
             {
+                f.Records.ForEach(r => r.SensorData.Pressure = 10.25f);
                 Export(f, ExportFormat.Pd0);
 
                 var ensembles = ReadPd0(f.Out("S101234A001_Test.pd0"));
@@ -226,6 +229,7 @@ namespace Calsatra.Tests.SeaConfigCore
                     Assert.Equal(0x0080, BitConverter.ToUInt16(e, vl));
                     Assert.Equal(n, BitConverter.ToUInt16(e, vl + 2));
                     Assert.Equal((10 + n) * 100, BitConverter.ToUInt16(e, vl + 18)); // heading, 0.01 deg
+                    Assert.Equal(10250u, BitConverter.ToUInt32(e, vl + 48)); // pressure, decapascal
                     Assert.Equal(0x0100, BitConverter.ToUInt16(e, At(e, 2)));
                     for (var c = 0; c < Ad2cpFile.Cells; c++)
                         for (var b = 0; b < 4; b++)

@@ -149,6 +149,10 @@ namespace Calsatra.Tests.SeaConfigCore
             Assert.Contains("Consistency check failed", error.Message);
             File.WriteAllLines(path, new[] { "#%AllowCustomCommands" }.Concat(changed));
             Assert.Equal(60, service.LoadFromFile<AppBasedDeployConfig>(path).DeploymentConfig.ProfileConfig[0].AverageInterval);
+            // the marker directly followed by the commands, with no version line: the first command (here SETAVG) is read too
+            var commands = changed.Where(l => l.StartsWith("SETAVG,")).Concat(changed.Where(l => l.StartsWith("SET") && !l.StartsWith("SETAVG,")));
+            File.WriteAllLines(path, new[] { "#%AllowCustomCommands" }.Concat(commands));
+            Assert.Equal(60, service.LoadFromFile<AppBasedDeployConfig>(path).DeploymentConfig.ProfileConfig[0].AverageInterval);
         }
 
         [Fact]

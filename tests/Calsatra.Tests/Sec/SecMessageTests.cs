@@ -57,6 +57,19 @@ namespace Calsatra.Tests.Sec
         }
 
         [Fact]
+        public void CommandDecoderSkipsAStraySyncByteBeforeAFrame()
+        {
+            var frame = Frame((ushort)Response.Success, new byte[] { 1, 2, 3 });
+            var data = new byte[] { CommandHeader.SyncByte, 0x00 }.Concat(frame).ToArray();
+            var decoder = new CommandChunkDecoder(1024);
+            decoder.AppendData(data, 0, data.Length);
+
+            var block = decoder.GetNextChunk();
+            Assert.NotNull(block);
+            Assert.Equal(frame, block.Data);
+        }
+
+        [Fact]
         public void SecDriverExchangesFramedMessagesAndRefusesABadHeaderChecksum()
         {
             var served = new SECConfiguration { IPv4Addr = 0x0100007F, IPv4Netmask = 0x00FFFFFF, HostName = "north", EnableTelnet = 0 };

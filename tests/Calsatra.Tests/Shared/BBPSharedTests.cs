@@ -46,6 +46,15 @@ namespace Calsatra.Tests.Shared
         }
 
         [Fact]
+        public void ASettingChangedAfterAReading_ChangesTheBudget()
+        {
+            using var bbp = AveragePlan(600);
+            float memory = bbp.GetMemoryTotal();
+            bbp.SetAhrsInstalled(true);
+            Assert.True(bbp.GetMemoryTotal() > memory, "the AHRS record adds to each ping of data format 3");
+        }
+
+        [Fact]
         public void AlternatingPlansShareTheCycle()
         {
             using var bbp = AveragePlan(600);
