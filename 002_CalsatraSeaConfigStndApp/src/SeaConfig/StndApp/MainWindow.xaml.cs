@@ -1274,9 +1274,9 @@ namespace Calsatra.SeaConfig.StndApp
         #region File repair
         private void MenuItem_FileRepair_OnClick(object sender, RoutedEventArgs e)
         {
-            var show3DWindow = Keyboard.IsKeyDown(Key.A) && (Keyboard.IsKeyDown(Key.LeftShift) || Keyboard.IsKeyDown(Key.RightShift));
+            var showEstimateCorrection = Keyboard.IsKeyDown(Key.A) && (Keyboard.IsKeyDown(Key.LeftShift) || Keyboard.IsKeyDown(Key.RightShift));
 
-            var wnd = new FileRepairWindow(show3DWindow)
+            var wnd = new FileRepairWindow(showEstimateCorrection)
             {
                 Owner = this
             };
@@ -1466,9 +1466,9 @@ namespace Calsatra.SeaConfig.StndApp
                             }
                         }
 
-                        var serialNumber = instrument.DeploymentCount;
-                        var instrumentId = (int)instrument.Configuration.BBPInfo.Id.SerialNumber;
-                        planConfig.Filename = FileNameHelper.GenerateDeploymentFileName(appDeployConfig.DeploymentName, serialNumber, instrumentId, false);
+                        var deploymentCount = instrument.DeploymentCount;
+                        var serialNumber = (int)instrument.Configuration.BBPInfo.Id.SerialNumber;
+                        planConfig.Filename = FileNameHelper.GenerateDeploymentFileName(appDeployConfig.DeploymentName, deploymentCount, serialNumber, false);
                         
                         string setPlanFilenameCmd = string.Format((planIndex > 0 ? "SETPLAN1" : "SETPLAN") + ",FN=\"" + planConfig.Filename + "\"");
                         List<string> extDeploy = appDeployConfig.ExtDeploymentConfig.ToList().Append(setPlanFilenameCmd).ToList();
@@ -1840,7 +1840,7 @@ namespace Calsatra.SeaConfig.StndApp
                             if (instrument.Connected)
                             {
                                 InitWithInstrument(instrument);
-                                // Bug fix: [SDS-484] After firmware upgrade from 6.3.d to 6.3.224 can not change hard/soft iron status
+                                // After firmware upgrade from 6.3.d to 6.3.224 can not change hard/soft iron status
                                 if (!InstrumentHelper.FixCompassIssues(instrument, FWVersion))
                                 {
                                     instrument.Disconnect();
