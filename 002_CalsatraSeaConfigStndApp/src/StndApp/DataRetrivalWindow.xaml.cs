@@ -168,11 +168,11 @@ namespace Calsatra.SeaConfig.StndApp
         // Match file name pattern
         if (FileNameHelper.MatchFileNamePattern(fi.Name))
         {
-          foreach (KeyValuePair<string, List<RemoteFile>> cc in this.remoteDataAndConfigBundles)
+          foreach (KeyValuePair<string, List<RemoteFile>> bundle in this.remoteDataAndConfigBundles)
           {
-            if (fi.Name.StartsWith(cc.Key, StringComparison.OrdinalIgnoreCase))
+            if (fi.Name.StartsWith(bundle.Key, StringComparison.OrdinalIgnoreCase))
             {
-              cc.Value.Add(fi);
+              bundle.Value.Add(fi);
               break;
             }
           }
@@ -187,12 +187,12 @@ namespace Calsatra.SeaConfig.StndApp
         }
       }
       // Add to FileItems
-      foreach (KeyValuePair<string, List<RemoteFile>> cc in this.remoteDataAndConfigBundles)
+      foreach (KeyValuePair<string, List<RemoteFile>> bundle in this.remoteDataAndConfigBundles)
       {
         long size = 0;
         DateTime timestamp = DateTime.MaxValue;
         FileItem fileItem = new FileItem();
-        foreach (RemoteFile fi in cc.Value)
+        foreach (RemoteFile fi in bundle.Value)
         {
           size += fi.Size;
           if (fi.Timestamp < timestamp)
@@ -205,7 +205,7 @@ namespace Calsatra.SeaConfig.StndApp
             {
               fileItem.AveragedFileName = fi.Name;
             }
-            else if ((Path.GetFileNameWithoutExtension(fi.Name).Length > Path.GetFileNameWithoutExtension(cc.Key).Length))
+            else if ((Path.GetFileNameWithoutExtension(fi.Name).Length > Path.GetFileNameWithoutExtension(bundle.Key).Length))
             {
               fileItem.DataFiles.Add(fi.Name);
               fileItem.SplitCount++;
@@ -226,15 +226,15 @@ namespace Calsatra.SeaConfig.StndApp
           }
         }
 
-        fileItem.Name = cc.Key;
+        fileItem.Name = bundle.Key;
         fileItem.Size = size;
         fileItem.Timestamp = timestamp;
         fileItem.DataFiles.Sort();
-        var temp = fileItem.DataFiles.Find(x => x == fileItem.DataFileName);
-        if (!string.IsNullOrEmpty(temp))
+        var mainDataFile = fileItem.DataFiles.Find(x => x == fileItem.DataFileName);
+        if (!string.IsNullOrEmpty(mainDataFile))
         {
-          fileItem.DataFiles.Remove(temp);
-          fileItem.DataFiles.Add(temp);
+          fileItem.DataFiles.Remove(mainDataFile);
+          fileItem.DataFiles.Add(mainDataFile);
         }
         this.FileItems.Add(fileItem);
       }
@@ -623,7 +623,7 @@ namespace Calsatra.SeaConfig.StndApp
         {
           if (fi.SplitCount > 0)
           {
-            Exception dfe = null;
+            Exception downloadException = null;
             foreach (string file in fi.DataFiles)
             {
               log.Info("Start to download " + file);
@@ -634,12 +634,12 @@ namespace Calsatra.SeaConfig.StndApp
               catch (Exception ex)
               {
                 log.Error("DownloadFile exception.", ex);
-                dfe = ex;
+                downloadException = ex;
               }
             }
-            if (dfe != null)
+            if (downloadException != null)
             {
-              throw dfe;
+              throw downloadException;
             }
             ConcatenateFiles(fi.DataFiles);
           }
@@ -695,7 +695,7 @@ namespace Calsatra.SeaConfig.StndApp
       };
       Task.Run(() =>
       {
-        Exception ex_ = null;
+        Exception downloadException = null;
         foreach (RemoteFile fi in this.remoteFiles)
         {
           string localDataFileName = string.Empty;
@@ -711,7 +711,7 @@ namespace Calsatra.SeaConfig.StndApp
           catch (Exception ex)
           {
             log.Error("DownloadFile exception.", ex);
-            ex_ = ex;
+            downloadException = ex;
           }
         }
         this.Dispatcher.BeginInvoke(new MethodInvoker(() => pr.SetMarqueeStyle("Downloading system log file. Please wait...")), new object[0]);
@@ -725,9 +725,9 @@ namespace Calsatra.SeaConfig.StndApp
         this.Dispatcher.BeginInvoke(new MethodInvoker(() => pr.SetMarqueeStyle("Downloading support file. Please wait (this may take up to 30 seconds)...")), new object[0]);
         GetSupportFile();
         Thread.Sleep(1000);
-        if (ex_ != null)
+        if (downloadException != null)
         {
-          throw ex_;
+          throw downloadException;
         }
       })
       .ContinueWith(delegate (Task t)

@@ -1072,7 +1072,7 @@ namespace Calsatra.SeaConfig.StndApp
         private bool CalculateAndShowResults(bool updateGraphs = true, bool removeOutliers = false, bool showEllipsoid = false)
         {
             List<Point> raw = dataStore.Select(x => new Point(x.X, x.Y, x.Z)).ToList();
-			var Obj = new CompassCalibrator(raw);
+			var calibrator = new CompassCalibrator(raw);
             bool fitSuccess = false;
             if (Mode3D)
             {
@@ -1145,15 +1145,15 @@ namespace Calsatra.SeaConfig.StndApp
                 raw = filtered;
                 try
                 {
-                    EllipseFit con = new EllipseFit();
-                    fitSuccess = con.Fit(raw, headPitchRoll);
+                    EllipseFit ellipse = new EllipseFit();
+                    fitSuccess = ellipse.Fit(raw, headPitchRoll);
 					if (!fitSuccess)
 					{
 						MessageBox.Show("Insufficient calibration data.\r\n\r\nPlease rerun the calibration.", "Compass Calibration", MessageBoxButton.OK, MessageBoxImage.Error);
 						return false;
 					}
 
-                    Offset = new[] { -con.Center[0], -con.Center[1], prevOffset[2] };
+                    Offset = new[] { -ellipse.Center[0], -ellipse.Center[1], prevOffset[2] };
                     InvalidateFilteredCache();
                     if (!Check2DDistribution(Offset))
                     {
@@ -1163,10 +1163,10 @@ namespace Calsatra.SeaConfig.StndApp
 
 						// Fetch filtered data used for final analysis
 						raw = GetFilteredData();
-                    CalculateNormals2D(con, raw, updateGraphs);
+                    CalculateNormals2D(ellipse, raw, updateGraphs);
                     PegoExtension.Reset(graphQuality);
 
-                    PesgoExtension.MakeEllipse(graph2D, 1, con.Ellipse);
+                    PesgoExtension.MakeEllipse(graph2D, 1, ellipse.Ellipse);
 
                         PesgoExtension.Reset(graph2D);
 

@@ -103,8 +103,8 @@ namespace Calsatra.SeaConfig.StndApp
             }
             else
                 counts[graph][subset] = size;
-            float totalAreaNonZero = 0;
-            Api.PEvsetEx(graph.PeSpecial.HObject, 2140, subset * graph.PeData.Points + offset, size, y, ref totalAreaNonZero);
+            float nullData = 0;
+            Api.PEvsetEx(graph.PeSpecial.HObject, 2140, subset * graph.PeData.Points + offset, size, y, ref nullData);
             graph.PeGrid.PointsToGraph = counts[graph][subset];
             if(append)
                 graph.PartialReset(offset, size);

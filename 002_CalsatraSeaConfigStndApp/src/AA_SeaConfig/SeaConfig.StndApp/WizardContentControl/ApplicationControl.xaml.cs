@@ -57,22 +57,22 @@ namespace Calsatra.SeaConfig.StndApp.WizardContentControl
             var vm = DataContext as ApplicationViewModel;
             if (vm == null) return;
         
-            if (vm.Application.HasFlag((Application)2))
+            if (vm.Application.HasFlag(Application.AvgFine))
             {
                 vm.AlternatingRatioAvgFine = vm.AlternatingRatio;
             }
 
-            if (vm.Application.HasFlag((Application)262144))
+            if (vm.Application.HasFlag(Application.BurstVerticalBeam))
             {
                 vm.AlternatingRatioAvgBurstVBeam = vm.AlternatingRatio;
             }
 
-            if (vm.Application.HasFlag((Application)4294967296))
+            if (vm.Application.HasFlag(Application.ExtBurstHR))
             {
                 vm.AlternatingRatioAvgBurstVBeamHr = vm.AlternatingRatio;
             }
 
-            if (vm.Application.HasFlag((Application)4194304))
+            if (vm.Application.HasFlag(Application.BurstTide))
             {
                 vm.AlternatingRatioAvgTide = vm.AlternatingRatio;
             }
@@ -126,22 +126,22 @@ namespace Calsatra.SeaConfig.StndApp.WizardContentControl
             var spinner = (ButtonSpinner)sender;
             var content = (string)spinner.Content;
 
-            var As = DataContext as ApplicationViewModel;
+            var viewModel = DataContext as ApplicationViewModel;
 
             var max = 3;
 
             if (DataContext != null)
             {
                 var vm = DataContext as ApplicationViewModel;
-                if (vm.Application.HasFlag((Application)2) &&
-                    vm.AlternatingApplication.HasFlag((Application)4))
+                if (vm.Application.HasFlag(Application.AvgFine) &&
+                    vm.AlternatingApplication.HasFlag(Application.AvgCoarse))
                     max = 3;
-                else if (vm.AlternatingApplication.HasFlag((Application)524288))
+                else if (vm.AlternatingApplication.HasFlag(Application.BurstWaves))
                     max = 20;
             }
 
-            if (As != null)
-                max = System.Math.Min(As.AlternatingOptions, max);
+            if (viewModel != null)
+                max = System.Math.Min(viewModel.AlternatingOptions, max);
 
             var index = System.Array.IndexOf(ratioOptions, content);
 
@@ -158,8 +158,8 @@ namespace Calsatra.SeaConfig.StndApp.WizardContentControl
             spinner.Content = ratioOptions[index];
 
 
-            if (As != null)
-                As.AlternatingRatio = index + 1;
+            if (viewModel != null)
+                viewModel.AlternatingRatio = index + 1;
 
             UpdateRatio();
         }
@@ -226,37 +226,37 @@ namespace Calsatra.SeaConfig.StndApp.WizardContentControl
 
             if (ApplicationConfigHelper.IsConcurrent(currentApp))
             {
-                if (currentApp.HasFlag((Application)8))
+                if (currentApp.HasFlag(Application.AvgIce))
                 {
-                    currentApp = (currentApp.RemoveFlag((Application)8)) | otherApp;
+                    currentApp = (currentApp.RemoveFlag(Application.AvgIce)) | otherApp;
                 }
-                else if (currentApp.HasFlag((Application)16))
+                else if (currentApp.HasFlag(Application.AvgIceThick))
                 {
-                    currentApp = (currentApp.RemoveFlag((Application)16)) | otherApp;
+                    currentApp = (currentApp.RemoveFlag(Application.AvgIceThick)) | otherApp;
                 }
-                else if (currentApp.HasFlag((Application)1))
+                else if (currentApp.HasFlag(Application.Avg))
                 {
-                    currentApp = (currentApp.RemoveFlag((Application)1)) | otherApp;
+                    currentApp = (currentApp.RemoveFlag(Application.Avg)) | otherApp;
                 }
             }
             else if (vm.InstrumentType == InstrumentType.Signature100)
             {
-                currentApp = (Application)8657043456 | otherApp;
+                currentApp = Application.BurstEchoSounder | Application.ExtBurstEchoSounder | otherApp;
             }
             else if (vm.InstrumentType == InstrumentType.Signature250)
             {
                 if (vm.HasWaveModeLicense && vm.HasWaveFirmware)
                 {
-                    currentApp = (Application)524288 | otherApp;
+                    currentApp = Application.BurstWaves | otherApp;
                 }
                 else if (vm.HasWaveModeLicense)
                 {
-                    currentApp = (Application)8388608 | otherApp;
+                    currentApp = Application.BurstWaveHeight | otherApp;
                 }
             }
             else
             {
-                currentApp = (Application)131072 | otherApp;
+                currentApp = Application.Burst5Beams | otherApp;
             }
 
             
@@ -296,29 +296,29 @@ namespace Calsatra.SeaConfig.StndApp.WizardContentControl
                 {
                     currentApp = (currentApp.RemoveFlag(Application.Burst5Beams)) | otherApp;
                 }
-                else if (currentApp.HasFlag((Application)262144))
+                else if (currentApp.HasFlag(Application.BurstVerticalBeam))
                 {
-                    currentApp = (currentApp.RemoveFlag((Application)262144)) | otherApp;
+                    currentApp = (currentApp.RemoveFlag(Application.BurstVerticalBeam)) | otherApp;
                 }
-                else if (currentApp.HasFlag((Application)524288))
+                else if (currentApp.HasFlag(Application.BurstWaves))
                 {
-                    currentApp = (currentApp.RemoveFlag((Application)524288)) | otherApp;
+                    currentApp = (currentApp.RemoveFlag(Application.BurstWaves)) | otherApp;
                 }
-                else if (currentApp.HasFlag((Application)8388608))
+                else if (currentApp.HasFlag(Application.BurstWaveHeight))
                 {
-                    currentApp = (currentApp.RemoveFlag((Application)8388608)) | otherApp;
+                    currentApp = (currentApp.RemoveFlag(Application.BurstWaveHeight)) | otherApp;
                 }
-                else if (currentApp.HasFlag((Application)1048576))
+                else if (currentApp.HasFlag(Application.BurstWaves5Beams))
                 {
-                    currentApp = (currentApp.RemoveFlag((Application)1048576)) | otherApp;
+                    currentApp = (currentApp.RemoveFlag(Application.BurstWaves5Beams)) | otherApp;
                 }
-                else if (currentApp.HasFlag((Application)2097152))
+                else if (currentApp.HasFlag(Application.BurstIceThickness))
                 {
-                    currentApp = (currentApp.RemoveFlag((Application)2097152)) | otherApp;
+                    currentApp = (currentApp.RemoveFlag(Application.BurstIceThickness)) | otherApp;
                 }
-                else if (currentApp.HasFlag((Application)4194304))
+                else if (currentApp.HasFlag(Application.BurstTide))
                 {
-                    currentApp = (currentApp.RemoveFlag((Application)4194304)) | otherApp;
+                    currentApp = (currentApp.RemoveFlag(Application.BurstTide)) | otherApp;
                 }
                 else if (currentApp.HasFlag(Application.BurstEchoSounder))
                 {
@@ -327,19 +327,19 @@ namespace Calsatra.SeaConfig.StndApp.WizardContentControl
 
                 if (currentApp != previousApp)
                 {
-                    currentApp = currentApp.RemoveFlag((Application)4294967296);
-                    currentApp = currentApp.RemoveFlag((Application)8589934592);
+                    currentApp = currentApp.RemoveFlag(Application.ExtBurstHR);
+                    currentApp = currentApp.RemoveFlag(Application.ExtBurstEchoSounder);
                 }
 
             }
             else
             {
-                currentApp = (Application)1 | otherApp;
+                currentApp = Application.Avg | otherApp;
             }
 
             if (currentApp.HasFlag(Application.BurstEchoSounder))
             {
-                currentApp = currentApp.AddFlag((Application)8589934592);
+                currentApp = currentApp.AddFlag(Application.ExtBurstEchoSounder);
             }
 
             if (currentApp != previousApp)
