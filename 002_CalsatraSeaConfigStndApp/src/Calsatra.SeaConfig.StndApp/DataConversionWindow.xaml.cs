@@ -282,8 +282,7 @@ namespace Calsatra.SeaConfig.StndApp
                         else
                             Helper.FirmwareVersion = new Version(firmware + "." + minorFW);
                     }
-                    var config = bbpConfigParser.ParseConfig(Encoding.UTF8.GetString(dest));
-                    return config;
+                    return bbpConfigParser.ParseConfig(Encoding.UTF8.GetString(dest));
                 }
                 if (++readFailCounter == 100) return null;
             }

@@ -410,8 +410,7 @@ namespace Calsatra.SeaConfig.StndApp
 
       if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
       {
-        var filePath = dialog.FileName;
-        this.LoadFile(filePath);
+        this.LoadFile(dialog.FileName);
       }
     }
 

@@ -45,10 +45,10 @@ namespace Calsatra.SeaReport.Flow.Controls
             }
 
             int startIndex;
-            int endIndexWithoutOffset;
-            GetStartEndIndexFromTime(startTime, endTime, out startIndex, out endIndexWithoutOffset);
+            int endIndex;
+            GetStartEndIndexFromTime(startTime, endTime, out startIndex, out endIndex);
 
-            int len = endIndexWithoutOffset - startIndex + 1;
+            int len = endIndex - startIndex + 1;
 
             CurrentQCFlags[,] data = (CurrentQCFlags[,])dataset.GetFlagVariable<CurrentQCFlags>("qc_level_sdu").GetData(new int[2] { startIndex, 0 }, new int[2] { len, levelCount });
             for (int i = 0; i < levelCount; i++)
@@ -73,7 +73,7 @@ namespace Calsatra.SeaReport.Flow.Controls
                 StartTime = startTime,
                 EndTime = endTime,
                 StartIndex = startIndex,
-                EndIndex = endIndexWithoutOffset
+                EndIndex = endIndex
             });
             manualQCs = manualQCs.OrderBy(x => x.StartTime).ToList();
 

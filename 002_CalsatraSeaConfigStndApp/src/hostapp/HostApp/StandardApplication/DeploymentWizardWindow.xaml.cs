@@ -221,8 +221,7 @@ namespace Calsatra.SeaConfig.StndApp
 
             if (IsOnline && instrument != null)
             {
-                bool ahrs = instrument.IsAhrsInstalled();
-                appBasedDeployConfig.AhrsInstalled = ahrs;
+                appBasedDeployConfig.AhrsInstalled = instrument.IsAhrsInstalled();
             }
 
             this.appBasedDeployConfig = appBasedDeployConfig;
@@ -720,12 +719,12 @@ namespace Calsatra.SeaConfig.StndApp
 
             for (int i = 0; i < appBasedDeployConfig.ApplicationConfig.Length; i++)
             {
-                var config2 = appBasedDeployConfig.ApplicationConfig[i];
-                if (config2.Enabled)
+                var applicationConfig = appBasedDeployConfig.ApplicationConfig[i];
+                if (applicationConfig.Enabled)
                 {
                     if (config.ProfileConfig != null)
                     {
-                        var profileapplication = ApplicationConfigHelper.GetAvgApplication(config2.Application);
+                        var profileapplication = ApplicationConfigHelper.GetAvgApplication(applicationConfig.Application);
                         string modeHeaderName = UIHelper.GetModeHeaderName(profileapplication, appBasedDeployConfig.InstrumentId.InstrumentType);
                         ProfileMode profileMode = ProfileMode.RegularSingle;   //regular no vbeam
                         if (profileapplication == Application.AvgCoarse)
@@ -745,7 +744,7 @@ namespace Calsatra.SeaConfig.StndApp
                         BTConfig btConfig = config.BTConfig != null ? config.BTConfig[i] : null;
                         TmBottomTrackConfig tmBottomTrackConfig = config.TmBottomTrackConfig != null ? config.TmBottomTrackConfig[i] : null;
 
-                        contentViewModels.Add(new ProfileViewModel(ad2cpConfiguration, config.PlanConfig[i], config.ProfileConfig[i], tmAvgConfig, btConfig, tmBottomTrackConfig, appBasedDeployConfig.DeploymentConfigExtensions[i], appBasedDeployConfig.ApplicationConfig[i], modelFactory.Get(config2.Application, i), profileMode, config.AlternateConfig != null, App.CoreContext) { Header = modeHeaderName });
+                        contentViewModels.Add(new ProfileViewModel(ad2cpConfiguration, config.PlanConfig[i], config.ProfileConfig[i], tmAvgConfig, btConfig, tmBottomTrackConfig, appBasedDeployConfig.DeploymentConfigExtensions[i], appBasedDeployConfig.ApplicationConfig[i], modelFactory.Get(applicationConfig.Application, i), profileMode, config.AlternateConfig != null, App.CoreContext) { Header = modeHeaderName });
 
                         ProfileConsqVM consequenceVM = new ProfileConsqVM(ad2cpConfiguration, appBasedDeployConfig, i) { Header = modeHeaderName };
                         toltalConseqVM.AddModeConseqVM(consequenceVM);
@@ -760,7 +759,7 @@ namespace Calsatra.SeaConfig.StndApp
                     }
                     if (config.BurstConfig != null)
                     {
-                        string modeHeaderName = UIHelper.GetModeHeaderName(ApplicationConfigHelper.GetBurstApplication(config2.Application), appBasedDeployConfig.InstrumentId.InstrumentType);
+                        string modeHeaderName = UIHelper.GetModeHeaderName(ApplicationConfigHelper.GetBurstApplication(applicationConfig.Application), appBasedDeployConfig.InstrumentId.InstrumentType);
                         EchoSounderConfig echosounderConfig = null;
                         if (config.EchoSounderConfig?.Length > i)
                         {
