@@ -45,9 +45,9 @@ namespace Calsatra.Driver.AD2CP.Validator
 
         public void SaveRule(Stream stream)
         {
-            using (var sr = new StreamWriter(stream))
+            using (var sw = new StreamWriter(stream))
             {
-                RulesSerializer.Serialize(sr, rules);
+                RulesSerializer.Serialize(sw, rules);
             }
         }
 

@@ -246,7 +246,7 @@ namespace Calsatra.Driver.AD2CP.BBP
 
             using (Link.Connect())
             {
-                var numBeams = Cmd.BoardSensGet().Frequency;
+                var frequency = Cmd.BoardSensGet().Frequency;
                 var numConfigs = 2;
 
                 ret.PlanConfig = new PlanConfig[numConfigs];
@@ -322,7 +322,7 @@ namespace Calsatra.Driver.AD2CP.BBP
                         ret.AdditionalOnlineDataFormats = Cmd.GetAdditionalOnlineDataFormats();
                 }
 
-                if (numBeams == 55 || numBeams == 75)
+                if (frequency == 55 || frequency == 75)
                 {
                     ret.SeasonConfig = Cmd.GetSeason();
                 }

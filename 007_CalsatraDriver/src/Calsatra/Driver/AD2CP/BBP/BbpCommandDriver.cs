@@ -1273,10 +1273,10 @@ namespace Calsatra.Driver.AD2CP.BBP
         {
             using (var connection = Link.Connect())
             {
-                var Copy = protocol.ReadTimeout;
+                var savedReadTimeout = protocol.ReadTimeout;
                 protocol.ReadTimeout = TimeSpan.FromSeconds(500);
                 protocol.Write(connection, CommandBuilder.Cmd("FORMAT,9999"));
-                protocol.ReadTimeout = Copy;
+                protocol.ReadTimeout = savedReadTimeout;
             }
         }
 

@@ -50,9 +50,9 @@ namespace Calsatra.Driver.AD2CP.Parser.Command
         public static bool IsSupported<T>()
         {
             var type = typeof (T);
-            var jobAttr = (CommandDefinitionAttribute)Attribute.GetCustomAttribute(type, typeof(CommandDefinitionAttribute), false);
+            var cmdAttr = (CommandDefinitionAttribute)Attribute.GetCustomAttribute(type, typeof(CommandDefinitionAttribute), false);
 
-            if (jobAttr == null)
+            if (cmdAttr == null)
                 throw new ArgumentException("Unable to parse data objects that does not have CommandDefinitionAttribute.");
 
 
@@ -75,9 +75,9 @@ namespace Calsatra.Driver.AD2CP.Parser.Command
 
         public static void AnalyzeBBPConfiguration(Type objType, Action<CommandDefinitionAttribute> cmdAction, Action<PropertyInfo, CommandParameterAttribute> paramAction)
         {
-            var jobAttr = (CommandDefinitionAttribute)Attribute.GetCustomAttribute(objType, typeof(CommandDefinitionAttribute), false);
+            var cmdAttr = (CommandDefinitionAttribute)Attribute.GetCustomAttribute(objType, typeof(CommandDefinitionAttribute), false);
 
-            if (jobAttr == null)
+            if (cmdAttr == null)
                 throw new ArgumentException("Unable to parse data objects that does not have CommandDefinitionAttribute.");
 
 
@@ -89,24 +89,24 @@ namespace Calsatra.Driver.AD2CP.Parser.Command
                 return;
 
 
-            cmdAction(jobAttr);
+            cmdAction(cmdAttr);
 
             foreach (var prop in objType.GetProperties())
             {
-                var cName = (CommandParameterAttribute)Attribute.GetCustomAttribute(prop, typeof(CommandParameterAttribute), false);
+                var paramAttr = (CommandParameterAttribute)Attribute.GetCustomAttribute(prop, typeof(CommandParameterAttribute), false);
                 fwAttr = (FwVersionAttribute)Attribute.GetCustomAttribute(prop, typeof(FwVersionAttribute), false);
                 if (fwAttr == null || fwAttr.IsValid(FirmwareVersion))
                 {
                     var secAttr = (SecVersionAttribute)Attribute.GetCustomAttribute(prop, typeof(SecVersionAttribute), false);
                     if (secAttr == null || !(secAttr.SecVersion > SecVersion))
                     {
-                        if (cName != null)
+                        if (paramAttr != null)
                         {
-                            if (cName.ParameterName != "FWMINOR" || SkipFwMinor == false)
+                            if (paramAttr.ParameterName != "FWMINOR" || SkipFwMinor == false)
                             {
-                                if (cName.ParameterName != "ANALOG2" || SkipAnalog2 == false)
+                                if (paramAttr.ParameterName != "ANALOG2" || SkipAnalog2 == false)
                                 {
-                                    paramAction(prop, cName);
+                                    paramAction(prop, paramAttr);
                                 }
                             }
                         }

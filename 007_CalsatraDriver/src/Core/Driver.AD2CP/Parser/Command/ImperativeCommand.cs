@@ -51,12 +51,12 @@ namespace Calsatra.Driver.AD2CP.Parser.Command
 
             if (DataType.IsArray)
             {
-                var tmp = Array.CreateInstance(DataType.GetElementType(), retVal.Count);
+                var array = Array.CreateInstance(DataType.GetElementType(), retVal.Count);
                 for (int i = 0; i < retVal.Count; i++)
                 {
-                    tmp.SetValue(retVal[i], i);
+                    array.SetValue(retVal[i], i);
                 }
-                result(tmp);
+                result(array);
             }
             else
             {

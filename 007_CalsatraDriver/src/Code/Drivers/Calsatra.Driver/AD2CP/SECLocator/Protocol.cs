@@ -99,13 +99,13 @@ namespace Calsatra.Driver.AD2CP.SECLocator
             return (uint)(mac[5] + (mac[4] << 8) + (mac[3] << 16) + (mac[2] << 24));
         }
 
-        private MessageHeader GetHeader(MessageCommand commandToSend, byte[] targetMac, ushort p, ushort dataSize)
+        private MessageHeader GetHeader(MessageCommand commandToSend, byte[] targetMac, ushort interfaceIndex, ushort dataSize)
         {
             var messageHeader = new MessageHeader
             {
                 FromIdent = localId,
                 Calsatra = CalsatraId,
-                Param = p,
+                Param = interfaceIndex,
                 Command = (ushort)commandToSend,
                 Size = 24,
                 DataSize = dataSize
