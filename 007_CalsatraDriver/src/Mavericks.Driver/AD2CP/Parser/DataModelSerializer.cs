@@ -195,8 +195,7 @@ namespace Calsatra.Driver.AD2CP.Parser
 
             try
             {
-                var param = Command.Helper.Parse<CompassCont>(Command.CommandLine.Parse(data, Command.CommandLine.ParamSyntaxType.KeyValue));
-                return param;
+                return Command.Helper.Parse<CompassCont>(Command.CommandLine.Parse(data, Command.CommandLine.ParamSyntaxType.KeyValue));
             }
             catch (Exception ex)
             {
