@@ -148,7 +148,7 @@ namespace Calsatra.Driver.AD2CP.BBP
         public CommandResult TryBreak(ILinkSession link, BaseCommand command, int retries = 1, int sleep = 100)
         {
             string message = "";
-            var buffer = new LineReaderBuffer("\r\n", true);
+            var buffer = new LineReaderBuffer(BBPDefines.Eol, true);
 
             do
             {
@@ -389,7 +389,7 @@ namespace Calsatra.Driver.AD2CP.BBP
 
         private CommandResult ReadResultLines(ILinkSession link, out List<string> lines, int maxLines = 1)
         {
-            var buffer = new LineReaderBuffer("\r\n", true);
+            var buffer = new LineReaderBuffer(BBPDefines.Eol, true);
             lines = new List<string>();
             int receivedDataLength = 0;
             DateTime start = DateTime.Now;

@@ -107,7 +107,7 @@ namespace Calsatra.Driver.AD2CP.SECLocator
                 Calsatra = CalsatraId,
                 Param = interfaceIndex,
                 Command = (ushort)commandToSend,
-                Size = 24,
+                Size = MessageHeader.SizeOfPacket,
                 DataSize = dataSize
             };
             short[] mac = null;
@@ -188,9 +188,9 @@ namespace Calsatra.Driver.AD2CP.SECLocator
                     }
 
                     memoryStream.Position = 0;
-                    while (memoryStream.Length - memoryStream.Position >= 24)
+                    while (memoryStream.Length - memoryStream.Position >= MessageHeader.SizeOfPacket)
                     {
-                        var headerData = binaryReader.ReadBytes(24);
+                        var headerData = binaryReader.ReadBytes(MessageHeader.SizeOfPacket);
                         var messageHeader = new MessageHeader();
                         messageHeader.Deserialize(headerData);
                         if (memoryStream.Length - memoryStream.Position < messageHeader.DataSize)

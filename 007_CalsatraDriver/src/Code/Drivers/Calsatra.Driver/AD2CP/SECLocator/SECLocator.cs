@@ -30,21 +30,21 @@ namespace Calsatra.Driver.AD2CP.SECLocator
                             }
                             if (result.Result == Result.OK)
                             {
-                                if (result.data.Length == 244)
+                                if (result.data.Length == SECIdentityPacket.SizeOfPacketv1)
                                 {
                                     var secIdentityPacket = new SECIdentityPacket();
                                     secIdentityPacket.Deserialize(result.data);
                                     var cr = new SECLocationToken(result.FromId, secIdentityPacket);
                                     locationTokens.Add(cr);
                                 }
-                                else if (result.data.Length == 404)
+                                else if (result.data.Length == SECIdentityPacket.SizeOfPacketv2)
                                 {
                                     var secIdentityPacket = new SECIdentityPacket();
                                     secIdentityPacket.Deserialize(result.data);
                                     var cr = new SECLocationToken(result.FromId, secIdentityPacket);
                                     locationTokens.Add(cr);
                                 }
-                                else if (result.data.Length == 410)
+                                else if (result.data.Length == SECIdentityPacket.SizeOfPacketv4)
                                 {
                                     var secIdentityPacket = new SECIdentityPacket();
                                     secIdentityPacket.Deserialize(result.data);
@@ -53,7 +53,7 @@ namespace Calsatra.Driver.AD2CP.SECLocator
                                 }
                                 else
                                 {
-                                    log.WarnFormat("GetIdentities size mismatch ({0} vs. {1})", result.data.Length, 404);
+                                    log.WarnFormat("GetIdentities size mismatch ({0} vs. {1})", result.data.Length, SECIdentityPacket.SizeOfPacketv2);
                                 }
                             }
                             else if(result.Result == Result.Error)

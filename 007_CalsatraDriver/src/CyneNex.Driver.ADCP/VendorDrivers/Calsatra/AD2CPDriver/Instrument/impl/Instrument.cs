@@ -1242,7 +1242,7 @@ namespace Calsatra.Driver.AD2CP.Instrument.impl
                 {
                     try
                     {
-                        var pnor = Helper.Parse<AdCont>(CommandLine.Parse(line.GetInnerNmeaContent("PNOR,"), CommandLine.ParamSyntaxType.KeyValue, true));
+                        var pnor = Helper.Parse<AdCont>(CommandLine.Parse(line.GetInnerNmeaContent(BBPDefines.NmeaId), CommandLine.ParamSyntaxType.KeyValue, true));
                         AdContDataChannel.Publish(new AdContDataEventArgs { AdContData = pnor });
                     }
                     catch (Exception ex)
