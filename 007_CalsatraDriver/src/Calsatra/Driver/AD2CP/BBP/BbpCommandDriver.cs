@@ -993,7 +993,6 @@ namespace Calsatra.Driver.AD2CP.BBP
                     {
                         protocol.WriteRaw(connection, "BBPWAKEUP");
                         // Quickfix for unchanged firmware to handle switch between command / binary mode
-                        // See OS-581 for details
                         if (connection.IsDataAvailable())
                             protocol.WriteRaw(connection, "K1W%!Q\r\n");
                         return false;

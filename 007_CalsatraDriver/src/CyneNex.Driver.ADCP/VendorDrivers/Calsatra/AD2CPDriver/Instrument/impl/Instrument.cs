@@ -1757,7 +1757,7 @@ namespace Calsatra.Driver.AD2CP.Instrument.impl
 
             if (deployConfig.PlanConfig.Count() == 2)
             {
-                // #200+201 dual mode addition
+                // dual mode addition
                 deployConfig.ProfileConfig[1].PowerLevel = -20;
 
                 deployConfig.PlanConfig[1].Frequency = deployConfigLimitKey.Frequency;
