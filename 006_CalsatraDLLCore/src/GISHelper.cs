@@ -9,8 +9,8 @@ namespace Calsatra.Core.GISTools
 
         public static double Seconds(double value)
         {
-            var vl = Minutes(value);
-            return (vl - (int) vl) * 60;
+            var minutes = Minutes(value);
+            return (minutes - (int) minutes) * 60;
         }
     }
 }

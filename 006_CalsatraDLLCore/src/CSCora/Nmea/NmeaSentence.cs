@@ -10,8 +10,8 @@ namespace Calsatra.Core.Nmea
         {
             get
             {
-                int full = FullLine.IndexOf(',');
-                return full <= 1 ? string.Empty : FullLine.Substring(1, full - 1);
+                int commaIndex = FullLine.IndexOf(',');
+                return commaIndex <= 1 ? string.Empty : FullLine.Substring(1, commaIndex - 1);
             }
         }
 
@@ -42,7 +42,7 @@ namespace Calsatra.Core.Nmea
         {
             get
             {
-                TimeSpan? status = null;
+                TimeSpan? timeOfDay = null;
                 var commaIndex = FullLine.LastIndexOf(',');
                 if (commaIndex == -1)
                 {
@@ -51,7 +51,7 @@ namespace Calsatra.Core.Nmea
 
                 try
                 {
-                    status = DateTime.ParseExact(
+                    timeOfDay = DateTime.ParseExact(
                         FullLine.Substring(commaIndex + 1),
                         "HHmmss.ff",
                         System.Globalization.CultureInfo.InvariantCulture).TimeOfDay;
@@ -61,7 +61,7 @@ namespace Calsatra.Core.Nmea
                     return null;
                 }
 
-                return status;
+                return timeOfDay;
             }
         }
         public bool IsConsistent { get; set; }

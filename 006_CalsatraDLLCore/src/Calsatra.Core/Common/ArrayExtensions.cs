@@ -121,8 +121,8 @@ namespace Calsatra.Core.Common
             //stores the indeces of the current array in the recursion 
             var idxArrayOld = new int[a.Rank];
             //stores the indeces of the new array in the recursion 
-            var idxArender = new int[returnArray.Rank];
-            WriteRank<T>(a, returnArray, idxArrayOld, idxArender, 0, 0, rankPos);
+            var idxArrayNew = new int[returnArray.Rank];
+            WriteRank<T>(a, returnArray, idxArrayOld, idxArrayNew, 0, 0, rankPos);
             return returnArray;
         }
 
@@ -174,8 +174,8 @@ namespace Calsatra.Core.Common
             var idxArrayOld = new int[a.Rank];
             idxArrayOld[0] = index;
             //stores the indeces of the new array in the recursion 
-            var idxArender = new int[returnArray.Rank];
-            CopyArrayRank(a, ref idxArrayOld, returnArray, ref idxArender, 1, 0);
+            var idxArrayNew = new int[returnArray.Rank];
+            CopyArrayRank(a, ref idxArrayOld, returnArray, ref idxArrayNew, 1, 0);
             return (T)(object)returnArray;
         }
         private static void CopyArrayRank(Array src, ref int[] sidx, Array dest, ref int[] didx, int sdim, int ddim)

@@ -19,11 +19,11 @@ namespace Calsatra.Core.Nmea
             }
 
             var sPos = dotPos - 2;
-            var min = posStr.Substring(sPos);
-            var p = double.Parse(posStr.Substring(0, sPos), culture);
-            var sec = double.Parse(min, culture);
+            var minutesText = posStr.Substring(sPos);
+            var degrees = double.Parse(posStr.Substring(0, sPos), culture);
+            var minutes = double.Parse(minutesText, culture);
 
-            return p + (sec / 60.0);
+            return degrees + (minutes / 60.0);
         }
 
         public static Longitude ParseLongitude(string degStr, string dirStr)
@@ -78,26 +78,26 @@ namespace Calsatra.Core.Nmea
             return new DateTime(year, month, day, hour, min, sec, DateTimeKind.Utc);
         }
 
-        public static TimeSpan ParseTime(string dateToken)
+        public static TimeSpan ParseTime(string timeText)
         {
-            if (dateToken.Length > 0 && dateToken.Length < 9)
+            if (timeText.Length > 0 && timeText.Length < 9)
             {
                 
-                var v3 = dateToken.Substring(0, 6);
-                if (int.TryParse(v3, out var _))
+                var hhmmss = timeText.Substring(0, 6);
+                if (int.TryParse(hhmmss, out var _))
                 {
-                    var hour = int.Parse(v3.Substring(0, 2), System.Globalization.CultureInfo.InvariantCulture);
-                    var min = int.Parse(v3.Substring(2, 2), System.Globalization.CultureInfo.InvariantCulture);
-                    var sec = int.Parse(v3.Substring(4, 2), System.Globalization.CultureInfo.InvariantCulture);
+                    var hour = int.Parse(hhmmss.Substring(0, 2), System.Globalization.CultureInfo.InvariantCulture);
+                    var min = int.Parse(hhmmss.Substring(2, 2), System.Globalization.CultureInfo.InvariantCulture);
+                    var sec = int.Parse(hhmmss.Substring(4, 2), System.Globalization.CultureInfo.InvariantCulture);
 
                     return new TimeSpan(hour, min, sec);
                 }
 
             }
 
-            if (dateToken.Length >= 9)
+            if (timeText.Length >= 9)
             {
-                var timeToken = dateToken.Substring(0, 9);
+                var timeToken = timeText.Substring(0, 9);
                 var hour = int.Parse(timeToken.Substring(0, 2), System.Globalization.CultureInfo.InvariantCulture);
                 var min = int.Parse(timeToken.Substring(2, 2), System.Globalization.CultureInfo.InvariantCulture);
                 var sec = int.Parse(timeToken.Substring(4, 2), System.Globalization.CultureInfo.InvariantCulture);

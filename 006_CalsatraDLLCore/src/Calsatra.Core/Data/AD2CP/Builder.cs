@@ -22,7 +22,7 @@ namespace Calsatra.Core.Data.AD2CP
         /// <returns>AD2CPTransformer class associated with the default AD2CP structure</returns>
         public static AD2CPBlockReader BuildDefaultReader(int maxBufferSize = Defaultbuffersize)
         {
-            var lb = new BlockDataMetaDefinitionDictionary
+            var definitions = new BlockDataMetaDefinitionDictionary
             {
                 {DataBlockTypes.Ad2cpAverageV3, new BlockDataMetaDefinition(null, 0xFFFF)},
                 {DataBlockTypes.Ad2cpInterleavedBeam5AverageV3, new BlockDataMetaDefinition(null, 0xFFFF)},
@@ -66,7 +66,7 @@ namespace Calsatra.Core.Data.AD2CP
                 {DataBlockTypes.AwacB64String, new BlockDataMetaDefinition(null, 0xFFFF, null, 2, false)}
             };
 
-            return new AD2CPBlockReader(lb, maxBufferSize);
+            return new AD2CPBlockReader(definitions, maxBufferSize);
         }
 
         public static BlockEnumerable BlockEnumerableFromFile(string fileName, int maxBufferSize = Defaultbuffersize)

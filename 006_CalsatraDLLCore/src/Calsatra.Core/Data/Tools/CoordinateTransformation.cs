@@ -451,28 +451,28 @@ namespace Calsatra.Core.Data.Tools
             var trans = HeadingMatrix() * TiltMatrix();
             if (Xyzz2Enuu)  //for PressureSensor,turbo sensor on AquaPro,and Signature55 or Signature250 with Z data
             {
-                Matrix<double> trans8Beams = Matrix<double>.Build.Dense(4, 4);
-                trans8Beams[0, 0] = trans[0, 0];
-                trans8Beams[0, 1] = trans[0, 1];
-                trans8Beams[0, 2] = trans[0, 2] / 2;
-                trans8Beams[0, 3] = trans[0, 2] / 2;
+                Matrix<double> trans4Beams = Matrix<double>.Build.Dense(4, 4);
+                trans4Beams[0, 0] = trans[0, 0];
+                trans4Beams[0, 1] = trans[0, 1];
+                trans4Beams[0, 2] = trans[0, 2] / 2;
+                trans4Beams[0, 3] = trans[0, 2] / 2;
 
-                trans8Beams[1, 0] = trans[1, 0];
-                trans8Beams[1, 1] = trans[1, 1];
-                trans8Beams[1, 2] = trans[1, 2] / 2;
-                trans8Beams[1, 3] = trans[1, 2] / 2;
+                trans4Beams[1, 0] = trans[1, 0];
+                trans4Beams[1, 1] = trans[1, 1];
+                trans4Beams[1, 2] = trans[1, 2] / 2;
+                trans4Beams[1, 3] = trans[1, 2] / 2;
 
-                trans8Beams[2, 0] = trans[2, 0];
-                trans8Beams[2, 1] = trans[2, 1];
-                trans8Beams[2, 2] = trans[2, 2];
-                trans8Beams[2, 3] = 0;
+                trans4Beams[2, 0] = trans[2, 0];
+                trans4Beams[2, 1] = trans[2, 1];
+                trans4Beams[2, 2] = trans[2, 2];
+                trans4Beams[2, 3] = 0;
 
-                trans8Beams[3, 0] = trans[2, 0];
-                trans8Beams[3, 1] = trans[2, 1];
-                trans8Beams[3, 2] = 0;
-                trans8Beams[3, 3] = trans[2, 2];
+                trans4Beams[3, 0] = trans[2, 0];
+                trans4Beams[3, 1] = trans[2, 1];
+                trans4Beams[3, 2] = 0;
+                trans4Beams[3, 3] = trans[2, 2];
 
-                trans = trans8Beams;
+                trans = trans4Beams;
             }
             if (OrientationDown)
             {

@@ -10,7 +10,7 @@ namespace Calsatra.Core.Data.AD2CP.Serializer
     {
         const byte BlockSyncId = 0xA5;
         private const byte AD2CPBlockShortSize = 10;
-        private const byte AD2CPLongLongSize = 12;
+        private const byte AD2CPBlockLongSize = 12;
 
         public static byte[] Serialize(StringDataRecord data)
         {
@@ -50,7 +50,7 @@ namespace Calsatra.Core.Data.AD2CP.Serializer
             var ms = new MemoryStream();
             var isBlockSizeAllowed = dataArray.Length <= 0xFFFF;
             // normal packet 10 bytes, >0xFFFF packet 12 bytes
-            var blockSize = isBlockSizeAllowed ? AD2CPBlockShortSize : AD2CPLongLongSize;
+            var blockSize = isBlockSizeAllowed ? AD2CPBlockShortSize : AD2CPBlockLongSize;
 
             using (var bw = new BinaryWriter(ms))
             {

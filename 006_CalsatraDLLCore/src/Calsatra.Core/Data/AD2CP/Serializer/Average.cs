@@ -12,22 +12,22 @@ namespace Calsatra.Core.Data.AD2CP.Serializer
     public static class Average
     {
        
-        public static AvgData DeSerializeV3(this AvgData burst, DataBlock block)
+        public static AvgData DeSerializeV3(this AvgData avgData, DataBlock block)
         {
-            if (burst == null)
-                burst = new AvgData();
-            burst.RawData = block;
-            burst.SensorData = Sensor.DeSerializeV3(new SensorData(), block);
-            burst.ProfileData = Profile.DeSerializeV3(new ProfileData(), block);
-            return burst;
+            if (avgData == null)
+                avgData = new AvgData();
+            avgData.RawData = block;
+            avgData.SensorData = Sensor.DeSerializeV3(new SensorData(), block);
+            avgData.ProfileData = Profile.DeSerializeV3(new ProfileData(), block);
+            return avgData;
         }
 
-        private static byte[] CreateProfileStructV3Struct(this AvgData burstdata, int velocityScaling = -3)
+        private static byte[] CreateProfileStructV3Struct(this AvgData avgData, int velocityScaling = -3)
         {
             float scale = (float)Math.Pow(10, velocityScaling);             // b2s
             
-            SensorData sensorData = burstdata.SensorData;
-            ProfileData profileData = burstdata.ProfileData;
+            SensorData sensorData = avgData.SensorData;
+            ProfileData profileData = avgData.ProfileData;
 
             if (profileData.NCells == 0)
             {
@@ -57,9 +57,9 @@ namespace Calsatra.Core.Data.AD2CP.Serializer
             }
 
             int _dataSetDefinition = 0;
-            for (int i = 0; i < burstdata.ProfileData.BeamToChannelMapping.Length; i++)
+            for (int i = 0; i < avgData.ProfileData.BeamToChannelMapping.Length; i++)
             {
-                _dataSetDefinition |= (burstdata.ProfileData.BeamToChannelMapping[i] + 1) << 4 * (i);
+                _dataSetDefinition |= (avgData.ProfileData.BeamToChannelMapping[i] + 1) << 4 * (i);
             }
 
             var averageStruct = new ProfileStructV3()
@@ -116,110 +116,110 @@ namespace Calsatra.Core.Data.AD2CP.Serializer
         }
 
         
-        private static byte[] CreateAltimeterStruc(this AvgData burstdata)
+        private static byte[] CreateAltimeterStruc(this AvgData avgData)
         {
-           var ststruct = new AltimeterStruct()
+           var alti = new AltimeterStruct()
             {
-                distanceLE = burstdata.ProfileData.AltimeterDistanceLE ?? default(float),
-                qualityLE = (ushort)(burstdata.ProfileData.AltimeterQualityLE ?? default(float)),
-                status = (ushort)(burstdata.ProfileData.AltimeterStatus ?? default(uint))
+                distanceLE = avgData.ProfileData.AltimeterDistanceLE ?? default(float),
+                qualityLE = (ushort)(avgData.ProfileData.AltimeterQualityLE ?? default(float)),
+                status = (ushort)(avgData.ProfileData.AltimeterStatus ?? default(uint))
             };
-            return ststruct.StructureToByteArray();
+            return alti.StructureToByteArray();
         }
 
-        private static byte[] CreateAltimeterASTStruc(this AvgData burstdata)
+        private static byte[] CreateAltimeterASTStruc(this AvgData avgData)
         {
-            var ststruct = new AltimeterASTStruct()
+            var ast = new AltimeterASTStruct()
             {
-                distanceAST = burstdata.ProfileData.AltimeterDistanceAST ?? default(float),
-                qualityAST = burstdata.ProfileData.AltimeterQualityAST ?? default(ushort),
-                offsetAST_100us = (short)((burstdata.ProfileData.AltimeterTimeOffsetAST * (float)10000) ?? default(short)),
-                altiPressure = (burstdata.ProfileData.AltimeterPressure * 1000) ?? default(float),
+                distanceAST = avgData.ProfileData.AltimeterDistanceAST ?? default(float),
+                qualityAST = avgData.ProfileData.AltimeterQualityAST ?? default(ushort),
+                offsetAST_100us = (short)((avgData.ProfileData.AltimeterTimeOffsetAST * (float)10000) ?? default(short)),
+                altiPressure = (avgData.ProfileData.AltimeterPressure * 1000) ?? default(float),
             };
-            return ststruct.StructureToByteArray();
+            return ast.StructureToByteArray();
         }
-        private static byte[] CreateSpectrumStruct(this AvgData burstdata)
+        private static byte[] CreateSpectrumStruct(this AvgData avgData)
         {
-            var ststruct = new SpectrumStructV3
+            var spectrum = new SpectrumStructV3
             {
-                startFrequency = burstdata.ProfileData.SpectrumFrequencyStart ?? default(float),
-                stepFrequency = burstdata.ProfileData.SpectrumFrequencyStep ?? default(float),
+                startFrequency = avgData.ProfileData.SpectrumFrequencyStart ?? default(float),
+                stepFrequency = avgData.ProfileData.SpectrumFrequencyStep ?? default(float),
             };
-            return ststruct.StructureToByteArray();
+            return spectrum.StructureToByteArray();
         }
 
-        public static DataBlock SerializeV3(this AvgData burstdata, int velocityScaling = -3, InstrumentFamily family = InstrumentFamily.AD2CP)
+        public static DataBlock SerializeV3(this AvgData avgData, int velocityScaling = -3, InstrumentFamily family = InstrumentFamily.AD2CP)
         {
             float scale = (float)Math.Pow(10, velocityScaling);             // b2s
             MemoryStream ms = new MemoryStream();
-            using (BinaryWriter br = new BinaryWriter(ms))
+            using (BinaryWriter writer = new BinaryWriter(ms))
             {
 
-                br.Write(burstdata.CreateProfileStructV3Struct(velocityScaling));
-                var velocity = burstdata.ProfileData.Velocity;
+                writer.Write(avgData.CreateProfileStructV3Struct(velocityScaling));
+                var velocity = avgData.ProfileData.Velocity;
                 if (velocity != null)
                     foreach (var x in velocity)
-                        br.Write(BitConverter.GetBytes(Convert.ToInt16(x / scale)));
-                if (burstdata.ProfileData.Amplitude != null)
-                    br.Write(burstdata.ProfileData.Amplitude);
-                if (burstdata.ProfileData.Correlation != null)
-                    br.Write(burstdata.ProfileData.Correlation);
-                if (burstdata.ProfileData.Echo != null)
-                    foreach (var x in burstdata.ProfileData.Echo)
-                        br.Write(BitConverter.GetBytes(Convert.ToInt16(x * 100)));
-                if (burstdata.ProfileData.AltimeterDistanceLE != null)
-                    br.Write(burstdata.CreateAltimeterStruc());
-                if (burstdata.ProfileData.AltimeterDistanceAST != null)
-                    br.Write(burstdata.CreateAltimeterASTStruc());
-                if (burstdata.SensorData.AhrsRotMatrix != null)
+                        writer.Write(BitConverter.GetBytes(Convert.ToInt16(x / scale)));
+                if (avgData.ProfileData.Amplitude != null)
+                    writer.Write(avgData.ProfileData.Amplitude);
+                if (avgData.ProfileData.Correlation != null)
+                    writer.Write(avgData.ProfileData.Correlation);
+                if (avgData.ProfileData.Echo != null)
+                    foreach (var x in avgData.ProfileData.Echo)
+                        writer.Write(BitConverter.GetBytes(Convert.ToInt16(x * 100)));
+                if (avgData.ProfileData.AltimeterDistanceLE != null)
+                    writer.Write(avgData.CreateAltimeterStruc());
+                if (avgData.ProfileData.AltimeterDistanceAST != null)
+                    writer.Write(avgData.CreateAltimeterASTStruc());
+                if (avgData.SensorData.AhrsRotMatrix != null)
                 {
-                    var ststruct = new ImuStruct
+                    var imu = new ImuStruct
                     {
-                        rotMatrix = new float[] { burstdata.SensorData.AhrsRotMatrix[0], burstdata.SensorData.AhrsRotMatrix[1], burstdata.SensorData.AhrsRotMatrix[2],
-                                                  burstdata.SensorData.AhrsRotMatrix[3], burstdata.SensorData.AhrsRotMatrix[4], burstdata.SensorData.AhrsRotMatrix[5],
-                                                  burstdata.SensorData.AhrsRotMatrix[6], burstdata.SensorData.AhrsRotMatrix[7], burstdata.SensorData.AhrsRotMatrix[8]},
-                        quaternionW = burstdata.SensorData.AhrsQuaternionW ?? default(float),
-                        quaternionX = burstdata.SensorData.AhrsQuaternionX ?? default(float),
-                        quaternionY = burstdata.SensorData.AhrsQuaternionY ?? default(float),
-                        quaternionZ = burstdata.SensorData.AhrsQuaternionZ ?? default(float),
-                        gyroX = burstdata.SensorData.AhrsGyroX ?? default(float),
-                        gyroY = burstdata.SensorData.AhrsGyroY ?? default(float),
-                        gyroZ = burstdata.SensorData.AhrsGyroZ ?? default(float)
+                        rotMatrix = new float[] { avgData.SensorData.AhrsRotMatrix[0], avgData.SensorData.AhrsRotMatrix[1], avgData.SensorData.AhrsRotMatrix[2],
+                                                  avgData.SensorData.AhrsRotMatrix[3], avgData.SensorData.AhrsRotMatrix[4], avgData.SensorData.AhrsRotMatrix[5],
+                                                  avgData.SensorData.AhrsRotMatrix[6], avgData.SensorData.AhrsRotMatrix[7], avgData.SensorData.AhrsRotMatrix[8]},
+                        quaternionW = avgData.SensorData.AhrsQuaternionW ?? default(float),
+                        quaternionX = avgData.SensorData.AhrsQuaternionX ?? default(float),
+                        quaternionY = avgData.SensorData.AhrsQuaternionY ?? default(float),
+                        quaternionZ = avgData.SensorData.AhrsQuaternionZ ?? default(float),
+                        gyroX = avgData.SensorData.AhrsGyroX ?? default(float),
+                        gyroY = avgData.SensorData.AhrsGyroY ?? default(float),
+                        gyroZ = avgData.SensorData.AhrsGyroZ ?? default(float)
                     };
-                    br.Write(ststruct.StructureToByteArray());
+                    writer.Write(imu.StructureToByteArray());
                 }
-                if (burstdata.ProfileData.SpectrumFrequencyStart != null)
+                if (avgData.ProfileData.SpectrumFrequencyStart != null)
                 {
-                    br.Write(burstdata.CreateSpectrumStruct());
-                    foreach (var x in burstdata.ProfileData.SpectrumRawSamples)
-                        br.Write(BitConverter.GetBytes(Convert.ToInt16(x * 100)));
+                    writer.Write(avgData.CreateSpectrumStruct());
+                    foreach (var x in avgData.ProfileData.SpectrumRawSamples)
+                        writer.Write(BitConverter.GetBytes(Convert.ToInt16(x * 100)));
                 }
-                if (burstdata.ProfileData.Echo != null)
+                if (avgData.ProfileData.Echo != null)
                     return AD2CPDataPacket.ToDataBlock(DataBlockTypes.Ad2cpEchoSounderV3, ms.ToArray(), family);
-                if (burstdata.ProfileData.SpectrumFrequencyStart != null)
+                if (avgData.ProfileData.SpectrumFrequencyStart != null)
                     return AD2CPDataPacket.ToDataBlock(DataBlockTypes.Ad2cpSpectrum, ms.ToArray(), family);
                 return AD2CPDataPacket.ToDataBlock(DataBlockTypes.Ad2cpAverageV3, ms.ToArray(), family);
             }
         }
-        public static AvgData DeSerializeV5(this AvgData burst, DataBlock block)
+        public static AvgData DeSerializeV5(this AvgData avgData, DataBlock block)
         {
-            if (burst == null)
-                burst = new AvgData();
-            burst.RawData = block;
-            burst.SensorData = Sensor.DeSerializeV5(new SensorData(), block);
-            burst.ProfileData = Profile.DeSerializeV5(new ProfileData(), block);
-            return burst;
+            if (avgData == null)
+                avgData = new AvgData();
+            avgData.RawData = block;
+            avgData.SensorData = Sensor.DeSerializeV5(new SensorData(), block);
+            avgData.ProfileData = Profile.DeSerializeV5(new ProfileData(), block);
+            return avgData;
         }
 
-        public static AvgData DeSerializeV7(this AvgData burst, DataBlock block)
+        public static AvgData DeSerializeV7(this AvgData avgData, DataBlock block)
         {
-            if (burst == null)
-                burst = new AvgData();
-            burst.RawData = block;
-            burst.SensorData = Sensor.DeSerializeV7(new SensorData(), block);
-            burst.ProfileData = Profile.DeSerializeV7(new ProfileData(), block);
+            if (avgData == null)
+                avgData = new AvgData();
+            avgData.RawData = block;
+            avgData.SensorData = Sensor.DeSerializeV7(new SensorData(), block);
+            avgData.ProfileData = Profile.DeSerializeV7(new ProfileData(), block);
 
-            return burst;
+            return avgData;
         }
 
     }

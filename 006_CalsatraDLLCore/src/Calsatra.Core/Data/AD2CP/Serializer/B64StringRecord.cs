@@ -22,10 +22,10 @@ namespace Calsatra.Core.Data.AD2CP.Serializer
         public static DataBlock Serialize(this B64StringDataRecord data, InstrumentFamily family = InstrumentFamily.AD2CP)
         {
             MemoryStream ms = new MemoryStream();
-            using (BinaryWriter br = new BinaryWriter(ms))
+            using (BinaryWriter writer = new BinaryWriter(ms))
             {
 
-                br.Write(data.Content);
+                writer.Write(data.Content);
             }
 
             var blockType = new DataBlockType(DataBlockTypes.Ad2cpB64String.MainType, (ushort)(DataBlockTypes.Ad2cpB64String.SubType

@@ -27,16 +27,16 @@ namespace Calsatra.Core.Data.AD2CP.Serializer
 			SensorData sd = burstdata.SensorData;
 			ProfileData pd = burstdata.ProfileData;
 			if (pd.NCells == 0) throw new DataFormatException("NCells is 0");
-			ushort len = 0;
+			ushort beamsCyCells = 0;
 			if (pd.Echo != null)
 			{
-				len = (ushort)pd.NCells;
+				beamsCyCells = (ushort)pd.NCells;
 			}
 			else
 			{
-				len = len.SetBitRange(0, 9, pd.NCells);
-				len = len.SetBitRange(10, 11, pd.OriginalCoordinateSystem);
-				len = len.SetBitRange(12, 15, pd.NBeams);
+				beamsCyCells = beamsCyCells.SetBitRange(0, 9, pd.NCells);
+				beamsCyCells = beamsCyCells.SetBitRange(10, 11, pd.OriginalCoordinateSystem);
+				beamsCyCells = beamsCyCells.SetBitRange(12, 15, pd.NBeams);
 			}
 
             var dataStruct = new ProfileStructV3()
@@ -64,7 +64,7 @@ namespace Calsatra.Core.Data.AD2CP.Serializer
 					| (pd.AltimeterDistanceAST.HasValue ? 1024 : 0)
 					| (sd.AhrsRotMatrix != null ? 4096 : 0)),
 				soundSpeed = (ushort)((sd.SoundSpeed * 10) ?? 0),
-				beams_cy_cells = len,
+				beams_cy_cells = beamsCyCells,
 				dataSetDefinition = 17185,
 				pitch = (short)((sd.Pitch * 100f) ?? 0),
 				roll = (short)((sd.Roll * 100f) ?? 0),

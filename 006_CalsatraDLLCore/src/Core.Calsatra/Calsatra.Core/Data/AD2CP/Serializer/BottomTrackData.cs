@@ -262,7 +262,7 @@ namespace Calsatra.Core.Data.AD2CP.Serializer
                 int startVel = startBlanking + beams * 2;
                 int startDist = startVel + (dataTypes.HasFlag(EnabledBottomTrackDataTypes.Velocity) ? beams * 4 : 0);
                 int startWindows = startDist + (dataTypes.HasFlag(EnabledBottomTrackDataTypes.Distance) ? beams * 4 : 0);
-                int startAmp = startWindows + (dataTypes.HasFlag(EnabledBottomTrackDataTypes.Ahrs) ? beams * windowsSize : 0);
+                int startAmp = startWindows + (dataTypes.HasFlag(EnabledBottomTrackDataTypes.Window) ? beams * windowsSize : 0);
                 int startCorr = startAmp + (dataTypes.HasFlag(EnabledBottomTrackDataTypes.Amplitude) ? beams * hdr.cells : 0);
                 int startFom = startCorr + (dataTypes.HasFlag(EnabledBottomTrackDataTypes.Correlation) ? beams * hdr.cells : 0);
                 int startAux = startFom + (dataTypes.HasFlag(EnabledBottomTrackDataTypes.Fom) ? beams * 2 : 0);
@@ -312,7 +312,7 @@ namespace Calsatra.Core.Data.AD2CP.Serializer
                     dataTypes.HasFlag(EnabledBottomTrackDataTypes.Distance),
                     dataTypes.HasFlag(EnabledBottomTrackDataTypes.Fom),
                     false, false,
-                    dataTypes.HasFlag(EnabledBottomTrackDataTypes.Ahrs),
+                    dataTypes.HasFlag(EnabledBottomTrackDataTypes.Window),
                     dataTypes.HasFlag(EnabledBottomTrackDataTypes.Amplitude),
                     dataTypes.HasFlag(EnabledBottomTrackDataTypes.Correlation),
                     dataTypes.HasFlag(EnabledBottomTrackDataTypes.Aux));
@@ -326,7 +326,7 @@ namespace Calsatra.Core.Data.AD2CP.Serializer
 
                     if (dataTypes.HasFlag(EnabledBottomTrackDataTypes.Distance)) btrack.DistBeam[beam] =  (BitConverter.ToInt32(data, startDist + beam * 4) * 0.001f);
 
-                    if (dataTypes.HasFlag(EnabledBottomTrackDataTypes.Ahrs))
+                    if (dataTypes.HasFlag(EnabledBottomTrackDataTypes.Window))
                     {
                         var win = blockStruct.As<BtWindowStruct>(startWindows + beam * 24);
 

@@ -159,15 +159,15 @@ namespace Calsatra.Core.Data.AD2CP.Block
                             else if (family == 0x40)
                                 mainType = MainType.AwacType;
 
-                            BlockDataMetaDefinition t;
-                            if (!dataDefs.TryGetValue(new DataBlockType(mainType, chunkType), out t))
+                            BlockDataMetaDefinition definition;
+                            if (!dataDefs.TryGetValue(new DataBlockType(mainType, chunkType), out definition))
                             {
                                 log.DebugFormat($"chunkType({chunkType}) not recognized for family (0x{family:X2})");
                                 BufferPos++;
                                 readState = ReadState.IdSearch;
                                 break;
                             }
-                            int maxSize = (int)(((t.MaxSize == null) ? maxChunkSize : t.MaxSize));
+                            int maxSize = (int)(((definition.MaxSize == null) ? maxChunkSize : definition.MaxSize));
                             if ((chunkSize > maxSize) || (chunkSize > DataBuffer.Length))
                             {
                                 log.DebugFormat($"Invalid chunk size for id (0x{chunkId:X2}) and PropertyType (0x{chunkType:X2}) found : {chunkSize} bytes.");

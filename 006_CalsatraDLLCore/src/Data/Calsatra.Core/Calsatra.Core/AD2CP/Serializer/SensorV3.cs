@@ -60,7 +60,7 @@ namespace Calsatra.Core.Data.AD2CP.Serializer
                 var beams = data.GetBeams();
                 var cells = data.GetCells();
 
-                var altOffset = enabled.HasFlag(EnabledDataTypes.Velocity) ? beams * cells * 2 : 0;//v
+                var velOffset = enabled.HasFlag(EnabledDataTypes.Velocity) ? beams * cells * 2 : 0;//v
                 var ampOffset = enabled.HasFlag(EnabledDataTypes.Amplitude) ? beams * cells * 1 : 0;//a
                 var corOffset = enabled.HasFlag(EnabledDataTypes.Correlation) ? beams * cells * 1 : 0;//c
 
@@ -68,7 +68,7 @@ namespace Calsatra.Core.Data.AD2CP.Serializer
                 var astOffset = enabled.HasFlag(EnabledDataTypes.Ast) ? Marshal.SizeOf<AltimeterASTStruct>() : 0;
 
                 var altimeterRawStart =
-                    (int)(data.offsetOfData + altOffset + ampOffset + corOffset + altimeterOffset + astOffset);
+                    (int)(data.offsetOfData + velOffset + ampOffset + corOffset + altimeterOffset + astOffset);
                 var altimeterRawOffset = altimeterRawStart;
                 if (enabled.HasFlag(EnabledDataTypes.AltimeterRaw))
                     altimeterRawOffset += Marshal.SizeOf<AltimeterRawStruct>();

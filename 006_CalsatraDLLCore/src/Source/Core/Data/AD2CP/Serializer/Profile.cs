@@ -171,8 +171,8 @@ namespace Calsatra.Core.Data.AD2CP.Serializer
                     var rawSamples = new float?[raw.numberOfSamples];
                     for (int i = 0; i < num; i++)
                     {
-                        var short_ = BitConverter.ToInt16(data, dataStart + i * sizeof(ushort));
-                        rawSamples[i] = (float)(short_ / 256.0);
+                        var sample = BitConverter.ToInt16(data, dataStart + i * sizeof(ushort));
+                        rawSamples[i] = (float)(sample / 256.0);
                     }
                     profile.AltimeterRawSamples = rawSamples;
                 }
