@@ -25,8 +25,8 @@ namespace Calsatra.Core.Data.AD2CP.Serializer
 
                 bw.Write(BlockSyncId);  //ID
                 bw.Write(AD2CPBlockShortSize); //Size
-                bw.Write((byte)0xA0);  //Ad2cpBlockType
-                bw.Write((byte)0x10);  //Family
+                bw.Write((byte)DataBlockTypes.Ad2cpString.SubType);  //Ad2cpBlockType
+                bw.Write((byte)InstrumentFamily.AD2CP);  //Family
                 bw.Write(Convert.ToUInt16(arr.Length)); //Payload size
                 bw.Write(CalsatraChecksum.CalculateCalsatraChecksum(arr, 0, arr.Length).Value);  //Payload checksum
                 var headerBytes = ms.ToArray();

@@ -76,18 +76,18 @@ namespace Calsatra.Core.Data.AD2CP.Serializer
                 blanking = (ushort)(echoSounderPrf ? profileData.BlankingDistance * 1000 : profileData.BlankingDistance * 100),
                 cellSize = (ushort)(profileData.CellSize * 1000),
                 enabledData = (ushort)(
-                    (profileData.AltimeterDistanceLE.HasValue ? (ushort)256 : (ushort)0) |
-                    (sensorData.Heading.HasValue ? (ushort)4 : (ushort)0) |
-                    ((profileData.Amplitude != null) ? (ushort)64 : (ushort)0) |
-                    ((profileData.Velocity != null) ? (ushort)32 : (ushort)0) |
-                    ((profileData.Correlation != null) ? (ushort)128 : (ushort)0) |
-                    ((profileData.Echo != null) ? (ushort)2048 : (ushort)0) |
-                    ((sensorData.Acceleration != null) ? (ushort)8 : (ushort)0) |
-                    (sensorData.Pressure.HasValue ? (ushort)1 : (ushort)0) |
-                    (sensorData.Temperature.HasValue ? (ushort)2 : (ushort)0) |
-                    (profileData.AltimeterDistanceAST.HasValue ? (ushort)1024 : (ushort)0) |
-                    (sensorData.AhrsRotMatrix != null ? (ushort)4096 : (ushort)0) |
-                    ((profileData.SpectrumFrequencyStart.HasValue) ? (ushort)32768 : (ushort)0)
+                    (profileData.AltimeterDistanceLE.HasValue ? (ushort)EnabledDataTypes.Altimeter : (ushort)0) |
+                    (sensorData.Heading.HasValue ? (ushort)EnabledDataTypes.Magnetometer : (ushort)0) |
+                    ((profileData.Amplitude != null) ? (ushort)EnabledDataTypes.Amplitude : (ushort)0) |
+                    ((profileData.Velocity != null) ? (ushort)EnabledDataTypes.Velocity : (ushort)0) |
+                    ((profileData.Correlation != null) ? (ushort)EnabledDataTypes.Correlation : (ushort)0) |
+                    ((profileData.Echo != null) ? (ushort)EnabledDataTypes.Echo : (ushort)0) |
+                    ((sensorData.Acceleration != null) ? (ushort)EnabledDataTypes.Accelerometer : (ushort)0) |
+                    (sensorData.Pressure.HasValue ? (ushort)EnabledDataTypes.Pressure : (ushort)0) |
+                    (sensorData.Temperature.HasValue ? (ushort)EnabledDataTypes.Temperature : (ushort)0) |
+                    (profileData.AltimeterDistanceAST.HasValue ? (ushort)EnabledDataTypes.Ast : (ushort)0) |
+                    (sensorData.AhrsRotMatrix != null ? (ushort)EnabledDataTypes.Imu : (ushort)0) |
+                    ((profileData.SpectrumFrequencyStart.HasValue) ? (ushort)EnabledDataTypes.Spectrum : (ushort)0)
                     ),
                 soundSpeed = (ushort)((sensorData.SoundSpeed * 10) ?? 0),
                 beams_cy_cells = (ushort)beams_cy_cells,

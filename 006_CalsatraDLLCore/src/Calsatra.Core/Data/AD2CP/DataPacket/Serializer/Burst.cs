@@ -52,17 +52,17 @@ namespace Calsatra.Core.Data.AD2CP.Serializer
 				battery = (ushort)((sd.Battery * 10) ?? 0),
 				blanking = (ushort)(pd.Echo != null ? pd.BlankingDistance * 1000.0f : pd.BlankingDistance * 100.0f),
 				cellSize = (ushort)(pd.CellSize * 1000.0f),
-				enabledData = (ushort)((pd.AltimeterDistanceLE.HasValue ? 256 : 0)
-					| (sd.Heading.HasValue ? 4 : 0)
-					| (pd.Amplitude != null ? 64 : 0)
-					| (pd.Velocity != null ? 32 : 0)
-					| (pd.Correlation != null ? 128 : 0)
-					| (pd.Echo != null ? 2048 : 0)
-					| (sd.Acceleration != null ? 8 : 0)
-					| (sd.Pressure.HasValue ? 1 : 0)
-					| (sd.Temperature.HasValue ? 2 : 0)
-					| (pd.AltimeterDistanceAST.HasValue ? 1024 : 0)
-					| (sd.AhrsRotMatrix != null ? 4096 : 0)),
+				enabledData = (ushort)((pd.AltimeterDistanceLE.HasValue ? (ushort)EnabledDataTypes.Altimeter : 0)
+					| (sd.Heading.HasValue ? (ushort)EnabledDataTypes.Magnetometer : 0)
+					| (pd.Amplitude != null ? (ushort)EnabledDataTypes.Amplitude : 0)
+					| (pd.Velocity != null ? (ushort)EnabledDataTypes.Velocity : 0)
+					| (pd.Correlation != null ? (ushort)EnabledDataTypes.Correlation : 0)
+					| (pd.Echo != null ? (ushort)EnabledDataTypes.Echo : 0)
+					| (sd.Acceleration != null ? (ushort)EnabledDataTypes.Accelerometer : 0)
+					| (sd.Pressure.HasValue ? (ushort)EnabledDataTypes.Pressure : 0)
+					| (sd.Temperature.HasValue ? (ushort)EnabledDataTypes.Temperature : 0)
+					| (pd.AltimeterDistanceAST.HasValue ? (ushort)EnabledDataTypes.Ast : 0)
+					| (sd.AhrsRotMatrix != null ? (ushort)EnabledDataTypes.Imu : 0)),
 				soundSpeed = (ushort)((sd.SoundSpeed * 10) ?? 0),
 				beams_cy_cells = beamsCyCells,
 				dataSetDefinition = 17185,

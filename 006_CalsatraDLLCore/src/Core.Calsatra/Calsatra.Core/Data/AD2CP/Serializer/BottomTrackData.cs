@@ -177,7 +177,7 @@ namespace Calsatra.Core.Data.AD2CP.Serializer
                     hour = (byte)(bt.Timestamp.Hour),
                     minute = (byte)(bt.Timestamp.Minute),
                     seconds = (byte)(bt.Timestamp.Second),
-                    microSeconds100 = (ushort)(bt.Timestamp.Ticks % 10000000 / 1000),
+                    microSeconds100 = (ushort)(bt.Timestamp.Ticks % TimeSpan.TicksPerSecond / 1000),
                     pitch = (short)(bt.Pitch * 100.0f ?? 0),
                     roll = (short)(bt.Roll * 100.0f ?? 0),
                     accl3D = bt.Acceleration != null ? new short[] { (short)(bt.Acceleration[0] * 16384), (short)(bt.Acceleration[1] * 16384), (short)(bt.Acceleration[2] * 16384) } : new short[3],
@@ -328,7 +328,7 @@ namespace Calsatra.Core.Data.AD2CP.Serializer
 
                     if (dataTypes.HasFlag(EnabledBottomTrackDataTypes.Window))
                     {
-                        var win = blockStruct.As<BtWindowStruct>(startWindows + beam * 24);
+                        var win = blockStruct.As<BtWindowStruct>(startWindows + beam * windowsSize);
 
                         btrack.WindowStart[beam] =  (win.start);
                         btrack.WindowEnd[beam] =  (win.end);

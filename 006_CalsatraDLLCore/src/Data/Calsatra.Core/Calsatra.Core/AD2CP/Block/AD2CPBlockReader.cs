@@ -152,11 +152,11 @@ namespace Calsatra.Core.Data.AD2CP.Block
                     case ReadState.SizeSearch:
                         {
                             var mainType = MainType.Ad2cpType;
-                            if (family == 0x16)
+                            if (family == (byte)InstrumentFamily.ECO)
                                 mainType = MainType.EcoType;
-                            else if ( family == 0x30)
+                            else if ( family == (byte)InstrumentFamily.LCADCP)
                                 mainType = MainType.LcadcpType;
-                            else if (family == 0x40)
+                            else if (family == (byte)InstrumentFamily.AWAC)
                                 mainType = MainType.AwacType;
 
                             BlockDataMetaDefinition definition;
@@ -289,11 +289,11 @@ namespace Calsatra.Core.Data.AD2CP.Block
                     {
                         switch (family)
                         {
-                            case 0x16:
+                            case (byte)InstrumentFamily.ECO:
                                 return new DataBlockType(MainType.EcoType, chunkType, dataBuffer[offset]);
-                            case 0x40:
+                            case (byte)InstrumentFamily.AWAC:
                                 return new DataBlockType(MainType.AwacType, chunkType, dataBuffer[offset]);
-                            case 0x30:
+                            case (byte)InstrumentFamily.LCADCP:
                                 return new DataBlockType(MainType.LcadcpType, chunkType, dataBuffer[offset]);
                             default:
                                 return new DataBlockType(MainType.Ad2cpType, chunkType, dataBuffer[offset]);
