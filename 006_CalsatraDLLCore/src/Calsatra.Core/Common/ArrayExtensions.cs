@@ -186,8 +186,7 @@ namespace Calsatra.Core.Common
                 {
                     sidx[sdim] = i;
                     didx[ddim] = i;
-                    object val = (object)src.GetValue(sidx);
-                    dest.SetValue(val, didx);
+                    dest.SetValue(src.GetValue(sidx), didx);
                 }
                 return;
             }

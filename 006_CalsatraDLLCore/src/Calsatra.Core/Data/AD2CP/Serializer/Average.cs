@@ -90,7 +90,7 @@ namespace Calsatra.Core.Data.AD2CP.Serializer
                     ((profileData.SpectrumFrequencyStart.HasValue) ? (ushort)EnabledDataTypes.Spectrum : (ushort)0)
                     ),
                 soundSpeed = (ushort)((sensorData.SoundSpeed * 10) ?? 0),
-                beams_cy_cells = (ushort)beams_cy_cells,
+                beams_cy_cells = beams_cy_cells,
                 dataSetDefinition = (ushort)_dataSetDefinition,
                 pitch = (short)((sensorData.Pitch * 100) ?? 0),
                 roll = (short)((sensorData.Roll * 100) ?? 0),

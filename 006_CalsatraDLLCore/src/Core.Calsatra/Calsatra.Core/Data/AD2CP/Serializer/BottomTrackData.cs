@@ -81,7 +81,7 @@ namespace Calsatra.Core.Data.AD2CP.Serializer
                 btrack.VelocityRange = (hdr.velocityRange * 0.001f);
                 btrack.AmbiguityVelocity = hdr.ambVelocity * scaleFactor;
                 btrack.BeamToChannelMapping = hdr.DataSetBeamMap();
-                btrack.EnsembleCounter = (uint)hdr.ensembleCounter;
+                btrack.EnsembleCounter = hdr.ensembleCounter;
 
                 if (dataTypes.HasFlag(EnabledBottomTrackDataTypes.Compass))
                     btrack.MagneticFlux = new DataVector<float>(hdr.magnHxHyHz[0], hdr.magnHxHyHz[1], hdr.magnHxHyHz[2]);
@@ -296,7 +296,7 @@ namespace Calsatra.Core.Data.AD2CP.Serializer
                 btrack.NCells = (hdr.cells);
                 btrack.AmbiguityVelocity = hdr.ambVelocity * scaleFactor;
                 btrack.BeamToChannelMapping = hdr.DataSetBeamMap();
-                btrack.EnsembleCounter = (uint)hdr.ensembleCounter;
+                btrack.EnsembleCounter = hdr.ensembleCounter;
 
                 if (dataTypes.HasFlag(EnabledBottomTrackDataTypes.Compass))
                     btrack.MagneticFlux =  new DataVector<float>(hdr.magnHxHyHz[0], hdr.magnHxHyHz[1], hdr.magnHxHyHz[2]) ;

@@ -54,8 +54,8 @@ namespace Calsatra.Core.Data.AD2CP.Serializer
                 {
                     EnsureRange(data, astEnd, Marshal.SizeOf<AltimeterRawStruct>());
                     AltimeterRawStruct altimeterRaw = wrapper.As<AltimeterRawStruct>(astEnd);
-                    EnsureRange(data, altimeterRawEnd, (long)(uint)altimeterRaw.numberOfSamples * sizeof(ushort));
-                    altimeterRawEnd += (int)((uint)altimeterRaw.numberOfSamples) * sizeof(ushort);
+                    EnsureRange(data, altimeterRawEnd, (long)altimeterRaw.numberOfSamples * sizeof(ushort));
+                    altimeterRawEnd += (int)altimeterRaw.numberOfSamples * sizeof(ushort);
                 }
 
                 int echoEnd = altimeterRawEnd + (includedData.HasFlag(EnabledDataTypes.Echo) ? hdr.GetEchoCells() * sizeof(ushort) : 0) + (includedData.HasFlag(EnabledDataTypes.Imu) ? Marshal.SizeOf<ImuStruct>() : 0);
