@@ -18,14 +18,12 @@ namespace Calsatra.Core.Nmea
 
         public NMEASentence Format(NMEAData data, bool withCheckSum = true)
         {
-            var d = data as T;
-            return Format(d, withCheckSum);
+            return Format(data as T, withCheckSum);
         }
 
         public T Parse(NMEASentence inputString)
         {
-            var list = inputString.AsTokenList();
-            return ParseTokens(list);
+            return ParseTokens(inputString.AsTokenList());
         }
 
         public NMEASentence Format(T data, bool withCheckSum = true)

@@ -68,8 +68,7 @@ namespace Calsatra.Core.Nmea
 
         public IList<string> AsTokenList()
         {
-            var split = InnerContent.Split(',');
-            return split;
+            return InnerContent.Split(',');
         }
 
         public override string ToString()

@@ -160,8 +160,7 @@ namespace Calsatra.Core.Data.Tools
             }
 
             var matrix = CoordinateMatrix(from, to == CoordinateSystem.SDU ? CoordinateSystem.ENU : to);
-            var dataLength = data.Length;
-            var nCells = dataLength / nBeams;
+            var nCells = data.Length / nBeams;
 
             Transform(matrix, data, nBeams, rowIdx);
             if (to == CoordinateSystem.SDU)

@@ -40,8 +40,7 @@ namespace Calsatra.Core.Data.Tools
 
         public static SensorData PressureOffsetAdj(this SensorData data, float offsetInDbar)
         {
-            var result = data;
-            result.Pressure = result.Pressure + offsetInDbar/10;
+            data.Pressure = data.Pressure + offsetInDbar/10;
             return data;
         }
         public static double CompassAngle(double angle)
