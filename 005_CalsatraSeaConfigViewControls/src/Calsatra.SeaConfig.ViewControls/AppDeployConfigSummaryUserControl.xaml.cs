@@ -209,8 +209,8 @@ namespace Calsatra.SeaConfig.ViewControls
       // Application
       group = "SummaryControl.Application";
       var type = (string)null;
-      var planArray = (string)null;
-      var planArray2 = (string)null;
+      var planText = (string)null;
+      var altPlanText = (string)null;
 
       if (appBasedDeployConfig.ApplicationConfig[1].Enabled) // Alternating
       {
@@ -222,7 +222,7 @@ namespace Calsatra.SeaConfig.ViewControls
           {
             key += "Slow";
           }
-          planArray += $"{(planArray != null ? " with " : "")}{LocalizationHelper.GetValue(key)}";
+          planText += $"{(planText != null ? " with " : "")}{LocalizationHelper.GetValue(key)}";
         }
         foreach (var application in ApplicationConfigHelper.GetApplicationList(appBasedDeployConfig.ApplicationConfig[1].Application, false, false))
         {
@@ -231,7 +231,7 @@ namespace Calsatra.SeaConfig.ViewControls
           {
             key += "Fast";
           }
-          planArray2 += $"{(planArray2 != null ? " with " : "")}{LocalizationHelper.GetValue(key)}";
+          altPlanText += $"{(altPlanText != null ? " with " : "")}{LocalizationHelper.GetValue(key)}";
         }
       }
       else
@@ -239,18 +239,18 @@ namespace Calsatra.SeaConfig.ViewControls
         type = (ApplicationConfigHelper.IsConcurrent(appBasedDeployConfig.ApplicationConfig[0].Application)) ? LocalizationHelper.GetValue("Application.Concurrent") : LocalizationHelper.GetValue("Application.Single");
         foreach (var application in ApplicationConfigHelper.GetApplicationList(appBasedDeployConfig.ApplicationConfig[0].Application, false, false))
         {
-          planArray += $"{(planArray != null ? " with " : "")}{LocalizationHelper.GetValue(application.GetKey())}";
+          planText += $"{(planText != null ? " with " : "")}{LocalizationHelper.GetValue(application.GetKey())}";
         }
       }
       SetRow(group, LocalizationHelper.GetValue("SummaryControl.Type"), type);
       if (appBasedDeployConfig.ApplicationConfig[1].Enabled) // Alternating
       {
-        SetRow(group, LocalizationHelper.GetValue("SummaryControl.Plan"), planArray);
-        SetRow(group, LocalizationHelper.GetValue("SummaryControl.AltPlan"), planArray2);
+        SetRow(group, LocalizationHelper.GetValue("SummaryControl.Plan"), planText);
+        SetRow(group, LocalizationHelper.GetValue("SummaryControl.AltPlan"), altPlanText);
       }
       else
       {
-        SetRow(group, LocalizationHelper.GetValue("SummaryControl.Plan"), planArray);
+        SetRow(group, LocalizationHelper.GetValue("SummaryControl.Plan"), planText);
       }
 
       SetRow(group, LocalizationHelper.GetValue("SummaryControl.DeploymentLength"), $"{appBasedDeployConfig.DeploymentDays}");
@@ -1252,24 +1252,24 @@ namespace Calsatra.SeaConfig.ViewControls
         return false;
       }
 
-      var b = false;
+      var hasFullHRBurst = false;
       var list = ApplicationConfigHelper.GetApplicationList(applicationConfig.Application);
       for (int i = 0; i < list.Count(); i++)
       {
         if (list[i] == Application.Burst4Beams && applicationConfig.BurstHR)
         {
-          b = true;
+          hasFullHRBurst = true;
         }
         if (list[i] == Application.Burst5Beams && applicationConfig.BurstHR && applicationConfig.BurstHR5)
         {
-          b = true;
+          hasFullHRBurst = true;
         }
         if (list[i] == Application.BurstVerticalBeam && applicationConfig.BurstHR5)
         {
-          b = true;
+          hasFullHRBurst = true;
         }
       }
-      return IsHR(applicationConfig) & b;
+      return IsHR(applicationConfig) & hasFullHRBurst;
     }
 
     #endregion
@@ -1432,12 +1432,12 @@ namespace Calsatra.SeaConfig.ViewControls
         if (parentGroupFromItem != null)
         {
           dataGridContext.ToggleGroupExpansion(parentGroupFromItem);
-          string s = dataGridContext.DataGridControl.Name + parentGroupFromItem.Name;
-          if (!groupExpansionStateLookup.ContainsKey(s))
+          string key = dataGridContext.DataGridControl.Name + parentGroupFromItem.Name;
+          if (!groupExpansionStateLookup.ContainsKey(key))
           {
-            groupExpansionStateLookup.Add(s, false);
+            groupExpansionStateLookup.Add(key, false);
           }
-          groupExpansionStateLookup[s] = dataGridContext.IsGroupExpanded(parentGroupFromItem);
+          groupExpansionStateLookup[key] = dataGridContext.IsGroupExpanded(parentGroupFromItem);
         }
       }
     }

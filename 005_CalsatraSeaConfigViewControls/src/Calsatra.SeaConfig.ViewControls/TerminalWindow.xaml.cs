@@ -217,13 +217,13 @@ namespace Calsatra.SeaConfig.ViewControls
             richTextBox1.SelectionColor = COMMAND_COLOR;
             dataStreamPosition = 0;
 
-            var sutString = cmdTb.Text + "\r\n";
+            var commandLine = cmdTb.Text + "\r\n";
             if (nmeaCB.IsChecked.GetValueOrDefault())
             {
-                sutString = NMEATools.ToNmeaWoEol("PNOR," + cmdTb.Text, true) + "\r\n";
+                commandLine = NMEATools.ToNmeaWoEol("PNOR," + cmdTb.Text, true) + "\r\n";
             }
 
-            var inputStr = sutString;
+            var inputStr = commandLine;
             if (richTextBox1.Text.Length > 1 && richTextBox1.Text.Substring(richTextBox1.Text.Length - 1, 1) != "\n")
             {
                 inputStr = Environment.NewLine + inputStr;
@@ -239,7 +239,7 @@ namespace Calsatra.SeaConfig.ViewControls
             richTextBox1.SelectionStart = richTextBox1.Text.Length;
             richTextBox1.ScrollToCaret();
 
-            var data = Encoding.ASCII.GetBytes(sutString);
+            var data = Encoding.ASCII.GetBytes(commandLine);
             if (includeCommands.IsChecked.GetValueOrDefault())
             {
                 var dataBuf = Encoding.ASCII.GetBytes(">").Concat(data).ToArray();

@@ -46,7 +46,7 @@ namespace Calsatra.SeaConfig.ViewControls
 
         private readonly ILog log = LogManager.GetLogger(typeof(DiscoverInstrumentWindow));
 
-        private Regex ip = new Regex(@"\b\d{1,3}\.\d{1,3}\.\d{1,3}\.\d{1,3}\b");
+        private Regex ipAddressRegex = new Regex(@"\b\d{1,3}\.\d{1,3}\.\d{1,3}\.\d{1,3}\b");
 
         private Regex validIpAddressRegex = new Regex(
         @"^(([0-9]|[1-9][0-9]|1[0-9]{2}|2[0-4][0-9]|25[0-5])\.){3}([0-9]|[1-9][0-9]|1[0-9]{2}|2[0-4][0-9]|25[0-5])$"
@@ -155,8 +155,8 @@ namespace Calsatra.SeaConfig.ViewControls
 
             SUPPORT_FREQUENCES = new List<int>() { 55, 75, 100, 250, 500, 1000 };
             
-            Version instrumentVersion = callingAssembly.GetName().Version;
-            this.Title += " - v" + instrumentVersion;
+            Version programVersion = callingAssembly.GetName().Version;
+            this.Title += " - v" + programVersion;
 
             Username = "calsatra";
             Password = "";
@@ -1105,7 +1105,7 @@ namespace Calsatra.SeaConfig.ViewControls
 
         private bool IsValidIp(string text)
         {
-            MatchCollection matches = ip.Matches(text);
+            MatchCollection matches = ipAddressRegex.Matches(text);
             return (matches.Count > 0);
         }
 
@@ -1226,10 +1226,10 @@ namespace Calsatra.SeaConfig.ViewControls
             FtpWebRequest request = (FtpWebRequest)WebRequest.Create("ftp://"+url+path);
             request.Method = WebRequestMethods.Ftp.DownloadFile;
 
-            FtpWebResponse response1 = (FtpWebResponse)request.GetResponse();
-            Stream responseStream = response1.GetResponseStream();
+            FtpWebResponse ftpResponse = (FtpWebResponse)request.GetResponse();
+            Stream responseStream = ftpResponse.GetResponseStream();
 
-            response1.Close();
+            ftpResponse.Close();
             return true;
         }
 
@@ -1288,7 +1288,7 @@ namespace Calsatra.SeaConfig.ViewControls
 
         private void GetSupportFile()
         {
-            ProgressWindow pr = new ProgressWindow() {
+            ProgressWindow progressWindow = new ProgressWindow() {
                 Owner = this, Title = "Get Support & Log Files"
             };
 
@@ -1296,7 +1296,7 @@ namespace Calsatra.SeaConfig.ViewControls
 
                 try {
                     this.Dispatcher.BeginInvoke(new System.Windows.Forms.MethodInvoker(() => {
-                        pr.SetMarqueeStyle("Connecting. Please wait...");
+                        progressWindow.SetMarqueeStyle("Connecting. Please wait...");
                     }));
 
                     Instrument instrument = new Instrument(IPAddress.Parse(SelectedIP), 10);
@@ -1307,7 +1307,7 @@ namespace Calsatra.SeaConfig.ViewControls
                     instrument.Connect(false, true);
 
                     this.Dispatcher.BeginInvoke(new System.Windows.Forms.MethodInvoker(() => {
-                        pr.SetMarqueeStyle("Downloading support file. Please wait...");
+                        progressWindow.SetMarqueeStyle("Downloading support file. Please wait...");
                     }));
 
                     string supportFileName = instrument.GetSupportFile(coreContext.DownloadDataPath);
@@ -1316,19 +1316,19 @@ namespace Calsatra.SeaConfig.ViewControls
 
                     try {
                         this.Dispatcher.BeginInvoke(new System.Windows.Forms.MethodInvoker(() => {
-                            pr.SetMarqueeStyle("Downloading system log file. Please wait...");
+                            progressWindow.SetMarqueeStyle("Downloading system log file. Please wait...");
                         }));
 
                         instrument.DownloadLog(LogType.System, FileNameHelper.GenerateLogFilePath(coreContext.DownloadDataPath, LogType.System.ToString(), instrument.GetNickName()));
 
                         this.Dispatcher.BeginInvoke(new System.Windows.Forms.MethodInvoker(() => {
-                            pr.SetMarqueeStyle("Downloading deployment log file. Please wait...");
+                            progressWindow.SetMarqueeStyle("Downloading deployment log file. Please wait...");
                         }));
 
                         instrument.DownloadLog(LogType.Deployment, FileNameHelper.GenerateLogFilePath(coreContext.DownloadDataPath, LogType.Deployment.ToString(), instrument.GetNickName()));
 
                         this.Dispatcher.BeginInvoke(new System.Windows.Forms.MethodInvoker(() => {
-                            pr.SetMarqueeStyle("Downloading instrument log file. Please wait...");
+                            progressWindow.SetMarqueeStyle("Downloading instrument log file. Please wait...");
                         }));
 
                         instrument.DownloadLog(LogType.Instrument, FileNameHelper.GenerateLogFilePath(coreContext.DownloadDataPath, LogType.Instrument.ToString(), instrument.GetNickName()));
@@ -1355,10 +1355,10 @@ namespace Calsatra.SeaConfig.ViewControls
                 }
 
             }).ContinueWith((t) => {
-                this.Dispatcher.BeginInvoke(new System.Windows.Forms.MethodInvoker(pr.Close));
+                this.Dispatcher.BeginInvoke(new System.Windows.Forms.MethodInvoker(progressWindow.Close));
             });
 
-            pr.ShowDialog();
+            progressWindow.ShowDialog();
         }
 
         private void OpenNetworkConfig()

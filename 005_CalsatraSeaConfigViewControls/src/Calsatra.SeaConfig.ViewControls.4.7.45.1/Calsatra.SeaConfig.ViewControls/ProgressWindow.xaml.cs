@@ -49,9 +49,9 @@ namespace Calsatra.SeaConfig.ViewControls
             TB_PbText.Text = progressDescription.Length > 60 ? progressDescription.Substring(0, 60) : progressDescription;
         }
 
-        public void SetMarqueeStyle(string p)
+        public void SetMarqueeStyle(string description)
         {
-            TB_PbText.Text = p;
+            TB_PbText.Text = description;
             PbStatus.IsIndeterminate = true;
         }
 

@@ -1509,21 +1509,21 @@ namespace Calsatra.SeaConfig.ViewControls
         {
             // Time chart
             {
-                RoutedEventHandler foo = (d, e) =>
+                RoutedEventHandler reorganize = (d, e) =>
                 {
                     ReorganizeCharts(contextMenuItemLookup[cellTimeTab]);
                 };
                 MenuItem item1 = new MenuItem { Header = "Velocity", IsCheckable = true, IsChecked = true };
-                item1.Checked += foo;
-                item1.Unchecked += foo;
+                item1.Checked += reorganize;
+                item1.Unchecked += reorganize;
 
                 MenuItem item2 = new MenuItem { IsCheckable = true, Header = "Amplitude", IsChecked = true };
-                item2.Checked += foo;
-                item2.Unchecked += foo;
+                item2.Checked += reorganize;
+                item2.Unchecked += reorganize;
 
                 MenuItem item3 = new MenuItem { IsCheckable = true, Header = "Correlation", IsChecked = true };
-                item3.Checked += foo;
-                item3.Unchecked += foo;
+                item3.Checked += reorganize;
+                item3.Unchecked += reorganize;
 
                 contextMenuItemLookup.Add(cellTimeTab, new List<MenuItem_Chart>() {
                     new MenuItem_Chart(item1, velTimeChart, celltimeGrid)
@@ -1534,21 +1534,21 @@ namespace Calsatra.SeaConfig.ViewControls
 
             // Profile Time
             {
-                RoutedEventHandler foo = (d, e) =>
+                RoutedEventHandler reorganize = (d, e) =>
                 {
                     ReorganizeCharts(contextMenuItemLookup[tabItem_ProfileTime]);
                 };
                 MenuItem item1 = new MenuItem { Header = "Velocity", IsCheckable = true, IsChecked = true };
-                item1.Checked += foo;
-                item1.Unchecked += foo;
+                item1.Checked += reorganize;
+                item1.Unchecked += reorganize;
 
                 MenuItem item2 = new MenuItem { Header = "Amplitude", IsCheckable = true, IsChecked = true };
-                item2.Checked += foo;
-                item2.Unchecked += foo;
+                item2.Checked += reorganize;
+                item2.Unchecked += reorganize;
 
                 MenuItem item3 = new MenuItem { Header = "Correlation", IsCheckable = true, IsChecked = true };
-                item3.Checked += foo;
-                item3.Unchecked += foo;
+                item3.Checked += reorganize;
+                item3.Unchecked += reorganize;
 
                 contextMenuItemLookup.Add(tabItem_ProfileTime, new List<MenuItem_Chart>() {
                     new MenuItem_Chart( item1, velHeatMapChartSurface, tabItem_ProfileTime.Content as Grid)
@@ -1559,22 +1559,22 @@ namespace Calsatra.SeaConfig.ViewControls
 
             // Sensor Time
             {
-                RoutedEventHandler foo = (d, e) =>
+                RoutedEventHandler reorganize = (d, e) =>
                 {
                     ReorganizeCharts(contextMenuItemLookup[tabItem_SensorsTime]);
                 };
 
                 MenuItem item1 = new MenuItem { Header = "Tilt", IsCheckable = true, IsChecked = true };
-                item1.Checked += foo;
-                item1.Unchecked += foo;
+                item1.Checked += reorganize;
+                item1.Unchecked += reorganize;
 
                 MenuItem item2 = new MenuItem { Header = "Pressure\\Temperature", IsCheckable = true, IsChecked = true };
-                item2.Checked += foo;
-                item2.Unchecked += foo;
+                item2.Checked += reorganize;
+                item2.Unchecked += reorganize;
 
                 MenuItem item3 = new MenuItem { Header = "Battery", IsCheckable = true, IsChecked = true };
-                item3.Checked += foo;
-                item3.Unchecked += foo;
+                item3.Checked += reorganize;
+                item3.Unchecked += reorganize;
                 contextMenuItemLookup.Add(tabItem_SensorsTime, new List<MenuItem_Chart>() {
                     new MenuItem_Chart(item1, tiltChart, tabItem_SensorsTime.Content as Grid)
                     , new MenuItem_Chart(item2, tempPreChart, tabItem_SensorsTime.Content as Grid)
@@ -1584,18 +1584,18 @@ namespace Calsatra.SeaConfig.ViewControls
 
             // Accel & Mag Time
             {
-                RoutedEventHandler foo = (d, e) =>
+                RoutedEventHandler reorganize = (d, e) =>
                 {
                     ReorganizeCharts(contextMenuItemLookup[tabItem_MagAccTime]);
                 };
 
                 MenuItem item1 = new MenuItem { Header = "Accelerometer", IsCheckable = true, IsChecked = true };
-                item1.Checked += foo;
-                item1.Unchecked += foo;
+                item1.Checked += reorganize;
+                item1.Unchecked += reorganize;
 
                 MenuItem item2 = new MenuItem { Header = "Magnetometer", IsCheckable = true, IsChecked = true };
-                item2.Checked += foo;
-                item2.Unchecked += foo;
+                item2.Checked += reorganize;
+                item2.Unchecked += reorganize;
                 contextMenuItemLookup.Add(tabItem_MagAccTime, new List<MenuItem_Chart>() {
                     new MenuItem_Chart(item1, accelTimeChart, tabItem_MagAccTime.Content as Grid)
                     , new MenuItem_Chart(item2, magTimeChart, tabItem_MagAccTime.Content as Grid)
@@ -1604,18 +1604,18 @@ namespace Calsatra.SeaConfig.ViewControls
 
             // Altimeter Time
             {
-                RoutedEventHandler foo = (d, e) =>
+                RoutedEventHandler reorganize = (d, e) =>
                 {
                     ReorganizeCharts(contextMenuItemLookup[tabItem_AltimeterTime]);
                 };
 
                 MenuItem item1 = new MenuItem { Header = "Altimeter", IsCheckable = true, IsChecked = true };
-                item1.Checked += foo;
-                item1.Unchecked += foo;
+                item1.Checked += reorganize;
+                item1.Unchecked += reorganize;
 
                 MenuItem item2 = new MenuItem { Header = "Altimeter Quality", IsCheckable = true, IsChecked = true };
-                item2.Checked += foo;
-                item2.Unchecked += foo;
+                item2.Checked += reorganize;
+                item2.Unchecked += reorganize;
 
                 contextMenuItemLookup.Add(tabItem_AltimeterTime, new List<MenuItem_Chart>() {
                     new MenuItem_Chart(item1,

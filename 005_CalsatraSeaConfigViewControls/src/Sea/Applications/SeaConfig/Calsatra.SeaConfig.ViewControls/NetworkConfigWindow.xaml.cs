@@ -193,9 +193,9 @@ namespace Calsatra.SeaConfig.ViewControls
                 this.EnableDHCP = this.networkConfig.Dhcp == 1;
 
                 var nics = NetworkInterface.GetAllNetworkInterfaces();
-                var t = Dns.GetHostEntry(Dns.GetHostName());
+                var hostEntry = Dns.GetHostEntry(Dns.GetHostName());
 
-                var d = false;
+                var found = false;
 
                 foreach (var network in nics)
                 {
@@ -207,12 +207,12 @@ namespace Calsatra.SeaConfig.ViewControls
                         {
                             this.LocalIpAddress = adr.Address.ToString();
                             this.LocalAdapter = network.Description;
-                            d = true;
+                            found = true;
                             break;
                         }
                     }
 
-                    if (d)
+                    if (found)
                     {
                         break;
                     }
@@ -231,7 +231,7 @@ namespace Calsatra.SeaConfig.ViewControls
 
             bw.DoWork += (o, ea) =>
             {
-                var t = DateTime.Now;
+                var start = DateTime.Now;
 
                 try
                 {
@@ -277,7 +277,7 @@ namespace Calsatra.SeaConfig.ViewControls
                         Thread.Sleep(1000);
                     }
 
-                    var elapsedTime = DateTime.Now - t;
+                    var elapsedTime = DateTime.Now - start;
                     if (elapsedTime.TotalSeconds > 10)
                     {
                         MessageBox.Show("Connection failed due to timeout.\r\nPlease try again later or check the\r\ninstrument network address configuration.");
