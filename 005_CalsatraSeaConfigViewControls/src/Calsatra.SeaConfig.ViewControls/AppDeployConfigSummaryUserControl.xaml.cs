@@ -932,8 +932,7 @@ namespace Calsatra.SeaConfig.ViewControls
       group = "SummaryControl.SamplingRate";
       if (singleApp != Application.ExtBurstHR || isFullHR)
       {
-        var profileInterval = planConfig.BurstInterval;
-        SetRow(group, LocalizationHelper.GetValue("SummaryControl.MeasurementInterval"), $"{TimeSpan.FromSeconds(profileInterval):hh\\:mm\\:ss}");
+        SetRow(group, LocalizationHelper.GetValue("SummaryControl.MeasurementInterval"), $"{TimeSpan.FromSeconds(planConfig.BurstInterval):hh\\:mm\\:ss}");
         SetRow(group, LocalizationHelper.GetValue("SummaryControl.ConfiguredAverageInterval"), $"n/a");
         SetRow(group, LocalizationHelper.GetValue("SummaryControl.ActualAverageInterval"), $"n/a");
         SetRow(group, LocalizationHelper.GetValue("SummaryControl.SamplingRateHz"), $"{burstConfig.SamplingRate}");

@@ -506,8 +506,7 @@ namespace Calsatra.SeaConfig.ViewControls
                     Owner = this
                 };
 
-                var rt = dialog.ShowDialog();
-                if (rt.GetValueOrDefault())
+                if (dialog.ShowDialog().GetValueOrDefault())
                 {
                     Mouse.OverrideCursor = Cursors.Wait;
                     if (dialog.SetZeroPressure)
@@ -651,8 +650,7 @@ namespace Calsatra.SeaConfig.ViewControls
                 if (!string.IsNullOrEmpty(FindCustomCommand("SETALTERNATE")))
                 {
                     string srvcmd = $"SETPLAN1,FN=\"{filename}\"";
-                    var lis = this.appDeployConfig.ExtDeploymentConfig.ToList().Append<string>(srvcmd).ToList();
-                    this.appDeployConfig.ExtDeploymentConfig = lis.ToArray();
+                    this.appDeployConfig.ExtDeploymentConfig = this.appDeployConfig.ExtDeploymentConfig.ToList().Append<string>(srvcmd).ToArray();
                 }
             }
 
