@@ -52,12 +52,12 @@ namespace Calsatra.SeaConfig.ViewControls
 
             if (!isMatch)
             {
-                return new ValidationResult(false, $"The name must contain only letters and numbers. Max length is {30 - FileNameHelper.LengthWithoutUserSpecifiedPart} characters.");
+                return new ValidationResult(false, $"The name must contain only letters and numbers. Max length is {FileNameHelper.FILENAME_MAX_LENGTH - FileNameHelper.LengthWithoutUserSpecifiedPart} characters.");
             }
 
-            if (name.Length > 30 - FileNameHelper.LengthWithoutUserSpecifiedPart)
+            if (name.Length > FileNameHelper.FILENAME_MAX_LENGTH - FileNameHelper.LengthWithoutUserSpecifiedPart)
             {
-                return new ValidationResult(false, $"The name must contain only letters and numbers. Max length is {30 - FileNameHelper.LengthWithoutUserSpecifiedPart} characters.");
+                return new ValidationResult(false, $"The name must contain only letters and numbers. Max length is {FileNameHelper.FILENAME_MAX_LENGTH - FileNameHelper.LengthWithoutUserSpecifiedPart} characters.");
             }
 
             return new ValidationResult(true, null);
