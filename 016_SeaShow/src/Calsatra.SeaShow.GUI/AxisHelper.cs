@@ -7,12 +7,12 @@ namespace Calsatra.SeaShow.GUI
     internal class AxisHelper
     {
         public AxisHelper(double dataMin, double dataMax, double minSpace,
-                          double spaceSize, AxisAdjustmentMethod amethod =
+                          double spaceSize, AxisAdjustmentMethod axisMethod =
                                                 AxisAdjustmentMethod.Normal,
-                          BoundryAdjustmentMethod bmethod = BoundryAdjustmentMethod.Ticks)
+                          BoundryAdjustmentMethod boundaryMethod = BoundryAdjustmentMethod.Ticks)
         {
-            // ajustmest bounds according to amethod
-            switch (amethod)
+            // ajustmest bounds according to axisMethod
+            switch (axisMethod)
             {
                 case AxisAdjustmentMethod.Angular:
                     dataMin = 0;
@@ -32,14 +32,14 @@ namespace Calsatra.SeaShow.GUI
             }
 
             // set bound values
-            if (bmethod == BoundryAdjustmentMethod.NotAdjust)
+            if (boundaryMethod == BoundryAdjustmentMethod.NotAdjust)
             {
                 Min = dataMin;
                 Max = dataMax;
             }
 
             // close bounds
-            if (bmethod == BoundryAdjustmentMethod.Close)
+            if (boundaryMethod == BoundryAdjustmentMethod.Close)
             {
                 if (dataMin != 0)
                 {
@@ -91,7 +91,7 @@ namespace Calsatra.SeaShow.GUI
 
                 if (diff == 0)
                 {
-                    if (amethod == AxisAdjustmentMethod.Symetric)
+                    if (axisMethod == AxisAdjustmentMethod.Symetric)
                     {
                         dataMin = -0.999;
                         dataMax = 0.999;
@@ -112,7 +112,7 @@ namespace Calsatra.SeaShow.GUI
                     double mult = 1;
                     double interval1;
 
-                    if (amethod == AxisAdjustmentMethod.Angular)
+                    if (axisMethod == AxisAdjustmentMethod.Angular)
                     {
                         interval1 = RoundToAngular(interval);
                     }
@@ -134,32 +134,32 @@ namespace Calsatra.SeaShow.GUI
             // create ticks according to parameters
             // for symetric method create both for negative and positive value
 
-            if (amethod == AxisAdjustmentMethod.Symetric)
+            if (axisMethod == AxisAdjustmentMethod.Symetric)
             {
-                var ss = 0.0;
+                var tick = 0.0;
                 var border = 0;
-                ticks.Add(ss);
+                ticks.Add(tick);
 
                 if (maxTicks > 0)
                 {
-                    if (bmethod == BoundryAdjustmentMethod.NotAdjust)
+                    if (boundaryMethod == BoundryAdjustmentMethod.NotAdjust)
                     {
                         // border around max
-                        ss += Interval;
-                        while (ss < dataMax && border < maxTicks + 1)
+                        tick += Interval;
+                        while (tick < dataMax && border < maxTicks + 1)
                         {
-                            ticks.Add(ss);
-                            ss += Interval;
+                            ticks.Add(tick);
+                            tick += Interval;
                             border++;
                         }
 
                         // border around min
-                        ss = 0;
-                        ss -= Interval;
-                        while (ss > dataMin && border < maxTicks + 1)
+                        tick = 0;
+                        tick -= Interval;
+                        while (tick > dataMin && border < maxTicks + 1)
                         {
-                            ticks.Add(ss);
-                            ss -= Interval;
+                            ticks.Add(tick);
+                            tick -= Interval;
                             border++;
                         }
                     }
@@ -168,40 +168,40 @@ namespace Calsatra.SeaShow.GUI
                         // border around max
                         do
                         {
-                            ss += Interval;
-                            ticks.Add(ss);
+                            tick += Interval;
+                            ticks.Add(tick);
                             border++;
-                        } while (ss < dataMax && border < maxTicks + 1);
+                        } while (tick < dataMax && border < maxTicks + 1);
 
                         // border around min
-                        ss = 0;
+                        tick = 0;
                         do
                         {
-                            ss -= Interval;
-                            ticks.Add(ss);
+                            tick -= Interval;
+                            ticks.Add(tick);
                             border++;
-                        } while (ss > dataMin && border < maxTicks + 1);
+                        } while (tick > dataMin && border < maxTicks + 1);
                     }
                 }
                 ticks.Sort();
             }
             else
             {
-                var ss = Math.Floor(dataMin/Interval)*Interval;
+                var tick = Math.Floor(dataMin/Interval)*Interval;
                 var border = 0;
-                ticks.Add(ss);
+                ticks.Add(tick);
                 border++;
 
                 if (maxTicks > 0)
                 {
-                    if (bmethod == BoundryAdjustmentMethod.NotAdjust)
+                    if (boundaryMethod == BoundryAdjustmentMethod.NotAdjust)
                     {
                         do
                         {
-                            ss += Interval;
-                            if (ss > dataMax) 
+                            tick += Interval;
+                            if (tick > dataMax) 
                                 break;
-                            ticks.Add(ss);
+                            ticks.Add(tick);
                             border++;
                         } while (border < maxTicks + 1);
                     }
@@ -209,17 +209,17 @@ namespace Calsatra.SeaShow.GUI
                     {
                         do
                         {
-                            ss += Interval;
-                            ticks.Add(ss);
+                            tick += Interval;
+                            ticks.Add(tick);
                             border++;
-                        } while (ss < dataMax && border < maxTicks + 1);
+                        } while (tick < dataMax && border < maxTicks + 1);
                     }
                 }
             }
 
             // adjust axis bounds according to calculated ticks
-            if (bmethod == BoundryAdjustmentMethod.Ticks 
-                && amethod != AxisAdjustmentMethod.Angular)
+            if (boundaryMethod == BoundryAdjustmentMethod.Ticks 
+                && axisMethod != AxisAdjustmentMethod.Angular)
             {
                 Min = ticks.Min(x => x);
                 Max = ticks.Max(x => x);

@@ -16,9 +16,9 @@ namespace Calsatra.SeaShow.GUI.Export {
                 fs.Write(b, 0, b.Length);
             }
 
-            var p = PathManager.Paths.SingleExportPath(fileName);
+            var singleFileName = PathManager.Paths.SingleExportPath(fileName);
             try {
-                using (FileStream fs = new FileStream(p, FileMode.Create, FileAccess.Write, FileShare.Read)) {
+                using (FileStream fs = new FileStream(singleFileName, FileMode.Create, FileAccess.Write, FileShare.Read)) {
                     var b = Encoding.ASCII.GetBytes(textData);
                     fs.Write(b, 0, b.Length);
                 }

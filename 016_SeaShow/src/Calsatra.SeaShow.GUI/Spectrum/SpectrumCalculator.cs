@@ -48,10 +48,10 @@ namespace Calsatra.Spectrum {
                 double a1 = Math.Cos(System.Convert.ToDouble(0)) * fcoef[i].A1 + Math.Sin(System.Convert.ToDouble(0)) * fcoef[i].B1;
                 double a2 = -Math.Sin(System.Convert.ToDouble(0)) * fcoef[i].A1 + Math.Cos(System.Convert.ToDouble(0)) * fcoef[i].B1; ;
                 double b1 = Math.Cos(System.Convert.ToDouble(0)) * fcoef[i].A2 + Math.Sin(System.Convert.ToDouble(0)) * fcoef[i].B2;
-                double a1k = -Math.Sin(System.Convert.ToDouble(0)) * fcoef[i].A2 + Math.Cos(System.Convert.ToDouble(0)) * fcoef[i].B2;
+                double b2 = -Math.Sin(System.Convert.ToDouble(0)) * fcoef[i].A2 + Math.Cos(System.Convert.ToDouble(0)) * fcoef[i].B2;
 
                 Complex A = new Complex(a1, a2);
-                Complex B = new Complex(b1, a1k);
+                Complex B = new Complex(b1, b2);
 
 
                 Complex a = (A - (B * Complex.Conj(A))) / (new Complex(1, 0.0) - Complex.Abs(A) * Complex.Abs(A));

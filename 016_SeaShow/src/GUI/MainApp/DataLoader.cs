@@ -188,14 +188,14 @@ namespace Calsatra.SeaShow.GUI
                     return;
                 }
 
-                string newest = rawFiles[rawFiles.Length - 1];
-                if (!string.Equals(newest, currentFile, StringComparison.OrdinalIgnoreCase))
+                string newestFile = rawFiles[rawFiles.Length - 1];
+                if (!string.Equals(newestFile, currentFile, StringComparison.OrdinalIgnoreCase))
                 {
                     string old = currentFile;
-                    currentFile = newest;
-                    log.InfoFormat("Data file: {0}", newest);
+                    currentFile = newestFile;
+                    log.InfoFormat("Data file: {0}", newestFile);
                     if (DataFileChanged != null)
-                        DataFileChanged(this, new DataFileChangedEventArgs(old, newest));
+                        DataFileChanged(this, new DataFileChangedEventArgs(old, newestFile));
                 }
 
                 // a file the instrument or the wave processing holds open is tried again, a few times

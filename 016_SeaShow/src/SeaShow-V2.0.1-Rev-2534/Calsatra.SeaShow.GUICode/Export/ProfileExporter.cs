@@ -22,7 +22,7 @@ namespace Calsatra.SeaShow.GUI.Export {
             log.InfoFormat("Exporting profile data to ASCII");
             ProfileData profile = arg.Data as ProfileData;
 
-            System.Globalization.CultureInfo im = System.Globalization.CultureInfo.InvariantCulture;
+            System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.InvariantCulture;
 
             if (profile != null) {
 
@@ -34,13 +34,13 @@ namespace Calsatra.SeaShow.GUI.Export {
                     double heading = PdHelper.CompassAngle(vx, vy);
                     double vtot = Math.Sqrt(vx * vx + vy * vy);
 
-                    sb.AppendFormat(im, "{0:MM dd yyyy HH mm ss} {1,3}", profile.Timestamp, cell);
+                    sb.AppendFormat(culture, "{0:MM dd yyyy HH mm ss} {1,3}", profile.Timestamp, cell);
                     for (int beam = 0; beam < profile.NBeams; beam++) {
-                        sb.AppendFormat(im, " {0,8:0.000}", profile.GetVelocity(beam, cell));
+                        sb.AppendFormat(culture, " {0,8:0.000}", profile.GetVelocity(beam, cell));
                     }
-                    sb.AppendFormat(im, " {0,5:0.0} {1,7:0.000}", heading, vtot);
+                    sb.AppendFormat(culture, " {0,5:0.0} {1,7:0.000}", heading, vtot);
                     for (int beam = 0; beam < profile.NBeams; beam++) {
-                        sb.AppendFormat(im, " {0,3:0}", profile.GetAmplitude(beam, cell));
+                        sb.AppendFormat(culture, " {0,3:0}", profile.GetAmplitude(beam, cell));
                     }
                     sb.Append("\r\n");
                     Export(PathManager.Paths.ProfileExportPath(cell), sb.ToString());

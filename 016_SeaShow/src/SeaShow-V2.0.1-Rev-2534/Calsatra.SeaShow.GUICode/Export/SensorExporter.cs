@@ -25,9 +25,9 @@ namespace Calsatra.SeaShow.GUI.Export
             log.InfoFormat("Exporting sensor data to ASCII");
 
             SensorData sensorData = arg.Data as SensorData;
-            System.Globalization.CultureInfo im = System.Globalization.CultureInfo.InvariantCulture;
+            System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.InvariantCulture;
 
-            var textData = string.Format(im, 
+            var textData = string.Format(culture, 
                 "{0:MM dd yyyy HH mm ss} {1:00000000} {2:00000000} {3,5:0.0} {4,6:0.0} {5,5:0.0} {6,5:0.0} {7,5:0.0} {8,7:0.000} {9,6:0.00} {10,5} {11,5}\r\n",
                 sensorData.Timestamp,
                 int.Parse(System.Convert.ToString((int)sensorData.Error.Value, 2)),

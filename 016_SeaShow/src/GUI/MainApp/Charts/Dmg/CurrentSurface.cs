@@ -54,7 +54,7 @@ namespace Calsatra.SeaShow.GUI.Charts {
         public ProfileDataModel DefaultProfileDataModel = new ProfileDataModel();
 
         // replace the index of hoe with the index of normal data
-        private Dictionary<int, int> virtualDataList = new Dictionary<int, int>();
+        private Dictionary<int, int> virtualDataSource = new Dictionary<int, int>();
 
         private static readonly ILog log = LogManager.GetLogger(typeof(CurrentSurface));
 
@@ -110,8 +110,8 @@ namespace Calsatra.SeaShow.GUI.Charts {
             if (i < 0 || j < 0 || i >= currentMatrix.NoCols || j >= currentMatrix.NoRows)
                 return double.NaN;
 
-            if (virtualDataList.ContainsKey(i)) {
-                if (interpolation == true) { return currentMatrix[j, virtualDataList[i]]; } else { return double.NaN; }
+            if (virtualDataSource.ContainsKey(i)) {
+                if (interpolation == true) { return currentMatrix[j, virtualDataSource[i]]; } else { return double.NaN; }
             }
 
             return currentMatrix[j, i];
@@ -140,7 +140,7 @@ namespace Calsatra.SeaShow.GUI.Charts {
 
             List<KeyValuePair<object, double>> dataPoints = new List<KeyValuePair<object, double>>();
             int dataIndex = FindMatrixIndex(time);
-            if (virtualDataList.ContainsKey(dataIndex)) { dataIndex = virtualDataList[dataIndex]; }
+            if (virtualDataSource.ContainsKey(dataIndex)) { dataIndex = virtualDataSource[dataIndex]; }
 
             if (dataIndex >= 0 && dataIndex < currentMatrix.NoCols) {
                 ProfileData dataToUse = null;
@@ -230,7 +230,7 @@ namespace Calsatra.SeaShow.GUI.Charts {
         public ProfileDataModel GetProfileData(DateTime time, double distance) {
             int dataIndex = FindMatrixIndex(time);
 
-            if (virtualDataList.ContainsKey(dataIndex)) { dataIndex = virtualDataList[dataIndex]; }
+            if (virtualDataSource.ContainsKey(dataIndex)) { dataIndex = virtualDataSource[dataIndex]; }
 
             if (dataIndex >= 0 && dataIndex < currentMatrix.NoCols) {
                 ProfileData dataToUse = null;
@@ -354,7 +354,7 @@ namespace Calsatra.SeaShow.GUI.Charts {
         }
 
         private void FillBlankAreaWithVirtualData() {
-            virtualDataList.Clear();
+            virtualDataSource.Clear();
 
             int noCols = currentMatrix.NoCols;
             int noRows = currentMatrix.NoRows;
@@ -375,7 +375,7 @@ namespace Calsatra.SeaShow.GUI.Charts {
                             if (counter <= maxWaveOccupationOverCurrent) {
 
                                 for (; blankStart < blankEnd; blankStart++) {
-                                    virtualDataList.Add(blankStart, prevValidDataIndex);
+                                    virtualDataSource.Add(blankStart, prevValidDataIndex);
 
                                     for (int r = 0; r < noRows; r++) {
                                         currentMatrix[r, blankStart] = currentMatrix[r, prevValidDataIndex];

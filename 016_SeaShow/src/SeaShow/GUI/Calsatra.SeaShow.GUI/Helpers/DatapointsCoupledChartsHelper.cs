@@ -27,8 +27,8 @@ namespace Calsatra.SeaShow.GUI
             {
                 if (surface.IsXDateTime)
                 {
-                    IList<KeyValuePair<Object, double>> XZValues = (surface as DataPointBasedAbstratSurface).GetDataPointsOnXZ(xyValue.Value);
-                    foreach (KeyValuePair<Object, double> value in XZValues)
+                    IList<KeyValuePair<Object, double>> xzPoints = (surface as DataPointBasedAbstratSurface).GetDataPointsOnXZ(xyValue.Value);
+                    foreach (KeyValuePair<Object, double> value in xzPoints)
                     {
                         newXZValues.Add(value);
                     }
@@ -82,8 +82,8 @@ namespace Calsatra.SeaShow.GUI
             {
                 if (surface.IsXDateTime)
                 {
-                    IList<KeyValuePair<Object, double>> XZValues = (surface as DataPointBasedAbstratSurface).GetDataPointsOnZY((DateTime)xyValue.Key);
-                    foreach (KeyValuePair<Object, double> value in XZValues)
+                    IList<KeyValuePair<Object, double>> zyPoints = (surface as DataPointBasedAbstratSurface).GetDataPointsOnZY((DateTime)xyValue.Key);
+                    foreach (KeyValuePair<Object, double> value in zyPoints)
                     {
                         newZYValues.Add(value);
                     }
