@@ -33,27 +33,27 @@ internal static partial class Module1
         bool bIceFirmware,
         bool bAHRSinstalled)
     {
-        float num7 = 0f, num6 = 0f, num5 = 0f, num4 = 0f, num3 = 0f, num2 = 0f, num1 = 0f;
-        burstConstants(freq, &num7, &num6, &num5, &num4, &num3, &num2, &num1);
+        float txGain = 0f, altiTxGain = 0f, activePower = 0f, rxBase = 0f, rxPerBeam = 0f, txOffset = 0f, minPowerLevel = 0f;
+        burstConstants(freq, &txGain, &altiTxGain, &activePower, &rxBase, &rxPerBeam, &txOffset, &minPowerLevel);
 
-        num7 = (float)((double)num7 - num2);
+        txGain = (float)((double)txGain - txOffset);
 
         // one burst lasts NS / SR seconds and repeats every MIBURST seconds (0: continuous)
         var duration = SR > 0f ? (float)(NS / (double)SR) : 0f;
-        float f6 = MIBURST > duration ? MIBURST : duration;
-        if (f6 <= 0f)
+        float burstInterval = MIBURST > duration ? MIBURST : duration;
+        if (burstInterval <= 0f)
         {
             return 0f;
         }
 
-        var f1 = (float)(duration * (double)num5 / f6);
+        var avgActivePower = (float)(duration * (double)activePower / burstInterval);
 
-        if (PL > -100f && PL < (double)num1)
+        if (PL > -100f && PL < (double)minPowerLevel)
         {
-            PL = num1;
+            PL = minPowerLevel;
         }
 
-        var txScale = (float)((float)Math.Pow(10.0, PL / 10f) * (double)num7 + num2);
+        var txScale = (float)((float)Math.Pow(10.0, PL / 10f) * (double)txGain + txOffset);
         var nVertical = beam5 != 0 ? 1 : 0;
         var nSlanted = NB - nVertical;
         if (nSlanted < 0)
@@ -75,7 +75,7 @@ internal static partial class Module1
                 }
                 else
                 {
-                    ePing += burstPingEnergy(freq, nSlanted, CS, NC, velRange, slantCorrection, txScale, num3, num4);
+                    ePing += burstPingEnergy(freq, nSlanted, CS, NC, velRange, slantCorrection, txScale, rxPerBeam, rxBase);
                 }
             }
 
@@ -88,7 +88,7 @@ internal static partial class Module1
                 }
                 else
                 {
-                    ePing += burstPingEnergy(freq, 1, CS, NC, velRange5, 1f, txScale, num3, num4);
+                    ePing += burstPingEnergy(freq, 1, CS, NC, velRange5, 1f, txScale, rxPerBeam, rxBase);
                 }
             }
         }
@@ -97,13 +97,13 @@ internal static partial class Module1
         float eAlti = 0f;
         if (alti)
         {
-            var num27 = altiEnd / 750f;
-            var num28 = freq == 1000 ? 0.05f : 0.1f;
-            var num30 = altiPowerLevel(freq, bIceFirmware) / 10f;
-            eAlti = (float)((float)((float)Math.Pow(10.0, num30) * (double)num6 * num28 / 750.0 + 0.005693) +
-                            (double)(float)(num27 * 0.5879999995231628) +
-                            (float)(num27 * 9.360000063907137E-08 * 1000000.0 * dFreq * 0.0625 / 250.0) +
-                            (float)(num27 * 0.3 * 0.0015 * dFreq / 40.0));
+            var altiWindow = altiEnd / 750f;
+            var altiPulseLength = freq == 1000 ? 0.05f : 0.1f;
+            var altiPowerExponent = altiPowerLevel(freq, bIceFirmware) / 10f;
+            eAlti = (float)((float)((float)Math.Pow(10.0, altiPowerExponent) * (double)altiTxGain * altiPulseLength / 750.0 + 0.005693) +
+                            (double)(float)(altiWindow * 0.5879999995231628) +
+                            (float)(altiWindow * 9.360000063907137E-08 * 1000000.0 * dFreq * 0.0625 / 250.0) +
+                            (float)(altiWindow * 0.3 * 0.0015 * dFreq / 40.0));
         }
 
         float eEcho = 0f;
@@ -122,19 +122,19 @@ internal static partial class Module1
         // one altimeter, echo-sounder and sensor sample per burst sample
         var eSensors = bAHRSinstalled ? 0f : (float)(NS * 0.003648000070825219);
         var energy = (double)ePing * NS * nPing + (double)eAlti * NS + (double)eEcho * NS + eSensors;
-        var v = (float)(energy / f6 + f1);
+        var v = (float)(energy / burstInterval + avgActivePower);
 
-        if (f6 > duration)
+        if (burstInterval > duration)
         {
-            var idle = f6 - duration;
+            var idle = burstInterval - duration;
             if (bAHRSinstalled)
             {
                 idle = idle > 60f ? idle : 60f;
-                v = (float)(v + (idle >= 60f ? 1.0 / f6 : (double)idle * num5 / f6));
+                v = (float)(v + (idle >= 60f ? 1.0 / burstInterval : (double)idle * activePower / burstInterval));
             }
             else
             {
-                v = (float)(v + (idle >= 10f ? 1.0 / f6 : (double)idle * num5 / f6));
+                v = (float)(v + (idle >= 10f ? 1.0 / burstInterval : (double)idle * activePower / burstInterval));
             }
         }
 
@@ -181,72 +181,72 @@ internal static partial class Module1
             return v;
         }
 
-        float num9 = 0f, num8 = 0f, num7 = 0f, num6 = 0f, num5 = 0f, num2 = 0f, num1 = 0f;
-        float num4, num3;
-        burstConstants(freq, &num9, &num8, &num7, &num6, &num5, &num2, &num1);
-        num9 = (float)((double)num9 - num2);
+        float txGain = 0f, altiTxGain = 0f, activePower = 0f, rxBase = 0f, rxPerBeam = 0f, txOffset = 0f, minPowerLevel = 0f;
+        float minPulseRange, maxPulseRange;
+        burstConstants(freq, &txGain, &altiTxGain, &activePower, &rxBase, &rxPerBeam, &txOffset, &minPowerLevel);
+        txGain = (float)((double)txGain - txOffset);
         // shortest and longest bottom-track pulse range, as calcPowerUsageCPBT
         switch (freq)
         {
             case 55:
             case 60:
             case 75:
-                num4 = 10f;
-                num3 = 100f;
+                minPulseRange = 10f;
+                maxPulseRange = 100f;
                 break;
             case 100:
             case 250:
-                num4 = 4f;
-                num3 = 15f;
+                minPulseRange = 4f;
+                maxPulseRange = 15f;
                 break;
             case 1000:
-                num4 = 1f;
-                num3 = 7.5f;
+                minPulseRange = 1f;
+                maxPulseRange = 7.5f;
                 break;
             default:
-                num4 = 2f;
-                num3 = 10f;
+                minPulseRange = 2f;
+                maxPulseRange = 10f;
                 break;
         }
 
         var duration = SR > 0f ? (float)(NS / (double)SR) : 0f;
-        float f6 = MIBURST > duration ? MIBURST : duration;
-        if (f6 <= 0f)
+        float burstInterval = MIBURST > duration ? MIBURST : duration;
+        if (burstInterval <= 0f)
         {
             return v;
         }
 
-        if (PL > -100f && PL < (double)num1)
+        if (PL > -100f && PL < (double)minPowerLevel)
         {
-            PL = num1;
+            PL = minPowerLevel;
         }
 
-        var num12 = calcExactXmitTime((float)fmax(num4, fminf(num3, RangeBT * 0.5f)), VRBT, 0.25f, freq, slantCorrection);
-        float num15;
+        var xmitTime = calcExactXmitTime((float)fmax(minPulseRange, fminf(maxPulseRange, RangeBT * 0.5f)), VRBT, 0.25f, freq, slantCorrection);
+        float txEnergy;
         if (freq > 250)
         {
-            num15 = (float)(((float)Math.Pow(10.0, PLBT / 10f) * (double)num9 + num2) * num12 + 0.005693);
+            txEnergy = (float)(((float)Math.Pow(10.0, PLBT / 10f) * (double)txGain + txOffset) * xmitTime + 0.005693);
         }
         else
         {
-            num15 = (float)(((float)Math.Pow(10.0, (float)((PL - (double)PLBT) / 20.0)) * ((float)Math.Pow(10.0, PLBT / 10f) * 396.0) + 4.0) * num12 + 0.005693);
+            txEnergy = (float)(((float)Math.Pow(10.0, (float)((PL - (double)PLBT) / 20.0)) * ((float)Math.Pow(10.0, PLBT / 10f) * 396.0) + 4.0) * xmitTime + 0.005693);
         }
 
         double dFreq = freq;
-        float num33 = NB_BT;
+        float btBeams = NB_BT;
         var window = (float)(slantCorrection * (double)RangeBT / 750.0);
-        var eBT = (float)((float)(window * (num33 * (double)num5 + num6)) +
-                          (double)(float)(num33 * (double)num15) +
-                          (float)(window * 9.360000063907137E-08 * num33 * 1000000.0 * dFreq * 0.25 / 250.0) +
+        var eBT = (float)((float)(window * (btBeams * (double)rxPerBeam + rxBase)) +
+                          (double)(float)(btBeams * (double)txEnergy) +
+                          (float)(window * 9.360000063907137E-08 * btBeams * 1000000.0 * dFreq * 0.25 / 250.0) +
                           (float)((1.07 - VRBT * 0.07) * (RangeBT / 30.0 * 0.04884) * (NB_BT * 0.25) * dFreq / 1000.0));
 
         // one bottom-track ping per burst sample
-        return (float)(v + (double)eBT * NS / f6 * 1.15);
+        return (float)(v + (double)eBT * NS / burstInterval * 1.15);
     }
 
     // transmit scale, altimeter transmit scale, active power, receive base and per beam, transmit offset,
     // lowest power level: the table of calcPowerUsageCP
-    private static unsafe void burstConstants(int freq, float* num7, float* num6, float* num5, float* num4, float* num3, float* num2, float* num1)
+    private static unsafe void burstConstants(int freq, float* txGain, float* altiTxGain, float* activePower, float* rxBase, float* rxPerBeam, float* txOffset, float* minPowerLevel)
     {
         switch (freq)
         {
@@ -255,51 +255,51 @@ internal static partial class Module1
             case 75:
             case 100:
             case 250:
-                *num7 = 400f;
-                *num6 = 120f;
-                *num5 = 0.055f;
-                *num4 = 0.552f;
-                *num3 = 0.036f;
-                *num2 = 6.12f;
-                *num1 = -20f;
+                *txGain = 400f;
+                *altiTxGain = 120f;
+                *activePower = 0.055f;
+                *rxBase = 0.552f;
+                *rxPerBeam = 0.036f;
+                *txOffset = 6.12f;
+                *minPowerLevel = -20f;
                 break;
             case 333:
             case 400:
             case 500:
             case 600:
-                *num7 = 30f;
-                *num6 = 30f;
-                *num5 = 0.05f;
-                *num4 = 0.745f;
-                *num3 = 0.01f;
-                *num2 = 0.96f;
-                *num1 = -20f;
+                *txGain = 30f;
+                *altiTxGain = 30f;
+                *activePower = 0.05f;
+                *rxBase = 0.745f;
+                *rxPerBeam = 0.01f;
+                *txOffset = 0.96f;
+                *minPowerLevel = -20f;
                 break;
             case 1000:
-                *num7 = 30f;
-                *num6 = 30f;
-                *num5 = 0.05f;
-                *num4 = 0.805f;
-                *num3 = 0.01f;
-                *num2 = 0.96f;
-                *num1 = -20f;
+                *txGain = 30f;
+                *altiTxGain = 30f;
+                *activePower = 0.05f;
+                *rxBase = 0.805f;
+                *rxPerBeam = 0.01f;
+                *txOffset = 0.96f;
+                *minPowerLevel = -20f;
                 break;
         }
     }
 
     // one broadband ping of nb parallel beams: transmit, receive and processing, as calcPowerUsageCP unmuxed
-    private static float burstPingEnergy(int freq, int nb, float CS, int NC, float velRange, float slantCorrection, float txScale, float num3, float num4)
+    private static float burstPingEnergy(int freq, int nb, float CS, int NC, float velRange, float slantCorrection, float txScale, float rxPerBeam, float rxBase)
     {
-        var num19 = calcExactXmitTime(CS, velRange, 0.25f, freq, slantCorrection);
-        var num17 = (float)((double)txScale * num19 + 0.005693);
-        float num13 = NC;
-        var num12 = (float)(num13 * (double)CS * slantCorrection / 750.0);
-        float num24 = nb;
-        var num22 = (float)((num24 * (double)num3 + num4) * num12);
+        var xmitTime = calcExactXmitTime(CS, velRange, 0.25f, freq, slantCorrection);
+        var txEnergy = (float)((double)txScale * xmitTime + 0.005693);
+        float nCells = NC;
+        var window = (float)(nCells * (double)CS * slantCorrection / 750.0);
+        float nBeams = nb;
+        var rxEnergy = (float)((nBeams * (double)rxPerBeam + rxBase) * window);
         double dFreq = freq;
-        return (float)((float)(num24 * (double)num17) + (double)num22 +
-                       (float)(num12 * 9.360000063907137E-08 * num24 * 1000000.0 * dFreq * 0.25 / 250.0) +
-                       (float)(num24 * 0.28999999165534973 * num13 * 2.8E-05));
+        return (float)((float)(nBeams * (double)txEnergy) + (double)rxEnergy +
+                       (float)(window * 9.360000063907137E-08 * nBeams * 1000000.0 * dFreq * 0.25 / 250.0) +
+                       (float)(nBeams * 0.28999999165534973 * nCells * 2.8E-05));
     }
 
     internal static unsafe int getPower(
