@@ -25,8 +25,7 @@ namespace Xceed.Wpf.Themes.Windows10Darkmode
 
     private void AssignSource()
     {
-      String prefix = "Xceed.Wpf.Themes.Windows10Darkmode";
-      String themePrefix = prefix;
+      String themePrefix = "Xceed.Wpf.Themes.Windows10Darkmode";
 
       if( this.StyleUsageMode == StyleUsageMode.Implicit )
       {
