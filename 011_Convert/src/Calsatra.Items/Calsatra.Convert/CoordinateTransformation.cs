@@ -68,12 +68,12 @@ namespace Calsatra.Convert {
         /// <param name="roll">Roll in degrees.</param>
         /// <returns>Array double[3][3], tilt matrix.</returns>
         public static Matrix GetTiltMatrix(double pitch, double roll) {
-            double rollRad = Math.PI * pitch / 180;
-            double pitchRad = Math.PI * roll / 180;
-            double cp = Math.Cos(rollRad);
-            double sp = Math.Sin(rollRad);
-            double cr = Math.Cos(pitchRad);
-            double sr = Math.Sin(pitchRad);
+            double pitchRad = Math.PI * pitch / 180;
+            double rollRad = Math.PI * roll / 180;
+            double cp = Math.Cos(pitchRad);
+            double sp = Math.Sin(pitchRad);
+            double cr = Math.Cos(rollRad);
+            double sr = Math.Sin(rollRad);
             Matrix trans = new Matrix(3, 3);
             trans[0, 0] = cp;
             trans[0, 1] = -sp * sr;
