@@ -16,7 +16,7 @@ namespace Calsatra.Convert.Pd
             }
 
             if (data[0] != 0xA5)
-                throw new FormatException("Invalid WaveBandData structure, id tag is not " + ((byte)0xA5).ToString("X2") + " : 0x" + data[0].ToString("X2") + "('" + Encoding.ASCII.GetString(new byte[] { (byte)data[0] }) + "').");
+                throw new FormatException("Invalid WaveBandData structure, id tag is not " + ((byte)0xA5).ToString("X2") + " : 0x" + data[0].ToString("X2") + "('" + Encoding.ASCII.GetString(new byte[] { data[0] }) + "').");
             PdDataTypes type = (PdDataTypes)Enum.ToObject(typeof(PdDataTypes), data[1]);
             if (type != PdDataTypes.WaveBand)
                 throw new FormatException("Invalid WaveBandData structure, type tag is not 0x" + ((byte)PdDataTypes.WaveBand).ToString("X2") + " : 0x" + ((byte)type).ToString("X2") + "('" + Encoding.ASCII.GetString(new byte[] { (byte)type }) + "').");

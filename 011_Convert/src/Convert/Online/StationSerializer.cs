@@ -120,7 +120,7 @@ namespace Calsatra.Convert.Online
 
         public static Station Deserialize(byte[] data)
         {
-            return (Station)new Station().Deserialize(data);
+            return new Station().Deserialize(data);
         }
 
     }
