@@ -13,7 +13,7 @@ namespace Calsatra.Convert.Pd
             BinaryWriter bw = new BinaryWriter(ms);
             bw.Write(v.DataIdentifier);
             bw.Write(v.Unit);
-            Datatypes theType = (Datatypes)0xFF;
+            Datatypes theType = Datatypes.NODATA;
             if (v.Data != null)
             {
                 foreach (KeyValuePair<Datatypes, DataTypeHelper> de in DataTypeHelpers.Instance)
@@ -27,7 +27,7 @@ namespace Calsatra.Convert.Pd
             }
             bw.Write((byte)theType);
             bw.Write(v.ErrorCode);
-            if (theType != (Datatypes)0xFF)
+            if (theType != Datatypes.NODATA)
             {
                 byte[] theValue = DataTypeHelpers.Instance[theType].ToBytes(v.Data);
                 if (IsArray((byte)theType))
@@ -91,7 +91,7 @@ namespace Calsatra.Convert.Pd
         private static object DeserializeData(BinaryReader br, Datatypes dataType)
         {
             object theData = null;
-            if (dataType != (Datatypes)0xFF)
+            if (dataType != Datatypes.NODATA)
             {
                 if (IsArray((byte)dataType))
                 {
