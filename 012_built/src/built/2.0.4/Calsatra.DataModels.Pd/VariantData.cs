@@ -42,7 +42,7 @@ namespace Calsatra.DataModels.Pd
         public VariantData()
         {
             Id = 0xA5;
-            Type = 0x67;
+            Type = (byte)PdDataTypes.CalsatraVariant;
             TimeStamp = new DateTime(0);
             Size = MinSize;
         }
