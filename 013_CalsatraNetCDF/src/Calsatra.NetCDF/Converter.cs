@@ -23,38 +23,38 @@ namespace Calsatra.NetCDF
 
             cdf.AddCoordinateVariable<DateTime>( "time" );
 
-            var xi = new int[Config.NBeams];
-            var rc = new int[Config.NCells];
-            var ri = new double[Config.NCells];
+            var beamAxisValues = new int[Config.NBeams];
+            var cellAxisValues = new int[Config.NCells];
+            var distanceAxisValues = new double[Config.NCells];
 
             // Setup x-axis
-            for ( int i = 0; i < xi.Length; ++i )
-                xi[i] = i;
+            for ( int i = 0; i < beamAxisValues.Length; ++i )
+                beamAxisValues[i] = i;
 
             // Setup r-axis
-            for ( int i = 0; i < rc.Length; ++i )
+            for ( int i = 0; i < cellAxisValues.Length; ++i )
             {
-                rc[i] = i;
-                ri[i] = DataHelper.Position( Config.BlankingDistance, Config.CellSize, i );
+                cellAxisValues[i] = i;
+                distanceAxisValues[i] = DataHelper.Position( Config.BlankingDistance, Config.CellSize, i );
             }
 
             // Setup coordinate variables
-            cdf.AddCoordinateVariable("beam", xi);
-            cdf.AddCoordinateVariable("cell", rc );
+            cdf.AddCoordinateVariable("beam", beamAxisValues);
+            cdf.AddCoordinateVariable("cell", cellAxisValues );
 
             var disVariable = cdf.Add<double[]>("distance", "cell");
-            disVariable.PutData( new int[] { 0 }, ri );
+            disVariable.PutData( new int[] { 0 }, distanceAxisValues );
             disVariable.SetUnit("m");
 
             CF.Variable vel = null;
             switch ( Config.CoordinateSystem )
             {
                 case Core.Data.Models.CoordinateSystem.ENU:
-                    cdf.AddCoordinateVariable("enu", xi );
+                    cdf.AddCoordinateVariable("enu", beamAxisValues );
                     vel = cdf.Add<double[,,]>("velocity_enu", "time", "enu", "cell" );
                     break;
                 case Core.Data.Models.CoordinateSystem.XYZ:
-                    cdf.AddCoordinateVariable("xyz", xi );
+                    cdf.AddCoordinateVariable("xyz", beamAxisValues );
                     vel = cdf.Add<double[,,]>("velocity_xyz", "time", "xyz", "cell" );
                     break;
                 case Core.Data.Models.CoordinateSystem.BEAM:

@@ -58,13 +58,13 @@ namespace Calsatra.NetCDF
             //modification of set end here
             convertedDataSet.GetConfig();
 
-            QCWriter reader = new QCWriter(convertedDataSet, qcp, true);
+            QCWriter qcWriter = new QCWriter(convertedDataSet, qcp, true);
 
             int count = 0;
-            double total = reader.Length + 1;
+            double total = qcWriter.Length + 1;
             DateTime lastProgress = DateTime.Now;
 
-            while (reader.Next())
+            while (qcWriter.Next())
             {
                 count++;
 
@@ -72,7 +72,7 @@ namespace Calsatra.NetCDF
                 {
                     if ((DateTime.Now - lastProgress).TotalMilliseconds >= 500)
                     {
-                        double p = (double)reader.Position / total;
+                        double p = (double)qcWriter.Position / total;
                         progressCallback(p);
                         lastProgress = DateTime.Now;
                     }
@@ -119,7 +119,7 @@ namespace Calsatra.NetCDF
 
             var readerProfile = new ProfileDataReader(dsWithRawQC);
             var readerSensor = new SensorDataReader(dsWithRawQC);
-            var ctv = dsWithRawQC.GetFlagVariable<CurrentQCFlags>("qc_cell").VarObj;
+            var cellQcVariable = dsWithRawQC.GetFlagVariable<CurrentQCFlags>("qc_cell").VarObj;
 
             var profile = readerProfile.Next();
             var sensor = readerSensor.Next();
@@ -142,13 +142,13 @@ namespace Calsatra.NetCDF
                 uint[] flags;
                 uint[] newFlags;
 
-                if (ctv.Dimensions.AsDimensionShape()[1] == 1)
+                if (cellQcVariable.Dimensions.AsDimensionShape()[1] == 1)
                 {
-                    flags = new uint[] { (uint)ctv.GetData(offset, null) };
+                    flags = new uint[] { (uint)cellQcVariable.GetData(offset, null) };
                 }
                 else
                 {
-                    flags = (uint[])ctv.GetData(offset, null);
+                    flags = (uint[])cellQcVariable.GetData(offset, null);
                 }
 
                 ProfileData surveySDU = null;

@@ -134,7 +134,7 @@ namespace Calsatra.NetCDF.SDS.Compliance
         /// <param name="count">The number of entries to read.</param>
         public ProfileData[] GetData(int offset, int count)
         {
-            var cells = new ProfileData[count];
+            var profiles = new ProfileData[count];
 
             Reset();
             for (int i = 0; i < offset; i++)
@@ -147,9 +147,9 @@ namespace Calsatra.NetCDF.SDS.Compliance
 
             for (int i = 0; i < count; i++)
             {
-                cells[i] = Next();
+                profiles[i] = Next();
             }
-            return cells;
+            return profiles;
         }
 
         /// <summary>

@@ -103,7 +103,7 @@ namespace Calsatra.NetCDF.SDS.Compliance
         /// <param name="count">The number of entries to read.</param>
         public SensorData[] GetData(int offset, int count)
         {
-            var cells = new SensorData[count];
+            var records = new SensorData[count];
 
             Reset();
             for (int i = 0; i < offset; i++)
@@ -111,9 +111,9 @@ namespace Calsatra.NetCDF.SDS.Compliance
 
             for (int i = 0; i < count; i++)
             {
-                cells[i] = Next();
+                records[i] = Next();
             }
-            return cells;
+            return records;
         }
         /// <summary>
         /// Resets this instance to the beginning position
