@@ -170,8 +170,7 @@ namespace Calsatra.NetCDF
                 {
                     for (int c = 1; c <= levels.Length; c++)
                     {
-                        double v = surveyBINv.GetVelocity(r, c).Value;
-                        velV[r, c - 1] = v;
+                        velV[r, c - 1] = surveyBINv.GetVelocity(r, c).Value;
                     }
                 }
 

@@ -190,11 +190,7 @@ namespace Calsatra.NetCDF.SDS.Compliance
         public double[][] BeamToXYZMatrix
         {
             get { return ((double[])this.varObj.Metadata[BeamToXYZMatrixKey]).ToJagged(); }
-            set 
-            {
-                double[] flatten = value.Flatten();
-                this.varObj.Metadata[BeamToXYZMatrixKey] = flatten; 
-            }
+            set { this.varObj.Metadata[BeamToXYZMatrixKey] = value.Flatten(); }
         }
 
         /// <summary>
