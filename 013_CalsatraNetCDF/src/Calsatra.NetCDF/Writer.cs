@@ -21,10 +21,10 @@ namespace Calsatra.NetCDF
             convertedDataSet.IsAutocommitEnabled = false;
 
             //modification of set start here
-            //1. craete config variable
+            // config variable
             var configQC = convertedDataSet.Add<int>("info_qc");
 
-            //10. Append attributes
+            // attributes
             configQC.Metadata["checks"] = Enum.Format(typeof(QCChecks), qcp.Checks, "g");
             if (qcp.Checks.HasFlag(QCChecks.PressureCheck))
             {
