@@ -101,7 +101,7 @@ namespace Calsatra.Core.Data.Pd.Serializer
 
             // Status
             int statusPos = 25;
-            int ds = 0;
+            int dataOffset = 0;
             int vpos = 0;
             bool hasCorr = false, hasPressure = false, isBDGC = false;
             switch (pt)
@@ -109,40 +109,40 @@ namespace Calsatra.Core.Data.Pd.Serializer
                 case PdDataTypes.AQDVelocityData:
                     p.NBeams = nProfileBeams;
                     p.NCells = nCells;
-                    ds = 30;
+                    dataOffset = 30;
                     break;
                 case PdDataTypes.AQPProfiler_1Beams:
                     p.NBeams = 1;
-                    ds = 30;
+                    dataOffset = 30;
                     break;
                 case PdDataTypes.AQPProfiler_2Beams:
                     p.NBeams = 2;
-                    ds = 30;
+                    dataOffset = 30;
                     break;
                 case PdDataTypes.AQPProfiler_3Beams:
                     p.NBeams = 3;
-                    ds = 30;
+                    dataOffset = 30;
                     break;
                 case PdDataTypes.ProcessedCurrentData: // always three beams, xyzz
                     p.NBeams = 3;
-                    ds = 30;
+                    dataOffset = 30;
                     break;
                 case PdDataTypes.AWACProfile:
                 case PdDataTypes.Continental_3Beams:
                     p.NBeams = nProfileBeams;
-                    ds = 118;
+                    dataOffset = 118;
                     break;
                 case PdDataTypes.HRProfileData:
                 case PdDataTypes.Ad2cpAvg_4Beams:
                     p.NBeams = data[34] == 0 ? 3 : data[34];// Number of beams
                     p.NCells = data[35] == 0 ? nCells : data[35]; // Number of cells            
-                    ds = 54;
+                    dataOffset = 54;
                     hasCorr = true;
                     break;
                 case PdDataTypes.Ad2cpAvg_DF7:
                     p.NBeams = data[34] == 0 ? 3 : data[34];// Number of beams
                     p.NCells = data[35] == 0 ? nCells : data[35]; // Number of cells            
-                    ds = 54;
+                    dataOffset = 54;
                     hasCorr = true;
                     hasPressure = true;
                     isBDGC = true;
@@ -161,7 +161,7 @@ namespace Calsatra.Core.Data.Pd.Serializer
             var count = 3;
             if (hasCorr) count += 1;
             if (hasPressure) count += 1;
-            var dynamicRawDataSize = dataSize - ds - 2;
+            var dynamicRawDataSize = dataSize - dataOffset - 2;
             if (isBDGC) dynamicRawDataSize -= p.NCells * 2;
             vpos = dynamicRawDataSize / count; // velocity
 
@@ -172,7 +172,7 @@ namespace Calsatra.Core.Data.Pd.Serializer
             p.OriginalCoordinateSystem = coordinateSystem;
             p.Velocity = new float[vpos];
 
-            var tmp = ds;
+            var currentDataOffset = dataOffset;
             var xi = 0;
 
             // Velocity Data ( cells followed by each beam )
@@ -181,8 +181,8 @@ namespace Calsatra.Core.Data.Pd.Serializer
                 for (var bi = 0; bi < nCells; bi++)
                 {
                     // usually mm/s, depending on the given multiplier
-                    p.Velocity[xi++] = BitConverter.ToInt16(data, tmp) * speedMultiplier;
-                    tmp += 2;
+                    p.Velocity[xi++] = BitConverter.ToInt16(data, currentDataOffset) * speedMultiplier;
+                    currentDataOffset += 2;
                 }
             }
 
@@ -193,8 +193,8 @@ namespace Calsatra.Core.Data.Pd.Serializer
             {
                 for (var bi = 0; bi < nCells; bi++)
                 {
-                    p.Amplitude[xi++] = data[tmp];
-                    tmp++;
+                    p.Amplitude[xi++] = data[currentDataOffset];
+                    currentDataOffset++;
                 }
             }
 
@@ -207,8 +207,8 @@ namespace Calsatra.Core.Data.Pd.Serializer
                 {
                     for (var bi = 0; bi < nCells; bi++)
                     {
-                        p.Correlation[xi++] = data[tmp];
-                        tmp++;
+                        p.Correlation[xi++] = data[currentDataOffset];
+                        currentDataOffset++;
                     }
                 }
             }

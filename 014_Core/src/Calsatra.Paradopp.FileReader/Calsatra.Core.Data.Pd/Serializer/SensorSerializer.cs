@@ -60,10 +60,10 @@ namespace Calsatra.Core.Data.Pd.Serializer
 
 			if (type == PdDataTypes.HRProfileData || type == PdDataTypes.Ad2cpAvg_4Beams || type == PdDataTypes.Ad2cpAvg_DF7)
 			{
-				var ticks = BitConverter.ToUInt16(data, n);
+				var milliSeconds = BitConverter.ToUInt16(data, n);
 				n += 2;
 
-				s.Timestamp = s.Timestamp + TimeSpan.FromMilliseconds(ticks);
+				s.Timestamp = s.Timestamp + TimeSpan.FromMilliseconds(milliSeconds);
 			}
 
 			s.Analog = new ushort?[2];

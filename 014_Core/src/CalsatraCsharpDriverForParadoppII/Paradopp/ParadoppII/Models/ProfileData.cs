@@ -156,27 +156,27 @@ namespace Calsatra.Core.Data.Pd.Models
         /// </summary>
         public ProfileData Clone()
         {
-            var tmp = new ProfileData();
+            var clone = new ProfileData();
 
             if (Correlation != null)
-                tmp.Correlation = (byte[])Correlation.Clone();
+                clone.Correlation = (byte[])Correlation.Clone();
 
             if (Amplitude != null)
-                tmp.Amplitude = (byte[])Amplitude.Clone();
+                clone.Amplitude = (byte[])Amplitude.Clone();
 
             if (Velocity != null)
-                tmp.Velocity = (double[])Velocity.Clone();
+                clone.Velocity = (double[])Velocity.Clone();
 
-            tmp.Error = Error;
-            tmp.NBeams = NBeams;
-            tmp.NCells = NCells;
-            tmp.OriginalCoordinateSystem = OriginalCoordinateSystem;
-            tmp.ZeroCell = ZeroCell;
-            tmp.Sensors = Sensors;
-            tmp.Status = Status;
-            tmp.Timestamp = Timestamp;
+            clone.Error = Error;
+            clone.NBeams = NBeams;
+            clone.NCells = NCells;
+            clone.OriginalCoordinateSystem = OriginalCoordinateSystem;
+            clone.ZeroCell = ZeroCell;
+            clone.Sensors = Sensors;
+            clone.Status = Status;
+            clone.Timestamp = Timestamp;
 
-            return tmp;
+            return clone;
         }
     }
 }

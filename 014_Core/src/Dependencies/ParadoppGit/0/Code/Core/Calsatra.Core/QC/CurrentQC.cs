@@ -98,11 +98,11 @@ namespace Calsatra.Core.QC
         /// <summary>
         /// Check pressure
         /// </summary>
-        /// <param name="pd"></param>
+        /// <param name="sd"></param>
         /// <param name="pressureTreshold"></param>
-        public void FlagByLowPressure(SensorData pd, double pressureTreshold)
+        public void FlagByLowPressure(SensorData sd, double pressureTreshold)
         {
-            if (pd.Pressure < pressureTreshold)
+            if (sd.Pressure < pressureTreshold)
             {
                 this.QC.QC |= 1 << (int)QualityCodes.LowPressure;
             }
@@ -112,17 +112,17 @@ namespace Calsatra.Core.QC
         /// <summary>
         /// Check tilt and pitch
         /// </summary>
-        /// <param name="pd"></param>
+        /// <param name="sd"></param>
         /// <param name="tiltTreshold"></param>
-        public void FlagByHighTilt(SensorData pd, double tiltTreshold)
+        public void FlagByHighTilt(SensorData sd, double tiltTreshold)
         {
-            if ((pd.Status & PdStatusBits.PitchOutOfRange) == PdStatusBits.PitchOutOfRange || (pd.Status & PdStatusBits.RollOutOfRange) == PdStatusBits.RollOutOfRange)
+            if ((sd.Status & PdStatusBits.PitchOutOfRange) == PdStatusBits.PitchOutOfRange || (sd.Status & PdStatusBits.RollOutOfRange) == PdStatusBits.RollOutOfRange)
             {
                 this.QC.QC |= 1 << (int) QualityCodes.HighTilt;
                 return;
             }
 
-            if (DataHelper.Tilt(pd.Pitch.GetValueOrDefault(), pd.Roll.GetValueOrDefault()) > tiltTreshold)
+            if (DataHelper.Tilt(sd.Pitch.GetValueOrDefault(), sd.Roll.GetValueOrDefault()) > tiltTreshold)
             {
                 this.QC.QC |= 1 << (int) QualityCodes.HighTilt;
             }
@@ -131,11 +131,11 @@ namespace Calsatra.Core.QC
         /// <summary>
         /// Check orientation
         /// </summary>
-        /// <param name="pd"></param>
+        /// <param name="sd"></param>
         /// <param name="expectedOrientation">User expected orientation</param>
-        public void FlagByOrientation(SensorData pd, PdOrientation expectedOrientation)
+        public void FlagByOrientation(SensorData sd, PdOrientation expectedOrientation)
         {
-            if ((pd.Status & PdStatusBits.OrientationDown) == PdStatusBits.OrientationDown)
+            if ((sd.Status & PdStatusBits.OrientationDown) == PdStatusBits.OrientationDown)
             {
                 if (expectedOrientation != PdOrientation.DOWN)
                 {
