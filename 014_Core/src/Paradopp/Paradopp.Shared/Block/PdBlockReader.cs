@@ -151,7 +151,7 @@ namespace Calsatra.Core.Data.Pd.Block
                                     }
 
                                     // Check size
-                                    UInt16 maxSize = typeDefinition.MaxSize.HasValue ? typeDefinition.MaxSize.Value : (UInt16)maxChunkSize;
+                                    UInt16 maxSize = typeDefinition.MaxSize.HasValue ? typeDefinition.MaxSize.Value : maxChunkSize;
 
                                     if ((chunkSize > maxSize) || (chunkSize > DataBuffer.Length) || (chunkSize < (typeDefinition.SizeDataLength + 2)))
                                     {

@@ -67,7 +67,7 @@ namespace Calsatra.Core.Data.Pd.Convert
             p.CorrelationLag2 = new Byte[p.NBeams];
             for (var j = 0; j < Math.Min(p.NBeams, 3); ++j) // the record holds the lag-2 values of three beams
             {
-                p.VelocityLag2[j] = BitConverter.ToInt16(data, (int)(timeStampOffset + (j * 2)));
+                p.VelocityLag2[j] = BitConverter.ToInt16(data, timeStampOffset + j * 2);
                 p.AmplitudeLag2[j] = data[timeStampOffset + j + 6];
                 p.CorrelationLag2[j] = data[timeStampOffset + j + 9];
             }
