@@ -162,7 +162,7 @@ namespace Calsatra.Core.QC
                     }
                     else
                     {
-                        cellQC[i] |= 128u;
+                        cellQC[i] |= (uint)CurrentQCFlags.CellOutOfRange;
                     }
                 }
             }
@@ -260,7 +260,7 @@ namespace Calsatra.Core.QC
                 CopyBinDataToLevelData(data, newData, 0, 0, levelQC, cellQC);
                 for (int lvl = 1; lvl < levelDistance.Length; lvl++)
                 {
-                    levelQC[lvl] |= 128u;
+                    levelQC[lvl] |= (uint)CurrentQCFlags.CellOutOfRange;
                     for (int b2 = 0; b2 < data.NBeams; b2++)
                         newData.Velocity[b2 * newData.NCells + lvl] = double.NaN;
                 }
@@ -338,7 +338,7 @@ namespace Calsatra.Core.QC
                             }
                             break;
                         case CellArea.Invalid:
-                            levelQC[lvl] |= 128u;
+                            levelQC[lvl] |= (uint)CurrentQCFlags.CellOutOfRange;
                             for (int b2 = 0; b2 < data.NBeams; b2++)
                             {
                                 newData.Velocity[b2 * newData.NCells + lvl] = double.NaN;

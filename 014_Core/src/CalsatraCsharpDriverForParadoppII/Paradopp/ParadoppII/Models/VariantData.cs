@@ -42,7 +42,7 @@ namespace Calsatra.Core.Data.Pd.Models
         public VariantData()
         {
             Id = 0xa5;
-            Type = 0x76;
+            Type = (byte)PdDataTypes.CalsatraVariant;
             TimeStamp = new DateTime(0);
             Size = MinSize;
         }

@@ -190,7 +190,7 @@ namespace Calsatra.Core.QC
                 {
                     byte firstValue = pd.Amplitude[(b*pd.NCells) + c - 1];
                     int diff = pd.Amplitude[(b * pd.NCells) + c] - firstValue;
-                    if (diff > 7 / 0.43 && diff > dif)
+                    if (diff > 7 / DbPerCount && diff > dif)
                     {
                         dif = diff;
                         surfaceBin[b] = c;
