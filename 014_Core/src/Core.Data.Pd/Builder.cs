@@ -31,8 +31,7 @@ namespace Calsatra.Core.Data.Pd
                 { (byte)IdDef.Ad2cpAvg_DF7, new BlockDataMetaDefinition(variableheadersize: true) },
             };
 
-            var reader = new PdBlockReader(blockTypes, 20480);
-            return reader;
+            return new PdBlockReader(blockTypes, 20480);
         }
 
         /// <summary>

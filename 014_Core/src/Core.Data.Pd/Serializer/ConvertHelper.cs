@@ -15,21 +15,19 @@ namespace Calsatra.Core.Data.Pd.Serializer
     {
         public static InstrumentError ToInstrumentError(PdErrors error)
         {
-            var ie = new InstrumentError
+            return new InstrumentError
             {
                 UnderlyingError = (uint)error,
             };
-            return ie;
         }
 
         public static InstrumentStatus ToInstrumentStatus(PdStatusBits status)
         {
-            var ie = new InstrumentStatus
+            return new InstrumentStatus
             {
                 UnderlyingStatus = (uint)status,
                 WakeupStatus = (WakeupStatusType)(((int)status & 0x30) >> 4)
             };
-            return ie;
         }
 
         public static CoordinateSystem ToCoordinateSystem(int cs)

@@ -90,7 +90,7 @@ namespace Calsatra.Core.Data.Pd.Models
 		public static IInstrumentConfiguration ToInstrumentConfig(this IInstrumentConfiguration config,
 			BBPConfiguration bbpconfig, bool isZCell)
 		{
-			var ic = new InstrumentConfiguration()
+			return new InstrumentConfiguration()
 			{
 				BoardId = bbpconfig.Details.Hardware.DigitalBoardRev,
 				HeadId = bbpconfig.Details.Id.SerialNumber.ToString(),
@@ -117,7 +117,6 @@ namespace Calsatra.Core.Data.Pd.Models
 				IsAD2CP = false,
 				RawData = null
 			};
-			return ic;
 		}
 	}
 }

@@ -225,8 +225,7 @@ namespace Calsatra.Core.Data.Pd.Block
             // change position in buffer
             if (blockWasFound.Value == true)
             {
-                var result = new DataBlock(new DataBlockType(MainType.PcdTel, chunkType, 0), DataBuffer, (BufferPos - chunkSize), chunkSize, AbsBufferPos + BufferPos);
-                return result;
+                return new DataBlock(new DataBlockType(MainType.PcdTel, chunkType, 0), DataBuffer, (BufferPos - chunkSize), chunkSize, AbsBufferPos + BufferPos);
             }
 
             // block was not found.
