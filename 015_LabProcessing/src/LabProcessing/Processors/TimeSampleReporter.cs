@@ -4,7 +4,7 @@ namespace Calsatra.Processing
         public class TimeSampleReporter : Processor
         {
             private TimeSampleData result;
-            private double lastValue;
+            private double intervalStart;
             private double sum;
             private int nVals;
             private double avgInterval;
@@ -34,18 +34,18 @@ namespace Calsatra.Processing
             public override bool Tick()
             {
                 var data = In.Get();
-                var val = ((CoordinateAxis<double>)In.Axes[0])[data.Idx];
+                var time = ((CoordinateAxis<double>)In.Axes[0])[data.Idx];
                 if (first)
                 {
-                    lastValue = val;
+                    intervalStart = time;
                     first = false;
                 }
                 sum += data;
                 nVals++;
-                if(val - lastValue > avgInterval)
+                if(time - intervalStart > avgInterval)
                 {
                     result.AvgData.Add(sum / nVals);
-                    lastValue = val;
+                    intervalStart = time;
                     sum = 0;
                     nVals = 0;
                 }
