@@ -149,7 +149,7 @@ namespace Calsatra.InstrumentStandIn
                     reply.Append(Frame("DEPLOY," + (int)Math.Max(0, (time - Clock).TotalSeconds)));
                     break;
                 case "INQ":
-                    reply.Append(Frame("INQ," + (confirm ? 5 : mode == BBPMode.CommandMode ? 2 : 1)));
+                    reply.Append(Frame("INQ," + (confirm ? (int)BBPState.ConfirmationMode : mode == BBPMode.CommandMode ? (int)BBPState.CommandMode : (int)BBPState.MeasurementMode)));
                     break;
                 case "GETERROR":
                 case "GETERRORSTR":
