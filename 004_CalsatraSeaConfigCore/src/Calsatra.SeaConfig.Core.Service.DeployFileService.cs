@@ -107,10 +107,10 @@ namespace Calsatra.SeaConfig.Core.Service
                     {
                         if (cmdParam.StartsWith(parameterPrefix, StringComparison.OrdinalIgnoreCase))
                         {
-                            var tmp = cmdParam.Split(new[] { "=", "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
-                            if (tmp.Count() > 1)
+                            var nameAndValue = cmdParam.Split(new[] { "=", "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
+                            if (nameAndValue.Count() > 1)
                             {
-                                return tmp[1];
+                                return nameAndValue[1];
                             }
                         }
                     }
@@ -234,7 +234,7 @@ namespace Calsatra.SeaConfig.Core.Service
         /// </summary>
         private string CreateHash(string[] content)
         {
-            var sb = new List<string>();
+            var hashedLines = new List<string>();
             var deploymentConfig = new DeploymentConfig();
             isCustomCommand = false;
 
@@ -247,7 +247,7 @@ namespace Calsatra.SeaConfig.Core.Service
                         var lineItms = line.Split(new[] { "," }, StringSplitOptions.RemoveEmptyEntries);
                         if (lineItms[0] != (ConfigPrefix + DeployFileVersionId))
                         {
-                            sb.Add(line);
+                            hashedLines.Add(line);
                         }
                     }
                     else if (line.ToUpper().StartsWith("SET"))
@@ -256,7 +256,7 @@ namespace Calsatra.SeaConfig.Core.Service
                         {
                             if (DeploymentConfigParser.PopulateDeploymentConfigByCommand(line, ref deploymentConfig))
                             {
-                                sb.Add(line);
+                                hashedLines.Add(line);
                             }
                         }
                         catch (Exception)
@@ -265,7 +265,7 @@ namespace Calsatra.SeaConfig.Core.Service
                     }
                 }
             }
-            return MD5.MD5String(string.Join(String.Empty, sb));
+            return MD5.MD5String(string.Join(String.Empty, hashedLines));
         }
         
         /// <summary>
@@ -529,9 +529,9 @@ namespace Calsatra.SeaConfig.Core.Service
             }
             textContent.Add("SAVE,ALL");
 
-            var version = CreateHash(textContent.ToArray());
+            var hash = CreateHash(textContent.ToArray());
 
-            textContent.Insert(0, ConfigPrefix + DeployFileVersionId + "," + (int)deployDetails.Version + "," + version);
+            textContent.Insert(0, ConfigPrefix + DeployFileVersionId + "," + (int)deployDetails.Version + "," + hash);
 
             return textContent.ToArray();
         }

@@ -296,13 +296,13 @@ namespace Calsatra.SeaConfig.Core.Misc
 
         {
 
-            string pdat = FileNameHelper.GetUserSpecifiedPart(planConfig.Filename);
+            string deploymentName = FileNameHelper.GetUserSpecifiedPart(planConfig.Filename);
 
             return new XElement(groupName,
 
                 new XElement("Name", "Plan configuration"),
 
-                MakeItem("Deployment name", pdat),
+                MakeItem("Deployment name", deploymentName),
 
                 MakeItem("Deployment time", deployTime == null ? "--" : deployTime.Value.ToString("yyyy-MM-dd HH:mm:ss")),
 

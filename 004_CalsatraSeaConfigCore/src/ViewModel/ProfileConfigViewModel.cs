@@ -35,7 +35,7 @@ namespace Calsatra.SeaConfig.Core.ViewModel
         /// <summary>
         ///     Power level view model.
         /// </summary>
-        protected PowerLevelViewModel pwelvVM;
+        protected PowerLevelViewModel powerLevelVM;
 
         /// <summary>
         ///     Measurement load view model.
@@ -57,7 +57,7 @@ namespace Calsatra.SeaConfig.Core.ViewModel
             //Gets configuration data
             this.profileConfig = profileConfig;
             this.planConfig = planConfig;
-            this.pwelvVM = new PowerLevelViewModel(profileConfig);
+            this.powerLevelVM = new PowerLevelViewModel(profileConfig);
             this.configParameterExtension = configParameterExtension;
             //Calculates and sets the measurement load
             bool bsystemData = true;
@@ -159,10 +159,10 @@ namespace Calsatra.SeaConfig.Core.ViewModel
         [PropertyOrder(22)]
         public PowerLevelViewModel PowerLevel
         {
-            get { return pwelvVM; }
+            get { return powerLevelVM; }
             set 
             {
-                pwelvVM = value;
+                powerLevelVM = value;
                 Mediator.NotifyColleagues("DeploymentConfigChanged");
             }
         }

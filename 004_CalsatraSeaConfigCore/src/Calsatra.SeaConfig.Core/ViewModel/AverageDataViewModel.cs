@@ -23,7 +23,7 @@ namespace Calsatra.SeaConfig.Core.ViewModel
 
         #region UI Classes
 
-        protected PowerLevelViewModel pwelvVM;
+        protected PowerLevelViewModel powerLevelVM;
         protected MeasurementloadViewModel measurementloadVM;
 
         #endregion
@@ -35,7 +35,7 @@ namespace Calsatra.SeaConfig.Core.ViewModel
         {
             this.profileConfig = profileConfig;
             this.planConfig = planConfig;
-            pwelvVM = new PowerLevelViewModel(profileConfig);
+            powerLevelVM = new PowerLevelViewModel(profileConfig);
             measurementloadVM = new MeasurementloadViewModel(configParameterExtension);
         }
 
@@ -147,10 +147,10 @@ namespace Calsatra.SeaConfig.Core.ViewModel
         [PropertyOrder(23)]
         public PowerLevelViewModel PowerLevel
         {
-            get { return pwelvVM; }
+            get { return powerLevelVM; }
             set
             {
-                pwelvVM = value;
+                powerLevelVM = value;
                 Mediator.NotifyColleagues("DeploymentConfigChanged", null, null);
             }
         }

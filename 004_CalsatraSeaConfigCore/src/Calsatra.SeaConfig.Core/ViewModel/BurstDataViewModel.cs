@@ -20,7 +20,7 @@ namespace Calsatra.SeaConfig.Core.ViewModel
         private BurstConfig burstConfig;
         #endregion
         #region UI Classes
-        protected PowerLevelViewModel pwelvVM;
+        protected PowerLevelViewModel powerLevelVM;
         protected BurstMeasurementViewModel burstMeasurementViewModel;
         protected MeasurementloadViewModel measurementloadVM;
         #endregion
@@ -30,7 +30,7 @@ namespace Calsatra.SeaConfig.Core.ViewModel
         {
             planconfig = planConfig;
             this.burstConfig = burstConfig;
-            pwelvVM = new PowerLevelViewModel(burstConfig);
+            powerLevelVM = new PowerLevelViewModel(burstConfig);
             burstMeasurementViewModel = new BurstMeasurementViewModel(planconfig, burstConfig);
             measurementloadVM = new MeasurementloadViewModel(configParameterExtension);
         }
@@ -159,10 +159,10 @@ namespace Calsatra.SeaConfig.Core.ViewModel
         [PropertyOrder(23)]
         public PowerLevelViewModel PowerLevel
         {
-            get { return pwelvVM; }
+            get { return powerLevelVM; }
             set
             {
-                pwelvVM = value;
+                powerLevelVM = value;
                 Mediator.NotifyColleagues("DeploymentConfigChanged", null, null);
             }
         }

@@ -50,23 +50,23 @@ namespace Calsatra.SeaConfig.Core.VirtualModel
             var dic = new Dictionary<VirtualInstrumentConfigKey, VirtualInstrumentConfig> { };
             foreach (var file in Directory.GetFiles(virtualFolderPath))
             {
-                var switch_on = Path.GetFileNameWithoutExtension(file).Split(new[] { '_' }, StringSplitOptions.RemoveEmptyEntries);
-                if (switch_on.Length > 1 && switch_on[0] == "vConfig")
+                var nameParts = Path.GetFileNameWithoutExtension(file).Split(new[] { '_' }, StringSplitOptions.RemoveEmptyEntries);
+                if (nameParts.Length > 1 && nameParts[0] == "vConfig")
                 {
                     int frequency = 0;
-                    if (int.TryParse(switch_on[1], out frequency))
+                    if (int.TryParse(nameParts[1], out frequency))
                     {
-                        var snippet = JsonConvert.DeserializeObject<VirtualInstrumentConfig>(
+                        var instrumentConfig = JsonConvert.DeserializeObject<VirtualInstrumentConfig>(
                                 File.ReadAllText(file),
                                 new JsonSerializerSettings() { Error = (sender, args) => { args.ErrorContext.Handled = true; } }
                             );
                         bool isBT = false;
-                        if (switch_on.Length > 2)
+                        if (nameParts.Length > 2)
                         {
-                            isBT = switch_on[2].Equals("BT", StringComparison.OrdinalIgnoreCase);
+                            isBT = nameParts[2].Equals("BT", StringComparison.OrdinalIgnoreCase);
                         }
                         dic.Add(new VirtualInstrumentConfigKey() { Frequency = frequency, BottomTrack = isBT },
-                                snippet);
+                                instrumentConfig);
                     }
                 }
             }

@@ -794,10 +794,10 @@ namespace Calsatra.SeaConfig.Core.Service
             double normalized = NormalizeAngle(headingDeg);
             if (isV3)
             {
-                int v3 = (int)Math.Round(normalized * 100);
-                if (v3 < 0) v3 = 0;
-                if (v3 > 35999) v3 = 35999;
-                WriteUInt16Le(data, dataStart + 24, (ushort)v3);
+                int headingHundredths = (int)Math.Round(normalized * 100);
+                if (headingHundredths < 0) headingHundredths = 0;
+                if (headingHundredths > 35999) headingHundredths = 35999;
+                WriteUInt16Le(data, dataStart + 24, (ushort)headingHundredths);
             }
             else
             {

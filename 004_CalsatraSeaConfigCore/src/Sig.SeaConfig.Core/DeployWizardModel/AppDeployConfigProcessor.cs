@@ -633,8 +633,8 @@ deploymentConfig.ProfileConfig[i].AltimeterEnd = deploymentConfig.BurstConfig[i]
 private void UpdateAlternatingOptions(DeploymentConfig deploymentConfig)
 {
 var planCfg = deploymentConfig.PlanConfig[0];
-var it = planCfg.BurstInterval != 0 ? planCfg.BurstInterval : 60 * 60;
-appBasedDeployConfig.AlternatingOptions = (int)(6 * 3600 / it);
+var burstInterval = planCfg.BurstInterval != 0 ? planCfg.BurstInterval : 60 * 60;
+appBasedDeployConfig.AlternatingOptions = (int)(6 * 3600 / burstInterval);
 }
 
 private void ProcessAltAvgBurstWaveConfig(DeploymentConfig deploymentConfig,
@@ -818,11 +818,11 @@ if (planConfig.Frequency == 100 || planConfig.Frequency == 250 || planConfig.Fre
 {
 profileConfig.BandwidthSelection = Bandwidth.BROAD;
 
-var rj = BBPShared.CalcNominalRange(planConfig.Frequency,
+var nominalRange = BBPShared.CalcNominalRange(planConfig.Frequency,
 profileConfig.CellSize,
 profileConfig.PowerLevel + ApplicationConfigHelper.SnrAdjustment(appBasedDeployConfig.InstrumentId.InstrumentType, appBasedDeployConfig.ApplicationConfig[0].Geography),
 true);
-if (deploymentConfigExtension.AvgEndProfile > rj)
+if (deploymentConfigExtension.AvgEndProfile > nominalRange)
 {
 if (planConfig.Frequency != 100 && planConfig.Frequency != 250)
 {
@@ -1074,16 +1074,16 @@ burstConfig.SamplingRate = AdjustByMinMax(burstConfig.SamplingRate, conditionRes
 // TAG === PROFILE SIZE LOGIC ====
 burstConfig.BlankingDistance = AdjustByMinMax(burstConfig.BlankingDistance, conditionResolver.GetRange(() => burstConfig.BlankingDistance));
 burstConfig.CellSize = AdjustByMinMax(burstConfig.CellSize, conditionResolver.GetRange(() => burstConfig.CellSize));
-var rmax259Bed = (int)Math.Floor(BBPShared.GetMaxProfRange(planConfig.Frequency, false));
+var maxProfileRange = (int)Math.Floor(BBPShared.GetMaxProfRange(planConfig.Frequency, false));
 if (appBasedDeployConfig.InstrumentId.InstrumentType == InstrumentType.Signature500 && ApplicationConfigHelper.IsBurstApp(application))
 {
 if (burstConfig.SamplingRate == maxSR)
 {
-rmax259Bed = Math.Min(rmax259Bed, 65);
+maxProfileRange = Math.Min(maxProfileRange, 65);
 }
 }
 
-deploymentConfigExtension.BurstEndProfile = AdjustByMinMax(deploymentConfigExtension.BurstEndProfile, new GenericRange<float>(burstConfig.BlankingDistance, rmax259Bed));
+deploymentConfigExtension.BurstEndProfile = AdjustByMinMax(deploymentConfigExtension.BurstEndProfile, new GenericRange<float>(burstConfig.BlankingDistance, maxProfileRange));
 
 ushort nbins = (ushort)Math.Floor((deploymentConfigExtension.BurstEndProfile - burstConfig.BlankingDistance) / burstConfig.CellSize);
 if (burstConfig.BlankingDistance + nbins * burstConfig.CellSize < deploymentConfigExtension.BurstDesiredRange)

@@ -306,7 +306,7 @@ namespace Calsatra.SeaConfig.Core.Export
         {
             var beamCount = profileDatas.FirstOrDefault().NBeams;
             var cells = profileDatas.FirstOrDefault().NCells;
-            var co = profileDatas.FirstOrDefault().OriginalCoordinateSystem;
+            var originalCoordinateSystem = profileDatas.FirstOrDefault().OriginalCoordinateSystem;
             var elemCnt = new int[3] { profileDatas.Count(), beamCount, cells };
 
             var vBeam = new List<float[]>();
@@ -322,7 +322,7 @@ namespace Calsatra.SeaConfig.Core.Export
                 return;
             }
 
-            if (config is Driver.AD2CP.DataModel.BBPConfiguration adc)
+            if (config is Driver.AD2CP.DataModel.BBPConfiguration bbpConfig)
             {
                 var coordinateTransformation = new CoordinateTransformation();
 
@@ -338,7 +338,7 @@ namespace Calsatra.SeaConfig.Core.Export
 
                 if (customBeam2XYZ == null)
                 {
-                    var bc = adc.Details.BeamConfigurations;
+                    var bc = bbpConfig.Details.BeamConfigurations;
                     // thetas and phis
                     var angles = new double[beamCount, 2];
                     for (int i = 0; i < beamCount; i++)
@@ -359,7 +359,7 @@ namespace Calsatra.SeaConfig.Core.Export
                 // export
                 try
                 {
-                    switch (co)
+                    switch (originalCoordinateSystem)
                     {
                         case CoordinateSystem.ENU:
 
@@ -372,9 +372,9 @@ namespace Calsatra.SeaConfig.Core.Export
 
                                 var velocity = profileDatas[j].Velocity.Select(i => (double)i).ToArray();
 
-                                vXYZ.Add(coordinateTransformation.ToXyz(co, (double[])velocity.Clone(), beamCount).Select(i => (float)i).ToArray());
-                                vEnu.Add(coordinateTransformation.ToEnu(co, (double[])velocity.Clone(), beamCount).Select(i => (float)i).ToArray());
-                                vSdu.Add(coordinateTransformation.ToSdu(co, (double[])velocity.Clone(), beamCount).Select(i => (float)i).ToArray());
+                                vXYZ.Add(coordinateTransformation.ToXyz(originalCoordinateSystem, (double[])velocity.Clone(), beamCount).Select(i => (float)i).ToArray());
+                                vEnu.Add(coordinateTransformation.ToEnu(originalCoordinateSystem, (double[])velocity.Clone(), beamCount).Select(i => (float)i).ToArray());
+                                vSdu.Add(coordinateTransformation.ToSdu(originalCoordinateSystem, (double[])velocity.Clone(), beamCount).Select(i => (float)i).ToArray());
                             }
 
                             if (use3DArrays)
@@ -408,9 +408,9 @@ namespace Calsatra.SeaConfig.Core.Export
 
                                 var velocity = profileDatas[j].Velocity.Select(i => (double)i).ToArray();
 
-                                vBeam.Add(coordinateTransformation.ToBeam(co, (double[])velocity.Clone(), beamCount).Select(i => (float)i).ToArray());
-                                vEnu.Add(coordinateTransformation.ToEnu(co, (double[])velocity.Clone(), beamCount).Select(i => (float)i).ToArray());
-                                vSdu.Add(coordinateTransformation.ToSdu(co, (double[])velocity.Clone(), beamCount).Select(i => (float)i).ToArray());
+                                vBeam.Add(coordinateTransformation.ToBeam(originalCoordinateSystem, (double[])velocity.Clone(), beamCount).Select(i => (float)i).ToArray());
+                                vEnu.Add(coordinateTransformation.ToEnu(originalCoordinateSystem, (double[])velocity.Clone(), beamCount).Select(i => (float)i).ToArray());
+                                vSdu.Add(coordinateTransformation.ToSdu(originalCoordinateSystem, (double[])velocity.Clone(), beamCount).Select(i => (float)i).ToArray());
                             }
 
                             if (use3DArrays)
@@ -445,9 +445,9 @@ namespace Calsatra.SeaConfig.Core.Export
 
                                 var velocity = profileDatas[j].Velocity.Select(i => (double)i).ToArray();
 
-                                vXYZ.Add(coordinateTransformation.ToXyz(co, (double[])velocity.Clone(), beamCount).Select(i => (float)i).ToArray());
-                                vBeam.Add(coordinateTransformation.ToBeam(co, (double[])velocity.Clone(), beamCount).Select(i => (float)i).ToArray());
-                                vSdu.Add(coordinateTransformation.ToSdu(co, (double[])velocity.Clone(), beamCount).Select(i => (float)i).ToArray());
+                                vXYZ.Add(coordinateTransformation.ToXyz(originalCoordinateSystem, (double[])velocity.Clone(), beamCount).Select(i => (float)i).ToArray());
+                                vBeam.Add(coordinateTransformation.ToBeam(originalCoordinateSystem, (double[])velocity.Clone(), beamCount).Select(i => (float)i).ToArray());
+                                vSdu.Add(coordinateTransformation.ToSdu(originalCoordinateSystem, (double[])velocity.Clone(), beamCount).Select(i => (float)i).ToArray());
                             }
 
                             if (use3DArrays)

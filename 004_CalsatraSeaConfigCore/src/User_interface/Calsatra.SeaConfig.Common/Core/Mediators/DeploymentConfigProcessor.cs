@@ -82,9 +82,9 @@ namespace Calsatra.SeaConfig.Core
                     velocityRange = burstConfig.VelocityRange5;
                 }
                 ushort NPingsBurst = (ushort)BBPShared.CalcNpings(burstConfig.CellSize, velocityRange, 0.015f, true, 20, planConfig.Frequency, 1500, burstConfig.NBeams);
-                ushort CalcNPingsBurstMeasLoad = (ushort)BBPShared.NPingsBurstMeasLoad(100, planConfig.Frequency, planConfig.ProfileEnabled, burstConfig.SamplingRate, burstConfig.NBeams, IsVelCH5(burstConfig), burstConfig.Altimeter);
-                burstConfig.NPings = Math.Min(NPingsBurst, CalcNPingsBurstMeasLoad);
-                configParameterExtension.MeasurementLoad = 100.0 * (burstConfig.NPings * 1.0) / (CalcNPingsBurstMeasLoad * 1.0);        
+                ushort nPingsBurstMeasLoad = (ushort)BBPShared.NPingsBurstMeasLoad(100, planConfig.Frequency, planConfig.ProfileEnabled, burstConfig.SamplingRate, burstConfig.NBeams, IsVelCH5(burstConfig), burstConfig.Altimeter);
+                burstConfig.NPings = Math.Min(NPingsBurst, nPingsBurstMeasLoad);
+                configParameterExtension.MeasurementLoad = 100.0 * (burstConfig.NPings * 1.0) / (nPingsBurstMeasLoad * 1.0);        
             }
             else
             {

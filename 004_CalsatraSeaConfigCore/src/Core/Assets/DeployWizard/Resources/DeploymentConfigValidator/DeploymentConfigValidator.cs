@@ -274,13 +274,13 @@ namespace Calsatra.SeaConfig.Core
             
             var isAdvancedMode = true;
 
-            int neg = 0;
-            bool negPulseCompEnabled = false;
+            int nEchograms = 0;
+            bool pulseCompEnabled = false;
             if (deploymentConfig.BurstConfig != null && deploymentConfig.BurstConfig[idx].EchoSounder && deploymentConfig.EchoSounderConfig != null)
             {
                 var esConfig = deploymentConfig.EchoSounderConfig[idx];
-                neg = esConfig?.NEchograms ?? 0;
-                negPulseCompEnabled = esConfig?.PulseCompEnabled ?? false;
+                nEchograms = esConfig?.NEchograms ?? 0;
+                pulseCompEnabled = esConfig?.PulseCompEnabled ?? false;
             }
 
             ushort nbeams = profileConfig.NBeams == 0 ? configuration.BBPInfo.Sensors.MaxBeams : profileConfig.NBeams;
@@ -290,7 +290,7 @@ namespace Calsatra.SeaConfig.Core
                                             (profileConfig.MultiplexorSelection ? 1 : 0), nbeams,
                                             profileConfig.Altimeter, profileConfig.IceTrack,
                                             (plan.BurstEnabled),
-                                            neg, negPulseCompEnabled);
+                                            nEchograms, pulseCompEnabled);
 
 
             var key = new Key { FWVersion = new Version() };   // rules for any instrument; Key compares firmware versions
@@ -325,8 +325,8 @@ namespace Calsatra.SeaConfig.Core
                 profileConfig.CellSize, (int)profileConfig.NCells, profileConfig.BlankingDistance,
                 (profileConfig.MultiplexorSelection ? 1 : 0), nbeams,
                 profileConfig.Altimeter, profileConfig.IceTrack,
-                (plan.BurstEnabled), neg,
-                negPulseCompEnabled, isAdvancedMode);
+                (plan.BurstEnabled), nEchograms,
+                pulseCompEnabled, isAdvancedMode);
 
             rules.Add(new Rule(key, "ValueRange", ValidationLevel.Error, null, "AVG", 0,
                 "NPING", new List<ICondition>

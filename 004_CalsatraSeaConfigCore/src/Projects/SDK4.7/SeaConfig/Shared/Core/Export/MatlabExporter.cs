@@ -367,44 +367,44 @@ namespace Calsatra.SeaConfig.Core.Export
         void AddAD2CPAvgData(IEnumerable<AvgData> dl)
         {
             // Split data into different Active configurations
-            Dictionary<int, List<AvgData>> d = new Dictionary<int, List<AvgData>>();
-            foreach (var dl1 in dl)
+            Dictionary<int, List<AvgData>> dataByConfig = new Dictionary<int, List<AvgData>>();
+            foreach (var entry in dl)
             {
-                var ac = dl1.ProfileData.Status.ActiveConfiguration;
-                if (!d.ContainsKey(ac))
+                var activeConfig = entry.ProfileData.Status.ActiveConfiguration;
+                if (!dataByConfig.ContainsKey(activeConfig))
                 {
-                    d.Add(ac, new List<AvgData>());
+                    dataByConfig.Add(activeConfig, new List<AvgData>());
                 }
-                d[ac].Add(dl1);
+                dataByConfig[activeConfig].Add(entry);
             }
 
-            foreach (var dd in d)
+            foreach (var configGroup in dataByConfig)
             {
                 // Split further into different data block types
-                Dictionary<int, List<AvgData>> de = new Dictionary<int, List<AvgData>>();
-                foreach (var ddd in dd.Value)
+                Dictionary<int, List<AvgData>> dataBySubType = new Dictionary<int, List<AvgData>>();
+                foreach (var entry in configGroup.Value)
                 {
-                    var st = ddd.RawData.Type.SubType;
-                    if (!de.ContainsKey(st))
+                    var subType = entry.RawData.Type.SubType;
+                    if (!dataBySubType.ContainsKey(subType))
                     {
-                        de.Add(st, new List<AvgData>());
+                        dataBySubType.Add(subType, new List<AvgData>());
                     }
-                    de[st].Add(ddd);
+                    dataBySubType[subType].Add(entry);
                 }
 
-                foreach (var ee in de)
+                foreach (var subTypeGroup in dataBySubType)
                 {
                     prefix = "";
-                    if (dd.Key == 1)
+                    if (configGroup.Key == 1)
                         prefix = "Alt_";
-                    else if (dd.Key > 1)
+                    else if (configGroup.Key > 1)
                         throw new NotSupportedException("Support only data from one or two plans");
 
-                    if (ee.Key == DataBlockTypes.Ad2cpAverageAltimeterRaw.SubType)
+                    if (subTypeGroup.Key == DataBlockTypes.Ad2cpAverageAltimeterRaw.SubType)
                     {
                         prefix += "AverageRawAltimeter_";
                     }
-                    else if (ee.Key == DataBlockTypes.Ad2cpInterleavedBeam5AverageV3.SubType)
+                    else if (subTypeGroup.Key == DataBlockTypes.Ad2cpInterleavedBeam5AverageV3.SubType)
                     {
                         prefix += "IAverage_";
                     }
@@ -413,13 +413,13 @@ namespace Calsatra.SeaConfig.Core.Export
                         prefix += (config as BBPConfiguration)?.Deployment.ProfileConfig != null ? "Average_" : "Current_";
                     }
 
-                    double[,] m = null;
+                    double[,] beam2Xyz = null;
                     try
                     {
                         BBPConfiguration c = (config as BBPConfiguration);
-                        if (c.AvgTransMatrices != null && dd.Key < c.AvgTransMatrices.Length && c.AvgTransMatrices[dd.Key] != null)
+                        if (c.AvgTransMatrices != null && configGroup.Key < c.AvgTransMatrices.Length && c.AvgTransMatrices[configGroup.Key] != null)
                         {
-                            m = c.AvgTransMatrices[dd.Key].Matrix;
+                            beam2Xyz = c.AvgTransMatrices[configGroup.Key].Matrix;
                         }
                     }
                     catch (Exception ex)
@@ -427,28 +427,28 @@ namespace Calsatra.SeaConfig.Core.Export
                         throw new ArgumentException("Transformation from BEAM to XYZ is missing in configuration", ex);
                     }
 
-                    if (ee.Key == Calsatra.Core.Data.AD2CP.Serializer.DataBlockTypes.Ad2cpAverageV3.SubType)
+                    if (subTypeGroup.Key == Calsatra.Core.Data.AD2CP.Serializer.DataBlockTypes.Ad2cpAverageV3.SubType)
                     {
-                        RevertToBeamCoordinates(ee.Value.Select(x => x.ProfileData).ToList(), ee.Value.Select(x => x.SensorData).ToList(), m);
+                        RevertToBeamCoordinates(subTypeGroup.Value.Select(x => x.ProfileData).ToList(), subTypeGroup.Value.Select(x => x.SensorData).ToList(), beam2Xyz);
 
                         //Workaround for a bug in firmware, not returning XYZ coords for Current (profile) data
                         if ((config as BBPConfiguration).Details.Hardware.FWVersion <= 2163)
-                            m = null;
+                            beam2Xyz = null;
                     }
 
                     // General data
-                    AddProfileData(ee.Value.Select(x => x.ProfileData));
-                    AddSensorData(ee.Value.Select(x => x.SensorData));
+                    AddProfileData(subTypeGroup.Value.Select(x => x.ProfileData));
+                    AddSensorData(subTypeGroup.Value.Select(x => x.SensorData));
 
                     // Derived data
                     if (coordinateTransformation)
-                        if (ee.Key == Calsatra.Core.Data.AD2CP.Serializer.DataBlockTypes.Ad2cpAverageV3.SubType)
+                        if (subTypeGroup.Key == Calsatra.Core.Data.AD2CP.Serializer.DataBlockTypes.Ad2cpAverageV3.SubType)
                         {
-                            AddVelocityOnOtherCoordinates(ee.Value.Select(x => x.ProfileData).ToList(), ee.Value.Select(x => x.SensorData).ToList(), m);
+                            AddVelocityOnOtherCoordinates(subTypeGroup.Value.Select(x => x.ProfileData).ToList(), subTypeGroup.Value.Select(x => x.SensorData).ToList(), beam2Xyz);
                         }
 
                     // Not so important data - Add at end
-                    AddData(prefix + "NominalCorrelation", ee.Value.Select(x => x.ProfileData.NominalCorrelation));
+                    AddData(prefix + "NominalCorrelation", subTypeGroup.Value.Select(x => x.ProfileData.NominalCorrelation));
                 }
             }
         }
@@ -458,70 +458,70 @@ namespace Calsatra.SeaConfig.Core.Export
         {
             BBPConfiguration c = (config as BBPConfiguration);
             // Split data into different Active configurations
-            Dictionary<int, List<BurstData>> d = new Dictionary<int, List<BurstData>>();
-            foreach (var dl1 in dl)
+            Dictionary<int, List<BurstData>> dataByConfig = new Dictionary<int, List<BurstData>>();
+            foreach (var entry in dl)
             {
-                var ac = dl1.ProfileData.Status.ActiveConfiguration;
-                if (!d.ContainsKey(ac))
+                var activeConfig = entry.ProfileData.Status.ActiveConfiguration;
+                if (!dataByConfig.ContainsKey(activeConfig))
                 {
-                    d.Add(ac, new List<BurstData>());
+                    dataByConfig.Add(activeConfig, new List<BurstData>());
                 }
-                d[ac].Add(dl1);
+                dataByConfig[activeConfig].Add(entry);
             }
 
-            foreach (var dd in d)
+            foreach (var configGroup in dataByConfig)
             {
                 // Split further into different data block types
-                Dictionary<int, List<BurstData>> de = new Dictionary<int, List<BurstData>>();
-                foreach (var ddd in dd.Value)
+                Dictionary<int, List<BurstData>> dataBySubType = new Dictionary<int, List<BurstData>>();
+                foreach (var entry in configGroup.Value)
                 {
-                    var st = ddd.RawData.Type.SubType;
-                    if (ddd.RawData.Type.SubType == Calsatra.Core.Data.AD2CP.Serializer.DataBlockTypes.Ad2cpEchoSounderV3.SubType)
+                    var subType = entry.RawData.Type.SubType;
+                    if (entry.RawData.Type.SubType == Calsatra.Core.Data.AD2CP.Serializer.DataBlockTypes.Ad2cpEchoSounderV3.SubType)
                     {
-                        var si = ddd.SensorData.Status;
-                        st += (ushort)((si.EchoSounderIndex << 8) + (si.EchoSounderFreqBin << 12));
+                        var status = entry.SensorData.Status;
+                        subType += (ushort)((status.EchoSounderIndex << 8) + (status.EchoSounderFreqBin << 12));
                     }
-                    if (!de.ContainsKey(st))
+                    if (!dataBySubType.ContainsKey(subType))
                     {
-                        de.Add(st, new List<BurstData>());
+                        dataBySubType.Add(subType, new List<BurstData>());
                     }
-                    de[st].Add(ddd);
+                    dataBySubType[subType].Add(entry);
                 }
 
-                foreach (var ee in de)
+                foreach (var subTypeGroup in dataBySubType)
                 {
                     prefix = "";
-                    if (dd.Key == 1)
+                    if (configGroup.Key == 1)
                         prefix = "Alt_";
-                    else if (dd.Key > 1)
+                    else if (configGroup.Key > 1)
                         throw new NotSupportedException("Supports only data from one or two plans");
 
-                    if (ee.Key == Calsatra.Core.Data.AD2CP.Serializer.DataBlockTypes.Ad2cpBurstAltimeterRaw.SubType)
+                    if (subTypeGroup.Key == Calsatra.Core.Data.AD2CP.Serializer.DataBlockTypes.Ad2cpBurstAltimeterRaw.SubType)
                         prefix += "BurstRawAltimeter_";
-                    else if (ee.Key == Calsatra.Core.Data.AD2CP.Serializer.DataBlockTypes.Ad2cpInterleavedBeam5BurstV3.SubType)
+                    else if (subTypeGroup.Key == Calsatra.Core.Data.AD2CP.Serializer.DataBlockTypes.Ad2cpInterleavedBeam5BurstV3.SubType)
                     {
-                        if (c.Deployment.BurstConfig[dd.Key].HighResolution || c.Deployment.BurstConfig[dd.Key].HighResolution5)
+                        if (c.Deployment.BurstConfig[configGroup.Key].HighResolution || c.Deployment.BurstConfig[configGroup.Key].HighResolution5)
                             prefix += "IBurstHR_";
                         else
                             prefix += "IBurst_";
                     }
-                    else if ((ee.Key & 0xFF) == Calsatra.Core.Data.AD2CP.Serializer.DataBlockTypes.Ad2cpEchoSounderV3.SubType) //Masking away the echo sounder index and bin
+                    else if ((subTypeGroup.Key & 0xFF) == Calsatra.Core.Data.AD2CP.Serializer.DataBlockTypes.Ad2cpEchoSounderV3.SubType) //Masking away the echo sounder index and bin
                     {
-                        var si = ee.Value.FirstOrDefault().SensorData.Status;
-                        prefix += "Echo" + (si.EchoSounderIndex + 1) + "Bin" + (si.EchoSounderFreqBin + 1) + "_" + GetFrequency(dd.Key, si.EchoSounderIndex) + "_";
+                        var status = subTypeGroup.Value.FirstOrDefault().SensorData.Status;
+                        prefix += "Echo" + (status.EchoSounderIndex + 1) + "Bin" + (status.EchoSounderFreqBin + 1) + "_" + GetFrequency(configGroup.Key, status.EchoSounderIndex) + "_";
                     }
-                    else if ((c.Deployment.BurstConfig[dd.Key].HighResolution && c.Deployment.BurstConfig[dd.Key].NBeams > 1) ||
-                        (c.Deployment.BurstConfig[dd.Key].HighResolution5 && c.Deployment.BurstConfig[dd.Key].NBeams == 1))
+                    else if ((c.Deployment.BurstConfig[configGroup.Key].HighResolution && c.Deployment.BurstConfig[configGroup.Key].NBeams > 1) ||
+                        (c.Deployment.BurstConfig[configGroup.Key].HighResolution5 && c.Deployment.BurstConfig[configGroup.Key].NBeams == 1))
                         prefix += "BurstHR_";
                     else
                         prefix += "Burst_";
 
-                    double[,] m = null;
+                    double[,] beam2Xyz = null;
                     try
                     {
-                        if (c.BurstTransMatrices != null && dd.Key < c.BurstTransMatrices.Length && c.BurstTransMatrices[dd.Key] != null)
+                        if (c.BurstTransMatrices != null && configGroup.Key < c.BurstTransMatrices.Length && c.BurstTransMatrices[configGroup.Key] != null)
                         {
-                            m = c.BurstTransMatrices[dd.Key].Matrix;
+                            beam2Xyz = c.BurstTransMatrices[configGroup.Key].Matrix;
                         }
                     }
                     catch (Exception ex)
@@ -529,28 +529,28 @@ namespace Calsatra.SeaConfig.Core.Export
                         throw new ArgumentException("Transformation from BEAM to XYZ is missing in configuration", ex);
                     }
 
-                    if (ee.Key == Calsatra.Core.Data.AD2CP.Serializer.DataBlockTypes.Ad2cpBurstV3.SubType)
+                    if (subTypeGroup.Key == Calsatra.Core.Data.AD2CP.Serializer.DataBlockTypes.Ad2cpBurstV3.SubType)
                     {
-                        RevertToBeamCoordinates(ee.Value.Select(x => x.ProfileData).ToList(), ee.Value.Select(x => x.SensorData).ToList(), m);
+                        RevertToBeamCoordinates(subTypeGroup.Value.Select(x => x.ProfileData).ToList(), subTypeGroup.Value.Select(x => x.SensorData).ToList(), beam2Xyz);
 
                         //Workaround for a bug in firmware, not returning XYZ coords for Current (profile) data                        
                         if (c.Details.Hardware != null && c.Details.Hardware.FWVersion <= 2163)
-                            m = null;
+                            beam2Xyz = null;
                     }
 
                     // General data                    
-                    AddProfileData(ee.Value.Select(x => x.ProfileData));
-                    AddSensorData(ee.Value.Select(x => x.SensorData));
+                    AddProfileData(subTypeGroup.Value.Select(x => x.ProfileData));
+                    AddSensorData(subTypeGroup.Value.Select(x => x.SensorData));
 
                     // Derived data
                     if (coordinateTransformation)
-                        if (ee.Key == Calsatra.Core.Data.AD2CP.Serializer.DataBlockTypes.Ad2cpBurstV3.SubType)
+                        if (subTypeGroup.Key == Calsatra.Core.Data.AD2CP.Serializer.DataBlockTypes.Ad2cpBurstV3.SubType)
                         {
-                            AddVelocityOnOtherCoordinates(ee.Value.Select(x => x.ProfileData).ToList(), ee.Value.Select(x => x.SensorData).ToList(), m);
+                            AddVelocityOnOtherCoordinates(subTypeGroup.Value.Select(x => x.ProfileData).ToList(), subTypeGroup.Value.Select(x => x.SensorData).ToList(), beam2Xyz);
                         }
 
                     // Not so important data - Add at end
-                    AddData(prefix + "NominalCorrelation", ee.Value.Select(x => x.ProfileData.NominalCorrelation));
+                    AddData(prefix + "NominalCorrelation", subTypeGroup.Value.Select(x => x.ProfileData.NominalCorrelation));
 
                 }
             }
