@@ -189,7 +189,7 @@ namespace Calsatra.SeaConfig.Core.Export.Csv
             {
                 if (profile.Velocity != null)
                 {
-                    // USER-122: export in coordinate system as selected by user
+                    // export in coordinate system as selected by user
                     string[] cs = profile.NBeams > 3 ? dicLabels[toCoordinateSystem] : dicLabels3[toCoordinateSystem];
                     for (int i = 0; i < profile.NCells; i++)
                     {
