@@ -156,7 +156,7 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
             TmAvgConfig.FileOutputEnabled = true;
             TmAvgConfig.SerialOutputEnabled = true;
             TmAvgConfig.CoordSystem = this.ProfileConfig.CoordSystem;
-            TmAvgConfig.DataFormat = 104;
+            TmAvgConfig.DataFormat = (ushort)TelemetryFormatType.DF104_NMEA;
             TmAvgConfig.TiltDisabled = false;
             TmAvgConfig.PercentGoodEnabled = false;
             TmAvgConfig.BinMappingEnabled = false;
@@ -167,7 +167,7 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
             TmBtConfig.FileOutputEnabled = true;
             TmBtConfig.SerialOutputEnabled = true;
             TmBtConfig.CoordSystem = this.ProfileConfig.CoordSystem;
-            TmBtConfig.DataFormat = 304;
+            TmBtConfig.DataFormat = (ushort)TelemetryFormatBTType.DF304_NMEA;
             TmBtConfig.Enable = true;
         }
 
@@ -314,7 +314,7 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
             burstConfig.NBeams = (ushort)beams;
             this.burstConfig.Altimeter = (wave || altimeter);
             this.burstConfig.BottomTrack = false;
-            this.burstConfig.BeamSel = 0;            
+            this.burstConfig.BeamSel = (ushort)ViewModel.BeamSelection.DontUseBeam5;            
             this.burstConfig.DisableVelocity = applicationConfig.Application.HasFlag(Application.BurstWaveHeight);
             this.burstConfig.RawAltimeterRecording = 1;
             this.burstConfig.VelocityRange = 2.5f;
@@ -349,7 +349,7 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
 
             if (verticalBeam && beams == 1)
             {
-                this.burstConfig.BeamSel = 5;
+                this.burstConfig.BeamSel = (ushort)ViewModel.BeamSelection.SelectBeam5;
 
                 if (altimeter)
                 {

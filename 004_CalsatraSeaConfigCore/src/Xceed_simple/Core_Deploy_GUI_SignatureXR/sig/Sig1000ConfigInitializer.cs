@@ -272,7 +272,7 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
             this.BurstConfig.NBeams = (ushort)beams;
             this.BurstConfig.Altimeter = wave || altimeter;
             this.BurstConfig.BottomTrack = false;
-            this.BurstConfig.BeamSel = 0;
+            this.BurstConfig.BeamSel = (ushort)ViewModel.BeamSelection.DontUseBeam5;
             this.BurstConfig.VelocityRange = 2.5f; //cm/s
 
             if (applicationConfig.Mounting == Mounting.SurfaceBuoy)
@@ -326,7 +326,7 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
             }
             if(verticalBeam && beams == 1)
             {
-                BurstConfig.BeamSel = 5;
+                BurstConfig.BeamSel = (ushort)ViewModel.BeamSelection.SelectBeam5;
                 if(altimeter)
                 {
                     BurstConfig.DisableVelocity = true;
@@ -371,7 +371,7 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
                 tmWaveConfig = new TmWaveConfig();
                 ruleManager.SetDefaults<TmWaveConfig>(ref tmWaveConfig, RuleKey, configIdx);
                 this.TmWaveConfig.Enable = false;
-                this.TmWaveConfig.DataFormat = 500; //string
+                this.TmWaveConfig.DataFormat = (ushort)TelemetryFormatWaveType.DF500_AD2CP; //string
                 this.TmWaveConfig.FileOutput = false;
                 this.TmWaveConfig.SerialOutput = false;
                 this.TmWaveConfig.WaveParameters = true;

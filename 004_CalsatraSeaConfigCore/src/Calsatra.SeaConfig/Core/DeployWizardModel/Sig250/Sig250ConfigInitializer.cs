@@ -266,7 +266,7 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
       burstConfig.NBeams = (ushort)beams;
       burstConfig.Altimeter = wave || altimeter;
       burstConfig.BottomTrack = false;
-      burstConfig.BeamSel = 0;
+      burstConfig.BeamSel = (ushort)ViewModel.BeamSelection.DontUseBeam5;
       if (applicationConfig.Application.HasFlag(Application.BurstWaveHeight))
       {
         burstConfig.DisableVelocity = true;
@@ -312,7 +312,7 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
 
       if (verticalBeam && beams == 1)
       {
-        burstConfig.BeamSel = 5;
+        burstConfig.BeamSel = (ushort)ViewModel.BeamSelection.SelectBeam5;
         if (altimeter)
         {
           burstConfig.DisableVelocity = true;
@@ -353,7 +353,7 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
         tmWaveConfig = new Driver.AD2CP.DataModel.TmWaveConfig();
         ruleManager.SetDefaults(ref tmWaveConfig, RuleKey, configIdx);
         TmWaveConfig.Enable = false;
-        TmWaveConfig.DataFormat = 500;
+        TmWaveConfig.DataFormat = (ushort)Driver.AD2CP.DataModel.TelemetryFormatWaveType.DF500_AD2CP;
         TmWaveConfig.FileOutput = false;
         TmWaveConfig.SerialOutput = false;
         TmWaveConfig.WaveParameters = true;

@@ -268,7 +268,7 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
       burstConfig.NBeams = (ushort)beams;
       burstConfig.Altimeter = wave || altimeter;
       burstConfig.BottomTrack = false;
-      burstConfig.BeamSel = 0;
+      burstConfig.BeamSel = (ushort)ViewModel.BeamSelection.DontUseBeam5;
       burstConfig.VelocityRange = 2.5f;
 
       if (applicationConfig.Mounting == Mounting.SurfaceBuoy)
@@ -317,7 +317,7 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
 
       if (verticalBeam && beams == 1)
       {
-        burstConfig.BeamSel = 5;
+        burstConfig.BeamSel = (ushort)ViewModel.BeamSelection.SelectBeam5;
         if (altimeter)
         {
           burstConfig.DisableVelocity = true;
@@ -363,7 +363,7 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
         tmWaveConfig = new Driver.AD2CP.DataModel.TmWaveConfig();
         ruleManager.SetDefaults(ref tmWaveConfig, RuleKey, configIdx);
         TmWaveConfig.Enable = false;
-        TmWaveConfig.DataFormat = 500;
+        TmWaveConfig.DataFormat = (ushort)Driver.AD2CP.DataModel.TelemetryFormatWaveType.DF500_AD2CP;
         TmWaveConfig.FileOutput = false;
         TmWaveConfig.SerialOutput = false;
         TmWaveConfig.WaveParameters = true;

@@ -160,7 +160,7 @@ namespace Calsatra.SeaConfig.Core
         {
             var countCondition = new List<ICondition>
             {
-                new LengthRangeCondition(1, 30)
+                new LengthRangeCondition(1, FileNameHelper.FILENAME_MAX_LENGTH)
             };
 
             var key = new Key { FWVersion = new Version() };   // rules for any instrument; Key compares firmware versions
