@@ -531,7 +531,7 @@ namespace Calsatra.SeaConfig.Core.Service
 
             var hash = CreateHash(textContent.ToArray());
 
-            textContent.Insert(0, ConfigPrefix + DeployFileVersionId + "," + (int)deployDetails.Version + "," + hash);
+            textContent.Insert(0, ConfigPrefix + DeployFileVersionId + "," + deployDetails.Version + "," + hash);
 
             return textContent.ToArray();
         }

@@ -152,9 +152,9 @@ namespace Calsatra.SeaConfig.Core.Model
 
             ushort NPingsAvgMeasLoad100P = (ushort)Calsatra.AD2CP.Shared.BBPShared.NPingsAvgMeasLoad(100, plan.Frequency, (Int32)profile.AverageInterval,
 
-                profile.CellSize, (Int32)profile.NCells, profile.BlankingDistance, profile.MultiplexorSelection ? (Int32)1 : (Int32)0, (Int32)profile.NBeams,
+                profile.CellSize, (Int32)profile.NCells, profile.BlankingDistance, profile.MultiplexorSelection ? 1 : 0, (Int32)profile.NBeams,
 
-                profile.Altimeter, profile.IceTrack, plan.BurstEnabled, echo == null ? (Int32)0 : (Int32)echo.NEchograms, echo == null ? (bool)false : (bool)echo.PulseCompEnabled,
+                profile.Altimeter, profile.IceTrack, plan.BurstEnabled, echo == null ? 0 : echo.NEchograms, echo == null ? false : echo.PulseCompEnabled,
 
                 PulseCohInterleaved);
 

@@ -61,7 +61,7 @@ namespace Calsatra.SeaConfig.Core.ViewModel
             this.configParameterExtension = configParameterExtension;
             //Calculates and sets the measurement load
             bool bsystemData = true;
-            ushort maxNPings = (ushort)BBPShared.NPingsAvgMeasLoad(100, planConfig.Frequency, (int)profileConfig.AverageInterval, profileConfig.CellSize, (int)profileConfig.NCells, profileConfig.BlankingDistance, profileConfig.MultiplexorSelection == true ? 1 : 0, (int)profileConfig.NBeams, profileConfig.Altimeter, profileConfig.IceTrack, planConfig.BurstEnabled, echoSounderConfig != null ? (int)echoSounderConfig.NEchograms : 0, echoSounderConfig != null ? echoSounderConfig.PulseCompEnabled : false, bsystemData);
+            ushort maxNPings = (ushort)BBPShared.NPingsAvgMeasLoad(100, planConfig.Frequency, (int)profileConfig.AverageInterval, profileConfig.CellSize, (int)profileConfig.NCells, profileConfig.BlankingDistance, profileConfig.MultiplexorSelection == true ? 1 : 0, (int)profileConfig.NBeams, profileConfig.Altimeter, profileConfig.IceTrack, planConfig.BurstEnabled, echoSounderConfig != null ? echoSounderConfig.NEchograms : 0, echoSounderConfig != null ? echoSounderConfig.PulseCompEnabled : false, bsystemData);
             configParameterExtension.MeasurementLoad = 100.0 * (profileConfig.NPings * 1.0) / (maxNPings * 1.0);
             this.measurmentloadVM = new MeasurementloadViewModel(configParameterExtension);
         }

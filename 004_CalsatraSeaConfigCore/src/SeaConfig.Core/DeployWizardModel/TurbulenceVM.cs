@@ -764,7 +764,7 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
         {
             if (BurstApp.HasFlag(Application.BurstWaves) || BurstApp.HasFlag(Application.BurstWaveHeight))
             {
-                uint minsamples = (uint)(waveProcessingConfig != null && waveProcessingConfig.Enable && previousSamplingRate > 0 ? burstConfig.NSamples / previousSamplingRate : 1024); ;
+                uint minsamples = waveProcessingConfig != null && waveProcessingConfig.Enable && previousSamplingRate > 0 ? burstConfig.NSamples / previousSamplingRate : 1024; ;
                 Samples.Value = minsamples * burstConfig.SamplingRate;
             }
             if (BurstApp.HasFlag(Application.BurstEchoSounder) || BurstApp.HasFlag(Application.ExtBurstEchoSounder))

@@ -314,7 +314,7 @@ bool bt = burstConfig.BottomTrack;
 bool high = burstConfig.HighResolution;
 bool high5 = burstConfig.HighResolution5;
 int processing = (int)(burstHrConfig?.Processing ?? 0);
-int nEchogram = echoSounderConfig != null ? (int)echoSounderConfig.NEchograms : 0;
+int nEchogram = echoSounderConfig != null ? echoSounderConfig.NEchograms : 0;
 
 ushort npingsPossible = (ushort)BBPShared.CalcMaxPingsBurst(frequency,
 samplingRate,
@@ -634,7 +634,7 @@ private void UpdateAlternatingOptions(DeploymentConfig deploymentConfig)
 {
 var planCfg = deploymentConfig.PlanConfig[0];
 var burstInterval = planCfg.BurstInterval != 0 ? planCfg.BurstInterval : 60 * 60;
-appBasedDeployConfig.AlternatingOptions = (int)(6 * 3600 / burstInterval);
+appBasedDeployConfig.AlternatingOptions = 6 * 3600 / burstInterval;
 }
 
 private void ProcessAltAvgBurstWaveConfig(DeploymentConfig deploymentConfig,
@@ -700,7 +700,7 @@ Math.DivRem((int)(burst1Config.NSamples / burst1Config.SamplingRate), (int)planC
 else
 {
 var burstInt = Math.Min(planConfig.BurstInterval, plan1Config.BurstInterval);
-burst2MaxTime = burstInt - (int)(burst1Config.NSamples / burst1Config.SamplingRate) - (int)alternateConfig.PlanIdleTime - (int)alternateConfig.Plan1IdleTime;
+burst2MaxTime = burstInt - (int)(burst1Config.NSamples / burst1Config.SamplingRate) - alternateConfig.PlanIdleTime - alternateConfig.Plan1IdleTime;
 }
 
 var num2 = burst2MaxTime * burstConfig.SamplingRate;
@@ -896,14 +896,14 @@ if (planConfig.Frequency == 100 && planConfig.BurstEnabled)
 minAI = (planConfig.BurstInterval % minAI) != 0 ? planConfig.BurstInterval : minAI;
 }
 
-var maxAI = (ushort)Math.Min(planConfig.ProfileInterval, conditionResolver.GetRange(() => profileConfig.AverageInterval, false).Max);
+var maxAI = Math.Min(planConfig.ProfileInterval, conditionResolver.GetRange(() => profileConfig.AverageInterval, false).Max);
 conditionResolver.PutDynamicRange(() => profileConfig.AverageInterval, new GenericRange<ushort>(minAI, maxAI));
 deploymentConfigExtension.AIStep = minAI;
 
 var aiorig = profileConfig.AverageInterval;
-if ((aiorig % (int)deploymentConfigExtension.AIStep) != 0)
+if ((aiorig % deploymentConfigExtension.AIStep) != 0)
 {
-aiorig = (ushort)(Math.Floor((float)aiorig / (float)deploymentConfigExtension.AIStep) * (int)deploymentConfigExtension.AIStep);
+aiorig = (ushort)(Math.Floor((float)aiorig / (float)deploymentConfigExtension.AIStep) * deploymentConfigExtension.AIStep);
 }
 
 profileConfig.AverageInterval = AdjustByMinMax(aiorig, conditionResolver.GetRange(() => profileConfig.AverageInterval));
@@ -1065,7 +1065,7 @@ burstConfig.DisableVelocity);
 
 if (waveProcessingConfig != null && waveProcessingConfig.Enable)
 {
-maxSR = (ushort)Math.Min(maxSR, (ushort)2);
+maxSR = Math.Min(maxSR, (ushort)2);
 }
 
 conditionResolver.PutDynamicRange(() => burstConfig.SamplingRate, new GenericRange<ushort>(0, maxSR));

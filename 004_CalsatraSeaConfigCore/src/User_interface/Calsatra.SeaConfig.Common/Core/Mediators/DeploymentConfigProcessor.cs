@@ -143,7 +143,7 @@ namespace Calsatra.SeaConfig.Core
 
 
                 //Take the smaller one as the NPings
-                profileConfig.NPings = (ushort)Math.Min(NPingsMeasRange, NPingsMeasLoad);
+                profileConfig.NPings = Math.Min(NPingsMeasRange, NPingsMeasLoad);
                 configParameterExtension.MeasurementLoad = 100.0 * (profileConfig.NPings * 1.0) / (NPingsMeasLoad * 1.0);
 
             }
