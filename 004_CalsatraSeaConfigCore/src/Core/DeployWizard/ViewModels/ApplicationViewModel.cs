@@ -172,10 +172,7 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
         {
             get
             {
-
-                bool result = IsSingle && Application.HasFlag(Application.ExtBurstHR) && appBasedDeployConfig.ApplicationConfig[0].BurstHR;
-
-                return result;
+                return IsSingle && Application.HasFlag(Application.ExtBurstHR) && appBasedDeployConfig.ApplicationConfig[0].BurstHR;
             }
             set
             {
@@ -192,10 +189,7 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
         {
             get
             {
-
-                bool result = IsSingle && Application.HasFlag(Application.ExtBurstHR) && appBasedDeployConfig.ApplicationConfig[0].BurstHR5;
-
-                return result;
+                return IsSingle && Application.HasFlag(Application.ExtBurstHR) && appBasedDeployConfig.ApplicationConfig[0].BurstHR5;
             }
             set
             {
@@ -212,10 +206,7 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
         {
             get
             {
-
-                bool result = IsSingle && Application.HasFlag(Application.ExtBurstEchoSounder);
-
-                return result;
+                return IsSingle && Application.HasFlag(Application.ExtBurstEchoSounder);
             }
             set
             {
@@ -231,10 +222,7 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
         {
             get
             {
-
-                bool result = IsSingle && appBasedDeployConfig.ApplicationConfig[0].WaveProcessing;
-
-                return result;
+                return IsSingle && appBasedDeployConfig.ApplicationConfig[0].WaveProcessing;
             }
             set
             {
@@ -247,10 +235,7 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
         {
             get
             {
-
-                bool result = IsConcurrent && Application.HasFlag(Application.ExtBurstHR) && appBasedDeployConfig.ApplicationConfig[0].BurstHR;
-
-                return result;
+                return IsConcurrent && Application.HasFlag(Application.ExtBurstHR) && appBasedDeployConfig.ApplicationConfig[0].BurstHR;
             }
             set
             {
@@ -267,10 +252,7 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
         {
             get
             {
-
-                bool result = IsConcurrent && Application.HasFlag(Application.ExtBurstHR) && appBasedDeployConfig.ApplicationConfig[0].BurstHR5;
-
-                return result;
+                return IsConcurrent && Application.HasFlag(Application.ExtBurstHR) && appBasedDeployConfig.ApplicationConfig[0].BurstHR5;
             }
             set
             {
@@ -286,9 +268,7 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
         {
             get
             {
-                bool result = IsConcurrent && !IsConcurrentEchoSounderRestricted && Application.HasFlag(Application.ExtBurstEchoSounder);
-
-                return result;
+                return IsConcurrent && !IsConcurrentEchoSounderRestricted && Application.HasFlag(Application.ExtBurstEchoSounder);
             }
             set
             {
@@ -304,10 +284,7 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
         {
             get
             {
-
-                bool result = IsConcurrent && appBasedDeployConfig.ApplicationConfig[0].WaveProcessing;
-
-                return result;
+                return IsConcurrent && appBasedDeployConfig.ApplicationConfig[0].WaveProcessing;
             }
             set
             {
@@ -321,10 +298,7 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
         {
             get
             {
-
-                bool result = IsAlternating && Application.HasFlag(Application.ExtBurstHR) && appBasedDeployConfig.ApplicationConfig[0].BurstHR;
-
-                return result;
+                return IsAlternating && Application.HasFlag(Application.ExtBurstHR) && appBasedDeployConfig.ApplicationConfig[0].BurstHR;
             }
             set
             {
@@ -341,10 +315,7 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
         {
             get
             {
-
-                bool result = IsAlternating && Application.HasFlag(Application.ExtBurstHR) && appBasedDeployConfig.ApplicationConfig[0].BurstHR5;
-
-                return result;
+                return IsAlternating && Application.HasFlag(Application.ExtBurstHR) && appBasedDeployConfig.ApplicationConfig[0].BurstHR5;
             }
             set
             {
@@ -361,9 +332,7 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
         {
             get
             {
-
-                bool result = IsAlternating && Application.HasFlag(Application.ExtBurstEchoSounder);
-                return result;
+                return IsAlternating && Application.HasFlag(Application.ExtBurstEchoSounder);
             }
             set
             {
@@ -379,10 +348,7 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
         {
             get
             {
-
-                bool result = IsAlternating && appBasedDeployConfig.ApplicationConfig[1].WaveProcessing;
-
-                return result;
+                return IsAlternating && appBasedDeployConfig.ApplicationConfig[1].WaveProcessing;
             }
             set
             {
@@ -395,10 +361,7 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
         {
             get
             {
-
-                bool result = IsAlternating && Application.HasFlag(Application.AvgBottomTrack);
-
-                return result;
+                return IsAlternating && Application.HasFlag(Application.AvgBottomTrack);
             }
         }
 

@@ -415,20 +415,17 @@ namespace Calsatra.SeaConfig.Core.DeployWizardModel
                 if (echoSounderConfig.PulseCompFreq1)
                 {
                     var range = conditionResolver.GetRange<float>(() => echoSounderConfig.XmitFreq1, true);
-                    var value = range.Max;
-                    echoSounderConfig.XmitFreq1 = value;
+                    echoSounderConfig.XmitFreq1 = range.Max;
                 }
                 if (echoSounderConfig.PulseCompFreq2)
                 {
                     var range = conditionResolver.GetRange<float>(() => echoSounderConfig.XmitFreq2, true);
-                    var value = range.Max;
-                    echoSounderConfig.XmitFreq2 = value;
+                    echoSounderConfig.XmitFreq2 = range.Max;
                 }
                 if (echoSounderConfig.PulseCompFreq3)
                 {
                     var range = conditionResolver.GetRange<float>(() => echoSounderConfig.XmitFreq3, true);
-                    var value = range.Max;
-                    echoSounderConfig.XmitFreq3 = value;
+                    echoSounderConfig.XmitFreq3 = range.Max;
                 }
             }
             planConfig.Salinity = (float)applicationConfig.Salinity;
