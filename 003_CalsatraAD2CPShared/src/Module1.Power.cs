@@ -1,4 +1,4 @@
-// Module1 pieces that the decompiled ModuleLoadException.cs calls but does not hold: the burst power
+// Module1 pieces that the decompiled Module1.Calculator.cs calls but does not hold: the burst power
 // calculators and getPower. Rebuilt from calcPowerUsageCP/CPBT, calcHREnergy, calcEchoPingEnergy and getMemory;
 // the vendor's exact formula is not in the tree. Powers are in W, getPower stores mW (BBPShared scales by 0.001).
 using System;
