@@ -1,59 +1,36 @@
 using System;
+using System.ComponentModel;
 
 namespace Calsatra.SeaConfig.Core.ViewModel
 {
-    using System.Windows;
-    using System.Xml.Serialization;
-
-    using Calsatra.SeaConfig.Core.Misc;
-
-    /// <summary>
-    /// Event class
-    /// </summary>
-    public class ViewModelInvalidInputArgs : EventArgs
+    public abstract class BaseViewModel : IViewModel, INotifyPropertyChanged, IViewModelColleague, IDisposable
     {
-        #region Constructor
-        /// <summary>
-        /// Constructor 
-        /// </summary>
-        /// <param name="viewModel">view model</param>
-        /// <param name="error">error</param>
-        public ViewModelInvalidInputArgs(BaseViewModel viewModel, string error)
+        #region ctor
+        public BaseViewModel()
         {
-            this.ViewModel = viewModel;
-            this.Error = error;
-        }
-
-        /// <summary>
-        /// Constructor 
-        /// </summary>
-        /// <param name="viewModel">view model</param>
-        /// <param name="error">error</param>
-        /// <param name="propertyName">property name</param>
-        public ViewModelInvalidInputArgs(BaseViewModel viewModel, string error, string propertyName)
-            : this(viewModel, error)
-        {
-            this.PropertyName = propertyName;
+            Mediator = BaseViewModel.mediatorInstance;
+            Mediator.Register(this, "UpdateViewModel");
         }
         #endregion
 
-        #region Fields
-        /// <summary>
-        /// View model
-        /// </summary>
-        public BaseViewModel ViewModel;
+        public event PropertyChangedEventHandler PropertyChanged;
 
+        protected void OnPropertyChanged(string propertyName)
+        {
+            if (PropertyChanged != null)
+                PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
+        }
 
-        /// <summary>
-        /// Property name
-        /// </summary>
-        public string PropertyName;
+        public abstract void MessageNotification(string message, object source, object args);
 
+        [Browsable(false)]
+        public ViewModelMediator Mediator { get; private set; }
 
-        /// <summary>
-        /// Error name
-        /// </summary>
-        public string Error;
-        #endregion
+        public static ViewModelMediator mediatorInstance = new ViewModelMediator();
+
+        public virtual void Dispose()
+        {
+            mediatorInstance.Unregister(this);
+        }
     }
 }
