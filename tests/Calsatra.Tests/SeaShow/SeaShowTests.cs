@@ -176,7 +176,7 @@ namespace Calsatra.Tests.SeaShow
 
             // WPF resolves a relative StartupUri against App's own BAML (App.xaml's location), or against the
             // application root when App has none; the page is its BAML, named in lower case
-            const string App = "src/GUI/MainApp/App.xaml";
+            const string App = "src/App.xaml";
             var root = new Uri("http://application/");
             Uri appBase = names.Contains(Path.ChangeExtension(App, ".baml").ToLowerInvariant()) ? new Uri(root, App) : root;
             string target = new Uri(appBase, StartupUri(program)).AbsolutePath.TrimStart('/');
