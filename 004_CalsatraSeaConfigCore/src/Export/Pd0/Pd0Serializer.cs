@@ -563,9 +563,9 @@ namespace Calsatra.SeaConfig.Core.Export.Pd0
 
             msg.ProfilingMode = 1; // 1 is code for narrowband (not used in Pd0 supported products)
 
-            msg.CpuBoardSerialNo = config.Details.Id.InstrumentName.Substring(0, Math.Min(8, config.Details.Id.InstrumentName.Length)); // Limit to 8 chars, documentation inconclusive if spaces should be added at end.
+            msg.CpuBoardSerialNo = config.Details.Id.InstrumentName; // The field limits it to 8 chars, documentation inconclusive if spaces should be added at end.
             msg.SystemBandwidth = (ushort)0x01; // Wideband
-            msg.InstrumentSerialNo = config.Details.Id.SerialNumber.ToString().Substring(0, Math.Min(4, config.Details.Id.SerialNumber.ToString().Length));
+            msg.InstrumentSerialNo = config.Details.Id.SerialNumber.ToString();
             msg.FalseTargetTreshold = (byte)0x00;
             msg.LowCorrelationTreshold = (byte)0x00;
             msg.PercentGoodMinimum = (byte)0x00;
