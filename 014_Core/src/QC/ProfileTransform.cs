@@ -259,11 +259,7 @@ namespace Calsatra.Core.QC
             {
                 CopyBinDataToLevelData(data, newData, 0, 0, levelQC, cellQC);
                 for (int lvl = 1; lvl < levelDistance.Length; lvl++)
-                {
-                    levelQC[lvl] |= (uint)CurrentQCFlags.CellOutOfRange;
-                    for (int b2 = 0; b2 < data.NBeams; b2++)
-                        newData.Velocity[b2 * newData.NCells + lvl] = double.NaN;
-                }
+                    SetLevelInvalid(newData, lvl, levelQC);
             }
             else
             {
@@ -338,13 +334,7 @@ namespace Calsatra.Core.QC
                             }
                             break;
                         case CellArea.Invalid:
-                            levelQC[lvl] |= (uint)CurrentQCFlags.CellOutOfRange;
-                            for (int b2 = 0; b2 < data.NBeams; b2++)
-                            {
-                                newData.Velocity[b2 * newData.NCells + lvl] = double.NaN;
-                                newData.Amplitude[b2 * newData.NCells + lvl] = 0;
-                                newData.Correlation[b2 * newData.NCells + lvl] = 0;
-                            }
+                            SetLevelInvalid(newData, lvl, levelQC);
                             break;
                     }
                 }
@@ -367,6 +357,17 @@ namespace Calsatra.Core.QC
             }
 
             levelQC[lvl] |= cellQC[selBin];
+        }
+
+        private void SetLevelInvalid(ProfileData newProfile, int lvl, uint[] levelQC)
+        {
+            levelQC[lvl] |= (uint)CurrentQCFlags.CellOutOfRange;
+            for (int b2 = 0; b2 < newProfile.NBeams; b2++)
+            {
+                newProfile.Velocity[b2 * newProfile.NCells + lvl] = double.NaN;
+                newProfile.Amplitude[b2 * newProfile.NCells + lvl] = 0;
+                newProfile.Correlation[b2 * newProfile.NCells + lvl] = 0;
+            }
         }
 
         private void ToNan(ProfileData data)
