@@ -346,7 +346,7 @@ namespace Calsatra.SeaConfig.StndApp
                     Dispatcher.Invoke(() =>
                     {
                         string msg = $"The conversion of {notSupportedFileName} was cancelled\r\ndue to missing or invalid configuration\r\nor unsupported instrument type.";
-                        string downloadLink = new UpdateChecker("http://updates.example/lib/update-1/update-file").GetUrl("MIDAS");
+                        string downloadLink = new UpdateChecker("https://updates.example/lib/update-1/update-file").GetUrl("MIDAS");
                         if (downloadLink != null)
                         {
                             msg += "\r\n\r\nPress OK to download and try with the MIDAS software.";

@@ -281,7 +281,7 @@ namespace Calsatra.SeaConfig.StndApp
         {
             try
             {
-                var updateChecker = new UpdateChecker("http://www.vendor.example/lib/update-1/update-file");
+                var updateChecker = new UpdateChecker("https://www.vendor.example/lib/update-1/update-file");
                 string version = AssemblyInfo.Version.ToString();
                 var updateInfo = updateChecker.CheckForUpdates(version, "Deployment", "Signature Deployment");
                 if (updateInfo != null)
@@ -443,7 +443,7 @@ namespace Calsatra.SeaConfig.StndApp
 
         private void CheckForUpdatesFW(bool auto=false)
         {
-            var updateChecker = new UpdateChecker("http://www.vendor.example/lib/update-1/update-file");
+            var updateChecker = new UpdateChecker("https://www.vendor.example/lib/update-1/update-file");
 
             if (instrument == null)
                 return;
@@ -546,7 +546,7 @@ namespace Calsatra.SeaConfig.StndApp
 
         private void DownloadFW(string instrumentName)
         {
-            var updateChecker = new UpdateChecker("http://www.vendor.example/lib/update-1/update-file");
+            var updateChecker = new UpdateChecker("https://www.vendor.example/lib/update-1/update-file");
 
             //Check for new firmware
             var updateInfo = updateChecker.CheckForUpdates(
@@ -1397,7 +1397,7 @@ namespace Calsatra.SeaConfig.StndApp
 
             if (iceEnabled)
             {
-                var updateChecker = new UpdateChecker("http://www.vendor.example/lib/update-1/update-file");
+                var updateChecker = new UpdateChecker("https://www.vendor.example/lib/update-1/update-file");
 
                 //Check for ice firmware
                 var updateInfo = updateChecker.CheckForUpdates(
