@@ -706,6 +706,12 @@ namespace Calsatra.SeaConfig.StndApp
                                             MessageBoxImage.Exclamation);
                             }
                             success = false;
+                        } else {
+                            MessageBox.Show(title + Environment.NewLine + t.Exception.InnerException.Message,
+                                "Signature Deployment",
+                                    MessageBoxButton.OK,
+                                        MessageBoxImage.Exclamation);
+                            success = false;
                         }
                     }
 
