@@ -751,12 +751,7 @@ namespace Calsatra.Driver.AD2CP.Instrument.impl
         public virtual List<RemoteFile> GetFilesSerial()
         {
             List<RemoteFile> files;
-            using (var session = ftpDriver.Session())
-            {
-                StatusChannel.Publish(new StatusEventArgs(this, AddState(InstrumentStatus.FTPConnected)));
-                files = session.GetList().ToList();
-            }
-            StatusChannel.Publish(new StatusEventArgs(this, RemoveState(InstrumentStatus.FTPConnected)));
+            files = bbpDriver.Cmd.ListFilesExt().Select(f => new RemoteFile(f.Name, f.Size, f.Time)).ToList();
             return files;
         }
 
