@@ -71,7 +71,8 @@ namespace Calsatra.Tests.Pd
             var damaged = Record(1);
             damaged[40] ^= 0xFF;
             var path = Path.GetTempFileName();
-            File.WriteAllBytes(path, PdFile(Config(), Record(0), damaged, Record(2)));
+            // a record ahead of the configuration (a stream joined mid-way) is passed over
+            File.WriteAllBytes(path, Record(3).Concat(PdFile(Config(), Record(0), damaged, Record(2))).ToArray());
 
             List<BaseData> data;
             try

@@ -97,6 +97,10 @@ namespace Calsatra.Core.Data.Pd.BlockDecoder
                 case PdDataTypes.Ad2cpAvg_4Beams:
                 case PdDataTypes.Ad2cpAvg_DF7:
                     {
+                        // data before the configuration cannot be decoded
+                        if (Config == null)
+                            break;
+
                         // sensors
                         SensorData s = new SensorData();
 
