@@ -12,6 +12,7 @@ namespace Calsatra.Tests.SeaConfigCore
     using Calsatra.Core.Data.Models;
     using Calsatra.Driver.AD2CP.DataModel;
     using Calsatra.Driver.AD2CP.Parser;
+    using Calsatra.SeaConfig.Core.Export;
     using Calsatra.SeaConfig.Core.Service;
     using Xunit;
     using Helper = Calsatra.Driver.AD2CP.Parser.Command.Helper;
@@ -202,6 +203,18 @@ namespace Calsatra.Tests.SeaConfigCore
                         for (var b = 0; b < 4; b++)
                             Assert.Equal(f.Records[e].ProfileData.Velocity[b * Ad2cpFile.Cells + c], double.Parse(row[8 + c * 4 + b]), 3);
                 }
+
+                // a record with percent good and altimeter data: each value stands under its own heading
+                var rec = f.Records[0];
+                rec.ProfileData.PercentGood = new byte[] { 91, 92, 93 };
+                rec.ProfileData.AltimeterDistanceLE = 7.5f;
+                var exporter = new CsvExporter(f.Out("pg.csv")) { CoordSystem = CoordinateSystem.BEAM };
+                exporter.SetConfig(new BBPConfigurationParser().ParseConfig(f.Config));
+                exporter.AppendData(rec);
+                exporter.Flush();
+                var pg = File.ReadAllLines(f.Out("pg.csv")).Select(l => l.Split(';')).ToArray();
+                Assert.Equal("91", pg[1][Array.IndexOf(pg[0], "PercentageGood#1")]);
+                Assert.Equal("7.5", pg[1][Array.IndexOf(pg[0], "AltimeterDistanceLE")]);
             }
         }
 

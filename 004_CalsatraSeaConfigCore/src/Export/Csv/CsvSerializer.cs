@@ -223,19 +223,19 @@ namespace Calsatra.SeaConfig.Core.Export.Csv
                 }
             }
 
-            if (profile.AltimeterDistanceLE.HasValue)
-            {
-                header += ";AltimeterDistanceLE;AltimeterQualityLE;AltimeterStatus";
-                if (profile.AltimeterDistanceAST.HasValue)
-                    header += ";AltimeterDistanceAST;AltimeterQualityAST;AltimeterTimeOffsetAST;AltimeterPressure";
-            }
-
             if (profile.PercentGood != null)
             {
                 for (int i = 0; i < profile.NCells; i++)
                 {
                     header += string.Format(";PercentageGood#{0}", i + 1);
                 }
+            }
+
+            if (profile.AltimeterDistanceLE.HasValue)
+            {
+                header += ";AltimeterDistanceLE;AltimeterQualityLE;AltimeterStatus";
+                if (profile.AltimeterDistanceAST.HasValue)
+                    header += ";AltimeterDistanceAST;AltimeterQualityAST;AltimeterTimeOffsetAST;AltimeterPressure";
             }
 
             if(profile.AltimeterRawSamples != null)
