@@ -101,6 +101,10 @@ namespace Calsatra.Tests.Driver
             Assert.Equal(60, config.Deployment.ProfileConfig[1].AverageInterval);
             Assert.Equal(-1.0, config.AvgTransMatrices[0].Matrix[2, 2]);
             Assert.Equal(new[] { 0.0, -90.0 }, config.Details.BeamConfigurations.Select(b => b.Phi));
+
+            // a DVL's current profile interval may be a fraction of a second
+            Firmware("1002.0");
+            Assert.Equal(0.5f, new BBPConfigurationParser().ParseConfig("GETDVL,CP=0.5,TRIG=\"INTSR\",SR=8\r\n").Dvl.DvlConfig.ProfileInterval);
         }
 
         [Fact]

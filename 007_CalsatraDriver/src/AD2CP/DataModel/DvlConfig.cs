@@ -20,7 +20,7 @@ namespace Calsatra.Driver.AD2CP.DataModel
         [CommandParameter("CP")]
         [Unit("s")]
         [Description("Current profile interval")]
-        public ushort ProfileInterval { get; set; }
+        public float ProfileInterval { get; set; }
 
         /// <summary>
         /// Trigger type
