@@ -58,5 +58,13 @@ namespace Calsatra.Core.Data.Models
         /// </summary>
         [Description("Fourier coefficients - B2")]
         public float[] B2 { get; set; }
+
+        /// <summary>
+        /// A member-wise copy; its arrays are shared until replaced.
+        /// </summary>
+        public FourierCoefficients ShallowCopy()
+        {
+            return (FourierCoefficients)MemberwiseClone();
+        }
     }
 }

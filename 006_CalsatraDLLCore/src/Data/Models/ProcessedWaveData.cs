@@ -141,16 +141,29 @@ namespace Calsatra.Core.Data.Models
         public override Object Clone()
         {
             ProcessedWaveData clone = (ProcessedWaveData) MemberwiseClone();
+            clone.WaveParameters = this.WaveParameters?.ShallowCopy();
+            clone.SwellWaveParameters = this.SwellWaveParameters?.ShallowCopy();
+            clone.SeaWaveParameters = this.SeaWaveParameters?.ShallowCopy();
+            clone.EnergySpectrum = this.EnergySpectrum?.ShallowCopy();
+            clone.FourierCoefficients = this.FourierCoefficients?.ShallowCopy();
+            clone.DirectionSpectrum = this.DirectionSpectrum?.ShallowCopy();
 
-            clone.EnergySpectrum.Energy = (float[])this.EnergySpectrum.Energy.Clone();
+            if (this.EnergySpectrum != null)
+                clone.EnergySpectrum.Energy = (float[])this.EnergySpectrum.Energy.Clone();
 
-            clone.FourierCoefficients.A1 = (float[])this.FourierCoefficients.A1.Clone();
-            clone.FourierCoefficients.B1 = (float[])this.FourierCoefficients.B1.Clone();
-            clone.FourierCoefficients.A2 = (float[])this.FourierCoefficients.A2.Clone();
-            clone.FourierCoefficients.B2 = (float[])this.FourierCoefficients.B2.Clone();
+            if (this.FourierCoefficients != null)
+            {
+                clone.FourierCoefficients.A1 = (float[])this.FourierCoefficients.A1.Clone();
+                clone.FourierCoefficients.B1 = (float[])this.FourierCoefficients.B1.Clone();
+                clone.FourierCoefficients.A2 = (float[])this.FourierCoefficients.A2.Clone();
+                clone.FourierCoefficients.B2 = (float[])this.FourierCoefficients.B2.Clone();
+            }
 
-            clone.DirectionSpectrum.DirectionalSpectrum = (float[])this.DirectionSpectrum.DirectionalSpectrum.Clone();
-            clone.DirectionSpectrum.SpreadSpectrum = (float[])this.DirectionSpectrum.SpreadSpectrum.Clone();
+            if (this.DirectionSpectrum != null)
+            {
+                clone.DirectionSpectrum.DirectionalSpectrum = (float[])this.DirectionSpectrum.DirectionalSpectrum.Clone();
+                clone.DirectionSpectrum.SpreadSpectrum = (float[])this.DirectionSpectrum.SpreadSpectrum.Clone();
+            }
 
             return clone;
         }

@@ -63,5 +63,13 @@ namespace Calsatra.Core.Data.Models
         [Unit("deg")]
         [Description("Spreading at peak period")]
         public float spreadingPeakPeriod { get; set; }
+
+        /// <summary>
+        /// A member-wise copy.
+        /// </summary>
+        public WaveBandParameters ShallowCopy()
+        {
+            return (WaveBandParameters)MemberwiseClone();
+        }
     }
 }

@@ -48,5 +48,13 @@ namespace Calsatra.Core.Data.Models
         [Unit("deg")]
         [Description("Directional spread spectrum")]
         public float[] SpreadSpectrum { get; set; }
+
+        /// <summary>
+        /// A member-wise copy; its arrays are shared until replaced.
+        /// </summary>
+        public WaveDirection ShallowCopy()
+        {
+            return (WaveDirection)MemberwiseClone();
+        }
     }
 }

@@ -146,5 +146,13 @@ namespace Calsatra.Core.Data.Models
         [Unit("m")]
         [Description("Mean AST distance during wave burst")]
         public float astDistanceMean { get; set; }
+
+        /// <summary>
+        /// A member-wise copy.
+        /// </summary>
+        public WaveParameters ShallowCopy()
+        {
+            return (WaveParameters)MemberwiseClone();
+        }
     }
 }

@@ -41,5 +41,13 @@ namespace Calsatra.Core.Data.Models
         [Unit("m^2/Hz")]
         [Description("Energy spectrum data")]
         public float[] Energy { get; set; }
+
+        /// <summary>
+        /// A member-wise copy; its arrays are shared until replaced.
+        /// </summary>
+        public WaveSpectrum ShallowCopy()
+        {
+            return (WaveSpectrum)MemberwiseClone();
+        }
     }
 }
