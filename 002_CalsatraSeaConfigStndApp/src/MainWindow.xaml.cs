@@ -687,32 +687,24 @@ namespace Calsatra.SeaConfig.StndApp
                 .ContinueWith(t => {
                     if(t.IsFaulted) {
                         var title = "Unable to retrieve information from the instrument to update the limits file.";
-                        if(t.Exception.InnerException is InstrumentArgumentException) {
-                            if(t.Exception.InnerException.Message.Contains("SETDEFAULT,ALL") || t.Exception.InnerException.Message.Contains("SETDEFAULT,CONFIG")) {
-                                var result = MessageBox.Show(title + Environment.NewLine + t.Exception.InnerException.Message + Environment.NewLine + "Do you want set default configuration and try reconnecting?" + Environment.NewLine,
-                                                                                                                    "Signature Deployment", 
-                                                                                                                        MessageBoxButton.YesNo, 
-                                                                                                                            MessageBoxImage.Exclamation);
-                                if(result == MessageBoxResult.Yes) {
-                                    if(this.instrument != null) {
-                                        this.instrument.GetBaseDriver<IBBPDriver>().Cmd.SetDefault(SettingType.CONFIG);
-                                        this.instrument.GetBaseDriver<IBBPDriver>().Cmd.Save(SettingType.CONFIG);
-                                    }
+                        if(t.Exception.InnerException is InstrumentArgumentException && (t.Exception.InnerException.Message.Contains("SETDEFAULT,ALL") || t.Exception.InnerException.Message.Contains("SETDEFAULT,CONFIG"))) {
+                            var result = MessageBox.Show(title + Environment.NewLine + t.Exception.InnerException.Message + Environment.NewLine + "Do you want set default configuration and try reconnecting?" + Environment.NewLine,
+                                                                                                                "Signature Deployment", 
+                                                                                                                    MessageBoxButton.YesNo, 
+                                                                                                                        MessageBoxImage.Exclamation);
+                            if(result == MessageBoxResult.Yes) {
+                                if(this.instrument != null) {
+                                    this.instrument.GetBaseDriver<IBBPDriver>().Cmd.SetDefault(SettingType.CONFIG);
+                                    this.instrument.GetBaseDriver<IBBPDriver>().Cmd.Save(SettingType.CONFIG);
                                 }
-                            } else {
-                                MessageBox.Show(title + Environment.NewLine + t.Exception.InnerException.Message,
-                                    "Signature Deployment",
-                                        MessageBoxButton.OK,
-                                            MessageBoxImage.Exclamation);
                             }
-                            success = false;
                         } else {
                             MessageBox.Show(title + Environment.NewLine + t.Exception.InnerException.Message,
                                 "Signature Deployment",
                                     MessageBoxButton.OK,
                                         MessageBoxImage.Exclamation);
-                            success = false;
                         }
+                        success = false;
                     }
 
                 this.Dispatcher.Invoke(()=> { 
