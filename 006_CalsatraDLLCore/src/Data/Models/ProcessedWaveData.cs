@@ -144,15 +144,16 @@ namespace Calsatra.Core.Data.Models
             clone.WaveParameters = this.WaveParameters?.ShallowCopy();
             clone.SwellWaveParameters = this.SwellWaveParameters?.ShallowCopy();
             clone.SeaWaveParameters = this.SeaWaveParameters?.ShallowCopy();
-            clone.EnergySpectrum = this.EnergySpectrum?.ShallowCopy();
-            clone.FourierCoefficients = this.FourierCoefficients?.ShallowCopy();
-            clone.DirectionSpectrum = this.DirectionSpectrum?.ShallowCopy();
 
             if (this.EnergySpectrum != null)
+            {
+                clone.EnergySpectrum = this.EnergySpectrum.ShallowCopy();
                 clone.EnergySpectrum.Energy = (float[])this.EnergySpectrum.Energy.Clone();
+            }
 
             if (this.FourierCoefficients != null)
             {
+                clone.FourierCoefficients = this.FourierCoefficients.ShallowCopy();
                 clone.FourierCoefficients.A1 = (float[])this.FourierCoefficients.A1.Clone();
                 clone.FourierCoefficients.B1 = (float[])this.FourierCoefficients.B1.Clone();
                 clone.FourierCoefficients.A2 = (float[])this.FourierCoefficients.A2.Clone();
@@ -161,6 +162,7 @@ namespace Calsatra.Core.Data.Models
 
             if (this.DirectionSpectrum != null)
             {
+                clone.DirectionSpectrum = this.DirectionSpectrum.ShallowCopy();
                 clone.DirectionSpectrum.DirectionalSpectrum = (float[])this.DirectionSpectrum.DirectionalSpectrum.Clone();
                 clone.DirectionSpectrum.SpreadSpectrum = (float[])this.DirectionSpectrum.SpreadSpectrum.Clone();
             }

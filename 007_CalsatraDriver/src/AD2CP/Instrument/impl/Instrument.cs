@@ -750,9 +750,7 @@ namespace Calsatra.Driver.AD2CP.Instrument.impl
 
         public virtual List<RemoteFile> GetFilesSerial()
         {
-            List<RemoteFile> files;
-            files = bbpDriver.Cmd.ListFilesExt().Select(f => new RemoteFile(f.Name, f.Size, f.Time)).ToList();
-            return files;
+            return bbpDriver.Cmd.ListFilesExt().Select(f => new RemoteFile(f.Name, f.Size, f.Time)).ToList();
         }
 
         public Task DownloadAsync(string remoteFile, string localFile, CancellationToken cancellationToken, IProgress<FileProgress> progress)
